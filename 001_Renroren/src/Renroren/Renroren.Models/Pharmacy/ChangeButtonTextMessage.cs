@@ -1,0 +1,11 @@
+using MvvmCross.Plugin.Messenger;
+namespace Renroren.Models.Pharmacy
+{
+	public class ChangeButtonTextMessage : MvxMessage
+	{
+		public ChangeButtonTextMessage(object sender)
+			: base(sender)
+		{
+		}
+	}
+}

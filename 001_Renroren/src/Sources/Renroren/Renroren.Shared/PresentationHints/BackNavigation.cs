@@ -1,0 +1,12 @@
+namespace Renroren.PresentationHints
+{
+    public enum BackNavigation
+    {
+        Back,
+        CloseProcess,
+        RestartProcess,
+        CloseAndGoBack,
+        BackToManageScripts,
+		BackToShopMenuTabBar
+    }
+}

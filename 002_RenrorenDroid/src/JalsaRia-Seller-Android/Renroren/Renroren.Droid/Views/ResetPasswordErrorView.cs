@@ -1,0 +1,27 @@
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Renroren.Droid.Controls;
+using Renroren.ViewModels;
+using MvvmCross.Platforms.Android.Views;
+
+namespace Renroren.Droid.Views
+{
+    [Activity(ResizeableActivity = true, Theme = "@style/AppTheme.Forms", WindowSoftInputMode = SoftInput.StateAlwaysHidden | SoftInput.AdjustPan, ScreenOrientation = ScreenOrientation.Portrait)]
+    public class ResetPasswordErrorView : MvxActivity<ResetPasswordErrorViewModel>
+    {
+        
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            RequestWindowFeature(WindowFeatures.NoTitle);
+            SetContentView(Resource.Layout.activity_forgotpassworderrorview);
+        
+
+        }
+    }
+}
