@@ -1,0 +1,232 @@
+// Stand-in for MvvmCross (MvvmCross.Binding.Bindings): one live binding between a source path on the data context and
+// a target binding (from IMvxTargetBindingFactory in IoC, else a plain registry). Source side: every object on the
+// dotted path that implements INotifyPropertyChanged is watched (weakly); a change re-reads the path and, through the
+// converter, sets the target. Nothing is set while the data context or an object on the path is null, or when the
+// converter returns UnsetValue/DoNothing. TwoWay/OneWayToSource: the target's ValueChanged is converted back and
+// written to the source property. OneTime sets the target once per data context. Updates run inline on the calling
+// thread; as in MvvmCross, an exception while updating is traced, not thrown.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using MvvmCross.Binding.Bindings.Target;
+using MvvmCross.Binding.Bindings.Target.Construction;
+using MvvmCross.Binding.Extensions;
+using MvvmCross.Converters;
+using MvvmCross.Exceptions;
+using MvvmCross.WeakSubscription;
+
+namespace MvvmCross.Binding.Bindings
+{
+    public class MvxFullBinding : MvxBinding, IMvxUpdateableBinding
+    {
+        private readonly MvxBindingDescription _description;
+        private readonly string[] _path;
+        private readonly IMvxTargetBinding _targetBinding;
+        private readonly MvxBindingMode _mode;
+        private readonly List<(object Source, string Property, IDisposable Subscription)> _watched =
+            new List<(object, string, IDisposable)>();
+        private object _dataContext;
+        private bool _updatingTarget;
+        private bool _updatingSource;
+
+        public MvxFullBinding(object target, MvxBindingDescription description)
+        {
+            _description = description;
+            _path = string.IsNullOrEmpty(description.SourcePath) || description.SourcePath == "."
+                ? new string[0]
+                : description.SourcePath.Split('.');
+            if (!Factory.TryCreateBinding(target, description.TargetName, out _targetBinding))
+            {
+                throw new MvxException($"No target binding '{description.TargetName}' on {target?.GetType().FullName}");
+            }
+            _mode = description.Mode != MvxBindingMode.Default ? description.Mode
+                : _targetBinding.DefaultMode != MvxBindingMode.Default ? _targetBinding.DefaultMode
+                : MvxBindingMode.OneWay;
+            if (_mode == MvxBindingMode.TwoWay || _mode == MvxBindingMode.OneWayToSource)
+            {
+                _targetBinding.SubscribeToEvents();
+                _targetBinding.ValueChanged += OnTargetValueChanged;
+            }
+        }
+
+        public IMvxTargetBinding TargetBinding => _targetBinding;
+
+        public object DataContext
+        {
+            get => _dataContext;
+            set
+            {
+                _dataContext = value;
+                WatchSource();
+                if (_mode != MvxBindingMode.OneWayToSource)
+                {
+                    UpdateTargetFromSource();
+                }
+            }
+        }
+
+        private static IMvxTargetBindingFactory Factory
+            => Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve(out IMvxTargetBindingFactory factory)
+                ? factory
+                : new MvxTargetBindingFactoryRegistry();
+
+        private void WatchSource()
+        {
+            Unwatch();
+            if (_mode != MvxBindingMode.OneWay && _mode != MvxBindingMode.TwoWay)
+            {
+                return;
+            }
+            var current = _dataContext;
+            for (var i = 0; i < _path.Length && current != null; i++)
+            {
+                if (current is INotifyPropertyChanged notifying)
+                {
+                    _watched.Add((current, _path[i], notifying.WeakSubscribe(OnSourcePropertyChanged)));
+                }
+                try
+                {
+                    current = MvxPropertyLookup.Find(current.GetType(), _path[i])?.GetValue(current);
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine($"MvxFullBinding: reading '{_path[i]}' failed: {ex}");
+                    return;
+                }
+            }
+        }
+
+        private void Unwatch()
+        {
+            foreach (var watched in _watched)
+            {
+                watched.Subscription.Dispose();
+            }
+            _watched.Clear();
+        }
+
+        private void OnSourcePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            foreach (var watched in _watched.ToArray())
+            {
+                if (ReferenceEquals(watched.Source, sender)
+                    && (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == watched.Property))
+                {
+                    WatchSource();
+                    if (!_updatingSource)
+                    {
+                        UpdateTargetFromSource();
+                    }
+                    return;
+                }
+            }
+        }
+
+        private void UpdateTargetFromSource()
+        {
+            if (_dataContext == null)
+            {
+                return;
+            }
+            try
+            {
+                if (!TryReadSource(out var value))
+                {
+                    return;
+                }
+                if (_description.Converter != null)
+                {
+                    value = _description.Converter.Convert(value, _targetBinding.TargetType,
+                        _description.ConverterParameter, CultureInfo.CurrentUICulture);
+                }
+                if (value == MvxBindingConstant.UnsetValue || value == MvxBindingConstant.DoNothing)
+                {
+                    return;
+                }
+                _updatingTarget = true;
+                _targetBinding.SetValue(value);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine($"MvxFullBinding: updating '{_description.TargetName}' from '{_description.SourcePath}' failed: {ex}");
+            }
+            finally
+            {
+                _updatingTarget = false;
+            }
+        }
+
+        private bool TryReadSource(out object value)
+        {
+            value = _dataContext;
+            foreach (var name in _path)
+            {
+                if (value == null)
+                {
+                    return false;
+                }
+                var property = MvxPropertyLookup.Find(value.GetType(), name);
+                if (property == null || !property.CanRead)
+                {
+                    return false;
+                }
+                value = property.GetValue(value);
+            }
+            return true;
+        }
+
+        private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
+        {
+            if (_updatingTarget || _dataContext == null || _path.Length == 0)
+            {
+                return;
+            }
+            var owner = _dataContext;
+            for (var i = 0; i < _path.Length - 1 && owner != null; i++)
+            {
+                owner = MvxPropertyLookup.Find(owner.GetType(), _path[i])?.GetValue(owner);
+            }
+            var property = owner == null ? null : MvxPropertyLookup.Find(owner.GetType(), _path[_path.Length - 1]);
+            if (property == null || !property.CanWrite)
+            {
+                return;
+            }
+            try
+            {
+                var value = e.Value;
+                if (_description.Converter != null)
+                {
+                    value = _description.Converter.ConvertBack(value, property.PropertyType,
+                        _description.ConverterParameter, CultureInfo.CurrentUICulture);
+                }
+                if (value == MvxBindingConstant.UnsetValue || value == MvxBindingConstant.DoNothing)
+                {
+                    return;
+                }
+                _updatingSource = true;
+                property.SetValue(owner, property.PropertyType.MakeSafeValue(value));
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine($"MvxFullBinding: updating '{_description.SourcePath}' from '{_description.TargetName}' failed: {ex}");
+            }
+            finally
+            {
+                _updatingSource = false;
+            }
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            if (isDisposing)
+            {
+                Unwatch();
+                _targetBinding.ValueChanged -= OnTargetValueChanged;
+                _targetBinding.Dispose();
+            }
+            base.Dispose(isDisposing);
+        }
+    }
+}

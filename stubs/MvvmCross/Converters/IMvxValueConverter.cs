@@ -1,0 +1,13 @@
+// Stand-in for MvvmCross (MvvmCross.Converters): value converter used by bindings.
+using System;
+using System.Globalization;
+
+namespace MvvmCross.Converters
+{
+    public interface IMvxValueConverter
+    {
+        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
+
+        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+    }
+}

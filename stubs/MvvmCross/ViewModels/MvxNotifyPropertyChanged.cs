@@ -1,0 +1,52 @@
+// Stand-in for MvvmCross (MvvmCross.ViewModels): INotifyPropertyChanged base. Events are raised inline on the
+// calling thread. No public properties: subclasses are JSON round-tripped by the project.
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System;
+
+namespace MvvmCross.ViewModels
+{
+    public abstract class MvxNotifyPropertyChanged : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual bool SetProperty<T>(ref T storage, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(storage, value))
+            {
+                return false;
+            }
+            storage = value;
+            RaisePropertyChanged(propertyName);
+            return true;
+        }
+
+        public Task RaisePropertyChanged<T>(Expression<Func<T>> property)
+            => RaisePropertyChanged(PropertyName(property.Body));
+
+        public virtual Task RaisePropertyChanged([CallerMemberName] string whichProperty = "")
+            => RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
+
+        public virtual Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
+        {
+            PropertyChanged?.Invoke(this, changedArgs);
+            return Task.CompletedTask;
+        }
+
+        private static string PropertyName(Expression body)
+        {
+            if (body is UnaryExpression unary)
+            {
+                body = unary.Operand;
+            }
+            if (body is MemberExpression member)
+            {
+                return member.Member.Name;
+            }
+            throw new ArgumentException("Expected a property expression like () => Property", nameof(body));
+        }
+    }
+}

@@ -1,0 +1,39 @@
+// Stand-in for MvvmCross (MvvmCross.ViewModels): view model base. Lifecycle order (run by MvxViewModelLoader):
+// Start, Prepare(), Prepare(parameter), Initialize. InvokeOnMainThread runs through the main-thread dispatcher
+// (inline here), or inline when there is none.
+using System;
+using System.Threading.Tasks;
+using MvvmCross.Base;
+
+namespace MvvmCross.ViewModels
+{
+    public abstract class MvxViewModel : MvxNotifyPropertyChanged, IMvxViewModel
+    {
+        protected MvxViewModel()
+        {
+        }
+
+        public virtual void Start()
+        {
+        }
+
+        public virtual void Prepare()
+        {
+        }
+
+        public virtual Task Initialize() => Task.CompletedTask;
+
+        protected void InvokeOnMainThread(Action action, bool maskExceptions = true)
+        {
+            var dispatcher = MvxSingleton<IMvxMainThreadDispatcher>.Instance;
+            if (dispatcher != null)
+            {
+                dispatcher.RequestMainThreadAction(action, maskExceptions);
+            }
+            else
+            {
+                action();
+            }
+        }
+    }
+}
