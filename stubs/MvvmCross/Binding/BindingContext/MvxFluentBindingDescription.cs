@@ -1,10 +1,11 @@
 // Stand-in for MvvmCross (MvvmCross.Binding.BindingContext): one fluent binding: For (target property or custom
 // binding name; omitted = the view type's default from IMvxBindingNameLookup), To (source path), WithConversion, Mode.
+// As in MvvmCross, a binding that cannot be made (null target, no default name, no such property) is traced and skipped.
 using System;
+using System.Diagnostics;
 using System.Linq.Expressions;
 using MvvmCross.Binding.Bindings;
 using MvvmCross.Converters;
-using MvvmCross.Exceptions;
 
 namespace MvvmCross.Binding.BindingContext
 {
@@ -62,20 +63,23 @@ namespace MvvmCross.Binding.BindingContext
         {
             if (_target == null)
             {
-                throw new MvxException($"Binding to '{_description.SourcePath}' has a null target");
+                Trace.WriteLine($"Binding to '{_description.SourcePath}' has a null target; ignored");
+                return;
             }
             _description.TargetName ??= DefaultTargetName(_target.GetType());
+            if (_description.TargetName == null)
+            {
+                Trace.WriteLine($"No default binding property for {_target.GetType().FullName}; binding to '{_description.SourcePath}' ignored");
+                return;
+            }
             context.RegisterBinding(_target, new MvxFullBinding(_target, _description));
         }
 
         private static string DefaultTargetName(Type targetType)
         {
-            string name = null;
-            if (Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve(out IMvxBindingNameLookup lookup))
-            {
-                name = lookup.DefaultFor(targetType);
-            }
-            return name ?? throw new MvxException($"No default binding property for {targetType.FullName}; use For(...)");
+            return Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve(out IMvxBindingNameLookup lookup)
+                ? lookup.DefaultFor(targetType)
+                : null;
         }
 
         // "A.B.C" from x => x.A.B.C (a boxing conversion around it is ignored); "" from x => x.

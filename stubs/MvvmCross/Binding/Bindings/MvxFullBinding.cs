@@ -1,5 +1,6 @@
 // Stand-in for MvvmCross (MvvmCross.Binding.Bindings): one live binding between a source path on the data context and
-// a target binding (from IMvxTargetBindingFactory in IoC, else a plain registry). Source side: every object on the
+// a target binding (from IMvxTargetBindingFactory in IoC, else a plain registry; none found = an inert binding,
+// traced, as MvvmCross only warns). Source side: every object on the
 // dotted path that implements INotifyPropertyChanged is watched (weakly); a change re-reads the path and, through the
 // converter, sets the target. Nothing is set while the data context or an object on the path is null, or when the
 // converter returns UnsetValue/DoNothing. TwoWay/OneWayToSource: the target's ValueChanged is converted back and
@@ -14,7 +15,6 @@ using MvvmCross.Binding.Bindings.Target;
 using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Binding.Extensions;
 using MvvmCross.Converters;
-using MvvmCross.Exceptions;
 using MvvmCross.WeakSubscription;
 
 namespace MvvmCross.Binding.Bindings
@@ -39,7 +39,8 @@ namespace MvvmCross.Binding.Bindings
                 : description.SourcePath.Split('.');
             if (!Factory.TryCreateBinding(target, description.TargetName, out _targetBinding))
             {
-                throw new MvxException($"No target binding '{description.TargetName}' on {target?.GetType().FullName}");
+                Trace.WriteLine($"MvxFullBinding: no target binding '{description.TargetName}' on {target?.GetType().FullName}; binding ignored");
+                return;
             }
             _mode = description.Mode != MvxBindingMode.Default ? description.Mode
                 : _targetBinding.DefaultMode != MvxBindingMode.Default ? _targetBinding.DefaultMode
@@ -59,6 +60,10 @@ namespace MvvmCross.Binding.Bindings
             set
             {
                 _dataContext = value;
+                if (_targetBinding == null)
+                {
+                    return;
+                }
                 WatchSource();
                 if (_mode != MvxBindingMode.OneWayToSource)
                 {
@@ -223,8 +228,11 @@ namespace MvvmCross.Binding.Bindings
             if (isDisposing)
             {
                 Unwatch();
-                _targetBinding.ValueChanged -= OnTargetValueChanged;
-                _targetBinding.Dispose();
+                if (_targetBinding != null)
+                {
+                    _targetBinding.ValueChanged -= OnTargetValueChanged;
+                    _targetBinding.Dispose();
+                }
             }
             base.Dispose(isDisposing);
         }
