@@ -1,0 +1,13 @@
+// Stand-in for Plugin.Permissions (Plugin.Permissions.Abstractions.IPermissions): checks and requests runtime permissions.
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Plugin.Permissions.Abstractions
+{
+    public interface IPermissions
+    {
+        Task<PermissionStatus> CheckPermissionStatusAsync(Permission permission);
+
+        Task<Dictionary<Permission, PermissionStatus>> RequestPermissionsAsync(params Permission[] permissions);
+    }
+}
