@@ -1,0 +1,58 @@
+// Stand-in for Mono.Android (Android.Runtime): handle ownership, the binding attributes and JavaCast.
+using System;
+
+namespace Android.Runtime
+{
+    public enum JniHandleOwnership
+    {
+        DoNotTransfer = 0,
+        TransferLocalRef = 1,
+        TransferGlobalRef = 2,
+    }
+
+    public interface IJavaObject : IDisposable
+    {
+        IntPtr Handle { get; }
+    }
+
+    public static class Extensions
+    {
+        // No Java side here: the object already is (or is not) the requested type.
+        public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject
+        {
+            if (instance == null)
+            {
+                return null;
+            }
+
+            return instance as TResult ?? throw new InvalidCastException(
+                $"{instance.GetType().FullName} cannot be cast to {typeof(TResult).FullName}");
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class PreserveAttribute : Attribute
+    {
+        public bool AllMembers { get; set; }
+
+        public bool Conditional { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+
+        public bool DoNotGenerateAcw { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+}

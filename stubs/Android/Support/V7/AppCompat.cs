@@ -1,0 +1,225 @@
+// Stand-in for the Android Support Library v7 appcompat (Android.Support.V7.App.AppCompatActivity, ActionBar,
+// Android.Support.V7.Widget.Toolbar and the AppCompat widgets): the support action bar wraps the toolbar set with
+// SetSupportActionBar and keeps its title and up-button flag.
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Support.V4.App;
+using Android.Util;
+using Android.Widget;
+
+namespace Android.Support.V7.App
+{
+    public class AppCompatActivity : FragmentActivity
+    {
+        public AppCompatActivity()
+        {
+        }
+
+        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public ActionBar SupportActionBar { get; private set; }
+
+        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar)
+        {
+            SupportActionBar = toolbar == null ? null : new ActionBar(toolbar);
+        }
+    }
+
+    public class ActionBar : Java.Lang.Object
+    {
+        internal ActionBar(Android.Support.V7.Widget.Toolbar toolbar)
+        {
+            Toolbar = toolbar;
+        }
+
+        public Android.Support.V7.Widget.Toolbar Toolbar { get; }
+
+        public bool DisplayHomeAsUpEnabled { get; private set; }
+
+        public bool IsShowing { get; private set; } = true;
+
+        public string Title
+        {
+            get => Toolbar.Title;
+            set => Toolbar.Title = value;
+        }
+
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
+
+        public void Hide() => IsShowing = false;
+
+        public void Show() => IsShowing = true;
+    }
+}
+
+namespace Android.Support.V7.Widget
+{
+    public class Toolbar : Android.Views.ViewGroup
+    {
+        public Toolbar(Context context) : base(context)
+        {
+        }
+
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public Toolbar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+
+        public event EventHandler<NavigationClickEventArgs> NavigationClick;
+
+        public string Title { get; set; }
+
+        // The up/navigation button is tapped.
+        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+
+        public class NavigationClickEventArgs : EventArgs
+        {
+        }
+    }
+
+    public class CardView : FrameLayout
+    {
+        public CardView(Context context) : base(context)
+        {
+        }
+
+        public CardView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        protected CardView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatTextView : TextView
+    {
+        public AppCompatTextView(Context context) : base(context)
+        {
+        }
+
+        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatEditText : EditText
+    {
+        public AppCompatEditText(Context context) : base(context)
+        {
+        }
+
+        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        protected AppCompatEditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatButton : Button
+    {
+        public AppCompatButton(Context context) : base(context)
+        {
+        }
+
+        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatImageView : ImageView
+    {
+        public AppCompatImageView(Context context) : base(context)
+        {
+        }
+
+        public AppCompatImageView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        protected AppCompatImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatCheckBox : CheckBox
+    {
+        public AppCompatCheckBox(Context context) : base(context)
+        {
+        }
+
+        public AppCompatCheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public AppCompatCheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        protected AppCompatCheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatRadioButton : RadioButton
+    {
+        public AppCompatRadioButton(Context context) : base(context)
+        {
+        }
+
+        public AppCompatRadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        protected AppCompatRadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class SwitchCompat : CompoundButton
+    {
+        public SwitchCompat(Context context) : base(context)
+        {
+        }
+
+        public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public SwitchCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
+        {
+        }
+
+        protected SwitchCompat(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
+        {
+        }
+    }
+}
