@@ -32,6 +32,15 @@ namespace Android.Net
 
         public string Authority => Host;
 
+        public string LastPathSegment
+        {
+            get
+            {
+                var segments = (Path ?? string.Empty).Split('/', System.StringSplitOptions.RemoveEmptyEntries);
+                return segments.Length == 0 ? null : segments[segments.Length - 1];
+            }
+        }
+
         public static Uri Parse(string uriString) => new Uri(uriString);
 
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
