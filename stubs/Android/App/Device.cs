@@ -5,7 +5,8 @@
 // running a lifecycle step (e.g. StartActivity inside OnCreate) is queued and runs right after that step; a call
 // from another thread waits until the device is idle and then runs to completion before returning.
 // Test hooks: Launch, Back, Reset, PushSensorEvent, DeniedPermissions, and the recorded Toasts, Dialogs,
-// ExternalIntents and Notifications.
+// ExternalIntents and Notifications. Reset also restores the other device test hooks (Build.VERSION.SdkInt,
+// FingerprintManagerCompat.HardwareDetected/FingerprintsEnrolled).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +18,6 @@ using Android.Content.Res;
 using Android.Hardware;
 using Android.OS;
 using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.App
 {
@@ -84,8 +84,6 @@ namespace Android.App
         internal static NotificationManager NotificationManager { get; } = new NotificationManager();
 
         internal static IWindowManager WindowManager { get; } = new WindowManagerImpl();
-
-        internal static InputMethodManager InputMethodManager { get; } = new InputMethodManager();
 
         internal static AssetManager Assets { get; } = new AssetManager();
 
@@ -186,6 +184,8 @@ namespace Android.App
                 }
 
                 SensorManager = new SensorManager();
+                Build.VERSION.SdkInt = BuildVersionCodes.P;
+                Android.Support.V4.Hardware.Fingerprint.FingerprintManagerCompat.ResetDevice();
                 _running = false;
             }
         }

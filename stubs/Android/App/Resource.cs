@@ -6,7 +6,6 @@ namespace Android
     {
         public sealed class Layout
         {
-            public const int SimpleListItem1 = 0x01090003;
             public const int SimpleSpinnerItem = 0x01090008;
             public const int SimpleSpinnerDropDownItem = 0x01090009;
         }
@@ -14,7 +13,6 @@ namespace Android
         public sealed class Id
         {
             public const int Content = 0x01020002;
-            public const int Home = 0x0102002c;
             public const int Text1 = 0x01020014;
         }
     }

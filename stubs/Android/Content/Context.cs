@@ -8,7 +8,6 @@ using Android.Content.Res;
 using Android.Hardware;
 using Android.Runtime;
 using Android.Views;
-using Android.Views.InputMethods;
 
 namespace Android.Content
 {
@@ -18,7 +17,6 @@ namespace Android.Content
         public const string SensorService = "sensor";
         public const string WindowService = "window";
         public const string LayoutInflaterService = "layout_inflater";
-        public const string InputMethodService = "input_method";
 
         private LayoutInflater _layoutInflater;
         private Resources _resources;
@@ -60,8 +58,6 @@ namespace Android.Content
                     return Device.NotificationManager;
                 case WindowService:
                     return (Java.Lang.Object)Device.WindowManager;
-                case InputMethodService:
-                    return Device.InputMethodManager;
                 case LayoutInflaterService:
                     return _layoutInflater ??= new LayoutInflater(this);
                 default:

@@ -39,10 +39,6 @@ namespace Android.OS
         {
         }
 
-        public Handler(Looper looper)
-        {
-        }
-
         public bool Post(Action action)
         {
             action();
@@ -58,13 +54,6 @@ namespace Android.OS
         public void RemoveCallbacksAndMessages(Java.Lang.Object token)
         {
         }
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-
-        public static Looper MyLooper() => MainLooper;
     }
 
     public interface IParcelable : IJavaObject

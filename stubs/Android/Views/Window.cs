@@ -142,24 +142,3 @@ namespace Android.Views
         public float GetY() => _y;
     }
 }
-
-namespace Android.Views.InputMethods
-{
-    public class InputMethodManager : Java.Lang.Object
-    {
-        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
-    }
-
-    public enum HideSoftInputFlags
-    {
-        None = 0,
-        ImplicitOnly = 1,
-    }
-}
-
-namespace Android.OS
-{
-    public interface IBinder : Android.Runtime.IJavaObject
-    {
-    }
-}

@@ -11,7 +11,7 @@ using Android.Widget;
 
 namespace Android.Webkit
 {
-    public class WebView : AbsoluteLayout
+    public class WebView : Android.Views.ViewGroup
     {
         private readonly List<string> _history = new List<string>();
         private WebViewClient _client;
@@ -143,28 +143,6 @@ namespace Android.Webkit
         }
 
         public virtual void OnPageFinished(WebView view, string url)
-        {
-        }
-    }
-}
-
-namespace Android.Widget
-{
-    public class AbsoluteLayout : Android.Views.ViewGroup
-    {
-        public AbsoluteLayout(Context context) : base(context)
-        {
-        }
-
-        public AbsoluteLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public AbsoluteLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected AbsoluteLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android (Android.Widget adapters and adapter views): ArrayAdapter<T> makes each row by
 // inflating its layout and putting the item's ToString() into the row's TextView; Spinner keeps its selection and
-// raises ItemSelected when SetSelection changes it; ListView raises ItemClick from PerformItemClick.
+// raises ItemSelected when SetSelection changes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -323,34 +323,5 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position, bool animate) => SetSelection(position);
-    }
-
-    public class ListView : AdapterView<IListAdapter>
-    {
-        private IListAdapter _adapter;
-
-        public ListView(Context context) : base(context)
-        {
-        }
-
-        public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
-        public override IListAdapter Adapter
-        {
-            get => _adapter;
-            set => _adapter = value;
-        }
-
-        public override void SetSelection(int position) => SelectedItemPosition = position;
     }
 }

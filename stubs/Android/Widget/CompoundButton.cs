@@ -1,6 +1,5 @@
-// Stand-in for Mono.Android (Android.Widget.CompoundButton, CheckBox, RadioButton, RadioGroup, Switch): Checked is
-// kept and raises CheckedChange; PerformClick toggles first, as a tap does (a radio button only checks itself);
-// a RadioGroup unchecks the other radio buttons when one is checked.
+// Stand-in for Mono.Android (Android.Widget.CompoundButton, CheckBox, RadioButton): Checked is kept and raises
+// CheckedChange; PerformClick toggles first, as a tap does (a radio button only checks itself).
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -43,10 +42,6 @@ namespace Android.Widget
 
                 _checked = value;
                 CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
-                if (value && Parent is RadioGroup group)
-                {
-                    group.OnChildChecked(this);
-                }
             }
         }
 
@@ -92,21 +87,6 @@ namespace Android.Widget
         }
     }
 
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context)
-        {
-        }
-
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context)
@@ -131,70 +111,6 @@ namespace Android.Widget
             {
                 Checked = true;
             }
-        }
-    }
-
-    public class RadioGroup : LinearLayout
-    {
-        public RadioGroup(Context context) : base(context)
-        {
-        }
-
-        public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected RadioGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
-        public event EventHandler<CheckedChangeEventArgs> CheckedChange;
-
-        public int CheckedRadioButtonId { get; private set; } = NoId;
-
-        public void Check(int id)
-        {
-            if (FindViewById(id) is RadioButton button)
-            {
-                button.Checked = true;
-            }
-        }
-
-        public void ClearCheck()
-        {
-            for (var i = 0; i < ChildCount; i++)
-            {
-                if (GetChildAt(i) is RadioButton button)
-                {
-                    button.Checked = false;
-                }
-            }
-
-            CheckedRadioButtonId = NoId;
-        }
-
-        internal void OnChildChecked(CompoundButton checkedButton)
-        {
-            for (var i = 0; i < ChildCount; i++)
-            {
-                if (GetChildAt(i) is RadioButton other && other != checkedButton)
-                {
-                    other.Checked = false;
-                }
-            }
-
-            CheckedRadioButtonId = checkedButton.Id;
-            CheckedChange?.Invoke(this, new CheckedChangeEventArgs(checkedButton.Id));
-        }
-
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(int checkedId)
-            {
-                CheckedId = checkedId;
-            }
-
-            public int CheckedId { get; }
         }
     }
 }

@@ -172,15 +172,4 @@ namespace Android.Widget
 
         public bool Indeterminate { get; set; }
     }
-
-    public class Space : View
-    {
-        public Space(Context context) : base(context)
-        {
-        }
-
-        public Space(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-    }
 }

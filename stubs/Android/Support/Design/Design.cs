@@ -339,49 +339,4 @@ namespace Android.Support.Design.Widget
 
         public string Title { get; set; }
     }
-
-    public class AppBarLayout : LinearLayout
-    {
-        public AppBarLayout(Context context) : base(context)
-        {
-        }
-
-        public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AppBarLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
-    public class CoordinatorLayout : Android.Views.ViewGroup
-    {
-        public CoordinatorLayout(Context context) : base(context)
-        {
-        }
-
-        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected CoordinatorLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
-    public class FloatingActionButton : ImageButton
-    {
-        public FloatingActionButton(Context context) : base(context)
-        {
-        }
-
-        public FloatingActionButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected FloatingActionButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
 }

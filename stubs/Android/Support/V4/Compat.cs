@@ -1,6 +1,5 @@
 // Stand-in for the Android Support Library v4 (ContextCompat, ActivityCompat, NotificationCompat,
-// NotificationManagerCompat, FingerprintManagerCompat, CancellationSignal, ObjectsCompat, SwipeRefreshLayout,
-// NestedScrollView). Permissions answer from the device (Device.DeniedPermissions); notifications are recorded on
+// NotificationManagerCompat, FingerprintManagerCompat, CancellationSignal, ObjectsCompat, SwipeRefreshLayout). Permissions answer from the device (Device.DeniedPermissions); notifications are recorded on
 // the device (Device.Notifications); the fingerprint reader is a test hook (FingerprintManagerCompat.Hardware...).
 using System;
 using Android.App;
@@ -158,6 +157,13 @@ namespace Android.Support.V4.Hardware.Fingerprint
 
         public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
 
+        internal static void ResetDevice()
+        {
+            HardwareDetected = false;
+            FingerprintsEnrolled = false;
+            _pending = null;
+        }
+
         public void Authenticate(CryptoObject crypto, int flags, CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
         {
             _pending = callback;
@@ -250,30 +256,6 @@ namespace Android.Support.V4.Widget
         {
         }
 
-        public event EventHandler Refresh;
-
         public bool Refreshing { get; set; }
-
-        // A pull-down gesture: shows the spinner and raises Refresh.
-        public void PerformRefresh()
-        {
-            Refreshing = true;
-            Refresh?.Invoke(this, EventArgs.Empty);
-        }
-    }
-
-    public class NestedScrollView : FrameLayout
-    {
-        public NestedScrollView(Context context) : base(context)
-        {
-        }
-
-        public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected NestedScrollView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
     }
 }

@@ -75,50 +75,7 @@ namespace Android.Support.V7.Widget
         {
         }
 
-        public event EventHandler<NavigationClickEventArgs> NavigationClick;
-
         public string Title { get; set; }
-
-        // The up/navigation button is tapped.
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-
-        public class NavigationClickEventArgs : EventArgs
-        {
-        }
-    }
-
-    public class CardView : FrameLayout
-    {
-        public CardView(Context context) : base(context)
-        {
-        }
-
-        public CardView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected CardView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
-    public class AppCompatTextView : TextView
-    {
-        public AppCompatTextView(Context context) : base(context)
-        {
-        }
-
-        public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected AppCompatTextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
     }
 
     public class AppCompatEditText : EditText
@@ -140,36 +97,6 @@ namespace Android.Support.V7.Widget
         }
     }
 
-    public class AppCompatButton : Button
-    {
-        public AppCompatButton(Context context) : base(context)
-        {
-        }
-
-        public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AppCompatButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
-    public class AppCompatImageView : ImageView
-    {
-        public AppCompatImageView(Context context) : base(context)
-        {
-        }
-
-        public AppCompatImageView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AppCompatImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
     public class AppCompatCheckBox : CheckBox
     {
         public AppCompatCheckBox(Context context) : base(context)
@@ -185,21 +112,6 @@ namespace Android.Support.V7.Widget
         }
 
         protected AppCompatCheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-    }
-
-    public class AppCompatRadioButton : RadioButton
-    {
-        public AppCompatRadioButton(Context context) : base(context)
-        {
-        }
-
-        public AppCompatRadioButton(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected AppCompatRadioButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }

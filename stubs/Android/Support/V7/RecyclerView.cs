@@ -92,6 +92,18 @@ namespace Android.Support.V7.Widget
 
         public void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
 
+        public void AddItemDecoration(ItemDecoration decor, int index)
+        {
+            if (index < 0)
+            {
+                _decorations.Add(decor);
+            }
+            else
+            {
+                _decorations.Insert(index, decor);
+            }
+        }
+
         public void RemoveItemDecoration(ItemDecoration decor) => _decorations.Remove(decor);
 
         public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
@@ -376,15 +388,5 @@ namespace Android.Support.V7.Widget
         public int FindFirstCompletelyVisibleItemPosition() => FindFirstVisibleItemPosition();
 
         public int FindLastCompletelyVisibleItemPosition() => FindLastVisibleItemPosition();
-    }
-
-    public class GridLayoutManager : LinearLayoutManager
-    {
-        public GridLayoutManager(Context context, int spanCount) : base(context)
-        {
-            SpanCount = spanCount;
-        }
-
-        public int SpanCount { get; set; }
     }
 }
