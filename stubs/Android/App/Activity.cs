@@ -13,7 +13,6 @@ namespace Android.App
 {
     public class Activity : ContextWrapper
     {
-        private LayoutInflater _layoutInflater;
         private Window _window;
 
         public Activity()
@@ -30,7 +29,7 @@ namespace Android.App
 
         public override Context ApplicationContext => (Context)Device.Application ?? this;
 
-        public virtual LayoutInflater LayoutInflater => _layoutInflater ??= new LayoutInflater(this);
+        public virtual LayoutInflater LayoutInflater => (LayoutInflater)GetSystemService(LayoutInflaterService);
 
         public IWindowManager WindowManager => Device.WindowManager;
 

@@ -23,6 +23,7 @@ namespace Android.Internal
         private ResourceTable(Assembly assembly, Type resourceType)
         {
             Assembly = assembly;
+            HasResourceClass = resourceType != null;
             if (resourceType == null)
             {
                 return;
@@ -50,6 +51,8 @@ namespace Android.Internal
         }
 
         public Assembly Assembly { get; }
+
+        public bool HasResourceClass { get; }
 
         public static ResourceTable Framework => For(typeof(ResourceTable).Assembly);
 
@@ -92,7 +95,7 @@ namespace Android.Internal
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                if (seen.Add(assembly) && !assembly.IsDynamic && FindResourceType(assembly) != null)
+                if (seen.Add(assembly) && !assembly.IsDynamic && For(assembly).HasResourceClass)
                 {
                     yield return For(assembly);
                 }

@@ -1,8 +1,7 @@
-// Stand-in for Mono.Android (Android.OS): build version, Handler (runs posted work inline, delayed work after the
-// delay on the thread pool), Parcel and the parcelable interfaces, Environment.
+// Stand-in for Mono.Android (Android.OS): build version, Handler (runs posted work inline), Parcel and the
+// parcelable interfaces, Environment.
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Android.Runtime;
 
 namespace Android.OS
@@ -45,15 +44,6 @@ namespace Android.OS
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis))).ContinueWith(_ => action());
-            return true;
-        }
-
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
-        {
-        }
     }
 
     public interface IParcelable : IJavaObject

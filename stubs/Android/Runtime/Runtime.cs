@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.Runtime): handle ownership, the binding attributes and JavaCast.
+// Stand-in for Mono.Android (Android.Runtime): handle ownership, the binding attributes, JavaCast and JavaObject.
 using System;
 
 namespace Android.Runtime
@@ -28,6 +28,19 @@ namespace Android.Runtime
             return instance as TResult ?? throw new InvalidCastException(
                 $"{instance.GetType().FullName} cannot be cast to {typeof(TResult).FullName}");
         }
+    }
+
+    // Holds a .NET object where Java wants a java.lang.Object (e.g. ArrayAdapter items).
+    public sealed class JavaObject : Java.Lang.Object
+    {
+        public JavaObject(object instance)
+        {
+            Instance = instance;
+        }
+
+        public object Instance { get; }
+
+        public override string ToString() => Instance?.ToString() ?? "null";
     }
 
     [AttributeUsage(AttributeTargets.All)]

@@ -261,8 +261,6 @@ namespace Android.Views
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler().PostDelayed(action, delayMillis);
-
         public void Invalidate()
         {
         }

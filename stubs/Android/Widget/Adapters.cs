@@ -57,19 +57,6 @@ namespace Android.Widget
         public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    // Holds a .NET object where Java would want a java.lang.Object.
-    public sealed class JavaObject : Java.Lang.Object
-    {
-        public JavaObject(object instance)
-        {
-            Instance = instance;
-        }
-
-        public object Instance { get; }
-
-        public override string ToString() => Instance?.ToString() ?? "null";
-    }
-
     public class ArrayAdapter : BaseAdapter
     {
         private readonly Context _context;
@@ -97,7 +84,7 @@ namespace Android.Widget
         public override Java.Lang.Object GetItem(int position)
         {
             var item = Items[position];
-            return item as Java.Lang.Object ?? new JavaObject(item);
+            return item as Java.Lang.Object ?? new Android.Runtime.JavaObject(item);
         }
 
         public override long GetItemId(int position) => position;
