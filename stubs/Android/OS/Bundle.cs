@@ -50,13 +50,7 @@ namespace Android.OS
 
         public void PutBoolean(string key, bool value) => _values[key] = value;
 
-        public void PutDouble(string key, double value) => _values[key] = value;
-
         public void PutBundle(string key, Bundle value) => _values[key] = value;
-
-        public void PutStringArray(string key, string[] value) => _values[key] = value;
-
-        public void PutParcelable(string key, IParcelable value) => _values[key] = value;
 
         public string GetString(string key) => Get(key) as string;
 
@@ -74,14 +68,6 @@ namespace Android.OS
 
         public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool value ? value : defaultValue;
 
-        public double GetDouble(string key) => GetDouble(key, 0d);
-
-        public double GetDouble(string key, double defaultValue) => Get(key) is double value ? value : defaultValue;
-
         public Bundle GetBundle(string key) => Get(key) as Bundle;
-
-        public string[] GetStringArray(string key) => Get(key) as string[];
-
-        public IParcelable GetParcelable(string key) => Get(key) as IParcelable;
     }
 }
