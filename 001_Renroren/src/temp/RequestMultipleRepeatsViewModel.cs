@@ -14,7 +14,6 @@ using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models;
 using Renroren.Models.Pharmacy;
-using Renroren.Validation;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

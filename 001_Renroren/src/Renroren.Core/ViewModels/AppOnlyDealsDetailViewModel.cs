@@ -194,7 +194,7 @@ namespace Renroren.ViewModels
                 request.PromotionId = this.PromotionId;
                 request.PromotionCorrelationId = this.PromotionCorrelationId;
 
-                var response = await _wishlistManager?.LoadDealToClubCard(request, notificationType);
+                var response = await _wishlistManager?.LoadDealToClubCard(request, (int)notificationType);
 
                 IsBusy = false;
 

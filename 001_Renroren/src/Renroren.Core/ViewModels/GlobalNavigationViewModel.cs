@@ -152,7 +152,7 @@ namespace Renroren.ViewModels
                 var equivalentCashback = customerLoyaltyDetails.CbrStatement?.AfricaCbrAccount?.CbrBalance ?? "0";
                 _userSettings.CashbackRewardsCashback = equivalentCashback.ParseDecimal();
                 var cashbackValueAsPerPointBalance = (decimal)_userSettings.ClubCardPoints / 10m;
-                var endDate = customerLoyaltyDetails.PointsStatement?.EndDate?.AddDays(1);
+                var endDate = customerLoyaltyDetails.PointsStatement?.EndDate.AddDays(1);
                 if (endDate.HasValue)
                 {
                     _userSettings.EquivalentCashbackAvailableOn = endDate;

@@ -5,7 +5,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using Renroren.Helpers;
 using Renroren.Interfaces;
-using Renroren.Interfaces.Dtos;
 using Renroren.Managers;
 using Renroren.Services;
 

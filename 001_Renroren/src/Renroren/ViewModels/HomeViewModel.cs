@@ -14,11 +14,9 @@ using MvvmCross.ViewModels;
 using Renroren.Helpers;
 using Renroren.Enumerations;
 using Renroren.Models;
-using Renroren.Models.CustomCache;
 using Renroren.Managers;
 using Renroren.Interfaces;
 using Renroren.Exceptions;
-using Renroren.Utility.Utils;
 using Renroren.ViewModels.BabyClub;
 using Renroren.ViewModels.DonateCashback;
 using Renroren.ViewModels.BillPayments;
@@ -28,7 +26,6 @@ using Akavache;
 using Xamarin.Essentials;
 using Renroren.Models.Authentication;
 using Renroren.Models.PushNotifications;
-using Renroren.ViewModels.AppOnlyDeals;
 using Renroren.Models.AppOnlyDeals;
 using Renroren.Models.ShoppingLists;
 namespace Renroren.ViewModels
@@ -344,7 +341,7 @@ namespace Renroren.ViewModels
                 }
                 request.IsSubmittingTermsAndCondition = true;
 
-                TermsAndConditionResponse termsAndConditionResponse = await _wishListManager.GetTermsAndConditionResponseAsync(request, showLoadingIndicator);
+                TermsAndConditionResponse termsAndConditionResponse = await _wishListManager.GetTermsAndConditionResponseAsync(request, showLoadingIndicator ? 1 : 0);
 
                 IsBusy = false;
                 if (termsAndConditionResponse != null)

@@ -9,6 +9,8 @@ namespace Renroren.ViewModels
 {
     public class StartViewModel : MvxNavigationViewModel
     {
+        public const string ClearStackParameter = "__CLEAR_STACK__";
+
         protected readonly IUserSettings _userSettings;
 
         public StartViewModel(IUserSettings userSettings, IMvxLogProvider logProvider, IMvxNavigationService navigationService)

@@ -6,7 +6,6 @@ using Renroren.Helpers;
 using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models.BillPayment;
-using Renroren.Models.PurchaseAirtime;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

@@ -1,10 +1,8 @@
 using Renroren.Exceptions;
 using Renroren.Helpers;
-using Renroren.Infrastructure;
 using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models.DonateCashback;
-using Renroren.Models.Framework;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;

@@ -7,7 +7,6 @@ using Renroren.Helpers;
 using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models.BillPayment;
-using Renroren.Models.PrepaidAirtime;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Renroren.Chemist.Exceptions;
 using Renroren.Constants;
 using Renroren.Exceptions;
 using Renroren.Extensions;
@@ -9,7 +8,6 @@ using Renroren.Helpers;
 using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models.BillPayment;
-using Renroren.Models.Cart;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Renroren.Enumerations;
-using Renroren.Models.CustomerResponse;
+using static Renroren.Models.CustomerResponse;
 
 namespace Renroren.Helpers
 {

@@ -19,17 +19,13 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using Renroren.Models.HttpResponseModel;
 using Xamarin.Essentials;
-using Renroren.Api;
 using Newtonsoft.Json;
 using ModernHttpClient;
 using System.Net.Http.Headers;
 using System.Net.Http;
-using Renroren.Models.Requests;
 using Renroren.Enumerations;
 using MvvmCross.Navigation;
-using Renroren.Models.ProductModel;
 using Renroren.Extensions;
 
 namespace Renroren.ViewModels

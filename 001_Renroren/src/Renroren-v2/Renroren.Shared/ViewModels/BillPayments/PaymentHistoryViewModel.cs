@@ -1,15 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Renroren.Chemist.Exceptions;
 using Renroren.Constants;
 using Renroren.Exceptions;
 using Renroren.Helpers;
 using Renroren.Interfaces;
 using Renroren.Managers;
 using Renroren.Models.BillPayment;
-using Renroren.Models.CartAndCheckoutModels.CheckoutModels;
-using Renroren.Models.MobilePayback.CashBack;
 using Renroren.Services;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

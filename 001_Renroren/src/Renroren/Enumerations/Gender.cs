@@ -1,0 +1,9 @@
+namespace Renroren.Enumerations
+{
+    public enum Gender
+    {
+        Unknown,
+        Male,
+        Female
+    }
+}
