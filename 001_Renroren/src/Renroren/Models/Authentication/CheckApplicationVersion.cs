@@ -1,4 +1,4 @@
-using CustomerResponse;
+using static Renroren.Models.CustomerResponse;
 
 namespace Renroren.Models.Authentication
 {

@@ -1,0 +1,9 @@
+namespace Renroren.Models.Authentication
+{
+    /// <summary>
+    /// Answer of an unused call; no caller reads its fields.
+    /// </summary>
+    public class ForgotDetailsResponse
+    {
+    }
+}

@@ -1,0 +1,16 @@
+using Newtonsoft.Json;
+
+namespace Renroren.Models.Authentication
+{
+    public class ResetPasswordOtpResponse
+    {
+        [JsonProperty("responseCode")]
+        public string ResponseCode { get; set; }
+
+        [JsonProperty("errorTitle")]
+        public string ErrorTitle { get; set; }
+
+        [JsonProperty("message")]
+        public string Message { get; set; }
+    }
+}

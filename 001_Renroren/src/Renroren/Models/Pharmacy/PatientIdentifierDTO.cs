@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Renroren.Models.Pharmacy
+{
+    public class PatientIdentifierDTO
+    {
+        [JsonProperty("marconiId")]
+        public string MarconiID { get; set; }
+    }
+}
