@@ -1,9 +1,10 @@
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Renroren.Extensions
 {
     /// <summary>
-    /// Reads the numbers the API sends as text (points, balances, prices).
+    /// Reads the numbers the API sends as text (points, balances, prices) and tidies text for display.
     /// </summary>
     public static class StringExtensions
     {
@@ -37,6 +38,14 @@ namespace Renroren.Extensions
             }
 
             return decimal.TryParse(value.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out var result) ? result : 0m;
+        }
+
+        /// <summary>
+        /// <paramref name="value"/> with each run of white space replaced by one space (e.g. medicine names padded by the pharmacy system).
+        /// </summary>
+        public static string ReplaceMultipleSpacesWithOne(this string value)
+        {
+            return value == null ? null : Regex.Replace(value, @"\s{2,}", " ");
         }
     }
 }

@@ -118,7 +118,7 @@ namespace Renroren.Helpers
                     continue;
                 }
 
-                CrossSettings.Current.Remove(key);
+                CrossSettings.Current.AddOrUpdateValue(key, null);
             }
         }
 
@@ -445,14 +445,8 @@ namespace Renroren.Helpers
 
         private static void SetString(string value, [CallerMemberName] string key = null)
         {
-            if (value == null)
-            {
-                CrossSettings.Current.Remove(key);
-            }
-            else
-            {
-                CrossSettings.Current.AddOrUpdateValue(key, value);
-            }
+            // A null value removes the key.
+            CrossSettings.Current.AddOrUpdateValue(key, value);
         }
 
         private static bool GetBool(bool defaultValue, [CallerMemberName] string key = null)
