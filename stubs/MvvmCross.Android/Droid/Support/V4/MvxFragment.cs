@@ -1,0 +1,63 @@
+// Stand-in for MvvmCross (MvvmCross.Droid.Support.V4.MvxFragment): a support fragment that shows a view model.
+// The presenter (or MvxViewPagerFragmentAdapter) sets ViewModel before the fragment is added; one created without
+// a view model loads it through IoC in OnCreate. BindingContext.DataContext follows ViewModel; bindings are cleared
+// in OnDestroyView (the view's widgets go away; OnCreateView binds again).
+using Android.OS;
+using Android.Support.V4.App;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Views;
+using MvvmCross.ViewModels;
+using MvvmCross.Views;
+
+namespace MvvmCross.Droid.Support.V4
+{
+    public abstract class MvxFragment : Fragment, IMvxView, IMvxBindingContextOwner
+    {
+        private IMvxViewModel _viewModel;
+
+        protected MvxFragment()
+        {
+            BindingContext = new MvxBindingContext();
+        }
+
+        public IMvxBindingContext BindingContext { get; set; }
+
+        public IMvxViewModel ViewModel
+        {
+            get => _viewModel;
+            set
+            {
+                _viewModel = value;
+                if (BindingContext != null)
+                {
+                    BindingContext.DataContext = value;
+                }
+            }
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (ViewModel == null)
+            {
+                ViewModel = MvxAndroidViewHelper.LoadViewModel(GetType());
+            }
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            MvxAndroidViewHelper.OnViewDestroy(this);
+        }
+    }
+
+    public abstract class MvxFragment<TViewModel> : MvxFragment
+        where TViewModel : class, IMvxViewModel
+    {
+        public new TViewModel ViewModel
+        {
+            get => (TViewModel)base.ViewModel;
+            set => base.ViewModel = value;
+        }
+    }
+}

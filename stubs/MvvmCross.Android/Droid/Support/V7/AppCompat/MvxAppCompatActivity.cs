@@ -1,0 +1,61 @@
+// Stand-in for MvvmCross (MvvmCross.Droid.Support.V7.AppCompat.MvxAppCompatActivity): an AppCompatActivity that
+// shows a view model; same view model and binding handling as MvxActivity (see MvxAndroidViewHelper).
+using Android.OS;
+using Android.Support.V7.App;
+using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Views;
+using MvvmCross.ViewModels;
+using MvvmCross.Views;
+
+namespace MvvmCross.Droid.Support.V7.AppCompat
+{
+    public abstract class MvxAppCompatActivity : AppCompatActivity, IMvxView, IMvxBindingContextOwner
+    {
+        private IMvxViewModel _viewModel;
+
+        protected MvxAppCompatActivity()
+        {
+            BindingContext = new MvxBindingContext();
+        }
+
+        public IMvxBindingContext BindingContext { get; set; }
+
+        public IMvxViewModel ViewModel
+        {
+            get => _viewModel;
+            set
+            {
+                _viewModel = value;
+                if (BindingContext != null)
+                {
+                    BindingContext.DataContext = value;
+                }
+            }
+        }
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            AttachViewModel();
+            base.OnCreate(bundle);
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            MvxAndroidViewHelper.OnViewDestroy(this);
+        }
+
+        // The splash screen runs the setup itself and has no view model.
+        internal virtual void AttachViewModel() => MvxAndroidViewHelper.OnActivityCreate(this, this);
+    }
+
+    public abstract class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity
+        where TViewModel : class, IMvxViewModel
+    {
+        public new TViewModel ViewModel
+        {
+            get => (TViewModel)base.ViewModel;
+            set => base.ViewModel = value;
+        }
+    }
+}
