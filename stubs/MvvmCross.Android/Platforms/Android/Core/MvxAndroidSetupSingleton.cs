@@ -1,9 +1,10 @@
 // Stand-in for MvvmCross (MvvmCross.Platforms.Android.Core): runs the app's setup once per process. The
 // application class registers its setup type (MvxAndroidApplication's constructor); the splash screen and every
 // Mvx activity call EnsureInitialized, which creates that setup and runs Initialize the first time only.
+// A new Application object stands for a new process here (Device.Launch after Device.Reset), so registering a
+// setup type forgets any setup that already ran: a relaunched app runs a fresh setup.
 // Test hook: Reset forgets the setup that ran (and calls the core MvxSetup.Reset, which drops the IoC container
-// and the singletons) so the next EnsureInitialized runs a fresh setup; the registered setup type is kept until an
-// application registers another. Tests call it together with Android.App.Device.Reset().
+// and the singletons) so the next EnsureInitialized runs a fresh setup; the registered setup type is kept.
 using System;
 using MvvmCross.Core;
 
@@ -31,6 +32,11 @@ namespace MvvmCross.Platforms.Android.Core
             lock (Sync)
             {
                 _setupType = typeof(TSetup);
+                if (_setup != null || MvxSetup.IsInitialized)
+                {
+                    _setup = null;
+                    MvxSetup.Reset();
+                }
             }
         }
 

@@ -8,8 +8,9 @@
 //   view model type, the fragment (ViewModel = the request's instance) replaces the container FragmentContentId in
 //   its SupportFragmentManager (tag = fragment type name, back stack entry of that name with AddToBackStack; pops
 //   per MvxPopBackStack first). Otherwise the presenter first shows the host view model (a new host activity that
-//   loads its view model through IoC) and keeps the fragment request until the device reports that host activity
-//   created (Device.ActivityCreated, i.e. after its OnCreate has set its layout).
+//   loads its view model through IoC; the fragment request's PresentationValues go with it) and keeps the fragment
+//   request until the device reports that host activity created (Device.ActivityCreated, i.e. after its OnCreate
+//   has set its layout); further fragments for a host already being started wait for the same activity.
 // - Close(viewModel): finishes the activity showing it, or pops/removes the fragment showing it; false if none.
 // - ChangePresentation (base class): MvxClosePresentationHint -> Close; other hints -> handlers added with
 //   AddPresentationHintHandler (none by default -> false).
@@ -143,7 +144,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             {
                 var hostViewType = ViewsContainer.GetViewType(hostType)
                     ?? throw new MvxException($"No activity found for host view model {hostType.FullName} of fragment {viewType.Name}");
-                ShowActivity(hostViewType, new MvxViewModelRequest(hostType));
+                ShowActivity(hostViewType, new MvxViewModelRequest(hostType) { PresentationValues = request.PresentationValues });
             }
             return true;
         }
