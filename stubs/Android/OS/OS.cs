@@ -1,8 +1,7 @@
-// Stand-in for Mono.Android (Android.OS): build version, Handler (runs posted work inline, delayed work after the
-// delay on the thread pool), Parcel and the parcelable interfaces, Environment.
+// Stand-in for Mono.Android (Android.OS): build version, Handler (runs posted work inline), Parcel and the
+// parcelable interfaces, Environment.
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Android.Runtime;
 
 namespace Android.OS
@@ -39,32 +38,12 @@ namespace Android.OS
         {
         }
 
-        public Handler(Looper looper)
-        {
-        }
-
         public bool Post(Action action)
         {
             action();
             return true;
         }
 
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Task.Delay(TimeSpan.FromMilliseconds(Math.Max(0, delayMillis))).ContinueWith(_ => action());
-            return true;
-        }
-
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
-        {
-        }
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-
-        public static Looper MyLooper() => MainLooper;
     }
 
     public interface IParcelable : IJavaObject

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android (Android.Widget adapters and adapter views): ArrayAdapter<T> makes each row by
 // inflating its layout and putting the item's ToString() into the row's TextView; Spinner keeps its selection and
-// raises ItemSelected when SetSelection changes it; ListView raises ItemClick from PerformItemClick.
+// raises ItemSelected when SetSelection changes it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -57,19 +57,6 @@ namespace Android.Widget
         public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    // Holds a .NET object where Java would want a java.lang.Object.
-    public sealed class JavaObject : Java.Lang.Object
-    {
-        public JavaObject(object instance)
-        {
-            Instance = instance;
-        }
-
-        public object Instance { get; }
-
-        public override string ToString() => Instance?.ToString() ?? "null";
-    }
-
     public class ArrayAdapter : BaseAdapter
     {
         private readonly Context _context;
@@ -97,7 +84,7 @@ namespace Android.Widget
         public override Java.Lang.Object GetItem(int position)
         {
             var item = Items[position];
-            return item as Java.Lang.Object ?? new JavaObject(item);
+            return item as Java.Lang.Object ?? new Android.Runtime.JavaObject(item);
         }
 
         public override long GetItemId(int position) => position;
@@ -323,34 +310,5 @@ namespace Android.Widget
         }
 
         public void SetSelection(int position, bool animate) => SetSelection(position);
-    }
-
-    public class ListView : AdapterView<IListAdapter>
-    {
-        private IListAdapter _adapter;
-
-        public ListView(Context context) : base(context)
-        {
-        }
-
-        public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
-        public override IListAdapter Adapter
-        {
-            get => _adapter;
-            set => _adapter = value;
-        }
-
-        public override void SetSelection(int position) => SelectedItemPosition = position;
     }
 }
