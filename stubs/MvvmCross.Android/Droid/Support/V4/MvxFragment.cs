@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross (MvvmCross.Droid.Support.V4.MvxFragment): a support fragment that shows a view model.
-// The presenter (or MvxViewPagerFragmentAdapter) sets ViewModel before the fragment is added; one created without
+// The presenter (or the app's pager adapter) sets ViewModel before the fragment is added; one created without
 // a view model loads it through IoC in OnCreate. BindingContext.DataContext follows ViewModel; bindings are cleared
 // in OnDestroyView (the view's widgets go away; OnCreateView binds again).
 using Android.OS;

@@ -16,17 +16,6 @@ namespace MvvmCross.Platforms.Android.Core
         private static Type _setupType;
         private static MvxAndroidSetup _setup;
 
-        public static MvxAndroidSetup Setup
-        {
-            get
-            {
-                lock (Sync)
-                {
-                    return _setup;
-                }
-            }
-        }
-
         public static void RegisterSetupType<TSetup>() where TSetup : MvxAndroidSetup, new()
         {
             lock (Sync)
