@@ -17,6 +17,11 @@ namespace Android.Graphics.Drawables
         public Drawable Mutate() => this;
 
         public void SetBounds(int left, int top, int right, int bottom) => Bounds = new Rect(left, top, right, bottom);
+
+        // Nothing is drawn on the stand-in.
+        public virtual void Draw(Canvas canvas)
+        {
+        }
     }
 
     public class ColorDrawable : Drawable

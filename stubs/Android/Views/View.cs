@@ -50,6 +50,8 @@ namespace Android.Views
 
         public event EventHandler<FocusChangeEventArgs> FocusChange;
 
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+
         public Context Context { get; private set; }
 
         public Resources Resources => Context?.Resources;
@@ -172,12 +174,15 @@ namespace Android.Views
         public float GetY() => Y;
 
         // Stand-in: the size the view was laid out with (nothing measures views here).
+        // Raises LayoutChange with the new and old bounds.
         public void Layout(int l, int t, int r, int b)
         {
+            int oldLeft = Left, oldTop = Top, oldRight = Right, oldBottom = Bottom;
             Left = l;
             Top = t;
             Right = r;
             Bottom = b;
+            LayoutChange?.Invoke(this, new LayoutChangeEventArgs(l, t, r, b, oldLeft, oldTop, oldRight, oldBottom));
         }
 
         public void SetOnClickListener(IOnClickListener listener)
@@ -320,6 +325,37 @@ namespace Android.Views
             }
 
             public bool Handled { get; set; }
+        }
+
+        public class LayoutChangeEventArgs : EventArgs
+        {
+            public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            {
+                Left = left;
+                Top = top;
+                Right = right;
+                Bottom = bottom;
+                OldLeft = oldLeft;
+                OldTop = oldTop;
+                OldRight = oldRight;
+                OldBottom = oldBottom;
+            }
+
+            public int Left { get; }
+
+            public int Top { get; }
+
+            public int Right { get; }
+
+            public int Bottom { get; }
+
+            public int OldLeft { get; }
+
+            public int OldTop { get; }
+
+            public int OldRight { get; }
+
+            public int OldBottom { get; }
         }
 
         public class FocusChangeEventArgs : EventArgs

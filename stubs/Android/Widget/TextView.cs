@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android (Android.Widget.TextView, EditText, Button): text, hint, typeface, colours, compound
 // drawables and filters are kept. Setting Text goes through the virtual SetText(ICharSequence, BufferType) like on
 // Android (so subclasses see it), applies the input filters, then raises TextChanged and AfterTextChanged.
+// Test hook: OnEditorAction(action) plays the keyboard's action key and raises EditorAction.
 using System;
 using Android.Content;
 using Android.Graphics;
@@ -10,6 +11,7 @@ using Android.Text;
 using Android.Text.Method;
 using Android.Util;
 using Android.Views;
+using Android.Views.InputMethods;
 using Java.Lang;
 
 namespace Android.Widget
@@ -46,6 +48,8 @@ namespace Android.Widget
         public event EventHandler<TextChangedEventArgs> TextChanged;
 
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
+
+        public event EventHandler<EditorActionEventArgs> EditorAction;
 
         public enum BufferType
         {
@@ -168,6 +172,12 @@ namespace Android.Widget
             SetCompoundDrawables(start, top, end, bottom);
         }
 
+        // The keyboard's action key (Done, Next, Go...) pressed in this view: raises EditorAction (test hook).
+        public virtual void OnEditorAction(ImeAction actionCode)
+        {
+            EditorAction?.Invoke(this, new EditorActionEventArgs(false, actionCode));
+        }
+
         internal void SetSelectionRange(int start, int end)
         {
             var length = Text.Length;
@@ -178,6 +188,19 @@ namespace Android.Widget
 
             SelectionStart = start;
             SelectionEnd = end;
+        }
+
+        public class EditorActionEventArgs : EventArgs
+        {
+            public EditorActionEventArgs(bool handled, ImeAction actionId)
+            {
+                Handled = handled;
+                ActionId = actionId;
+            }
+
+            public bool Handled { get; set; }
+
+            public ImeAction ActionId { get; }
         }
     }
 

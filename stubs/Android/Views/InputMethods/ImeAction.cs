@@ -1,0 +1,16 @@
+// Stand-in for Mono.Android (Android.Views.InputMethods.ImeAction): the action of the soft keyboard's action key,
+// reported by TextView.EditorAction.
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        Unspecified = 0,
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6,
+        Previous = 7,
+    }
+}
