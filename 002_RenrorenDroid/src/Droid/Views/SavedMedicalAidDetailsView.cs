@@ -11,7 +11,6 @@ using Android.Widget;
 using Android.Graphics;
 
 using Java.Util;
-using Renroren.Droid.Views.Adapters;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.AppCompat;

@@ -303,7 +303,7 @@ namespace Renroren.Droid.Views
                 {
                     if (!String.IsNullOrEmpty(_viewModel.PromotionItemsList[newPosition].ProductImageUrl))
                     {
-                        byte[] imgValue = await Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition].ProductImageUrl);
+                        byte[] imgValue = await Renroren.Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition].ProductImageUrl);
                         if (imgValue != null)
                         {
                             var arrBitMap = BitmapFactory.DecodeByteArray(imgValue, 0, imgValue.Length);
@@ -332,7 +332,7 @@ namespace Renroren.Droid.Views
                         itemView.ProductPriceSecondLabel.TextFormatted = (Java.Lang.ICharSequence)convertProductPriceToDecimal(_viewModel.PromotionItemsList[newPosition + 1].ProductPrice);
                         if (!String.IsNullOrEmpty(_viewModel.PromotionItemsList[newPosition + 1].ProductImageUrl))
                         {
-                            byte[] imgValue = await Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition + 1].ProductImageUrl);
+                            byte[] imgValue = await Renroren.Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition + 1].ProductImageUrl);
                             if (imgValue != null)
                             {
                                 var arrBitMap = BitmapFactory.DecodeByteArray(imgValue, 0, imgValue.Length);
@@ -372,7 +372,7 @@ namespace Renroren.Droid.Views
 
                     if (promotionItemObj.ProductImageOneBarcode != null)
                     {
-                        var imageData = Helpers.ImageDownloadHelper.InsertObjectIntoDatabase(promotionItemObj.ProductImageUrl, data, cachedTimeInHours);
+                        var imageData = Renroren.Helpers.ImageDownloadHelper.InsertObjectIntoDatabase(promotionItemObj.ProductImageUrl, data, cachedTimeInHours);
 
                         if (imageData != null)
                         {
@@ -408,7 +408,7 @@ namespace Renroren.Droid.Views
 
                     if (promotionItemObj.ProductImageOneBarcode != null)
                     {
-                        var imageData = Helpers.ImageDownloadHelper.InsertObjectIntoDatabase(promotionItemObj.ProductImageUrl, data, cachedTimeInHours);
+                        var imageData = Renroren.Helpers.ImageDownloadHelper.InsertObjectIntoDatabase(promotionItemObj.ProductImageUrl, data, cachedTimeInHours);
 
                         if (imageData != null)
                         {

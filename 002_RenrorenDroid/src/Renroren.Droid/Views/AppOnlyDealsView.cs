@@ -13,7 +13,6 @@ using Renroren.Models.AppOnlyDeals;
 using Java.Text;
 using Android.Support.V7.App;
 using Android.Content;
-using Renroren.Droid.Fragments;
 using Renroren.ViewModels;
 using Java.Security;
 using Android.Util;

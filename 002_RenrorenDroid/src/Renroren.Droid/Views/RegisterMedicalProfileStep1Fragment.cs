@@ -8,8 +8,6 @@ using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Renroren.Core.Enum;
-using Renroren.Core.Utilities.Forms;
 using Renroren.Droid.Controls;
 using Renroren.Models;
 using Renroren.ViewModels;

@@ -5,7 +5,6 @@ using Android.Support.V4.Content;
 using Android.Views;
 using Android.Content.PM;
 using Renroren.Droid.Controls;
-using Xamarin.Auth;
 using Android.Preferences;
 using Android.Support.V4.Hardware.Fingerprint;
 using Android.Support.V7.Widget;

@@ -6,7 +6,6 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Widget;
 using Android.Content;
-using Renroren.Droid.Async;
 
 namespace Renroren.Droid.Views
 {

@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Renroren.Droid.Controls;
-using Renroren.Models.BabyClub;
 using Renroren.ViewModels;
 using Renroren.ViewModels.BabyClub;
 using MvvmCross.Platforms.Android.Views;

@@ -7,8 +7,6 @@ using Android.Graphics;
 using Android.Net;
 using Android.Views;
 using Android.Widget;
-using Renroren.Core.Globalization;
-using Renroren.Droid.Adapters;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Helpers;
 using Renroren.ViewModels;

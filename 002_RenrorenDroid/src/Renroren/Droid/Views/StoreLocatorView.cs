@@ -7,6 +7,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Renroren.ViewModels;
+using Renroren.Droid.Controls;
 using Plugin.CurrentActivity;
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
@@ -16,10 +17,9 @@ using Plugin.Permissions.Abstractions;
 using static Android.Support.Design.Widget.TabLayout;
 using Android.Support.V4.View;
 using Android.Support.Design.Widget;
-using Renroren.Droid.Adapters;
+using MvvmCross.Droid.Support.V4;
 using Android.Support.Graphics.Drawable;
 using Android.Support.V4.App;
-using Renroren.Core.Globalization;
 using Android.Content;
 
 namespace Renroren.Droid.Views

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using Renroren.Droid.Adapters;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Helpers;
 using Renroren.ViewModels;

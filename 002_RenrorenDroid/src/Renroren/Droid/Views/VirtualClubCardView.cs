@@ -13,8 +13,6 @@ using Android.Support.Graphics.Drawable;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
-using Renroren.Core.Globalization;
-using Renroren.Droid.Adapters;
 using Plugin.CurrentActivity;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

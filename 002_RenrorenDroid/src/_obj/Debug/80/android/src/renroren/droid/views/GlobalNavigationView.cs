@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Widget;
+using Android.Views;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using Renroren.ViewModels;
 using Android.Net;

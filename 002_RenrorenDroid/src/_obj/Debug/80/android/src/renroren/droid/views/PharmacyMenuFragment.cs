@@ -11,6 +11,7 @@ using Android.App;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using Android.Content;
+using Renroren.Droid.Controls;
 
 namespace Renroren.Droid.Views
 {

@@ -1,0 +1,9 @@
+namespace Renroren.Plugins.Logger
+{
+    public enum LogMessageType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
