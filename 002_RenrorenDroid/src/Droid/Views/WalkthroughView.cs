@@ -8,6 +8,7 @@ using Android.Runtime;
 using Android.Widget;
 using Android.OS;
 using Renroren.ViewModels;
+using Renroren.Droid.Adapters;
 using Object = Java.Lang.Object;
 using ViewPager = Android.Support.V4.View.ViewPager;
 using MvvmCross.Droid.Support.V4;

@@ -7,6 +7,7 @@ using Android.Support.Design.Widget;
 using Android.Support.V4.View;
 using Android.Views;
 using Android.Widget;
+using Renroren.Droid.Adapters;
 using Renroren.Droid.Controls;
 using Renroren.Models;
 using Renroren.ViewModels;

@@ -6,7 +6,7 @@ using Renroren.ViewModels;
 using Android.Views;
 using MvvmCross.Platforms.Android.Views;
 using System.Collections.Generic;
-using MvvmCross.Droid.Support.V4;
+using Renroren.Droid.Adapters;
 using Android.Support.V4.View;
 using System;
 using Renroren.Droid.Controls;

@@ -5,6 +5,7 @@ using Android.OS;
 using Android.Support.Design.Widget;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
+using Renroren.Droid.Adapters;
 using Renroren.ViewModels;
 using Plugin.CurrentActivity;
 using Android.App;

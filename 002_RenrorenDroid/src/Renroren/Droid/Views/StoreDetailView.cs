@@ -7,6 +7,7 @@ using Android.Graphics;
 using Android.Net;
 using Android.Views;
 using Android.Widget;
+using Renroren.Droid.Adapters;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Helpers;
 using Renroren.ViewModels;

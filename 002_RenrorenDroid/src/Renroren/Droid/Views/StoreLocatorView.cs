@@ -17,7 +17,7 @@ using Plugin.Permissions.Abstractions;
 using static Android.Support.Design.Widget.TabLayout;
 using Android.Support.V4.View;
 using Android.Support.Design.Widget;
-using MvvmCross.Droid.Support.V4;
+using Renroren.Droid.Adapters;
 using Android.Support.Graphics.Drawable;
 using Android.Support.V4.App;
 using Android.Content;

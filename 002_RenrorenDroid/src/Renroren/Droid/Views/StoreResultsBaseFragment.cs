@@ -4,6 +4,7 @@ using Android.Runtime;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Renroren.Droid.Adapters;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Helpers;
 using Renroren.ViewModels;

@@ -13,6 +13,7 @@ using Android.Support.Graphics.Drawable;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
+using Renroren.Droid.Adapters;
 using Plugin.CurrentActivity;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
