@@ -15,9 +15,14 @@ namespace RenrorenApi
     {
         public static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
+        private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
+
+        /// <summary>
+        /// A JSON answer; null fields are left out, as the API does.
+        /// </summary>
         public static IResult Json(object value, int status = StatusCodes.Status200OK)
         {
-            return Results.Content(JsonConvert.SerializeObject(value), "application/json", Encoding.UTF8, status);
+            return Results.Content(JsonConvert.SerializeObject(value, Settings), "application/json", Encoding.UTF8, status);
         }
 
         /// <summary>
