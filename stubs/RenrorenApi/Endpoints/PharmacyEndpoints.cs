@@ -317,7 +317,7 @@ namespace RenrorenApi.Endpoints
                     patientDetails = new
                     {
                         contactNumber = patient.ContactNumber,
-                        dateOfBirth = patient.DateOfBirth + "T00:00:00",
+                        dateOfBirth = patient.DateOfBirth,
                         firstName = patient.FirstName,
                         gender = patient.Gender,
                         idNumber = patient.IdNumber,
