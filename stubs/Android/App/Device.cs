@@ -134,8 +134,9 @@ namespace Android.App
             Run(() => Stack.LastOrDefault()?.OnBackPressed());
         }
 
-        // Destroys every activity, forgets the application and everything recorded.
-        public static void Reset()
+        // Destroys every activity, forgets the application and everything recorded; with clearData false the app's
+        // shared preferences stay, as when Android kills the process and the app is started again.
+        public static void Reset(bool clearData = true)
         {
             lock (Sync)
             {
@@ -175,7 +176,10 @@ namespace Android.App
                 Clear(NotificationList);
                 lock (Preferences)
                 {
-                    Preferences.Clear();
+                    if (clearData)
+                    {
+                        Preferences.Clear();
+                    }
                 }
 
                 lock (DeniedPermissions)

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using Akavache;
+using Android.App;
+using Android.Support.V4.App;
+using Microsoft.AspNetCore.Builder;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using MvvmCross.Views;
+using Plugin.Geolocator;
+using Plugin.Media;
+using Plugin.Permissions;
+using Plugin.Settings;
+using RenrorenApi;
+using RenrorenApi.State;
+using Xamarin.Essentials;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Renroren.Tests
+{
+    /// <summary>
+    /// Boots the program as the example does (the device launches MainApplication, then SplashScreen; Setup, App and
+    /// the app start follow) against the API stand-in started in-process on a free loopback port, with a freshly
+    /// installed app: settings, caches and device hooks cleared.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+
+        private readonly List<IMvxViewModel> _navigated = new List<IMvxViewModel>();
+
+        protected AppTest()
+        {
+            Api = ApiHost.Start("http://127.0.0.1:0");
+            Environment.SetEnvironmentVariable("RENROREN_API", Api.Address());
+            ClearDevice(clearData: true);
+        }
+
+        protected WebApplication Api { get; }
+
+        protected ApiState State => Api.State();
+
+        /// <summary>Every view model navigated to since the launch, in order.</summary>
+        protected IReadOnlyList<IMvxViewModel> Navigated
+        {
+            get
+            {
+                lock (_navigated)
+                {
+                    return _navigated.ToList();
+                }
+            }
+        }
+
+        /// <summary>Starts the app as Android does and waits for the first screen after the splash.</summary>
+        protected void Launch()
+        {
+            lock (_navigated)
+            {
+                _navigated.Clear();
+            }
+
+            Device.ActivityCreated += OnActivityCreated;
+            Device.Launch(typeof(Renroren.Droid.MainApplication).Assembly);
+            WaitFor(() => Device.CurrentActivity is IMvxView, "the first screen");
+        }
+
+        /// <summary>Kills the app and starts it again, keeping what it saved on the device.</summary>
+        protected void Relaunch()
+        {
+            Device.ActivityCreated -= OnActivityCreated;
+            Device.Reset(clearData: false);
+            Launch();
+        }
+
+        /// <summary>The view model of type T on screen: the top activity's or one of its fragments'.</summary>
+        protected T Shown<T>() where T : class, IMvxViewModel
+        {
+            T shown = null;
+            WaitFor(() => (shown = OnScreen().OfType<T>().LastOrDefault()) != null, typeof(T).Name + " on screen");
+            return shown;
+        }
+
+        /// <summary>The view models on screen now: the top activity's, then its fragments'.</summary>
+        protected static IEnumerable<IMvxViewModel> OnScreen()
+        {
+            var activity = Device.CurrentActivity;
+            if (activity is IMvxView view && view.ViewModel != null)
+            {
+                yield return view.ViewModel;
+            }
+
+            if (activity is FragmentActivity host)
+            {
+                foreach (var fragment in host.SupportFragmentManager.Fragments.OfType<IMvxView>())
+                {
+                    if (fragment.ViewModel != null)
+                    {
+                        yield return fragment.ViewModel;
+                    }
+                }
+            }
+        }
+
+        /// <summary>The latest view model of type T navigated to since the launch (whether or not it is on screen).</summary>
+        protected T NavigatedTo<T>() where T : class, IMvxViewModel
+        {
+            T found = null;
+            WaitFor(() => (found = Navigated.OfType<T>().LastOrDefault()) != null, "navigation to " + typeof(T).Name);
+            return found;
+        }
+
+        protected static void WaitFor(Func<bool> condition, string what)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed > Timeout)
+                {
+                    throw new TimeoutException("Timed out waiting for " + what + ". On screen: " +
+                        string.Join(", ", OnScreen().Select(vm => vm.GetType().Name)));
+                }
+
+                Thread.Sleep(20);
+            }
+        }
+
+        public void Dispose()
+        {
+            Device.ActivityCreated -= OnActivityCreated;
+            ClearDevice(clearData: true);
+            Environment.SetEnvironmentVariable("RENROREN_API", null);
+            Api.StopAsync().GetAwaiter().GetResult();
+            Api.DisposeAsync().AsTask().GetAwaiter().GetResult();
+        }
+
+        private void OnActivityCreated(Android.App.Activity activity)
+        {
+            if (Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve(out IMvxNavigationService navigation) && _subscribed != navigation)
+            {
+                _subscribed = navigation;
+                navigation.AfterNavigate += (sender, args) =>
+                {
+                    lock (_navigated)
+                    {
+                        _navigated.Add(args.ViewModel);
+                    }
+                };
+            }
+        }
+
+        private IMvxNavigationService _subscribed;
+
+        private static void ClearDevice(bool clearData)
+        {
+            Device.Reset(clearData);
+            CrossSettings.Current.Clear();
+            Preferences.Clear();
+            BlobCache.LocalMachine = new InMemoryBlobCache();
+            BlobCache.InMemory = new InMemoryBlobCache();
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            CrossPermissions.Reset();
+            CrossMedia.CameraPhotoPath = null;
+            CrossMedia.GalleryPhotoPath = null;
+            CrossGeolocator.CurrentPosition = null;
+            CrossGeolocator.PositionError = null;
+        }
+    }
+}
