@@ -17,6 +17,7 @@ using Plugin.Permissions;
 using Plugin.Settings;
 using RenrorenApi;
 using RenrorenApi.State;
+using Renroren.ViewModels;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -32,6 +33,11 @@ namespace Renroren.Tests
     public abstract class AppTest : IDisposable
     {
         protected static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
+
+        /// <summary>The ClubCard holder seeded in the API stand-in (stubs/RenrorenApi/seed.json).</summary>
+        protected const string SeededEmail = "thandi@example.com";
+
+        protected const string SeededPassword = "Password1";
 
         private readonly List<IMvxViewModel> _navigated = new List<IMvxViewModel>();
 
@@ -77,6 +83,18 @@ namespace Renroren.Tests
             Device.ActivityCreated -= OnActivityCreated;
             Device.Reset(clearData: false);
             Launch();
+        }
+
+        /// <summary>Launches the app and signs in from the start screen as a user does; returns the home shell.</summary>
+        protected GlobalNavigationViewModel SignIn(string username = SeededEmail, string password = SeededPassword)
+        {
+            Launch();
+            Shown<StartViewModel>().LoginCommand.Execute();
+            var login = Shown<LoginViewModel>();
+            login.Username = username;
+            login.Password = password;
+            login.LoginCommand.Execute();
+            return Shown<GlobalNavigationViewModel>();
         }
 
         /// <summary>The view model of type T on screen: the top activity's or one of its fragments'.</summary>
