@@ -36,6 +36,7 @@ namespace RenrorenApi
 
             var app = builder.Build();
 
+            MediaEndpoints.Map(app);
             AuthEndpoints.Map(app);
             CustomerEndpoints.Map(app);
             Bills.Map(app);

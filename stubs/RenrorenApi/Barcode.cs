@@ -21,7 +21,7 @@ namespace RenrorenApi
         /// <summary>
         /// An 8-bit greyscale PNG: black where dark(x, y), white elsewhere.
         /// </summary>
-        private static byte[] Png(int width, int height, Func<int, int, bool> dark)
+        internal static byte[] Png(int width, int height, Func<int, int, bool> dark)
         {
             var raw = new byte[(width + 1) * height];
             for (var y = 0; y < height; y++)

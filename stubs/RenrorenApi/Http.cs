@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -15,14 +16,27 @@ namespace RenrorenApi
     {
         public static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
 
+        public const string MediaUrl = "https://retailer.example/media/";
+
+        /// <summary>
+        /// The base address (scheme://host:port) the current request came to; set for each request by MediaEndpoints.
+        /// </summary>
+        public static readonly AsyncLocal<string> RequestBase = new AsyncLocal<string>();
+
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
 
         /// <summary>
-        /// A JSON answer; null fields are left out, as the API does.
+        /// A JSON answer; null fields are left out, as the API does, and media URLs point at the address the request came to.
         /// </summary>
         public static IResult Json(object value, int status = StatusCodes.Status200OK)
         {
-            return Results.Content(JsonConvert.SerializeObject(value, Settings), "application/json", Encoding.UTF8, status);
+            var json = JsonConvert.SerializeObject(value, Settings);
+            if (RequestBase.Value != null)
+            {
+                json = json.Replace(MediaUrl, RequestBase.Value + "/media/");
+            }
+
+            return Results.Content(json, "application/json", Encoding.UTF8, status);
         }
 
         /// <summary>
