@@ -152,7 +152,7 @@ namespace Renroren.Droid.Views
 
                 try
                 {
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                     imageBytes = await client.DownloadDataTaskAsync(imageUrl);
                     ImageDownloadHelper.InsertObjectIntoDatabase("Shop Menu Promotion Banner", imageBytes, cachedTimeInHours);
 
