@@ -212,6 +212,7 @@ namespace Renroren.ViewModels
         {
             base.Start();
             await GetPartnerPointsAsync().ConfigureAwait(false);
+            await DownloadPromotionalBannerImage().ConfigureAwait(false);
         }
 
         private void LoadViewWithCustomerResponseDataFromServer(CustomerResponse customerDetails)
