@@ -177,7 +177,7 @@ namespace Renroren.ViewModels
 					return "ClubCard Points earned when shopping at Renroren";
 				case "Bonus Points":
 					return "Bonus Points are extra points earned, like Double Bonus Points";
-				case "Pharmacy points":
+				case "Pharmacy Points":
 					return "Pharmacy Points are earned on dispensing fees or clinic services";
 				default:
 					return null;
