@@ -498,6 +498,9 @@ namespace Renroren.Droid
             public const int webView = 0x7f080180;
             public const int webview = 0x7f080181;
             public const int yourClubcardsButton = 0x7f080182;
+            public const int btn_addChildAsParent = 0x7f080183;
+            public const int heading = 0x7f080184;
+            public const int message = 0x7f080185;
         }
 
         public partial class Layout
@@ -631,6 +634,15 @@ namespace Renroren.Droid
             public const int VirtualClubCardView = 0x7f0b007a;
             public const int YourScriptsView = 0x7f0b007b;
             public const int YourStampCardView = 0x7f0b007c;
+            public const int activity_addingchildasparentview = 0x7f0b00e9;
+            public const int activity_currentlypregnantview = 0x7f0b00ea;
+            public const int activity_shoponline = 0x7f0b00eb;
+            public const int activity_termsandconditions = 0x7f0b00ec;
+            public const int error_alert_view = 0x7f0b00ed;
+            public const int NewRegistrationCCMemberView = 0x7f0b00ee;
+            public const int NewRegistrationNonCCMemberNonSAView = 0x7f0b00ef;
+            public const int not_implemented_view = 0x7f0b00f0;
+            public const int success_alert_view = 0x7f0b00f1;
         }
 
         public partial class Mipmap

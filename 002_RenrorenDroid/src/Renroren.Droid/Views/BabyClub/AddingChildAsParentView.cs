@@ -1,0 +1,20 @@
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Android.Views;
+using Renroren.ViewModels.BabyClub;
+using MvvmCross.Platforms.Android.Views;
+
+namespace Renroren.Droid.Views.BabyClub
+{
+    [Activity(ResizeableActivity = true, Theme = "@style/AppTheme.Forms", WindowSoftInputMode = SoftInput.StateAlwaysHidden | SoftInput.AdjustPan, ScreenOrientation = ScreenOrientation.Portrait)]
+    public class AddingChildAsParentView : MvxActivity<AddingChildAsParentViewModel>
+    {
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            RequestWindowFeature(WindowFeatures.NoTitle);
+            SetContentView(Resource.Layout.activity_addingchildasparentview);
+        }
+    }
+}
