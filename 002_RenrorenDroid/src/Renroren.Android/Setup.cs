@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
+using System.Threading.Tasks;
+using Android.App;
 using Android.Content;
 using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
@@ -12,7 +15,10 @@ using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using MvvmCross.Droid.Support.V7.RecyclerView;
 using MvvmCross.Exceptions;
+using MvvmCross.Platforms.Android;
+using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
+using Renroren.PresentationHints;
 
 namespace Renroren.Droid
 {
@@ -25,6 +31,28 @@ namespace Renroren.Droid
             Mvx.IoCProvider.RegisterSingleton<IEventLogger>(() => new Helpers.EventLogger());
             Mvx.IoCProvider.RegisterSingleton<ISecureStorage>(() => new Helpers.KeyVaultStorage());
             Mvx.IoCProvider.RegisterSingleton<IFileStorage>(() => new Helpers.FileStorage());
+        }
+
+        protected override void InitializeLastChance()
+        {
+            base.InitializeLastChance();
+
+            var presenter = Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+            presenter.AddPresentationHintHandler<MapPresentationHint>(hint =>
+            {
+                var latitude = hint.GeoPoint.Latitude.ToString("0.0#####", CultureInfo.InvariantCulture);
+                var longitude = hint.GeoPoint.Longitude.ToString("0.0#####", CultureInfo.InvariantCulture);
+                var geo = $"{latitude},{longitude}({hint.Label})";
+                return StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse($"geo:{latitude},{longitude}?q={System.Uri.EscapeDataString(geo)}")));
+            });
+            presenter.AddPresentationHintHandler<SettingsPresentationHint>(hint => StartActivity(new Intent(
+                Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName))));
+        }
+
+        private static Task<bool> StartActivity(Intent intent)
+        {
+            Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>().Activity.StartActivity(intent);
+            return Task.FromResult(true);
         }
 
         protected override IEnumerable<Assembly> AndroidViewAssemblies => new List<Assembly>(base.AndroidViewAssemblies)
