@@ -168,8 +168,6 @@ namespace Android.App
                 }
 
                 Application = null;
-                Android.App.Application.Context = null;
-                AppAssembly = null;
                 Clear(ToastList);
                 Clear(DialogList);
                 Clear(ExternalIntentList);

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross (MvvmCross.Core): platform-independent setup; the Android setup derives from it.
-// Initialize runs once per process (later calls return at once) until Reset, the test hook that forgets the setup,
-// the IoC provider and all MvxSingletons. Order: new IoC provider; IMvxLogProvider + IMvxLog (write nothing);
+// Initialize runs once per process (later calls return at once) until Reset, the test hook that forgets the setup
+// (the IoC provider and singletons stay until the next Initialize replaces them, as a dying process keeps them for
+// code still running in it). Order: new IoC provider; IMvxLogProvider + IMvxLog (write nothing);
 // main-thread dispatcher (CreateMainThreadDispatcher, inline; also registered as IMvxViewDispatcher when it is one);
 // InitializePlatformServices; IMvxMessenger, IMvxViewModelLoader, IMvxNavigationService; binding registries
 // (FillTargetFactories, FillBindingNames); InitializeFirstChance; CreateApp, IMvxApplication, App.Initialize (which
@@ -27,14 +28,12 @@ namespace MvvmCross.Core
 
         public IMvxApplication App { get; private set; }
 
-        // Test hook: forget everything so the next Initialize starts from scratch.
+        // Test hook: forget the setup so the next Initialize starts from scratch.
         public static void Reset()
         {
             lock (InitializeLock)
             {
                 Instance = null;
-                Mvx.IoCProvider = null;
-                MvxSingleton.ClearAllSingletons();
             }
         }
 

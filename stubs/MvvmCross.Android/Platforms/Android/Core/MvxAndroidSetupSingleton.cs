@@ -3,8 +3,7 @@
 // Mvx activity call EnsureInitialized, which creates that setup and runs Initialize the first time only.
 // A new Application object stands for a new process here (Device.Launch after Device.Reset), so registering a
 // setup type forgets any setup that already ran: a relaunched app runs a fresh setup.
-// Test hook: Reset forgets the setup that ran (and calls the core MvxSetup.Reset, which drops the IoC container
-// and the singletons) so the next EnsureInitialized runs a fresh setup; the registered setup type is kept.
+// Test hook: Reset forgets the setup that ran (and calls the core MvxSetup.Reset) so the next EnsureInitialized runs a fresh setup; the registered setup type is kept.
 using System;
 using MvvmCross.Core;
 
