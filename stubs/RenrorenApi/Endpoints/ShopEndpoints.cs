@@ -2,6 +2,8 @@
 // and app-only ClubCard deals (terms, the card's deals, loading a deal to the card, a deal's products).
 // Codes as the app reads them: lists and categories "Success"; deals "SUCCESS"/"ERROR" with
 // "NO PROMOTION FOUND FOR THE USER"; deal details "Success"; basket lines "SUCCESS"/"ERROR".
+// The deals' end and next start dates come as Java's Date.toString ("Tue Dec 31 00:00:00 SAST 2030"): the app takes
+// the month, day and year from its space-separated parts.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -197,8 +199,8 @@ namespace RenrorenApi.Endpoints
             return new
             {
                 code = "SUCCESS",
-                promoEndDate = settings.DealsEndDate,
-                nextPromotionStartDate = settings.DealsNextStartDate,
+                promoEndDate = JavaDate(settings.DealsEndDate),
+                nextPromotionStartDate = JavaDate(settings.DealsNextStartDate),
                 promotionsToBeRegistered = remaining,
                 promotionsToBeShown = deals.Count,
                 promotionsList = deals.Select(d => new
@@ -221,6 +223,13 @@ namespace RenrorenApi.Endpoints
                 displayText = $"You can load {remaining} more deal{(remaining == 1 ? string.Empty : "s")} to your ClubCard.",
                 isPromoRegistered = registered
             };
+        }
+
+        private static string JavaDate(string date)
+        {
+            return DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var day)
+                ? day.ToString("ddd MMM dd HH:mm:ss 'SAST' yyyy", CultureInfo.InvariantCulture)
+                : date;
         }
 
         private static object Deals(ApiState state, User user, JObject body)
