@@ -39,7 +39,6 @@ namespace Renroren.ViewModels.DonateCashback
             _storedUserDetails = userSettings;
             _messenger = messenger;
             Heading = "Donate cashback";
-            GetCharityDetailsAsync();
         }
 
         public ObservableCollection<CharityDetailsMap> CharityDetailsMaps
@@ -156,6 +155,7 @@ namespace Renroren.ViewModels.DonateCashback
             {
                 CharityName =parameter;
             }
+            GetCharityDetailsAsync();
         }
     }
 }

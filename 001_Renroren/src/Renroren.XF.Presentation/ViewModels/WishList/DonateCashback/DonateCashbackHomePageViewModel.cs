@@ -118,7 +118,7 @@ namespace Renroren.ViewModels.DonateCashback
         private IMvxCommand _TotalCashbackCommand;
         public IMvxCommand TotalCashbackCommand => _TotalCashbackCommand ?? (_TotalCashbackCommand = new MvxCommand(() =>
         {
-            _navigationService.Navigate<DonationHistoryViewModel>();
+            _navigationService.Navigate<DonationHistoryViewModel, string>(null);
         }));
 
         public override void Start()
