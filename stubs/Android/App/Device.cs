@@ -5,7 +5,7 @@
 // running a lifecycle step (e.g. StartActivity inside OnCreate) is queued and runs right after that step; a call
 // from another thread waits until the device is idle and then runs to completion before returning.
 // Test hooks: Launch, Back, Reset, PushSensorEvent, DeniedPermissions, and the recorded Toasts, Dialogs,
-// ExternalIntents and Notifications. Reset also restores the other device test hooks (Build.VERSION.SdkInt,
+// ExternalIntents, Notifications and MissedViewIds (ids that FindViewById looked up and found no view for). Reset also restores the other device test hooks (Build.VERSION.SdkInt,
 // FingerprintManagerCompat.HardwareDetected/FingerprintsEnrolled).
 using System;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ namespace Android.App
         private static readonly List<AlertDialog> DialogList = new List<AlertDialog>();
         private static readonly List<Intent> ExternalIntentList = new List<Intent>();
         private static readonly List<Notification> NotificationList = new List<Notification>();
+        private static readonly List<int> MissedViewIdList = new List<int>();
         private static readonly Dictionary<string, ISharedPreferences> Preferences = new Dictionary<string, ISharedPreferences>();
         private static bool _running;
 
@@ -75,6 +76,8 @@ namespace Android.App
         public static IReadOnlyList<Intent> ExternalIntents => Snapshot(ExternalIntentList);
 
         public static IReadOnlyList<Notification> Notifications => Snapshot(NotificationList);
+
+        public static IReadOnlyList<int> MissedViewIds => Snapshot(MissedViewIdList);
 
         // Test hook: permissions the user refuses (e.g. Manifest.Permission.Camera); everything else is granted.
         public static ISet<string> DeniedPermissions { get; } = new HashSet<string>();
@@ -174,6 +177,7 @@ namespace Android.App
                 Clear(DialogList);
                 Clear(ExternalIntentList);
                 Clear(NotificationList);
+                Clear(MissedViewIdList);
                 lock (Preferences)
                 {
                     if (clearData)
@@ -237,6 +241,8 @@ namespace Android.App
         internal static void RecordDialog(AlertDialog dialog) => Record(DialogList, dialog);
 
         internal static void RecordNotification(Notification notification) => Record(NotificationList, notification);
+
+        internal static void RecordMissedView(int id) => Record(MissedViewIdList, id);
 
         internal static ISharedPreferences GetSharedPreferences(string name)
         {

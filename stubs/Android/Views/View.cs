@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android (Android.Views.View): a view keeps its state (id, visibility, enabled, selected,
 // layout params, padding, background, animation) in memory; nothing is drawn. PerformClick raises Click, as a tap
-// would. Post runs the action inline.
+// would. Post runs the action inline. FindViewById tells the device about ids it finds no view for (Device.MissedViewIds).
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -250,7 +250,16 @@ namespace Android.Views
             }
         }
 
-        public View FindViewById(int id) => FindViewTraversal(id);
+        public View FindViewById(int id)
+        {
+            var view = FindViewTraversal(id);
+            if (view == null)
+            {
+                Android.App.Device.RecordMissedView(id);
+            }
+
+            return view;
+        }
 
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
