@@ -438,7 +438,6 @@ namespace Renroren.Droid
             public const int surnameInputLayout = 0x7f080144;
             public const int Tab_HistoricalScriptsFragment_RecyclerView = 0x7f080145;
             public const int tab_layout = 0x7f080146;
-            public const int tab_menu = 0x7f080147;
             public const int tabLayout = 0x7f080148;
             public const int tabLayouty = 0x7f080149;
             public const int tabs = 0x7f08014a;

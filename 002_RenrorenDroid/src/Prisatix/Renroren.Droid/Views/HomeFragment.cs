@@ -62,7 +62,7 @@ namespace Renroren.Droid.Views
 
         private void ShowClubCardScreen(int tabIndex)
         {
-            tabLayout = Activity.FindViewById(Resource.Id.tab_menu) as TabLayout;
+            tabLayout = Activity.FindViewById(Resource.Id.tabs) as TabLayout;
             tabLayout.GetTabAt(tabIndex).Select();
         }
 
@@ -132,7 +132,7 @@ namespace Renroren.Droid.Views
             lstView.ItemsSource = _homePageItemList;
             lstView.ItemClick = HomePageCommand;
 
-            tabLayout = Activity.FindViewById(Resource.Id.tab_menu) as TabLayout;
+            tabLayout = Activity.FindViewById(Resource.Id.tabs) as TabLayout;
             Activity.FindViewById<RelativeLayout>(Resource.Id.club_card_prompt_container).Visibility = ViewStates.Gone;
 
             FingerprintManagerCompat fingerprintManager = FingerprintManagerCompat.From(Activity);
