@@ -95,7 +95,16 @@ namespace Android.Support.V4.App
 
         public event EventHandler BackStackChanged;
 
-        public IList<Fragment> Fragments => _active.Where(f => !f.IsDetached).ToList();
+        // Read holding the device, as transactions change the list while they hold it (a test reads from its own thread).
+        public IList<Fragment> Fragments
+        {
+            get
+            {
+                IList<Fragment> fragments = null;
+                Device.RunNow(() => fragments = _active.Where(f => !f.IsDetached).ToList());
+                return fragments;
+            }
+        }
 
         public int BackStackEntryCount => _backStack.Count;
 
