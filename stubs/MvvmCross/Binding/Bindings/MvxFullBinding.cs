@@ -77,44 +77,56 @@ namespace MvvmCross.Binding.Bindings
                 ? factory
                 : new MvxTargetBindingFactoryRegistry();
 
+        // The watched list is locked: view models raise changes from thread-pool threads, two at a time.
         private void WatchSource()
         {
-            Unwatch();
-            if (_mode != MvxBindingMode.OneWay && _mode != MvxBindingMode.TwoWay)
+            lock (_watched)
             {
-                return;
-            }
-            var current = _dataContext;
-            for (var i = 0; i < _path.Length && current != null; i++)
-            {
-                if (current is INotifyPropertyChanged notifying)
+                Unwatch();
+                if (_mode != MvxBindingMode.OneWay && _mode != MvxBindingMode.TwoWay)
                 {
-                    _watched.Add((current, _path[i], notifying.WeakSubscribe(OnSourcePropertyChanged)));
-                }
-                try
-                {
-                    current = MvxPropertyLookup.Find(current.GetType(), _path[i])?.GetValue(current);
-                }
-                catch (Exception ex)
-                {
-                    Trace.WriteLine($"MvxFullBinding: reading '{_path[i]}' failed: {ex}");
                     return;
+                }
+                var current = _dataContext;
+                for (var i = 0; i < _path.Length && current != null; i++)
+                {
+                    if (current is INotifyPropertyChanged notifying)
+                    {
+                        _watched.Add((current, _path[i], notifying.WeakSubscribe(OnSourcePropertyChanged)));
+                    }
+                    try
+                    {
+                        current = MvxPropertyLookup.Find(current.GetType(), _path[i])?.GetValue(current);
+                    }
+                    catch (Exception ex)
+                    {
+                        Trace.WriteLine($"MvxFullBinding: reading '{_path[i]}' failed: {ex}");
+                        return;
+                    }
                 }
             }
         }
 
         private void Unwatch()
         {
-            foreach (var watched in _watched)
+            lock (_watched)
             {
-                watched.Subscription.Dispose();
+                foreach (var watched in _watched)
+                {
+                    watched.Subscription.Dispose();
+                }
+                _watched.Clear();
             }
-            _watched.Clear();
         }
 
         private void OnSourcePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            foreach (var watched in _watched.ToArray())
+            (object Source, string Property, IDisposable Subscription)[] watchedNow;
+            lock (_watched)
+            {
+                watchedNow = _watched.ToArray();
+            }
+            foreach (var watched in watchedNow)
             {
                 if (ReferenceEquals(watched.Source, sender)
                     && (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == watched.Property))
