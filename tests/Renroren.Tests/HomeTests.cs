@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Android.App;
 using Android.Support.Design.Widget;
 using Android.Webkit;
@@ -25,29 +22,8 @@ using Xunit;
 namespace Renroren.Tests
 {
     /// <summary>The signed-in customer's shell: its tabs, commands that open screens and in-app web pages.</summary>
-    public abstract class ShellTest : AppTest, IDisposable
+    public abstract class ShellTest : AppTest
     {
-        private static readonly AppRequests Requests = new AppRequests();
-
-        /// <summary>
-        /// The screens of the shell keep loading in the background; the test ends once the app has had no request in
-        /// flight for a moment, so none of its work runs on after the device is reset.
-        /// </summary>
-        void IDisposable.Dispose()
-        {
-            var quiet = Stopwatch.StartNew();
-            while (quiet.ElapsedMilliseconds < 300)
-            {
-                Thread.Sleep(20);
-                if (Requests.InFlight > 0)
-                {
-                    quiet.Restart();
-                }
-            }
-
-            Dispose();
-        }
-
         protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
 
         /// <summary>Selects a tab of the home shell as the user does and returns the view model it shows.</summary>
@@ -280,44 +256,4 @@ namespace Renroren.Tests
         }
     }
 
-    /// <summary>Counts the app's HTTP requests in flight (through the runtime's HTTP diagnostics events).</summary>
-    internal sealed class AppRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
-    {
-        private int _inFlight;
-
-        public AppRequests()
-        {
-            DiagnosticListener.AllListeners.Subscribe(this);
-        }
-
-        public int InFlight => Volatile.Read(ref _inFlight);
-
-        public void OnNext(DiagnosticListener listener)
-        {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-            {
-                listener.Subscribe(this);
-            }
-        }
-
-        public void OnNext(KeyValuePair<string, object> value)
-        {
-            if (value.Key == "System.Net.Http.HttpRequestOut.Start")
-            {
-                Interlocked.Increment(ref _inFlight);
-            }
-            else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
-            {
-                Interlocked.Decrement(ref _inFlight);
-            }
-        }
-
-        public void OnCompleted()
-        {
-        }
-
-        public void OnError(Exception error)
-        {
-        }
-    }
 }
