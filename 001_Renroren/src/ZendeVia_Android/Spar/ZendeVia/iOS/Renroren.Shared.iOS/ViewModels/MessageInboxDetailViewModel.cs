@@ -466,10 +466,10 @@ namespace Renroren.ViewModels
                     _navigationService.Navigate<ShopOnilneCategoryViewModel>();
                     break;
                 case 7: // navigate to store locator     
-                    _navigationService.Navigate<StoreLocatorViewModel>();
+                    _navigationService.Navigate<StoreLocatorViewModel, Tuple<bool, bool>>(new Tuple<bool, bool>(false, false));
                     break;
                 case 8: // navigate to medical profile screen   
-                    _navigationService.Navigate<RegisterMedicalProfileViewModel>();
+                    _navigationService.Navigate<RegisterMedicalProfileViewModel, Tuple<bool, bool>>(new Tuple<bool, bool>(true, false));
                     break;
                 case 9:
                     break;
