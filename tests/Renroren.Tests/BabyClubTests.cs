@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using Android.App;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using MvvmCross;
+using Renroren.Droid;
+using Renroren.Droid.Controls;
+using Renroren.Droid.Views.BabyClub;
+using Renroren.ViewModels;
+using Renroren.ViewModels.BabyClub;
+using Xunit;
+
+namespace Renroren.Tests
+{
+    /// <summary>
+    /// Baby Club: screens only (no manager or service), each opened from where the code opens it.
+    /// </summary>
+    public class BabyClubTests : AppTest
+    {
+        [Fact]
+        public void OptingInAsPregnantShowsTheExpectedDateAndOpensTheHub()
+        {
+            var decision = OpenDecision();
+
+            decision.CurrentPragnantCommand.Execute();
+            var pregnant = Shown<OtpInCurrentlyPregnantViewModel>();
+            Assert.IsType<OtpInCurrentlyPregnantView>(Device.CurrentActivity);
+            PickDate(Resource.Id.dateExpectedSelect, 2027, 0, 15);
+            Assert.Equal(new DateTime(2027, 1, 15), pregnant.ExpectedDate);
+            Assert.Equal("15 Jan 2027", pregnant.ExpectedDateFormatted);
+
+            pregnant.OptInCommand.Execute();
+            Shown<BabyClubHomeViewModel>();
+            Assert.IsType<BabyClubHomeView>(Device.CurrentActivity);
+            Assert.Equal(
+                new[] { "Your Stamp Cards", "Shop Mother and Baby", "Clinic Booking", "Milestone Monitor", "Baby Hub", "My BabyClub Profile" },
+                MenuRows().Select(row => row.FindViewById<RenrorenTextView>(Resource.Id.tvBabyClubMenuTitle).Text));
+        }
+
+        [Fact]
+        public void OptingInWithAChildShowsTheChildsDetailsAndOpensTheHub()
+        {
+            OpenDecision().AlreadyPragnantCommand.Execute();
+            var parent = Shown<OptInAlreadyPregnantViewModel>();
+            var view = Assert.IsType<OptInAlreadyPregnantView>(Device.CurrentActivity);
+            var children = view.FindViewById<RecyclerView>(Resource.Id.recylerView__addChildDetail);
+            Assert.Single(children.LayoutItems());
+
+            // The date and gender of a child are set up by "add child", which adds a second child's row.
+            view.FindViewById<TextView>(Resource.Id.btn_addChild).PerformClick();
+            Assert.Equal(2, children.LayoutItems().Count);
+            Assert.Equal(new[] { "Not sure yet", "Boy", "Girl" }, SpinnerItems(view.FindViewById<Spinner>(Resource.Id.spinner)));
+            PickDate(Resource.Id.dateSelect, 2025, 2, 9);
+            parent.ChildNameEntry = "Lwazi";
+            parent.ChildSurnameEntry = "Nkosi";
+            Assert.Equal(("Lwazi", "Nkosi", "09 Mar 2025"), (parent.ChildNameEntry, parent.ChildSurnameEntry, parent.DobOrExpectedDateFormatted));
+
+            parent.OptInCommand.Execute();
+            Shown<BabyClubHomeViewModel>();
+        }
+
+        [Fact]
+        public void EveryHubEntryOpensTheStampCardsAndTheirBrands()
+        {
+            OpenDecision().CurrentPragnantCommand.Execute();
+            Shown<OtpInCurrentlyPregnantViewModel>().OptInCommand.Execute();
+            var hub = Shown<BabyClubHomeViewModel>();
+
+            for (var row = 0; row < 6; row++)
+            {
+                var before = Navigated.OfType<YourStampCardViewModel>().Count();
+                MenuRows()[row].PerformClick();
+                WaitFor(() => Navigated.OfType<YourStampCardViewModel>().Count() == before + 1, "the stamp cards from row " + row);
+                Assert.IsType<YourStampCardView>(Device.CurrentActivity);
+                if (row < 5)
+                {
+                    Device.Back();
+                    Assert.Same(hub, Shown<BabyClubHomeViewModel>());
+                }
+            }
+
+            var stampCards = Shown<YourStampCardViewModel>();
+            stampCards.BrandACommand.Execute();
+            Assert.Equal("BabyClub", Shown<BrandAViewModel>().Heading);
+            Assert.IsType<BrandAView>(Device.CurrentActivity);
+            Device.Back();
+            Shown<YourStampCardViewModel>().BrandBCommand.Execute();
+            Shown<BrandBViewModel>();
+            Assert.IsType<BrandBView>(Device.CurrentActivity);
+        }
+
+        /// <summary>
+        /// Nothing opens OptInToBabyClubViewModel (and it has no view); built as navigation builds view models, its
+        /// commands open the screens of the older opt-in, and "add child as parent" opens itself again.
+        /// </summary>
+        [Fact]
+        public void TheUnreachableOptInCommandsOpenTheirScreens()
+        {
+            SignIn();
+            var optIn = (OptInToBabyClubViewModel)Mvx.IoCProvider.IoCConstruct(typeof(OptInToBabyClubViewModel));
+
+            optIn.CurrentlyPregnantCommand.Execute();
+            Assert.Equal("BabyClub1", Shown<CurrentlyPregnantViewModel>().AnalyticsPageTitle);
+            var pregnantView = Assert.IsType<CurrentlyPregnantView>(Device.CurrentActivity);
+            pregnantView.FindViewById<Button>(Resource.Id.btn_addChildAsParent).PerformClick();
+            var parent = Shown<AddingChildAsParentViewModel>();
+            Assert.IsType<AddingChildAsParentView>(Device.CurrentActivity);
+
+            parent.AddChildAsParentCommand.Execute();
+            WaitFor(() => Navigated.OfType<AddingChildAsParentViewModel>().Count() == 2, "adding a child again");
+            Assert.NotSame(parent, Shown<AddingChildAsParentViewModel>());
+
+            optIn.AddChildAsParentCommand.Execute();
+            WaitFor(() => Navigated.OfType<AddingChildAsParentViewModel>().Count() == 3, "adding a child from the opt-in");
+            Assert.Equal(new[] { "CurrentlyPregnantView", "AddingChildAsParentView", "AddingChildAsParentView", "AddingChildAsParentView" },
+                Device.Activities.Skip(Device.Activities.Count - 4).Select(a => a.GetType().Name));
+        }
+
+        private OptInPragnantDecisionViewModel OpenDecision()
+        {
+            SignIn();
+            Shown<HomeViewModel>().BabyClubServiceCommand.Execute();
+            var optIn = Shown<OptInHomePageViewModel>();
+            Assert.IsType<OptInHomePageView>(Device.CurrentActivity);
+            Assert.Equal("BabyClub", optIn.Heading);
+            optIn.OptInCommand.Execute();
+            var decision = Shown<OptInPragnantDecisionViewModel>();
+            Assert.IsType<OptInPragnantDecisionView>(Device.CurrentActivity);
+            return decision;
+        }
+
+        /// <summary>Taps the date field and picks the date (month from 0) in the picker it opens on today.</summary>
+        private static void PickDate(int fieldId, int year, int month, int day)
+        {
+            Device.CurrentActivity.FindViewById<EditText>(fieldId).PerformClick();
+            var picker = Assert.IsType<DatePickerDialog>(Device.Dialogs.Last());
+            Assert.Equal(DateTime.Today, new DateTime(picker.DatePicker.Year, picker.DatePicker.Month + 1, picker.DatePicker.DayOfMonth));
+            picker.UpdateDate(year, month, day);
+            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
+        }
+
+        private static string[] SpinnerItems(Spinner spinner)
+        {
+            return Enumerable.Range(0, spinner.Adapter.Count).Select(i => spinner.Adapter.GetItem(i).ToString()).ToArray();
+        }
+
+        private static View[] MenuRows()
+        {
+            var menu = Device.CurrentActivity.FindViewById<RecyclerView>(Resource.Id.babyclub_menu_recyclerview);
+            return menu.LayoutItems().Select(row => row.ItemView).ToArray();
+        }
+    }
+}
