@@ -23,7 +23,8 @@ namespace Renroren.Helpers
 
         /// <summary>
         /// The keys <see cref="Clear"/> removes: everything about the signed-in user. The device owner's choices
-        /// (remember me, shake, biometric sign-in, walkthrough, tutorial) are not in the list and stay.
+        /// (remember me, shake, biometric sign-in, walkthrough, tutorial) and the virtual ClubCard the start screen shows
+        /// (full name, barcode, virtual card type) are not in the list and stay.
         /// </summary>
         private static readonly string[] ClearedKeys =
         {
@@ -32,7 +33,6 @@ namespace Renroren.Helpers
             nameof(HybrisId),
             nameof(FirstName),
             nameof(LastName),
-            nameof(FullName),
             nameof(EmailAddress),
             nameof(EverlyticEmailAddress),
             nameof(IdNumber),
@@ -43,9 +43,7 @@ namespace Renroren.Helpers
             nameof(ShowVersionUpdateMessage),
             nameof(HasClubCard),
             nameof(ClubCardNumber),
-            nameof(ClubCardBarcode),
             nameof(ClubCardType),
-            nameof(VirtualClubCardType),
             nameof(ClubCardAttributeType),
             nameof(ClubCardPoints),
             nameof(CashbackRewardsCashback),
