@@ -206,7 +206,7 @@ namespace Renroren.ViewModels
                         { StartViewModel.ClearStackParameter, string.Empty }
                     };
                     await _navigationService.Navigate<GlobalNavigationViewModel, Tuple<bool, MvxBundle>>
-                    (new Tuple<bool, MvxBundle>(_model?.NavigateToPharmacyOnSuccess == true, new MvxBundle(parameterDictionary)));
+                    (new Tuple<bool, MvxBundle>(_model?.NavigateToPharmacyOnSuccess == true, new MvxBundle(parameterDictionary)), new MvxBundle(parameterDictionary));
 
                     isLoggedIn = true;
                 }
