@@ -54,6 +54,7 @@ namespace Renroren.Droid.Views
             viewPager = FindViewById<WalkthroughViewPager>(Resource.Id.viewPager);
             var pageIndicator = FindViewById<ImageView>(Resource.Id.walkthroughPageIndicator);
             var skipButton = FindViewById<Button>(Resource.Id.btnSkip_Walk);
+            skipButton.Click += (sender, e) => ViewModel.SwipedAwayCommand.Execute();
 
             viewPager.OffscreenPageLimit = 2;
 
