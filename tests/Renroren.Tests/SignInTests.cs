@@ -1,0 +1,309 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Akavache;
+using Android.App;
+using Android.Widget;
+using MvvmCross;
+using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
+using Renroren.Droid;
+using Renroren.Droid.CloudMessaging;
+using Renroren.Droid.Views;
+using Renroren.Droid.Views.AlertView;
+using Renroren.Enumerations;
+using Renroren.Helpers;
+using Renroren.Models;
+using Renroren.Models.Dashboard;
+using Renroren.ViewModels;
+using Renroren.ViewModels.AlertViewModel;
+using RenrorenApi.State;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace Renroren.Tests
+{
+    /// <summary>
+    /// Helpers of the sign-in and reset-password tests.
+    /// </summary>
+    public abstract class SessionTest : AppTest
+    {
+        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
+
+        protected User Seeded
+        {
+            get
+            {
+                lock (State.Sync)
+                {
+                    return State.FindUserByEmail(SeededEmail);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Waits until the home has done its start calls (the last is the app version check, which the API records),
+        /// and a moment more for the home to finish with the answer, so that the app is idle when the test ends.
+        /// </summary>
+        protected void WaitForHome()
+        {
+            WaitFor(() => Seeded.AppVersion != null, "the home's version check");
+            Thread.Sleep(100);
+        }
+
+        protected LoginViewModel Login(string username, string password)
+        {
+            var login = Shown<LoginViewModel>();
+            login.Username = username;
+            login.Password = password;
+            login.LoginCommand.Execute();
+            return login;
+        }
+    }
+
+    public class SignInTests : SessionTest
+    {
+        private StartViewModel SignOut(GlobalNavigationViewModel shell)
+        {
+            WaitForHome();
+            shell.ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            return Shown<StartViewModel>();
+        }
+
+        [Fact]
+        public void StartScreenCommandsOpenTheirScreens()
+        {
+            Launch();
+            var start = Shown<StartViewModel>();
+            Assert.False(start.HasVirtualClubCard);
+
+            start.LoginCommand.Execute();
+            Shown<LoginViewModel>();
+            Device.Back();
+            Shown<StartViewModel>().JoinCommand.Execute();
+            Shown<NewRegistrationViewModel>();
+            Device.Back();
+
+            // A guest's home asks for the customer and the pharmacy record; each is refused and sends the guest back.
+            Shown<StartViewModel>().ExploreCommand.Execute();
+            NavigatedTo<GlobalNavigationViewModel>();
+            WaitFor(() => Navigated.OfType<StartViewModel>().Count() == 2, "the guest sent back to the start screen");
+            Assert.IsType<StartView>(Device.Activities.Single());
+            Thread.Sleep(100); // the home finishes with the second refusal
+        }
+
+        [Fact]
+        public void SavedRefreshTokenStartsOnTheHomeShell()
+        {
+            SignIn();
+            WaitForHome();
+            lock (State.Sync)
+            {
+                Seeded.AppVersion = null;
+            }
+
+            Relaunch();
+
+            Shown<GlobalNavigationViewModel>();
+            Assert.IsType<GlobalNavigationView>(Device.Activities.Single());
+            Assert.Empty(Navigated.OfType<StartViewModel>());
+            WaitForHome();
+        }
+
+        [Fact]
+        public void VirtualClubCardShowsTheSavedCardWhileSignedOut()
+        {
+            var start = SignOut(SignIn());
+            Assert.True(start.HasVirtualClubCard);
+
+            start.VirtualClubCardCommand.Execute();
+
+            var card = Shown<VirtualClubCardViewModel>();
+            Assert.IsType<VirtualClubCardView>(Device.CurrentActivity);
+            Assert.Equal("Thandi Nkosi", card.FullName);
+            Assert.Equal(ClubCardType.Gold, card.ClubCardType);
+            Assert.Equal(Convert.FromBase64String(Settings.ClubCardBarcode), card.BarcodeImage);
+            Assert.NotEmpty(card.BarcodeImage);
+        }
+
+        [Fact]
+        public void WalkthroughAndTutorialOverlayRecordThatTheyWereSeen()
+        {
+            // Nothing in the program opens these two yet; they are opened here as a join would open them.
+            Launch();
+            var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+            Assert.True(Settings.MustShowWalkthrough);
+            navigation.Navigate<WalkthroughViewModel>();
+            Shown<WalkthroughViewModel>();
+
+            Device.CurrentActivity.FindViewById<Button>(Resource.Id.btnSkip_Walk).PerformClick();
+
+            Shown<LoginViewModel>();
+            Assert.False(Settings.MustShowWalkthrough);
+            Assert.DoesNotContain(Device.Activities, a => a is WalkthroughView);
+
+            Assert.False(Settings.HasSeenTutorialOverlay);
+            navigation.Navigate<TutorialOverlayViewModel>();
+            var overlay = Shown<TutorialOverlayViewModel>();
+            Assert.True(Settings.HasSeenTutorialOverlay);
+            var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
+            messenger.Publish(new ClubCardThumbnailFrameChangedMessage(this, new Frame { X = 10, Y = 20, Width = 30, Height = 40 }));
+            messenger.Publish(new SwipableCardFrameChangedMessage(this, new Frame { X = 5, Y = 50, Width = 300, Height = 180 }));
+            Assert.True(overlay.FramesReceived);
+            overlay.DismissOverlayCommand.Execute();
+            Shown<LoginViewModel>();
+        }
+
+        [Fact]
+        public void SignInWithEmailLandsOnTheHomeShellWithTokensAndUserNameSaved()
+        {
+            SignIn();
+            WaitForHome();
+
+            Token access, refresh;
+            lock (State.Sync)
+            {
+                access = State.Tokens.Single(t => t.CustomerId == "C000101" && t.Kind == "access");
+                refresh = State.Tokens.Single(t => t.CustomerId == "C000101" && t.Kind == "refresh");
+            }
+
+            Assert.Equal(access.Value, Settings.AccessTokenSecure);
+            Assert.Equal(refresh.Value, Settings.RefreshTokenSecure);
+            Assert.True(Settings.AccessTokenExpiry > DateTime.UtcNow.AddMinutes(50));
+            Assert.Equal(SeededEmail, Settings.Username);
+            Assert.Equal("Thandi", Settings.FirstName);
+            Assert.IsType<GlobalNavigationView>(Device.Activities.Single());
+            Assert.Empty(Navigated.OfType<InfoViewModel>());
+        }
+
+        [Fact]
+        public void SignInRulesAndErrorsThenAClubCardNumberSignsIn()
+        {
+            Launch();
+            Shown<StartViewModel>().LoginCommand.Execute();
+
+            var login = Login(null, null);
+            Assert.Equal("Please enter email or ClubCard no.", login.Errors["Username"].Message);
+            Assert.Equal("Please enter password", login.Errors["Password"].Message);
+
+            foreach (var badUsername in new[] { "thandi@example", "0312345678901", "02123" })
+            {
+                Login(badUsername, SeededPassword);
+                Assert.Equal("Please check email or ClubCard no.", login.Errors["Username"].Message);
+            }
+
+            Assert.Empty(Navigated.OfType<ErrorViewModel>());
+
+            Login(SeededEmail, "Wrong1");
+            var error = Shown<ErrorViewModel>();
+            Assert.Equal("Sign in failed", error.Heading);
+            Assert.Equal("Please ensure that your details are correct.", error.Message);
+            error.CloseViewCommand.Execute();
+
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            Login(SeededEmail, SeededPassword);
+            error = Shown<ErrorViewModel>();
+            Assert.Equal("No internet connectivity", error.Heading);
+            Assert.Equal("Please check if your mobile data is switched on or you are connected to a Wi-Fi network.", error.Message);
+            error.CloseViewCommand.Execute();
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+
+            Login("02 1234 5678 901", SeededPassword);
+            Shown<GlobalNavigationViewModel>();
+            Assert.Equal("02 1234 5678 901", Settings.Username);
+            WaitForHome();
+        }
+
+        [Fact]
+        public void RememberMePrefillsTheUserNameNextTime()
+        {
+            Launch();
+            Shown<StartViewModel>().LoginCommand.Execute();
+            var login = Shown<LoginViewModel>();
+            Assert.False(login.RememberMe);
+            login.ToggleRememberMeCommand.Execute();
+            Login(SeededEmail, SeededPassword);
+            SignOut(Shown<GlobalNavigationViewModel>());
+
+            Relaunch();
+            Shown<StartViewModel>().LoginCommand.Execute();
+
+            login = Shown<LoginViewModel>();
+            Assert.True(login.RememberMe);
+            Assert.Equal(SeededEmail, login.Username);
+        }
+
+        [Fact]
+        public void ExpiredAccessTokenIsRefreshedBeforeACallAndAnExpiredRefreshTokenSignsOut()
+        {
+            State.Settings.AccessTokenSeconds = 1;
+            SignIn();
+            WaitForHome();
+
+            List<Token> access;
+            Token refresh;
+            lock (State.Sync)
+            {
+                access = State.Tokens.Where(t => t.CustomerId == "C000101" && t.Kind == "access").ToList();
+                refresh = State.Tokens.Single(t => t.CustomerId == "C000101" && t.Kind == "refresh");
+            }
+
+            Assert.True(access.Count > 1, "the calls after sign-in refreshed the token");
+            Assert.Contains(access.Skip(1), t => t.Value == Settings.AccessTokenSecure);
+            Assert.Equal(refresh.Value, Settings.RefreshTokenSecure);
+            Assert.Equal("Thandi", Settings.FirstName);
+
+            lock (State.Sync)
+            {
+                refresh.ExpiresAt = DateTime.UtcNow.AddSeconds(-1);
+            }
+
+            Shown<HomeViewModel>().ScrollToRefreshCommand.Execute();
+
+            Shown<StartViewModel>();
+            Assert.Null(Settings.RefreshTokenSecure);
+            Assert.Null(Settings.FirstName);
+        }
+
+        [Fact]
+        public void SignOutUnsubscribesPushClearsCacheAndSettingsAndReturnsToStart()
+        {
+            new FirebaseCloudMessaging().OnNewToken("fcm-token-1");
+            var shell = SignIn();
+            WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
+            var subscription = State.PushSubscriptions.Single();
+            Assert.True(subscription.Active);
+
+            SignOut(shell);
+
+            Assert.False(subscription.Active);
+            Assert.Null(Settings.PushSubscriptionIdiOS);
+            Assert.Null(Settings.AccessTokenSecure);
+            Assert.Null(Settings.RefreshTokenSecure);
+            Assert.Null(Settings.Username);
+            Assert.Null(Settings.HybrisId);
+            Assert.False(Settings.HasClubCard);
+            Assert.Throws<KeyNotFoundException>(() =>
+                BlobCache.LocalMachine.GetObject<CustomerResponse>(CacheKey.CustomerDetails.ToString()).GetAwaiter().GetResult());
+        }
+
+        [Fact]
+        public void NewAppVersionShowsTheServersMessage()
+        {
+            State.Settings.LatestAppVersion = "2.0";
+            Launch();
+            Shown<StartViewModel>().LoginCommand.Execute();
+
+            Login(SeededEmail, SeededPassword);
+
+            var info = Shown<InfoViewModel>();
+            Assert.IsType<InfoView>(Device.CurrentActivity);
+            Assert.Equal("Info", info.Heading);
+            Assert.Equal("A new version of the app (2.0) is available. Please update to keep using all features.", info.Message);
+            Assert.Equal("1.0", Seeded.AppVersion);
+            WaitForHome();
+        }
+    }
+}
