@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using Akavache;
 using Android.App;
 using Android.Widget;
@@ -43,13 +42,11 @@ namespace Renroren.Tests
         }
 
         /// <summary>
-        /// Waits until the home has done its start calls (the last is the app version check, which the API records),
-        /// and a moment more for the home to finish with the answer, so that the app is idle when the test ends.
+        /// Waits until the home has made its start calls; the last is the app version check, which the API records.
         /// </summary>
         protected void WaitForHome()
         {
             WaitFor(() => Seeded.AppVersion != null, "the home's version check");
-            Thread.Sleep(100);
         }
 
         protected LoginViewModel Login(string username, string password)
@@ -91,7 +88,6 @@ namespace Renroren.Tests
             NavigatedTo<GlobalNavigationViewModel>();
             WaitFor(() => Navigated.OfType<StartViewModel>().Count() == 2, "the guest sent back to the start screen");
             Assert.IsType<StartView>(Device.Activities.Single());
-            Thread.Sleep(100); // the home finishes with the second refusal
         }
 
         [Fact]
