@@ -2,7 +2,7 @@
 // Result codes as the app reads them: "0" success; "400" email already registered (register) or invalid fields (update, the
 // message names them: invalidEmail, cellNumber, postalCode, Password mismatch); "1" ClubCard not found; "3" ClubCard or ID
 // number already registered; "42" ClubCard holder details do not match; "54" communication consent needed to link the
-// ClubCard; "999" incomplete registration details.
+// ClubCard (none given and none on file with the card); "999" incomplete registration details.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -122,6 +122,8 @@ namespace RenrorenApi.Endpoints
                         return Refuse("42", "Details do not match", "Your details do not match those of the ClubCard holder.");
                     }
 
+                    emailConsent |= card.CashbackEmailConsent;
+                    smsConsent |= card.CashbackSmsConsent;
                     if (!emailConsent && !smsConsent)
                     {
                         return Refuse("54", "Communication preferences", "Please tell us how we may send you your ClubCard cashback.");

@@ -139,6 +139,11 @@ namespace RenrorenApi.State
         /// <summary>Customer id of the online user the card is linked to, if any.</summary>
         public string LinkedCustomerId { get; set; }
 
+        /// <summary>Cashback channels the holder chose when the card was issued in store.</summary>
+        public bool CashbackEmailConsent { get; set; }
+
+        public bool CashbackSmsConsent { get; set; }
+
         public List<int> Segments { get; set; } = new List<int>();
 
         public int PointsBalance { get; set; }
