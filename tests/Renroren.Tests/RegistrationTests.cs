@@ -1,0 +1,284 @@
+using System;
+using System.Linq;
+using Android.App;
+using Android.Webkit;
+using Renroren.Droid;
+using Renroren.Droid.Controls;
+using Renroren.Droid.Views;
+using Renroren.ViewModels;
+using Xunit;
+
+namespace Renroren.Tests
+{
+    public class RegistrationTests : AppTest
+    {
+        /// <summary>An unlinked ClubCard with cashback by email on file (seed.json) and its holder's SA ID.</summary>
+        private const string CardWithConsents = "0255555555550";
+
+        private const string CardWithConsentsHolderId = "8806125123085";
+
+        /// <summary>An unlinked ClubCard with no consents on file and its holder's SA ID.</summary>
+        private const string CardWithoutConsents = "0298765432101";
+
+        private const string CardWithoutConsentsHolderId = "7901015001086";
+
+        [Fact]
+        public void ClubCardMemberRegistersAndLandsOnTheHomeShell()
+        {
+            var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
+            Assert.False(form.ShowGenderPrefrenceView);
+
+            Fill(form, "lerato@example.com");
+            form.CreateAccountCommand.Execute();
+
+            Shown<GlobalNavigationViewModel>();
+            Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
+            var user = State.FindUserByEmail("lerato@example.com");
+            Assert.Equal(CardWithConsents, user.ClubCardNumber);
+            Assert.Equal(user.CustomerId, State.FindCard(CardWithConsents).LinkedCustomerId);
+            Assert.Equal(("1988-06-12", "1", "0821110000"), (user.DateOfBirth, user.Gender, user.CellNumber));
+            Assert.True(user.AccountEmailConsent);
+        }
+
+        [Fact]
+        public void ClubCardWithoutConsentsOnFileAsksForThemBeforeTheAccountIsCreated()
+        {
+            var form = MemberForm(Questions(), CardWithoutConsents, CardWithoutConsentsHolderId);
+            Fill(form, "lerato@example.com");
+            form.CreateAccountCommand.Execute();
+
+            var consents = Shown<NewRegistrationPromotionViewModel>();
+            Assert.Null(State.FindUserByEmail("lerato@example.com"));
+            consents.CreateAccountCommand.Execute();
+            Assert.Equal("At least one option must be selected.", consents.Errors["HasSelectedEmailCashbackCheckbox"].Message);
+            Assert.Equal("At least one option must be selected.", consents.Errors["HasSelectedEmailPromotionCheckbox"].Message);
+
+            consents.HasSelectedSmsCashbackCheckbox = true;
+            consents.CreateAccountCommand.Execute();
+            Assert.False(consents.Errors.ContainsKey("HasSelectedEmailCashbackCheckbox"));
+            Assert.True(consents.Errors.ContainsKey("HasSelectedEmailPromotionCheckbox"));
+
+            consents.HasSelectedEmailPromotionCheckbox = true;
+            consents.CreateAccountCommand.Execute();
+            Shown<GlobalNavigationViewModel>();
+            var user = State.FindUserByEmail("lerato@example.com");
+            Assert.Equal(CardWithoutConsents, user.ClubCardNumber);
+            Assert.Equal((false, true, true, false),
+                (user.AccountEmailConsent, user.AccountSmsConsent, user.MarketingEmailConsent, user.MarketingSmsConsent));
+        }
+
+        [Fact]
+        public void ClubCardRegistrationRefusedShowsTheServersHeadingAndMessage()
+        {
+            var questions = Questions();
+            var users = State.Users.Count;
+
+            ExpectError(MemberForm(questions, "0200000000000", CardWithoutConsentsHolderId), "lerato@example.com", "Lerato",
+                "ClubCard not found", "We could not find a ClubCard with this number.");
+            ExpectError(MemberForm(questions, "0212345678901", CardWithoutConsentsHolderId), "lerato@example.com", "Lerato",
+                "ClubCard already registered", "This ClubCard is already linked to an online account.");
+            ExpectError(MemberForm(questions, CardWithoutConsents, CardWithConsentsHolderId), "lerato@example.com", "Lerato",
+                "Details do not match", "Your details do not match those of the ClubCard holder.");
+            ExpectError(MemberForm(questions, CardWithoutConsents, CardWithoutConsentsHolderId), "lerato@example.com", "   ",
+                "Registration failed", "Please check your details and try again.");
+            Assert.Equal(users, State.Users.Count);
+            Assert.Null(State.FindCard(CardWithoutConsents).LinkedCustomerId);
+
+            var form = MemberForm(questions, CardWithoutConsents, CardWithoutConsentsHolderId);
+            Fill(form, SeededEmail);
+            form.CreateAccountCommand.Execute();
+            var info = Shown<Renroren.ViewModels.AlertViewModel.InfoViewModel>();
+            Assert.Equal(("Account exists", "An account with this email address already exists. Please sign in."), (info.Heading, info.Message));
+            Assert.IsType<StartView>(Device.Activities[Device.Activities.Count - 2]);
+            Assert.Equal(users, State.Users.Count);
+        }
+
+        [Fact]
+        public void ClubCardMemberFormRules()
+        {
+            var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
+            form.CreateAccountCommand.Execute();
+            Assert.Equal("First name can't be empty", form.Errors["FirstName"].Message);
+            Assert.Equal("Last name can't be empty", form.Errors["LastName"].Message);
+            Assert.Equal("Email address can't be empty", form.Errors["EmailAddress"].Message);
+            Assert.Equal("Cell number can't be empty", form.Errors["CellNumber"].Message);
+            Assert.Equal("Password can't be empty", form.Errors["Password"].Message);
+            Assert.Equal("Confirm Password can't be empty", form.Errors["ConfirmPassword"].Message);
+            Assert.Equal("Terms & conditions need to be accepted in order to continue.", form.Errors["HasAcceptedTermsAndConditions"].Message);
+
+            Fill(form, "lerato@example", new string('a', 31));
+            form.LastName = new string('b', 31);
+            form.CellNumber = "082111000";
+            form.Password = "Abc12";
+            form.ConfirmPassword = "Abc123";
+            form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
+            form.CreateAccountCommand.Execute();
+            Assert.Equal("First name must be 30 characters or less", form.Errors["FirstName"].Message);
+            Assert.Equal("Last name must be 30 characters or less", form.Errors["LastName"].Message);
+            Assert.Equal("Email address format is not valid", form.Errors["EmailAddress"].Message);
+            Assert.Equal("Cell number must be 10 digits", form.Errors["CellNumber"].Message);
+            Assert.Equal("Password must be at least 6 characters", form.Errors["Password"].Message);
+            Assert.Equal("Password and Confirm password do not match", form.Errors["ConfirmPassword"].Message);
+            Assert.Equal("Terms & conditions need to be accepted in order to continue.", form.Errors["HasAcceptedTermsAndConditions"].Message);
+            Assert.Same(form, Shown<NewRegistrationCCMemberViewModel>());
+            Assert.Null(State.FindUserByEmail("lerato@example"));
+        }
+
+        [Fact]
+        public void TermsAndConditionsLinkOpensTheLegalPageInTheInAppWebView()
+        {
+            MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
+            Device.CurrentActivity.FindViewById<RenrorenUnderlinedTextView>(Resource.Id.button_ReviewTermsConditions).PerformClick();
+
+            var page = Shown<ShopOnlineViewModel>();
+            var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
+            Assert.Equal("https://shop.example/legalHelp?utm_medium=app&utm_source=app", page.WebsiteUrl);
+            Assert.Equal(page.WebsiteUrl, webView.Url);
+            Assert.Empty(webView.LastRequestHeaders);
+            Assert.Empty(Device.ExternalIntents);
+
+            Device.Back();
+            Shown<NewRegistrationCCMemberViewModel>();
+        }
+
+        [Fact]
+        public void QuestionsCheckTheAnswersAndLeadToTheMatchingForm()
+        {
+            var questions = Questions();
+            questions.NextCommand.Execute();
+            Assert.Equal("Please enter ClubCard no.", questions.Errors["ClubCardNumber"].Message);
+            Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
+
+            questions.ClubCardNumber = "0312345678901";
+            questions.SouthAfricanIdNumber = "8806125123084";
+            questions.NextCommand.Execute();
+            Assert.Equal("Please check ClubCard no.", questions.Errors["ClubCardNumber"].Message);
+            Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
+            Assert.Null(questions.DateOfBirth);
+
+            questions.SouthAfricanIdNumber = CardWithConsentsHolderId;
+            Assert.Equal(new DateTime(1988, 6, 12), questions.DateOfBirth);
+
+            questions.SetHaveClubCardAsNoCommand.Execute();
+            questions.NextCommand.Execute();
+            Shown<NewRegistrationNonCCMemberViewModel>();
+            Device.Back();
+
+            questions.SetResidentAsNoCommand.Execute();
+            questions.DateOfBirth = DateTime.Today.AddYears(-17);
+            Assert.Equal("Please enter/check Date of birth", questions.Errors["DateOfBirth"].Message);
+            questions.NextCommand.Execute();
+            Assert.Same(questions, Shown<NewRegistrationViewModel>());
+
+            questions.DateOfBirth = new DateTime(1990, 5, 20);
+            questions.NextCommand.Execute();
+            Shown<NewRegistrationNonCCMemberNonSAViewModel>();
+            Device.Back();
+
+            questions.SetHaveClubCardAsYesCommand.Execute();
+            questions.ClubCardNumber = "02 5555 5555 550";
+            questions.NextCommand.Execute();
+            Assert.True(Shown<NewRegistrationCCMemberViewModel>().ShowGenderPrefrenceView);
+        }
+
+        [Fact]
+        public void NewCustomerJoinsClubCardAndCanSignInAgainWithThatPassword()
+        {
+            var questions = Questions();
+            questions.SetHaveClubCardAsNoCommand.Execute();
+            questions.SouthAfricanIdNumber = "9202204720083";
+            questions.NextCommand.Execute();
+            var form = Shown<NewRegistrationNonCCMemberViewModel>();
+            Fill(form, "lerato@example.com");
+            form.NextCommand.Execute();
+
+            var consents = Shown<NewRegistrationPromotionViewModel>();
+            Assert.Null(State.FindUserByEmail("lerato@example.com"));
+            consents.HasSelectedEmailCashbackCheckbox = true;
+            consents.HasSelectedSmsPromotionCheckbox = true;
+            consents.CreateAccountCommand.Execute();
+
+            var home = Shown<GlobalNavigationViewModel>();
+            var user = State.FindUserByEmail("lerato@example.com");
+            Assert.Matches(@"^02\d{11}$", user.ClubCardNumber);
+            Assert.Equal(user.CustomerId, State.FindCard(user.ClubCardNumber).LinkedCustomerId);
+            Assert.Equal(("9202204720083", "1992-02-20", "2", true), (user.IdNumber, user.DateOfBirth, user.Gender, user.SaResident));
+
+            home.ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            Shown<StartViewModel>().LoginCommand.Execute();
+            var login = Shown<LoginViewModel>();
+            login.Username = "lerato@example.com";
+            login.Password = "Secret12";
+            login.LoginCommand.Execute();
+            Shown<GlobalNavigationViewModel>();
+        }
+
+        [Fact]
+        public void NonResidentNewCustomerRegistersWithDateOfBirthAndGender()
+        {
+            var questions = Questions();
+            questions.SetHaveClubCardAsNoCommand.Execute();
+            questions.SetResidentAsNoCommand.Execute();
+            questions.DateOfBirth = new DateTime(1990, 5, 20);
+            questions.NextCommand.Execute();
+            var form = Shown<NewRegistrationNonCCMemberNonSAViewModel>();
+            Fill(form, "anna@example.com");
+            form.SetGenderAsFemaleCommand.Execute();
+            form.NextCommand.Execute();
+
+            var consents = Shown<NewRegistrationPromotionViewModel>();
+            consents.HasSelectedSmsCashbackCheckbox = true;
+            consents.HasSelectedEmailPromotionCheckbox = true;
+            consents.CreateAccountCommand.Execute();
+
+            Shown<GlobalNavigationViewModel>();
+            var user = State.FindUserByEmail("anna@example.com");
+            Assert.Equal((false, null, "1990-05-20", "2"), (user.SaResident, user.IdNumber, user.DateOfBirth, user.Gender));
+            Assert.NotNull(State.FindCard(user.ClubCardNumber));
+        }
+
+        private NewRegistrationViewModel Questions()
+        {
+            Launch();
+            Shown<StartViewModel>().JoinCommand.Execute();
+            return Shown<NewRegistrationViewModel>();
+        }
+
+        /// <summary>Answers the questions as a ClubCard member (resident when an SA ID is given) and returns the form.</summary>
+        private NewRegistrationCCMemberViewModel MemberForm(NewRegistrationViewModel questions, string card, string idNumber)
+        {
+            WaitFor(() => Device.CurrentActivity is NewRegistrationView, "the registration questions");
+            questions.SetHaveClubCardAsYesCommand.Execute();
+            questions.ClubCardNumber = card;
+            questions.SouthAfricanIdNumber = idNumber;
+            questions.NextCommand.Execute();
+            return Shown<NewRegistrationCCMemberViewModel>();
+        }
+
+        /// <summary>Fills a registration form (the three forms share these members) with valid details.</summary>
+        private static void Fill(dynamic form, string email, string firstName = "Lerato")
+        {
+            form.FirstName = firstName;
+            form.LastName = "Mokoena";
+            form.EmailAddress = email;
+            form.CellNumber = "0821110000";
+            form.Password = "Secret12";
+            form.ConfirmPassword = "Secret12";
+            if (!form.HasAcceptedTermsAndConditions)
+            {
+                form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
+            }
+        }
+
+        private void ExpectError(NewRegistrationCCMemberViewModel form, string email, string firstName, string heading, string message)
+        {
+            Fill(form, email, firstName);
+            form.CreateAccountCommand.Execute();
+            var error = Shown<PharmacyErrorViewModel>();
+            Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
+            Device.Back();
+            Device.Back();
+        }
+    }
+}
