@@ -561,6 +561,7 @@ namespace Renroren.ViewModels
                     ConfirmPassword = registerCustomerRequest.ConfirmPassword,
                     IsSouthAfricanResident = registerCustomerRequest.IsSaResident,
                     GenderString = registerCustomerRequest.Gender,
+                    Gender = RegisterModel.BoolToGender(IsMale),
                     ClubCardNumber = registerCustomerRequest.MemberId,
                     DateOfBirth = registerCustomerRequest.DateOfBirthString
                 };
