@@ -1,5 +1,7 @@
 using System;
-using System.Linq;
+using System.Diagnostics;
+using System.Diagnostics.Metrics;
+using System.Threading;
 using Android.App;
 using Android.Webkit;
 using Renroren.Droid;
@@ -10,7 +12,7 @@ using Xunit;
 
 namespace Renroren.Tests
 {
-    public class RegistrationTests : AppTest
+    public class RegistrationTests : AppTest, IDisposable
     {
         /// <summary>An unlinked ClubCard with cashback by email on file (seed.json) and its holder's SA ID.</summary>
         private const string CardWithConsents = "0255555555550";
@@ -33,6 +35,8 @@ namespace Renroren.Tests
 
             Shown<GlobalNavigationViewModel>();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
+            var home = Shown<HomeViewModel>();
+            WaitFor(() => home.FirstName == "Lerato", "the new member's name on the home screen");
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Equal(CardWithConsents, user.ClubCardNumber);
             Assert.Equal(user.CustomerId, State.FindCard(CardWithConsents).LinkedCustomerId);
@@ -43,8 +47,13 @@ namespace Renroren.Tests
         [Fact]
         public void ClubCardWithoutConsentsOnFileAsksForThemBeforeTheAccountIsCreated()
         {
-            var form = MemberForm(Questions(), CardWithoutConsents, CardWithoutConsentsHolderId);
+            var questions = Questions();
+            questions.SetResidentAsNoCommand.Execute();
+            questions.DateOfBirth = new DateTime(1979, 1, 1);
+            var form = MemberForm(questions, CardWithoutConsents, null);
+            Assert.True(form.ShowGenderPrefrenceView);
             Fill(form, "lerato@example.com");
+            form.SetGenderAsFemaleCommand.Execute();
             form.CreateAccountCommand.Execute();
 
             var consents = Shown<NewRegistrationPromotionViewModel>();
@@ -62,7 +71,8 @@ namespace Renroren.Tests
             consents.CreateAccountCommand.Execute();
             Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("lerato@example.com");
-            Assert.Equal(CardWithoutConsents, user.ClubCardNumber);
+            Assert.Equal((CardWithoutConsents, false, null, "1979-01-01", "2"),
+                (user.ClubCardNumber, user.SaResident, user.IdNumber, user.DateOfBirth, user.Gender));
             Assert.Equal((false, true, true, false),
                 (user.AccountEmailConsent, user.AccountSmsConsent, user.MarketingEmailConsent, user.MarketingSmsConsent));
         }
@@ -238,6 +248,17 @@ namespace Renroren.Tests
             Assert.NotNull(State.FindCard(user.ClubCardNumber));
         }
 
+        public RegistrationTests()
+        {
+            ApiQuiet.Listen();
+        }
+
+        void IDisposable.Dispose()
+        {
+            ApiQuiet.Wait();
+            Dispose();
+        }
+
         private NewRegistrationViewModel Questions()
         {
             Launch();
@@ -245,13 +266,17 @@ namespace Renroren.Tests
             return Shown<NewRegistrationViewModel>();
         }
 
-        /// <summary>Answers the questions as a ClubCard member (resident when an SA ID is given) and returns the form.</summary>
+        /// <summary>Answers the questions as a ClubCard member with this card (and SA ID, for a resident); returns the form.</summary>
         private NewRegistrationCCMemberViewModel MemberForm(NewRegistrationViewModel questions, string card, string idNumber)
         {
             WaitFor(() => Device.CurrentActivity is NewRegistrationView, "the registration questions");
             questions.SetHaveClubCardAsYesCommand.Execute();
             questions.ClubCardNumber = card;
-            questions.SouthAfricanIdNumber = idNumber;
+            if (idNumber != null)
+            {
+                questions.SouthAfricanIdNumber = idNumber;
+            }
+
             questions.NextCommand.Execute();
             return Shown<NewRegistrationCCMemberViewModel>();
         }
@@ -279,6 +304,56 @@ namespace Renroren.Tests
             Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
             Device.Back();
             Device.Back();
+        }
+    }
+
+    /// <summary>
+    /// Waits until the API stand-in has answered no request for a moment, so that no call the app started (the home
+    /// screen loads in the background) is still running when a test resets the device. The count is ASP.NET Core's own
+    /// http.server.active_requests instrument.
+    /// </summary>
+    internal static class ApiQuiet
+    {
+        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+
+        private static long _open;
+
+        private static long _lastChange = Stopwatch.GetTimestamp();
+
+        private static MeterListener _listener;
+
+        /// <summary>Starts counting (before the app makes its first call).</summary>
+        public static void Listen()
+        {
+            if (_listener == null)
+            {
+                _listener = new MeterListener
+                {
+                    InstrumentPublished = (instrument, listener) =>
+                    {
+                        if (instrument.Meter.Name == "Microsoft.AspNetCore.Hosting" && instrument.Name == "http.server.active_requests")
+                        {
+                            listener.EnableMeasurementEvents(instrument);
+                        }
+                    }
+                };
+                _listener.SetMeasurementEventCallback<long>((instrument, change, tags, state) =>
+                {
+                    Interlocked.Add(ref _open, change);
+                    Interlocked.Exchange(ref _lastChange, Stopwatch.GetTimestamp());
+                });
+                _listener.Start();
+            }
+        }
+
+        public static void Wait()
+        {
+            var clock = Stopwatch.StartNew();
+            while ((Interlocked.Read(ref _open) > 0 || Stopwatch.GetElapsedTime(Interlocked.Read(ref _lastChange)) < Quiet)
+                && clock.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Thread.Sleep(20);
+            }
         }
     }
 }

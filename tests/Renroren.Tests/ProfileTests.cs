@@ -1,0 +1,178 @@
+using System;
+using Android.App;
+using Android.Support.V4.Hardware.Fingerprint;
+using Renroren.Droid.Views;
+using Renroren.ViewModels;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace Renroren.Tests
+{
+    public class ProfileTests : AppTest, IDisposable
+    {
+        public ProfileTests()
+        {
+            ApiQuiet.Listen();
+        }
+
+        void IDisposable.Dispose()
+        {
+            ApiQuiet.Wait();
+            Dispose();
+        }
+
+        [Fact]
+        public void ProfileEditedAndSavedIsWhatUsersCurrentThenReturns()
+        {
+            var profile = OpenProfile(SignIn());
+            Assert.Equal(("Thandi", "Nkosi", SeededEmail, "0821234567", "9007150123087", new DateTime(1990, 7, 15)),
+                (profile.FirstName, profile.LastName, profile.EmailAddress, profile.CellNumber, profile.IdNumber, profile.DateOfBirth));
+            Assert.Equal("12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", profile.AddressSummary);
+            Assert.Equal(("Email and SMS", "Email"), (profile.ContactCashbackSummary, profile.ContactMarketingSummary));
+
+            profile.EditNameCommand.Execute();
+            profile.FirstName = "Thandiwe";
+            profile.EditCellNumberCommand.Execute();
+            profile.CellNumber = "0831112222";
+            profile.EditAddressCommand.Execute();
+            profile.PhysicalAddress.AddressLine1 = "14 Main Road";
+            profile.PhysicalAddress.Postcode = "8001";
+            profile.EditContactSettingsCommand.Execute();
+            profile.AllowMarketingContactViaSms = true;
+            profile.SaveCommand.Execute();
+
+            var success = Shown<SuccessViewModel>();
+            Assert.Equal(("Success", "Your details have been updated."), (success.Heading, success.Message));
+            Assert.DoesNotContain(Device.Activities, a => a is MyProfileView);
+            var user = State.FindUserByEmail(SeededEmail);
+            Assert.Equal(("Thandiwe", "0831112222", "14 Main Road", "8001", true),
+                (user.FirstName, user.CellNumber, user.Address.Line1, user.Address.PostalCode, user.MarketingSmsConsent));
+
+            Device.Back();
+            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            profile = OpenProfile(SignInAgain());
+            Assert.Equal(("Thandiwe", "0831112222"), (profile.FirstName, profile.CellNumber));
+            Assert.Equal("14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa", profile.AddressSummary);
+            Assert.Equal("Email and SMS", profile.ContactMarketingSummary);
+        }
+
+        [Fact]
+        public void ProfilePersonAndAddressRules()
+        {
+            var profile = OpenProfile(SignIn());
+            profile.FirstName = string.Empty;
+            profile.LastName = new string('n', 31);
+            profile.IdNumber = "9007150123088";
+            profile.CellNumber = "08212";
+            profile.EmailAddress = "thandi@example";
+            profile.PhysicalAddress.AddressLine1 = string.Empty;
+            profile.PhysicalAddress.AddressLine2 = new string('a', 31);
+            profile.PhysicalAddress.Suburb = new string('s', 31);
+            profile.PhysicalAddress.Postcode = "80";
+            profile.AllowBenefitsContactViaEmail = false;
+            profile.AllowBenefitsContactViaSms = false;
+            profile.SaveCommand.Execute();
+
+            Assert.Equal("First name can't be empty", profile.Errors["FirstName"].Message);
+            Assert.Equal("Last name must be 30 characters or less", profile.Errors["LastName"].Message);
+            Assert.Equal("SA ID no. is not valid", profile.Errors["IdNumber"].Message);
+            Assert.Equal("Cell number must be 10 digits", profile.Errors["CellNumber"].Message);
+            Assert.Equal("Email address format is not valid", profile.Errors["EmailAddress"].Message);
+            Assert.Equal("Password can't be empty", profile.Errors["Password"].Message);
+            Assert.Equal("Address line 1 can't be empty", profile.Errors["AddressLine1"].Message);
+            Assert.Equal("Address line 2 must be 30 characters or less", profile.Errors["AddressLine2"].Message);
+            Assert.Equal("Suburb must be 30 characters or less", profile.Errors["Suburb"].Message);
+            Assert.Equal("Postcode is not valid", profile.Errors["Postcode"].Message);
+            Assert.Equal("Select at least one option", profile.Errors["AllowBenefitsContactViaSms"].Message);
+            Assert.True(profile.IsEditingName && profile.IsEditingEmailAddress && profile.IsEditingCellNumber
+                && profile.IsEditingAddress && profile.IsEditingContactSettings);
+            Assert.Same(profile, Shown<MyProfileViewModel>());
+            Assert.Equal("Thandi", State.FindUserByEmail(SeededEmail).FirstName);
+        }
+
+        [Fact]
+        public void ProfileRefusedByTheServerShowsItsHintsAsFieldErrors()
+        {
+            var profile = OpenProfile(SignIn());
+            profile.EditEmailAddressCommand.Execute();
+            profile.EmailAddress = "sipho@example.com";
+            profile.Password = SeededPassword;
+            profile.SaveCommand.Execute();
+            WaitFor(() => profile.Errors.ContainsKey("EmailAddress"), "the email error");
+            Assert.Equal("Email address is not valid", profile.Errors["EmailAddress"].Message);
+
+            profile.EmailAddress = "thandi.n@example.com";
+            profile.Password = "Wrong12";
+            profile.SaveCommand.Execute();
+            WaitFor(() => profile.Errors.ContainsKey("Password"), "the password error");
+            Assert.Equal("Password mismatch", profile.Errors["Password"].Message);
+            Assert.True(profile.IsEditingEmailAddress);
+            Assert.Same(profile, Shown<MyProfileViewModel>());
+            Assert.NotNull(State.FindUserByEmail(SeededEmail));
+        }
+
+        [Fact]
+        public void SignedOutUserAskingForMyProfileIsToldToSignInOrJoin()
+        {
+            // Offline: online, the home screen's customer-details call sends a guest back to the start screen at once.
+            Launch();
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            Shown<StartViewModel>().ExploreCommand.Execute();
+            Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().MyProfileCommand.Execute();
+
+            var error = Shown<ErrorViewModel>();
+            Assert.Equal(("My profile", "To access My profile, we need additional information. Select SIGN IN or JOIN to proceed."),
+                (error.Heading, error.Message));
+            Assert.DoesNotContain(Navigated, vm => vm is MyProfileViewModel);
+        }
+
+        [Fact]
+        public void SettingsSwitchesAreKeptAndReadByHomeAndSignIn()
+        {
+            SignIn().ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().SettingsCommand.Execute();
+            var settings = Shown<SettingsViewModel>();
+            Assert.Equal((true, false, SeededEmail), (settings.AllowShake, settings.EnableBiometricLogin, settings.UserLoginId));
+            settings.AllowShake = false;
+            settings.EnableBiometricLogin = true;
+
+            ApiQuiet.Wait();
+            Relaunch();
+            Assert.True(Shown<HomeViewModel>().HideBiometricEnablePopup);
+            Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().SettingsCommand.Execute();
+            settings = Shown<SettingsViewModel>();
+            Assert.Equal((false, true), (settings.AllowShake, settings.EnableBiometricLogin));
+
+            Device.Back();
+            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            FingerprintManagerCompat.HardwareDetected = true;
+            FingerprintManagerCompat.FingerprintsEnrolled = true;
+            Shown<StartViewModel>().LoginCommand.Execute();
+            Assert.False(Shown<LoginViewModel>().ShowBiometricButton);
+            Assert.Contains(Device.Dialogs, d => d.Title == "Use your fingerprint to login");
+        }
+
+        /// <summary>Opens My profile from the More menu and waits until the details are loaded.</summary>
+        private MyProfileViewModel OpenProfile(GlobalNavigationViewModel home)
+        {
+            home.ShowMoreMenuCommand.Execute();
+            Shown<MoreMenuViewModel>().MyProfileCommand.Execute();
+            var profile = Shown<MyProfileViewModel>();
+            WaitFor(() => profile.AllowBenefitsContactViaEmail, "the profile details");
+            return profile;
+        }
+
+        /// <summary>Signs the seeded user in from the start screen the app shows after signing out.</summary>
+        private GlobalNavigationViewModel SignInAgain()
+        {
+            Shown<StartViewModel>().LoginCommand.Execute();
+            var login = Shown<LoginViewModel>();
+            login.Username = SeededEmail;
+            login.Password = SeededPassword;
+            login.LoginCommand.Execute();
+            return Shown<GlobalNavigationViewModel>();
+        }
+    }
+}
