@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Android.App;
 using Android.Support.V4.Hardware.Fingerprint;
 using Renroren.Droid.Views;
@@ -73,17 +74,20 @@ namespace Renroren.Tests
             profile.AllowBenefitsContactViaSms = false;
             profile.SaveCommand.Execute();
 
-            Assert.Equal("First name can't be empty", profile.Errors["FirstName"].Message);
-            Assert.Equal("Last name must be 30 characters or less", profile.Errors["LastName"].Message);
-            Assert.Equal("SA ID no. is not valid", profile.Errors["IdNumber"].Message);
-            Assert.Equal("Cell number must be 10 digits", profile.Errors["CellNumber"].Message);
-            Assert.Equal("Email address format is not valid", profile.Errors["EmailAddress"].Message);
-            Assert.Equal("Password can't be empty", profile.Errors["Password"].Message);
-            Assert.Equal("Address line 1 can't be empty", profile.Errors["AddressLine1"].Message);
-            Assert.Equal("Address line 2 must be 30 characters or less", profile.Errors["AddressLine2"].Message);
-            Assert.Equal("Suburb must be 30 characters or less", profile.Errors["Suburb"].Message);
-            Assert.Equal("Postcode is not valid", profile.Errors["Postcode"].Message);
-            Assert.Equal("Select at least one option", profile.Errors["AllowBenefitsContactViaSms"].Message);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["FirstName"] = "First name can't be empty",
+                ["LastName"] = "Last name must be 30 characters or less",
+                ["IdNumber"] = "SA ID no. is not valid",
+                ["CellNumber"] = "Cell number must be 10 digits",
+                ["EmailAddress"] = "Email address format is not valid",
+                ["Password"] = "Password can't be empty",
+                ["AddressLine1"] = "Address line 1 can't be empty",
+                ["AddressLine2"] = "Address line 2 must be 30 characters or less",
+                ["Suburb"] = "Suburb must be 30 characters or less",
+                ["Postcode"] = "Postcode is not valid",
+                ["AllowBenefitsContactViaSms"] = "Select at least one option"
+            }, RegistrationTests.Messages(profile.Errors));
             Assert.True(profile.IsEditingName && profile.IsEditingEmailAddress && profile.IsEditingCellNumber
                 && profile.IsEditingAddress && profile.IsEditingContactSettings);
             Assert.Same(profile, Shown<MyProfileViewModel>());

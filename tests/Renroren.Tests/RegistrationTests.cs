@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.Metrics;
+using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Webkit;
 using Renroren.Droid;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Views;
+using Renroren.Models;
 using Renroren.ViewModels;
 using Xunit;
 
@@ -59,13 +62,15 @@ namespace Renroren.Tests
             var consents = Shown<NewRegistrationPromotionViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example.com"));
             consents.CreateAccountCommand.Execute();
-            Assert.Equal("At least one option must be selected.", consents.Errors["HasSelectedEmailCashbackCheckbox"].Message);
-            Assert.Equal("At least one option must be selected.", consents.Errors["HasSelectedEmailPromotionCheckbox"].Message);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["HasSelectedEmailCashbackCheckbox"] = "At least one option must be selected.",
+                ["HasSelectedEmailPromotionCheckbox"] = "At least one option must be selected."
+            }, Messages(consents.Errors));
 
             consents.HasSelectedSmsCashbackCheckbox = true;
             consents.CreateAccountCommand.Execute();
-            Assert.False(consents.Errors.ContainsKey("HasSelectedEmailCashbackCheckbox"));
-            Assert.True(consents.Errors.ContainsKey("HasSelectedEmailPromotionCheckbox"));
+            Assert.Equal(new[] { "HasSelectedEmailPromotionCheckbox" }, consents.Errors.Keys);
 
             consents.HasSelectedEmailPromotionCheckbox = true;
             consents.CreateAccountCommand.Execute();
@@ -108,13 +113,16 @@ namespace Renroren.Tests
         {
             var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
             form.CreateAccountCommand.Execute();
-            Assert.Equal("First name can't be empty", form.Errors["FirstName"].Message);
-            Assert.Equal("Last name can't be empty", form.Errors["LastName"].Message);
-            Assert.Equal("Email address can't be empty", form.Errors["EmailAddress"].Message);
-            Assert.Equal("Cell number can't be empty", form.Errors["CellNumber"].Message);
-            Assert.Equal("Password can't be empty", form.Errors["Password"].Message);
-            Assert.Equal("Confirm Password can't be empty", form.Errors["ConfirmPassword"].Message);
-            Assert.Equal("Terms & conditions need to be accepted in order to continue.", form.Errors["HasAcceptedTermsAndConditions"].Message);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["FirstName"] = "First name can't be empty",
+                ["LastName"] = "Last name can't be empty",
+                ["EmailAddress"] = "Email address can't be empty",
+                ["CellNumber"] = "Cell number can't be empty",
+                ["Password"] = "Password can't be empty",
+                ["ConfirmPassword"] = "Confirm Password can't be empty",
+                ["HasAcceptedTermsAndConditions"] = "Terms & conditions need to be accepted in order to continue."
+            }, Messages(form.Errors));
 
             Fill(form, "lerato@example", new string('a', 31));
             form.LastName = new string('b', 31);
@@ -123,13 +131,16 @@ namespace Renroren.Tests
             form.ConfirmPassword = "Abc123";
             form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
             form.CreateAccountCommand.Execute();
-            Assert.Equal("First name must be 30 characters or less", form.Errors["FirstName"].Message);
-            Assert.Equal("Last name must be 30 characters or less", form.Errors["LastName"].Message);
-            Assert.Equal("Email address format is not valid", form.Errors["EmailAddress"].Message);
-            Assert.Equal("Cell number must be 10 digits", form.Errors["CellNumber"].Message);
-            Assert.Equal("Password must be at least 6 characters", form.Errors["Password"].Message);
-            Assert.Equal("Password and Confirm password do not match", form.Errors["ConfirmPassword"].Message);
-            Assert.Equal("Terms & conditions need to be accepted in order to continue.", form.Errors["HasAcceptedTermsAndConditions"].Message);
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["FirstName"] = "First name must be 30 characters or less",
+                ["LastName"] = "Last name must be 30 characters or less",
+                ["EmailAddress"] = "Email address format is not valid",
+                ["CellNumber"] = "Cell number must be 10 digits",
+                ["Password"] = "Password must be at least 6 characters",
+                ["ConfirmPassword"] = "Password and Confirm password do not match",
+                ["HasAcceptedTermsAndConditions"] = "Terms & conditions need to be accepted in order to continue."
+            }, Messages(form.Errors));
             Assert.Same(form, Shown<NewRegistrationCCMemberViewModel>());
             Assert.Null(State.FindUserByEmail("lerato@example"));
         }
@@ -294,6 +305,12 @@ namespace Renroren.Tests
             {
                 form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
             }
+        }
+
+        /// <summary>A form's errors as the user reads them: field and message.</summary>
+        internal static Dictionary<string, string> Messages(IDictionary<string, TValidationError> errors)
+        {
+            return errors.ToDictionary(e => e.Key, e => e.Value.Message);
         }
 
         private void ExpectError(NewRegistrationCCMemberViewModel form, string email, string firstName, string heading, string message)
