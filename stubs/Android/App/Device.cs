@@ -172,8 +172,6 @@ namespace Android.App
                 }
 
                 Application = null;
-                Android.App.Application.Context = null;
-                AppAssembly = null;
                 Clear(ToastList);
                 Clear(DialogList);
                 Clear(ExternalIntentList);
