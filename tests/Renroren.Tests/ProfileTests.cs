@@ -9,19 +9,8 @@ using Xunit;
 
 namespace Renroren.Tests
 {
-    public class ProfileTests : AppTest, IDisposable
+    public class ProfileTests : AppTest
     {
-        public ProfileTests()
-        {
-            ApiQuiet.Listen();
-        }
-
-        void IDisposable.Dispose()
-        {
-            ApiQuiet.Wait();
-            Dispose();
-        }
-
         [Fact]
         public void ProfileEditedAndSavedIsWhatUsersCurrentThenReturns()
         {
@@ -141,7 +130,6 @@ namespace Renroren.Tests
             settings.AllowShake = false;
             settings.EnableBiometricLogin = true;
 
-            ApiQuiet.Wait();
             Relaunch();
             Assert.True(Shown<HomeViewModel>().HideBiometricEnablePopup);
             Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand.Execute();

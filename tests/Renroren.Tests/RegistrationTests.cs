@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Diagnostics.Metrics;
 using System.Linq;
-using System.Threading;
 using Android.App;
 using Android.Webkit;
 using Renroren.Droid;
@@ -15,7 +12,7 @@ using Xunit;
 
 namespace Renroren.Tests
 {
-    public class RegistrationTests : AppTest, IDisposable
+    public class RegistrationTests : AppTest
     {
         /// <summary>An unlinked ClubCard with cashback by email on file (seed.json) and its holder's SA ID.</summary>
         private const string CardWithConsents = "0255555555550";
@@ -259,17 +256,6 @@ namespace Renroren.Tests
             Assert.NotNull(State.FindCard(user.ClubCardNumber));
         }
 
-        public RegistrationTests()
-        {
-            ApiQuiet.Listen();
-        }
-
-        void IDisposable.Dispose()
-        {
-            ApiQuiet.Wait();
-            Dispose();
-        }
-
         private NewRegistrationViewModel Questions()
         {
             Launch();
@@ -321,56 +307,6 @@ namespace Renroren.Tests
             Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
             Device.Back();
             Device.Back();
-        }
-    }
-
-    /// <summary>
-    /// Waits until the API stand-in has answered no request for a moment, so that no call the app started (the home
-    /// screen loads in the background) is still running when a test resets the device. The count is ASP.NET Core's own
-    /// http.server.active_requests instrument.
-    /// </summary>
-    internal static class ApiQuiet
-    {
-        private static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
-
-        private static long _open;
-
-        private static long _lastChange = Stopwatch.GetTimestamp();
-
-        private static MeterListener _listener;
-
-        /// <summary>Starts counting (before the app makes its first call).</summary>
-        public static void Listen()
-        {
-            if (_listener == null)
-            {
-                _listener = new MeterListener
-                {
-                    InstrumentPublished = (instrument, listener) =>
-                    {
-                        if (instrument.Meter.Name == "Microsoft.AspNetCore.Hosting" && instrument.Name == "http.server.active_requests")
-                        {
-                            listener.EnableMeasurementEvents(instrument);
-                        }
-                    }
-                };
-                _listener.SetMeasurementEventCallback<long>((instrument, change, tags, state) =>
-                {
-                    Interlocked.Add(ref _open, change);
-                    Interlocked.Exchange(ref _lastChange, Stopwatch.GetTimestamp());
-                });
-                _listener.Start();
-            }
-        }
-
-        public static void Wait()
-        {
-            var clock = Stopwatch.StartNew();
-            while ((Interlocked.Read(ref _open) > 0 || Stopwatch.GetElapsedTime(Interlocked.Read(ref _lastChange)) < Quiet)
-                && clock.Elapsed < TimeSpan.FromSeconds(10))
-            {
-                Thread.Sleep(20);
-            }
         }
     }
 }
