@@ -412,7 +412,7 @@ namespace Renroren.ViewModels.BillPayments
                             AddItemToList(KRNText + "|" + KRNValue);
                         }
 
-                        var transactionSequence = response.DataResponse.PrepaidElectricityData.KeyRevisionCode;
+                        var transactionSequence = response.DataResponse.PrepaidElectricityData.TransactionSequenceNumber;
                         if (!string.IsNullOrWhiteSpace(transactionSequence))
                         {
                             TNSText = "TNS";
