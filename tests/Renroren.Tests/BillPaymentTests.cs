@@ -52,8 +52,7 @@ namespace Renroren.Tests
         [Fact]
         public void PayAnEasyPayBill()
         {
-            BillsHome().BillTypeCommand.Execute(EasyPay);
-            var bills = Shown<PayBillsViewModel>();
+            var bills = Open<PayBillsViewModel>(EasyPay);
             WaitFor(() => bills.BillList.Count == 1, "the saved billers");
             Assert.Equal("Cape Town rates", bills.BillList[0].BillerCustomName);
             Assert.Equal("Enter the EasyPay number printed on your bill.", bills.DescriptionTxt);
@@ -71,8 +70,7 @@ namespace Renroren.Tests
         [Fact]
         public void PayDstv()
         {
-            BillsHome().BillTypeCommand.Execute(Dstv);
-            var dstv = Shown<PayDstvViewModel>();
+            var dstv = Open<PayDstvViewModel>(Dstv);
             WaitFor(() => dstv.DescriptionTxt != null, "the DSTV screen loaded");
             Assert.Empty(dstv.DstvList);
 
@@ -94,8 +92,7 @@ namespace Renroren.Tests
         [Fact]
         public void PayATrafficFine()
         {
-            BillsHome().BillTypeCommand.Execute(TrafficFines);
-            var fine = Shown<PayTrafficFineViewModel>();
+            var fine = Open<PayTrafficFineViewModel>(TrafficFines);
             WaitFor(() => fine.NoteTxt != null, "the traffic fines screen loaded");
             Assert.Equal("Fines with a summons cannot be paid here.", fine.NoteTxt);
 
@@ -114,8 +111,7 @@ namespace Renroren.Tests
         [Fact]
         public void BuyPrepaidElectricity()
         {
-            BillsHome().BillTypeCommand.Execute(Electricity);
-            var prepaid = Shown<PrepaidViewModel>();
+            var prepaid = Open<PrepaidViewModel>(Electricity);
             WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
 
             prepaid.MeterName = "Cottage";
@@ -160,14 +156,7 @@ namespace Renroren.Tests
         [Fact]
         public void SeeTheResultAndSaveTheBiller()
         {
-            BillsHome().BillTypeCommand.Execute(Electricity);
-            var prepaid = Shown<PrepaidViewModel>();
-            WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
-            prepaid.PayBillCommand.Execute(0);
-            var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            amount.Add200Command.Execute();
-            amount.SubmitAmountCommand.Execute();
-            var status = PayByCard();
+            var status = BuyElectricityForTheFlat(amount => amount.Add200Command);
 
             var receipt = Receipt(status, "Receiver Message");
             var payment = Payments().Last();
@@ -209,20 +198,17 @@ namespace Renroren.Tests
         [Fact]
         public void EasyPayNumbersAndAmountsAreChecked()
         {
-            BillsHome().BillTypeCommand.Execute(EasyPay);
-            var bills = Shown<PayBillsViewModel>();
+            var bills = Open<PayBillsViewModel>(EasyPay);
             RulesSet(bills);
 
             Tap(bills.VerifyBillCommand.ExecuteAsync());
             Assert.Equal("Please enter EasyPay name", bills.Errors["EasyPayEntry"].Message);
 
             bills.EasyPayEntry = "91234567890999";
-            Tap(bills.VerifyBillCommand.ExecuteAsync());
-            SeesError("Technical error", "EasyPay Number is not payable");
+            Refused(bills.VerifyBillCommand.ExecuteAsync(), "EasyPay Number is not payable");
 
             bills.EasyPayEntry = "91234567890000";
-            Tap(bills.VerifyBillCommand.ExecuteAsync());
-            SeesError("Technical error", "Invalid EasyPay number");
+            Refused(bills.VerifyBillCommand.ExecuteAsync(), "Invalid EasyPay number");
 
             Connectivity.NetworkAccess = NetworkAccess.None;
             Tap(bills.BillDetailsCommand.ExecuteAsync(0));
@@ -232,31 +218,26 @@ namespace Renroren.Tests
             bills.BillDetailsCommand.Execute(0);
             var verify = Shown<VerifyBillViewModel>();
             Assert.Contains("Vendor Name |City of Cape Town", verify.BillDetailsList);
-            verify.AddAmountEntry = null;
-            Assert.Equal("Please enter amount", Rejected(verify, verify.SubmitAmountCommand));
-            verify.AddAmountEntry = "0";
-            Assert.Equal("Please enter valid amount", Rejected(verify, verify.SubmitAmountCommand));
-            verify.AddAmountEntry = "R20";
-            Assert.Equal("Please enter valid amount", Rejected(verify, verify.SubmitAmountCommand));
+            AmountsRefused(verify, entry => verify.AddAmountEntry = entry, verify.SubmitAmountCommand,
+                (null, "Please enter amount"),
+                ("0", "Please enter valid amount"),
+                ("R20", "Please enter valid amount"));
         }
 
         [Fact]
         public void DstvAccountsAndAmountsAreChecked()
         {
-            BillsHome().BillTypeCommand.Execute(Dstv);
-            var dstv = Shown<PayDstvViewModel>();
+            var dstv = Open<PayDstvViewModel>(Dstv);
             RulesSet(dstv);
 
             Tap(dstv.AddAccountCommand.ExecuteAsync());
             Assert.Equal("ID, Smart Card or Customer Number", dstv.Errors["IDNumber"].Message);
 
             dstv.IDNumber = "87654321";
-            Tap(dstv.AddAccountCommand.ExecuteAsync());
-            SeesError("Technical error", "Customer Number is not payable");
+            Refused(dstv.AddAccountCommand.ExecuteAsync(), "Customer Number is not payable");
 
             dstv.IDNumber = "11111111";
-            Tap(dstv.AddAccountCommand.ExecuteAsync());
-            SeesError("Technical error", "Invalid customer number");
+            Refused(dstv.AddAccountCommand.ExecuteAsync(), "Invalid customer number");
             Assert.DoesNotContain(SavedBillers(), b => b.Type == "DSTV");
 
             dstv.IDNumber = "12345678";
@@ -264,19 +245,16 @@ namespace Renroren.Tests
             WaitFor(() => dstv.DstvList.Count == 1, "the account listed");
             dstv.DstvDetailsCommand.Execute(0);
             var detail = Shown<PayDstvAndBoxofficeDetailViewModel>();
-            detail.AddAmountEntry = null;
-            Assert.Equal("Please enter amount", Rejected(detail, detail.ProceedCommand));
-            detail.AddAmountEntry = "0";
-            Assert.Equal("Please enter valid amount", Rejected(detail, detail.ProceedCommand));
-            detail.AddAmountEntry = "99.99";
-            Assert.Equal("Please enter the amount greater than Minimum Amount", Rejected(detail, detail.ProceedCommand));
+            AmountsRefused(detail, entry => detail.AddAmountEntry = entry, detail.ProceedCommand,
+                (null, "Please enter amount"),
+                ("0", "Please enter valid amount"),
+                ("99.99", "Please enter the amount greater than Minimum Amount"));
         }
 
         [Fact]
         public void TrafficFinesAreCheckedAndPaidOnce()
         {
-            BillsHome().BillTypeCommand.Execute(TrafficFines);
-            var fine = Shown<PayTrafficFineViewModel>();
+            var fine = Open<PayTrafficFineViewModel>(TrafficFines);
             RulesSet(fine);
 
             fine.TrafficFineNumber = "0212345678";
@@ -286,12 +264,10 @@ namespace Renroren.Tests
 
             fine.TrafficFineName = "Red light";
             fine.TrafficFineNumber = "0299999999";
-            Tap(fine.VerifyFineCommand.ExecuteAsync());
-            SeesError("Technical error", "Notice Number / EasyPay Number is not payable");
+            Refused(fine.VerifyFineCommand.ExecuteAsync(), "Notice Number / EasyPay Number is not payable");
 
             fine.TrafficFineNumber = "0200000000";
-            Tap(fine.VerifyFineCommand.ExecuteAsync());
-            SeesError("Technical error", "Notice number not found");
+            Refused(fine.VerifyFineCommand.ExecuteAsync(), "Notice number not found");
 
             fine.TrafficFineNumber = "0212345678";
             fine.VerifyFineCommand.Execute();
@@ -308,15 +284,13 @@ namespace Renroren.Tests
             fine = Shown<PayTrafficFineViewModel>();
             fine.TrafficFineNumber = "0212345678";
             fine.TrafficFineName = "Speeding";
-            Tap(fine.VerifyFineCommand.ExecuteAsync());
-            SeesError("Technical error", "This fine has already been paid");
+            Refused(fine.VerifyFineCommand.ExecuteAsync(), "This fine has already been paid");
         }
 
         [Fact]
         public void MetersAndPrepaidAmountsAreChecked()
         {
-            BillsHome().BillTypeCommand.Execute(Electricity);
-            var prepaid = Shown<PrepaidViewModel>();
+            var prepaid = Open<PrepaidViewModel>(Electricity);
             RulesSet(prepaid);
 
             prepaid.MeterName = "Cottage";
@@ -324,35 +298,26 @@ namespace Renroren.Tests
             Assert.Equal("Please enter meter number", prepaid.Errors["MeterNumber"].Message);
 
             prepaid.MeterNumber = "09999999999";
-            Tap(prepaid.AddMeterCommand.ExecuteAsync());
-            SeesError("Technical error", "Invalid meter number");
+            Refused(prepaid.AddMeterCommand.ExecuteAsync(), "Invalid meter number");
             Assert.Single(prepaid.MeterList);
 
             prepaid.PayBillCommand.Execute(0);
             var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            amount.AddAmountEntry = null;
-            Assert.Equal("Please enter amount", Rejected(amount, amount.SubmitAmountCommand));
-            amount.AddAmountEntry = "-5";
-            Assert.Equal("Please enter valid amount", Rejected(amount, amount.SubmitAmountCommand));
-            amount.AddAmountEntry = "ten";
-            Assert.Equal("Please enter valid amount", Rejected(amount, amount.SubmitAmountCommand));
+            AmountsRefused(amount, entry => amount.AddAmountEntry = entry, amount.SubmitAmountCommand,
+                (null, "Please enter amount"),
+                ("-5", "Please enter valid amount"),
+                ("ten", "Please enter valid amount"));
         }
 
         [Fact]
         public void AFailedElectricityVendShowsTheRefundAndFinishGoesHome()
         {
-            BillsHome().BillTypeCommand.Execute(Electricity);
-            var prepaid = Shown<PrepaidViewModel>();
-            WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
-            prepaid.MeterName = "Cottage";
-            prepaid.MeterNumber = "04444444444";
-            prepaid.AddMeterCommand.Execute();
-            WaitFor(() => prepaid.MeterList.Count == 2, "the new meter listed");
-            prepaid.PayBillCommand.Execute(1);
-            var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            amount.Add100Command.Execute();
-            amount.SubmitAmountCommand.Execute();
-            var status = PayByCard();
+            lock (State.Sync)
+            {
+                State.Meters.Single(m => m.Number == "01234567890").VendFails = true;
+            }
+
+            var status = BuyElectricityForTheFlat(amount => amount.Add100Command);
 
             var receipt = Receipt(status, "Response Code");
             var payment = Payments().Last();
@@ -372,9 +337,7 @@ namespace Renroren.Tests
             var select = ToPayment("20");
             select.IsVisaChecked = true;
             select.VisaCommand.Execute();
-            select.PayNowCommand.Execute();
-
-            SeesError("Technical error", "Please try again later.");
+            Refused(select.PayNowCommand.ExecuteAsync(), "Please try again later.");
             Assert.Empty(Pending());
         }
 
@@ -385,6 +348,13 @@ namespace Renroren.Tests
             var home = Shown<BillPaymentsHomePageViewModel>();
             WaitFor(() => home.BillPaymentList.Count == 4, "the bill-pay services");
             return home;
+        }
+
+        /// <summary>Signs in and opens a bill-pay service from the bills home.</summary>
+        private TViewModel Open<TViewModel>(int service) where TViewModel : class, IMvxViewModel
+        {
+            BillsHome().BillTypeCommand.Execute(service);
+            return Shown<TViewModel>();
         }
 
         private void Opens<TViewModel>(Action open, Func<TViewModel, string> seen, string expected)
@@ -401,14 +371,25 @@ namespace Renroren.Tests
         /// <summary>Pays the Johannesburg EasyPay bill up to the payment method screen.</summary>
         private SelectPaymentViewModel ToPayment(string amount)
         {
-            BillsHome().BillTypeCommand.Execute(EasyPay);
-            var bills = Shown<PayBillsViewModel>();
+            var bills = Open<PayBillsViewModel>(EasyPay);
             bills.EasyPayEntry = "91234567890555";
             bills.VerifyBillCommand.Execute();
             var verify = Shown<VerifyBillViewModel>();
             verify.AddAmountEntry = amount;
             verify.SubmitAmountCommand.Execute();
             return Shown<SelectPaymentViewModel>();
+        }
+
+        /// <summary>Buys electricity for the saved meter "Flat" with a quick amount, paid by card.</summary>
+        private TransactionStatusViewModel BuyElectricityForTheFlat(Func<PrepaidServiceAmountPayViewModel, IMvxCommand> quickAmount)
+        {
+            var prepaid = Open<PrepaidViewModel>(Electricity);
+            WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
+            prepaid.PayBillCommand.Execute(0);
+            var amount = Shown<PrepaidServiceAmountPayViewModel>();
+            quickAmount(amount).Execute();
+            amount.SubmitAmountCommand.Execute();
+            return PayByCard();
         }
 
         /// <summary>Pays by credit card at PayU and comes back to the transaction status.</summary>
@@ -439,18 +420,31 @@ namespace Renroren.Tests
             WaitFor(() => !validator.ValidateAll().IsValid, screen.GetType().Name + " rules");
         }
 
-        /// <summary>The amount rule's message after submitting; the payment screen does not open.</summary>
-        private string Rejected(BaseValidationViewModel<VerifyResponseData> screen, IMvxAsyncCommand submit)
+        /// <summary>Each amount is refused with its message, and the payment screen does not open.</summary>
+        private void AmountsRefused(BaseValidationViewModel<VerifyResponseData> screen, Action<string> enter, IMvxAsyncCommand submit,
+            params (string Amount, string Message)[] amounts)
         {
-            submit.ExecuteAsync().GetAwaiter().GetResult();
+            foreach (var (amount, message) in amounts)
+            {
+                enter(amount);
+                Tap(submit.ExecuteAsync());
+                Assert.Equal(message, screen.Errors["AddAmountEntry"].Message);
+            }
+
             Assert.DoesNotContain(Navigated, vm => vm is SelectPaymentViewModel);
-            return screen.Errors["AddAmountEntry"].Message;
         }
 
         /// <summary>Presses a button and waits for what it does, so the next press is not ignored.</summary>
         private static void Tap(Task press)
         {
             Assert.True(press.Wait(Timeout), "the command did not finish");
+        }
+
+        /// <summary>Presses a button whose request the server or the app refuses with a technical error.</summary>
+        private void Refused(Task press, string message)
+        {
+            Tap(press);
+            SeesError("Technical error", message);
         }
 
         private void SeesError(string heading, string message)
