@@ -17,6 +17,7 @@ using Plugin.Permissions;
 using Plugin.Settings;
 using RenrorenApi;
 using RenrorenApi.State;
+using Renroren.Helpers;
 using Renroren.ViewModels;
 using Xamarin.Essentials;
 using Xunit;
@@ -46,6 +47,7 @@ namespace Renroren.Tests
             Api = ApiHost.Start("http://127.0.0.1:0");
             Environment.SetEnvironmentVariable("RENROREN_API", Api.Address());
             ClearDevice(clearData: true);
+            MarkWalkthroughSeen(true);
         }
 
         protected WebApplication Api { get; }
@@ -174,6 +176,12 @@ namespace Renroren.Tests
         }
 
         private IMvxNavigationService _subscribed;
+
+        /// <summary>The intro walkthrough shows before the first sign-in of a fresh install; most tests start past it.</summary>
+        protected static void MarkWalkthroughSeen(bool seen)
+        {
+            CrossSettings.Current.AddOrUpdateValue(nameof(IUserSettings.MustShowWalkthrough), seen ? bool.FalseString : null);
+        }
 
         private static void ClearDevice(bool clearData)
         {

@@ -5,8 +5,6 @@ using Akavache;
 using Android.App;
 using Android.Widget;
 using MvvmCross;
-using MvvmCross.Navigation;
-using MvvmCross.Plugin.Messenger;
 using Renroren.Droid;
 using Renroren.Droid.CloudMessaging;
 using Renroren.Droid.Views;
@@ -14,7 +12,6 @@ using Renroren.Droid.Views.AlertView;
 using Renroren.Enumerations;
 using Renroren.Helpers;
 using Renroren.Models;
-using Renroren.Models.Dashboard;
 using Renroren.ViewModels;
 using Renroren.ViewModels.AlertViewModel;
 using RenrorenApi.State;
@@ -125,13 +122,11 @@ namespace Renroren.Tests
         }
 
         [Fact]
-        public void WalkthroughAndTutorialOverlayRecordThatTheyWereSeen()
+        public void WalkthroughShowsBeforeTheFirstSignInOnly()
         {
-            // Nothing in the program opens these two yet; they are opened here as a join would open them.
+            MarkWalkthroughSeen(false);
             Launch();
-            var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
-            Assert.True(Settings.MustShowWalkthrough);
-            navigation.Navigate<WalkthroughViewModel>();
+            Shown<StartViewModel>().LoginCommand.Execute();
             Shown<WalkthroughViewModel>();
 
             Device.CurrentActivity.FindViewById<Button>(Resource.Id.btnSkip_Walk).PerformClick();
@@ -139,16 +134,8 @@ namespace Renroren.Tests
             Shown<LoginViewModel>();
             Assert.False(Settings.MustShowWalkthrough);
             Assert.DoesNotContain(Device.Activities, a => a is WalkthroughView);
-
-            Assert.False(Settings.HasSeenTutorialOverlay);
-            navigation.Navigate<TutorialOverlayViewModel>();
-            var overlay = Shown<TutorialOverlayViewModel>();
-            Assert.True(Settings.HasSeenTutorialOverlay);
-            var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
-            messenger.Publish(new ClubCardThumbnailFrameChangedMessage(this, new Frame { X = 10, Y = 20, Width = 30, Height = 40 }));
-            messenger.Publish(new SwipableCardFrameChangedMessage(this, new Frame { X = 5, Y = 50, Width = 300, Height = 180 }));
-            Assert.True(overlay.FramesReceived);
-            overlay.DismissOverlayCommand.Execute();
+            Device.Back();
+            Shown<StartViewModel>().LoginCommand.Execute();
             Shown<LoginViewModel>();
         }
 

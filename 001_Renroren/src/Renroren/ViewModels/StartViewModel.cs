@@ -30,7 +30,10 @@ namespace Renroren.ViewModels
             {
                 return _loginCommand ?? (_loginCommand = new MvxCommand(() =>
                 {
-                    _navigationService.Navigate<LoginViewModel>();
+                    if (_userSettings.MustShowWalkthrough)
+                        _navigationService.Navigate<WalkthroughViewModel>();
+                    else
+                        _navigationService.Navigate<LoginViewModel>();
                 }));
             }
         }
