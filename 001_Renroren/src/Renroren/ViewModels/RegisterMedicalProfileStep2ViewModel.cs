@@ -126,7 +126,7 @@ namespace Renroren.ViewModels
 
                 if (message.IsNew)
                 {
-                    Dependants.Add(new DependantSummaryViewModel(null, null)
+                    Dependants.Add(new DependantSummaryViewModel(LogProvider, _navigationService)
                     {
                         Name = message.Name,
                         Id = message.MarconiId,
