@@ -948,7 +948,7 @@ namespace Renroren.ViewModels
 
                 if (result.Code == "Success")
                 {
-                    await BlobCache.InMemory.InvalidateObject<ScriptHistoryResponse>(CacheKey.ScriptHistory.ToString());
+                    await BlobCache.LocalMachine.InvalidateObject<ScriptHistoryResponse>(CacheKey.ScriptHistory.ToString());
                     await _navigationService.Close(this);
 
                     var data = new ScriptSubmission
