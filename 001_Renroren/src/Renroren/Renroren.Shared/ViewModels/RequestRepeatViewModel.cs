@@ -57,6 +57,10 @@ namespace Renroren.ViewModels
         public override void Prepare(object parameter)
         {
             // nothing here at the moment
+            if (parameter is ScriptSummary scriptSummary)
+            {
+                Init(scriptSummary);
+            }
         }
 
         private bool _isScriptForMe;
