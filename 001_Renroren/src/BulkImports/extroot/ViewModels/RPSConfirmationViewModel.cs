@@ -111,7 +111,7 @@ namespace Renroren.ViewModels
             _pharmId = parameter.PharmacyId;
         }
 
-        public override async void Start()
+        public override async Task Initialize()
         {
             await GetPharmacyDetailsAsync(_pharmId).ConfigureAwait(false);
         }
