@@ -624,7 +624,7 @@ namespace Renroren.ViewModels
 			}
 		}
 
-        public override async void Start()
+        public override async Task Initialize()
         {
             IsPaymentMethodMedicalAid = false;
 
