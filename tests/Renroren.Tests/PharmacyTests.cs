@@ -1,0 +1,243 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.App;
+using MvvmCross;
+using MvvmCross.Commands;
+using Plugin.Media;
+using Renroren.Enumerations;
+using Renroren.Helpers;
+using Renroren.Models;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Renroren.ViewModels;
+using Xunit;
+
+namespace Renroren.Tests
+{
+    /// <summary>
+    /// Helpers for the pharmacy tests: the pharmacy tab, a pharmacy picked through the store locator, a photo file.
+    /// </summary>
+    public abstract class PharmacyTest : AppTest
+    {
+        /// <summary>The second seeded user, not registered for script management.</summary>
+        protected const string Sipho = "sipho@example.com";
+
+        protected const string SiphoPassword = "Password2";
+
+        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
+
+        private readonly UiThread _ui = new UiThread();
+
+        /// <summary>Signs in, waits for the home screen to learn the pharmacy status, then opens the Pharmacy tab.</summary>
+        protected PharmacyMenuViewModel PharmacyMenu(string email = SeededEmail, string password = SeededPassword)
+        {
+            SynchronizationContext.SetSynchronizationContext(_ui);
+            var shell = SignIn(email, password);
+            WaitFor(() => Settings.PharmacyRegistrationStatus != PharmacyRegistrationStatus.Unknown, "the pharmacy status");
+            Tap(shell.ShowPharmacyMenuCommand);
+            return Shown<PharmacyMenuViewModel>();
+        }
+
+        /// <summary>Runs a command as a tap on the screen does: on the UI thread.</summary>
+        protected void Tap(IMvxCommand command)
+        {
+            _ui.Run(() => command.Execute());
+        }
+
+        protected void Tap<T>(MvxCommand<T> command, T item)
+        {
+            _ui.Run(() => command.Execute(item));
+        }
+
+        /// <summary>On the store locator just opened: searches, opens the first pharmacy found and selects it.</summary>
+        protected void PickPharmacy(string query)
+        {
+            var locator = Shown<StoreLocatorViewModel>();
+            locator.SearchCriteria = query;
+            Tap(locator.SearchCommand);
+            WaitFor(() => locator.StoreResultsPharmacy.StoreList.Count > 0, "pharmacies found");
+            Tap(locator.StoreResultsPharmacy.StoreClickedCommand, locator.StoreResultsPharmacy.StoreList[0]);
+            var detail = Shown<StoreDetailViewModel>();
+            WaitFor(() => detail.StoreName != null, "the store's details");
+            Tap(detail.SelectPharmacyCommand);
+        }
+
+        /// <summary>A photo file on the device, as the camera or the gallery leaves it.</summary>
+        protected static string Photo(string name)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "renroren-" + name + ".jpg");
+            File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4 });
+            return path;
+        }
+
+        protected static string[] Messages(ObservableDictionary<string, TValidationError> errors)
+        {
+            return errors.Values.Select(e => e.Message).ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The Android UI thread: one piece of UI work at a time, a user's tap or a continuation the app posted back to the UI
+    /// thread; what is posted runs once the work in hand is done (e.g. after a navigation has prepared its view model).
+    /// </summary>
+    public sealed class UiThread : SynchronizationContext
+    {
+        private readonly object _gate = new object();
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            ThreadPool.QueueUserWorkItem(_ => Run(() => callback(state)));
+        }
+
+        public override void Send(SendOrPostCallback callback, object state)
+        {
+            Run(() => callback(state));
+        }
+
+        public void Run(Action work)
+        {
+            lock (_gate)
+            {
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    work();
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+        }
+    }
+
+    public class PharmacyTests : PharmacyTest
+    {
+        [Fact]
+        public void RegisteringForScriptManagementStoresThePatientAndItsChild()
+        {
+            var menu = PharmacyMenu(Sipho, SiphoPassword);
+            Tap(menu.ManageScriptsCommand);
+            var step1 = Shown<RegisterMedicalProfileStep1ViewModel>();
+            WaitFor(() => step1.AreTitlesLoaded && step1.Address.AddressLine1 != null, "customer details and titles");
+            Assert.Equal("5 Jan Smuts Ave", step1.Address.AddressLine1);
+
+            step1.SelectedTitle = step1.Titles.First(t => t.Id == "MR");
+            Tap(step1.SelectPharmacyCommand);
+            PickPharmacy("Gardens");
+            WaitFor(() => step1.PreferredPharmacy != null, "the pharmacy picked");
+            Assert.Equal("Renroren Gardens Centre", step1.PreferredPharmacy.Name);
+            Tap(step1.ToggleHasAcceptedTermsAndConditionsCommand);
+            Tap(step1.SaveCommand);
+
+            var step2 = Shown<RegisterMedicalProfileStep2ViewModel>();
+            var patient = State.Patients.Single(p => p.UserEmail == Sipho);
+            Assert.Equal(PharmacyRegistrationStatus.RegisteredButNotValidated, Settings.PharmacyRegistrationStatus);
+            Assert.Equal(patient.MarconiId, Settings.MarconiId);
+            Assert.False(patient.Validated);
+            Assert.Equal("1002", patient.PreferredPharmacies.Last());
+
+            Tap(step2.AddDependantCommand);
+            var child = Shown<EditDependantViewModel>();
+            WaitFor(() => child.AreTitlesLoaded && !child.IsBusy, "the new child's form");
+            child.SelectedTitle = child.Titles.First(t => t.Id == "MSTR");
+            child.FirstName = "Musa";
+            child.LastName = "Dlamini";
+            child.IdNumber = "1803125123089";
+            Tap(child.SaveDependantCommand);
+
+            WaitFor(() => step2.Dependants?.Count == 1 && OnScreen().Contains(step2), "the child listed in step 2");
+            Assert.Equal("Musa Dlamini", step2.Dependants[0].Name);
+            var stored = State.Patients.Single(p => p.LinkedMarconiId == patient.MarconiId);
+            Assert.Equal(("M", "2018-03-12"), (stored.Gender, stored.DateOfBirth));
+
+            Tap(step2.Dependants[0].EditDependantCommand);
+            var edit = Shown<EditDependantViewModel>();
+            WaitFor(() => edit.FirstName != null, "the child's details");
+            Assert.Equal(("Edit child", "Musa"), (edit.Heading, edit.FirstName));
+            Device.Back();
+
+            Tap(Shown<RegisterMedicalProfileStep2ViewModel>().NextCommand);
+            Assert.Equal("Thank you for registering for the Medora Script Management service", Shown<SuccessViewModel>().Heading);
+
+            Tap(menu.ManageScriptsCommand);
+            var pending = Shown<ValidationPendingErrorViewModel>();
+            Assert.Equal(("Validation pending", "0800 000 001"), (pending.Heading, pending.LocalNumberMessage));
+        }
+    
+        /// <summary>Opens the script profile of the seeded patient and waits for it to load.</summary>
+        private ScriptProfileViewModel ScriptProfile()
+        {
+            Tap(PharmacyMenu().ScriptProfileCommand);
+            var profile = Shown<ScriptProfileViewModel>();
+            WaitFor(() => profile.SelectedTitle != null && profile.PreferredPharmacy != null, "the script profile");
+            return profile;
+        }
+
+        [Fact]
+        public void ScriptProfileLoadsThePatientAndSavesEdits()
+        {
+            var profile = ScriptProfile();
+            Assert.Equal(("Thandi", "MS", "0821234567"), (profile.FirstName, profile.SelectedTitle.Id, profile.CellNumber));
+            Assert.Equal("Renroren Sea Point", profile.PreferredPharmacy.Name);
+            Assert.Equal("Lwazi Nkosi", profile.Dependants.Single().Name);
+
+            profile.CellNumber = "0837778888";
+            Tap(profile.SelectPharmacyCommand);
+            PickPharmacy("Gardens");
+            WaitFor(() => profile.PreferredPharmacy.Id == "1002" && OnScreen().Contains(profile), "the new pharmacy");
+            Tap(profile.SaveCommand);
+
+            Assert.Equal("Your details have been updated.", Shown<SuccessViewModel>().Message);
+            var patient = State.FindPatient("500101");
+            Assert.Equal(("0837778888", "1002", "1990-07-15"), (patient.ContactNumber, patient.PreferredPharmacies.Last(), patient.DateOfBirth));
+        }
+
+        [Fact]
+        public void EditingAChildStoresItAndListsItBack()
+        {
+            var profile = ScriptProfile();
+            Tap(profile.Dependants[0].EditDependantCommand);
+            var child = Shown<EditDependantViewModel>();
+            WaitFor(() => child.SelectedTitle != null, "the child's details");
+            Assert.Equal(("Edit child", "Lwazi", true, "1506045001083"), (child.Heading, child.FirstName, child.IsMale, child.IdNumber));
+
+            child.FirstName = "Lwandle";
+            Tap(child.SaveDependantCommand);
+
+            Assert.Equal("The dependant's details have been updated.", Shown<SuccessViewModel>().Message);
+            Assert.Equal("Lwandle Nkosi", profile.Dependants[0].Name);
+            Assert.Equal(("Lwandle", "500101"), (State.FindPatient("500102").FirstName, State.FindPatient("500102").LinkedMarconiId));
+        }
+
+        [Fact]
+        public void MedicalAidDetailsWithCardPhotosAreSentAndStored()
+        {
+            var profile = ScriptProfile();
+            Tap(profile.SetPaymentMethodMedicalAid);
+            var aid = Shown<SavedMedicalAidDetailsViewModel>();
+            Assert.Contains("Discovery Health", aid.SavedMedicalAidSchemeName);
+
+            CrossMedia.CameraPhotoPath = Photo("front");
+            Tap(aid.TakeFrontSideCardPhotoCommand);
+            WaitFor(() => aid.FrontSideMedicalCardImage != null, "the front photo");
+            CrossMedia.GalleryPhotoPath = Photo("back");
+            Tap(aid.SelectBackSidePhotoFromGalleryCommand);
+            WaitFor(() => aid.BackSideMedicalCardImage != null, "the back photo");
+            aid.MedicalAidSchemeName = "Bonitas";
+            aid.MedicalAidSchemeNumber = "987654321";
+            aid.DependantCode = 2;
+            Tap(aid.UpdateMedicalAidCommand);
+
+            WaitFor(() => State.MedicalAidUpdates.Count == 1, "the medical aid sent");
+            var update = State.MedicalAidUpdates[0];
+            Assert.Equal(("500101", "Discovery Health", "Bonitas", 2), (update.MarconiId, update.OldMedicalAid.Name, update.NewMedicalAid.Name, update.CardImageCount));
+            Assert.Equal("987654321", State.FindPatient("500101").MedicalAid.Number);
+            Assert.Equal("Bonitas", Settings.MedicalAidName);
+            WaitFor(() => OnScreen().Contains(profile), "back on the profile");
+        }
+}
+}
