@@ -2,6 +2,8 @@
 // consumes them: `await x`, `await x.GetAwaiter()` (the awaiter is awaitable again and returns itself, like Rx's
 // AsyncSubject<T>) and `await x.ConfigureAwait(false)`. GetAwaiter is an instance method, so awaiting works in files
 // without `using System.Reactive.Linq`. The operation behind it has already started when it is returned.
+// An await on it never goes on inline: it resumes later through the caller's context (the thread pool if none), as an
+// Akavache result arrives through its scheduler; e.g. MvvmCross runs Prepare after a Start that awaits the cache.
 using System;
 using System.Reactive;
 using System.Runtime.CompilerServices;
@@ -38,7 +40,7 @@ namespace Akavache
             _task = task;
         }
 
-        public bool IsCompleted => _task.IsCompleted;
+        public bool IsCompleted => false;
 
         public CacheAwaiter<T> GetAwaiter()
         {
