@@ -167,7 +167,7 @@ namespace Renroren.Tests
             Device.Back();
 
             var row = YourScripts(menu).ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
-            Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row);
+            OnUiThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
             var form = Shown<RequestRepeatViewModel>();
             WaitFor(() => form.PreferredPharmacy != null, "the script's pharmacy");
             Assert.Equal(("Thandi Nkosi", "0821234567", "Renroren Sea Point"), (form.Name, form.ContactNumber, form.PreferredPharmacy.Name));

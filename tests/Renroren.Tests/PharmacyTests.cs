@@ -9,8 +9,6 @@ using Plugin.Media;
 using Renroren.Enumerations;
 using Renroren.Helpers;
 using Renroren.Models;
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Renroren.ViewModels;
 using Xunit;
 
@@ -43,12 +41,17 @@ namespace Renroren.Tests
         /// <summary>Runs a command as a tap on the screen does: on the UI thread.</summary>
         protected void Tap(IMvxCommand command)
         {
-            _ui.Run(() => command.Execute());
+            OnUiThread(() => command.Execute());
         }
 
         protected void Tap<T>(MvxCommand<T> command, T item)
         {
-            _ui.Run(() => command.Execute(item));
+            OnUiThread(() => command.Execute(item));
+        }
+
+        protected void OnUiThread(Action work)
+        {
+            _ui.Run(work);
         }
 
         /// <summary>On the store locator just opened: searches, opens the first pharmacy found and selects it.</summary>
