@@ -13,14 +13,6 @@ namespace Renroren.Tests
 {
     public class PharmacyRuleTests : PharmacyTest
     {
-        private ScriptProfileViewModel ScriptProfile()
-        {
-            Tap(PharmacyMenu().ScriptProfileCommand);
-            var profile = Shown<ScriptProfileViewModel>();
-            WaitFor(() => profile.SelectedTitle != null && profile.PreferredPharmacy != null, "the script profile");
-            return profile;
-        }
-
         [Fact]
         public void RegistrationFormRulesAndARefusedRegistration()
         {
@@ -124,15 +116,7 @@ namespace Renroren.Tests
         [Fact]
         public void ScriptSubmissionRulesAndErrors()
         {
-            var menu = PharmacyMenu();
-            Tap(menu.SubmitAScriptCommand);
-            var step1 = Shown<SubmitScriptStep1ViewModel>();
-            CrossMedia.GalleryPhotoPath = Photo("script");
-            Tap(step1.SelectPhotoFromGalleryCommand);
-            WaitFor(() => step1.IsImageChosen, "the script photo");
-            Tap(step1.NextCommand);
-            var step2 = Shown<SubmitScriptStep2ViewModel>();
-            WaitFor(() => step2.AreDependantsLoaded && step2.CollectionPharmacy != null, "the patient and the pharmacy");
+            var step2 = SubmitScriptStep2(PharmacyMenu(), step1 => step1.SelectPhotoFromGalleryCommand);
 
             Tap(step2.SetScriptForMeNoCommand);
             Tap(step2.SubmitCommand);

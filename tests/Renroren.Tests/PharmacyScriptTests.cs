@@ -43,15 +43,7 @@ namespace Renroren.Tests
         [Fact]
         public void SubmittingAScriptForAChildStoresItAndShowsTheReference()
         {
-            Tap(PharmacyMenu().SubmitAScriptCommand);
-            var step1 = Shown<SubmitScriptStep1ViewModel>();
-            CrossMedia.CameraPhotoPath = Photo("script");
-            Tap(step1.TakePhotoCommand);
-            WaitFor(() => step1.IsImageChosen, "the script photo");
-            Tap(step1.NextCommand);
-
-            var step2 = Shown<SubmitScriptStep2ViewModel>();
-            WaitFor(() => step2.AreDependantsLoaded && step2.CollectionPharmacy != null, "the patient and the pharmacy");
+            var step2 = SubmitScriptStep2(PharmacyMenu(), step1 => step1.TakePhotoCommand);
             Assert.Equal(File.ReadAllBytes(CrossMedia.CameraPhotoPath), step2.Image);
             Tap(step2.SetScriptForMeNoCommand);
             step2.SelectedDependant = step2.Dependants.Single(d => d.Title == "Lwazi Nkosi");

@@ -15,7 +15,8 @@ using Xunit;
 namespace Renroren.Tests
 {
     /// <summary>
-    /// Helpers for the pharmacy tests: the pharmacy tab, a pharmacy picked through the store locator, a photo file.
+    /// Helpers for the pharmacy tests: taps on a UI thread, the pharmacy tab, a pharmacy picked through the store locator,
+    /// the script profile, the way to step 2 of submitting a script, a photo file.
     /// </summary>
     public abstract class PharmacyTest : AppTest
     {
@@ -67,10 +68,36 @@ namespace Renroren.Tests
             Tap(detail.SelectPharmacyCommand);
         }
 
+        /// <summary>Opens the script profile of the seeded patient and waits for it to load.</summary>
+        protected ScriptProfileViewModel ScriptProfile()
+        {
+            Tap(PharmacyMenu().ScriptProfileCommand);
+            var profile = Shown<ScriptProfileViewModel>();
+            WaitFor(() => profile.SelectedTitle != null && profile.PreferredPharmacy != null, "the script profile");
+            return profile;
+        }
+
+        /// <summary>
+        /// Submit a script from the menu: adds the photo (camera or gallery) with the step-1 command given, goes on and
+        /// waits for step 2 to load the patient and the collection pharmacy.
+        /// </summary>
+        protected SubmitScriptStep2ViewModel SubmitScriptStep2(PharmacyMenuViewModel menu, Func<SubmitScriptStep1ViewModel, IMvxCommand> addPhoto)
+        {
+            Tap(menu.SubmitAScriptCommand);
+            var step1 = Shown<SubmitScriptStep1ViewModel>();
+            CrossMedia.CameraPhotoPath = CrossMedia.GalleryPhotoPath = Photo("script");
+            Tap(addPhoto(step1));
+            WaitFor(() => step1.IsImageChosen, "the script photo");
+            Tap(step1.NextCommand);
+            var step2 = Shown<SubmitScriptStep2ViewModel>();
+            WaitFor(() => step2.AreDependantsLoaded && step2.CollectionPharmacy != null, "the patient and the pharmacy");
+            return step2;
+        }
+
         /// <summary>A photo file on the device, as the camera or the gallery leaves it.</summary>
         protected static string Photo(string name)
         {
-            var path = Path.Combine(Path.GetTempPath(), "renroren-" + name + ".jpg");
+            var path = Path.Combine(Path.GetTempPath(), "renroren-" + Environment.ProcessId + "-" + name + ".jpg");
             File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4 });
             return path;
         }
@@ -170,15 +197,7 @@ namespace Renroren.Tests
             var pending = Shown<ValidationPendingErrorViewModel>();
             Assert.Equal(("Validation pending", "0800 000 001"), (pending.Heading, pending.LocalNumberMessage));
         }
-    
-        /// <summary>Opens the script profile of the seeded patient and waits for it to load.</summary>
-        private ScriptProfileViewModel ScriptProfile()
-        {
-            Tap(PharmacyMenu().ScriptProfileCommand);
-            var profile = Shown<ScriptProfileViewModel>();
-            WaitFor(() => profile.SelectedTitle != null && profile.PreferredPharmacy != null, "the script profile");
-            return profile;
-        }
+
 
         [Fact]
         public void ScriptProfileLoadsThePatientAndSavesEdits()
