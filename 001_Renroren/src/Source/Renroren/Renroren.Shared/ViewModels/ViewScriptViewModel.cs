@@ -624,7 +624,7 @@ namespace Renroren.ViewModels
 			}
 		}
 
-        public override async void Start()
+        public override async Task Initialize()
         {
             IsPaymentMethodMedicalAid = false;
 
@@ -948,7 +948,7 @@ namespace Renroren.ViewModels
 
                 if (result.Code == "Success")
                 {
-                    await BlobCache.InMemory.InvalidateObject<ScriptHistoryResponse>(CacheKey.ScriptHistory.ToString());
+                    await BlobCache.LocalMachine.InvalidateObject<ScriptHistoryResponse>(CacheKey.ScriptHistory.ToString());
                     await _navigationService.Close(this);
 
                     var data = new ScriptSubmission
