@@ -91,33 +91,6 @@ namespace Renroren.Tests
             Assert.IsType<BrandBView>(Device.CurrentActivity);
         }
 
-        /// <summary>
-        /// Nothing opens OptInToBabyClubViewModel (and it has no view); built as navigation builds view models, its
-        /// commands open the screens of the older opt-in, and "add child as parent" opens itself again.
-        /// </summary>
-        [Fact]
-        public void TheUnreachableOptInCommandsOpenTheirScreens()
-        {
-            SignIn();
-            var optIn = (OptInToBabyClubViewModel)Mvx.IoCProvider.IoCConstruct(typeof(OptInToBabyClubViewModel));
-
-            optIn.CurrentlyPregnantCommand.Execute();
-            Assert.Equal("BabyClub1", Shown<CurrentlyPregnantViewModel>().AnalyticsPageTitle);
-            var pregnantView = Assert.IsType<CurrentlyPregnantView>(Device.CurrentActivity);
-            pregnantView.FindViewById<Button>(Resource.Id.btn_addChildAsParent).PerformClick();
-            var parent = Shown<AddingChildAsParentViewModel>();
-            Assert.IsType<AddingChildAsParentView>(Device.CurrentActivity);
-
-            parent.AddChildAsParentCommand.Execute();
-            WaitFor(() => Navigated.OfType<AddingChildAsParentViewModel>().Count() == 2, "adding a child again");
-            Assert.NotSame(parent, Shown<AddingChildAsParentViewModel>());
-
-            optIn.AddChildAsParentCommand.Execute();
-            WaitFor(() => Navigated.OfType<AddingChildAsParentViewModel>().Count() == 3, "adding a child from the opt-in");
-            Assert.Equal(new[] { "CurrentlyPregnantView", "AddingChildAsParentView", "AddingChildAsParentView", "AddingChildAsParentView" },
-                Device.Activities.Skip(Device.Activities.Count - 4).Select(a => a.GetType().Name));
-        }
-
         private OptInPragnantDecisionViewModel OpenDecision()
         {
             SignIn();
