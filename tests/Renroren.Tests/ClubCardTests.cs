@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.Graphics.Drawables;
 using Android.Hardware;
@@ -64,16 +65,22 @@ namespace Renroren.Tests
         public void ShakingThePhoneShowsTheCardWhenAllowedInSettings()
         {
             SignInToHome();
-            var settings = Opens<SettingsViewModel>(SelectTab<MoreMenuViewModel>(4).SettingsCommand);
-            settings.AllowShake = true;
-            Assert.True(Settings.AllowShakeForClubCard);
+            var more = SelectTab<MoreMenuViewModel>(4);
+            Opens<SettingsViewModel>(more.SettingsCommand).AllowShake = false;
             Device.Back();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
-
             var before = Navigated.Count;
+            Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
+            Assert.Equal(before, Navigated.Count);
+
+            Opens<SettingsViewModel>(more.SettingsCommand).AllowShake = true;
+            Assert.True(Settings.AllowShakeForClubCard);
+            Device.Back();
+            before = Navigated.Count;
             Device.PushSensorEvent(SensorType.Accelerometer, 0f, 0f, SensorManager.GravityEarth);
             Assert.Equal(before, Navigated.Count);
 
+            Thread.Sleep(600); // the detector ignores a shake within half a second of the last one
             Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
             var card = NavigatedTo<ClubCardViewModel>();
             Assert.True(card.WasShaken);

@@ -169,7 +169,7 @@ namespace Renroren.ViewModels
 		  }));
 
 		public IMvxCommand ShowClubCardCommand => _showClubCardCommand ?? (_showClubCardCommand = new MvxCommand(() =>
-			_navigationService.Navigate<ClubCardViewModel, bool>(true)));
+			_navigationService.Navigate<ClubCardViewModel, bool>(true), () => _userSettings.AllowShakeForClubCard));
 
 		public IMvxCommand ShowClubCardNoShakeCommand => _showClubCardNoShakeCommand ?? (_showClubCardNoShakeCommand = new MvxCommand(() =>
 			_navigationService.Navigate<ClubCardViewModel, bool>(false)));
