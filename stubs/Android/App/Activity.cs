@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android (Android.App.Activity): a screen. The stand-in device (Device) creates it for an intent
 // and drives OnCreate/OnStart/OnResume/OnPause/OnStop/OnDestroy; the content view is a FrameLayout with id
-// Android.Resource.Id.Content that SetContentView fills by inflating the app's layout.
+// Android.Resource.Id.Content that SetContentView fills by inflating the app's layout. RunOnUiThread runs the action
+// at once on the main thread and posts it there from another thread (see Device).
 using System;
 using Android.Content;
 using Android.Content.PM;
@@ -67,7 +68,7 @@ namespace Android.App
 
         public bool RequestWindowFeature(WindowFeatures featureId) => true;
 
-        public void RunOnUiThread(Action action) => action();
+        public void RunOnUiThread(Action action) => Device.Post(Device.LooperOf(this), action);
 
         public virtual void Finish()
         {

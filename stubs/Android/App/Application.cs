@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android (Android.App.Application): the process-wide context. Application.Context is set by
 // Device.Launch; activity lifecycle callbacks are dispatched from the base Activity lifecycle methods.
+// SynchronizationContext is the main thread's context of the running app (null when none runs), as Xamarin.Android
+// gives it; MvvmCross's Android dispatcher posts to it.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -21,6 +23,8 @@ namespace Android.App
         }
 
         public static Context Context { get; internal set; }
+
+        public static System.Threading.SynchronizationContext SynchronizationContext => Device.Looper;
 
         public override Context ApplicationContext => this;
 

@@ -1,17 +1,29 @@
 // Stand-in only (no such type in Mono.Android): Device plays the Android system for the app. It launches the
 // application, keeps the activity back stack and runs the activity lifecycle, and records what the user would see
 // outside the app's own views.
-// Lifecycle work (start, finish, back) runs like on Android's main looper: a call made while the device is already
-// running a lifecycle step (e.g. StartActivity inside OnCreate) is queued and runs right after that step; a call
-// from another thread waits until the device is idle and then runs to completion before returning.
-// Test hooks: Launch, Back, Reset, PushSensorEvent, DeniedPermissions, and the recorded Toasts, Dialogs,
-// ExternalIntents, Notifications and MissedViewIds (ids that FindViewById looked up and found no view for).
+// Threads: each launch gets a main thread (MainLooper, whose SynchronizationContext is Application.SynchronizationContext)
+// and everything Android does on its main thread runs there: the application's and activities' lifecycle (Launch,
+// StartActivity, Finish, Back, permission results), fragment transactions, sensor events, taps (View.PerformClick ...),
+// RunOnUiThread/Handler.Post/View.Post. Lifecycle work is one step at a time: a lifecycle call made on the main thread
+// while a step runs (e.g. StartActivity inside OnCreate) is queued and runs right after that step, otherwise it runs
+// at once. A lifecycle call from another thread is posted to the main thread of the app the context belongs to;
+// Launch, Back, PushSensorEvent and RunOnMainThread wait for it (a test's press returns once it has been delivered),
+// and a fragment transaction committed from another thread waits for it too. An exception escaping work on the main
+// thread is recorded in Crashes (Android would crash the app) and the thread goes on. Reset runs what is queued on the
+// main thread, tears the app down there and stops the thread: work posted to it later (an await of the ended app
+// resuming, a late RunOnUiThread) is dropped, so it cannot reach the next launch.
+// Test hooks: Launch, Back, Reset, PushSensorEvent, RunOnMainThread (runs a test's action on the main thread and
+// waits for it), WaitForIdle (waits until the main thread has nothing queued or running), DeniedPermissions, and the
+// recorded Toasts, Dialogs, ExternalIntents, Notifications, Crashes and MissedViewIds (ids that FindViewById looked up
+// and found no view for).
 // Reset also restores the other device test hooks (Build.VERSION.SdkInt,
 // FingerprintManagerCompat.HardwareDetected/FingerprintsEnrolled).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
 using Android.Content;
 using Android.Content.PM;
@@ -24,16 +36,19 @@ namespace Android.App
 {
     public static class Device
     {
+        // How long a call from another thread waits for the main thread.
+        private static readonly TimeSpan MainThreadTimeout = TimeSpan.FromSeconds(30);
+
         private static readonly object Sync = new object();
-        private static readonly Queue<Action> Pending = new Queue<Action>();
         private static readonly List<Activity> Stack = new List<Activity>();
         private static readonly List<string> ToastList = new List<string>();
         private static readonly List<AlertDialog> DialogList = new List<AlertDialog>();
         private static readonly List<Intent> ExternalIntentList = new List<Intent>();
         private static readonly List<Notification> NotificationList = new List<Notification>();
         private static readonly List<int> MissedViewIdList = new List<int>();
+        private static readonly List<Exception> CrashList = new List<Exception>();
         private static readonly Dictionary<string, ISharedPreferences> Preferences = new Dictionary<string, ISharedPreferences>();
-        private static bool _running;
+        private static MainLooper _looper;
 
         public static event Action<Activity> ActivityCreated;
 
@@ -80,6 +95,12 @@ namespace Android.App
 
         public static IReadOnlyList<int> MissedViewIds => Snapshot(MissedViewIdList);
 
+        // Exceptions that escaped work on the main thread since the last Reset.
+        public static IReadOnlyList<Exception> Crashes => Snapshot(CrashList);
+
+        // The main thread of the running launch (null when no app runs).
+        internal static MainLooper Looper => Volatile.Read(ref _looper);
+
         // Test hook: permissions the user refuses (e.g. Manifest.Permission.Camera); everything else is granted.
         public static ISet<string> DeniedPermissions { get; } = new HashSet<string>();
 
@@ -109,98 +130,105 @@ namespace Android.App
             var launcherType = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true && typeof(Activity).IsAssignableFrom(t))
                 ?? throw new InvalidOperationException($"{app.GetName().Name} has no activity with [Activity(MainLauncher = true)].");
 
+            MainLooper looper;
             lock (Sync)
             {
-                if (Application != null)
+                if (Application != null || _looper != null)
                 {
                     throw new InvalidOperationException("The device is already running an application; call Device.Reset() first.");
                 }
 
+                looper = new MainLooper(RecordCrash);
+                Volatile.Write(ref _looper, looper);
+            }
+
+            Application application = null;
+            looper.Invoke(() =>
+            {
                 AppAssembly = app;
                 ReadManifest(app);
-                var application = (Application)Activator.CreateInstance(applicationType, nonPublic: true);
+                application = (Application)Activator.CreateInstance(applicationType, nonPublic: true);
                 Application = application;
                 Android.App.Application.Context = application;
-                Run(() => application.OnCreate());
+                Run(looper, () => application.OnCreate());
 
                 var intent = new Intent(application, launcherType);
                 intent.SetAction(Intent.ActionMain);
                 intent.AddCategory(Intent.CategoryLauncher);
                 intent.AddFlags(ActivityFlags.NewTask);
                 StartActivity(application, intent, -1);
-                return application;
-            }
+            }, MainThreadTimeout);
+            return application;
         }
 
         // Presses the back button: OnBackPressed of the top activity.
         public static void Back()
         {
-            Run(() => Stack.LastOrDefault()?.OnBackPressed());
+            Press(() => Stack.LastOrDefault()?.OnBackPressed());
         }
 
         // Destroys every activity, forgets the application and everything recorded; with clearData false the app's
         // shared preferences stay, as when Android kills the process and the app is started again.
         public static void Reset(bool clearData = true)
         {
+            var looper = Looper;
+            if (looper != null)
+            {
+                looper.Quit(() => TearDown(looper), MainThreadTimeout);
+            }
+
             lock (Sync)
             {
-                Pending.Clear();
-                for (var i = Stack.Count - 1; i >= 0; i--)
-                {
-                    var activity = Stack[i];
-                    Quietly(() =>
-                    {
-                        if (activity.State == ActivityState.Resumed)
-                        {
-                            activity.PerformPause();
-                        }
-
-                        if (activity.State == ActivityState.Started)
-                        {
-                            activity.PerformStop();
-                        }
-
-                        activity.PerformDestroy();
-                    });
-                }
-
+                Volatile.Write(ref _looper, null);
                 Stack.Clear();
-                var application = Application;
-                if (application != null)
-                {
-                    Quietly(application.OnTerminate);
-                }
-
                 Application = null;
-                Clear(ToastList);
-                Clear(DialogList);
-                Clear(ExternalIntentList);
-                Clear(NotificationList);
-                Clear(MissedViewIdList);
-                lock (Preferences)
-                {
-                    if (clearData)
-                    {
-                        Preferences.Clear();
-                    }
-                }
-
-                lock (DeniedPermissions)
-                {
-                    DeniedPermissions.Clear();
-                }
-
-                SensorManager = new SensorManager();
-                Build.VERSION.SdkInt = BuildVersionCodes.P;
-                Android.Support.V4.Hardware.Fingerprint.FingerprintManagerCompat.ResetDevice();
-                _running = false;
             }
+
+            Clear(ToastList);
+            Clear(DialogList);
+            Clear(ExternalIntentList);
+            Clear(NotificationList);
+            Clear(MissedViewIdList);
+            Clear(CrashList);
+            lock (Preferences)
+            {
+                if (clearData)
+                {
+                    Preferences.Clear();
+                }
+            }
+
+            lock (DeniedPermissions)
+            {
+                DeniedPermissions.Clear();
+            }
+
+            SensorManager = new SensorManager();
+            Build.VERSION.SdkInt = BuildVersionCodes.P;
+            Android.Support.V4.Hardware.Fingerprint.FingerprintManagerCompat.ResetDevice();
+        }
+
+        // Test hook: runs the action on the app's main thread and returns when it has run (at once when called there);
+        // its exception reaches the caller.
+        public static void RunOnMainThread(Action action)
+        {
+            var looper = Looper ?? throw new InvalidOperationException("No app is running on the device.");
+            if (!looper.Invoke(action, MainThreadTimeout))
+            {
+                throw new InvalidOperationException("The app stopped before the action ran.");
+            }
+        }
+
+        // Test hook: waits until the main thread has nothing queued and runs nothing.
+        public static void WaitForIdle()
+        {
+            Looper?.WaitIdle(MainThreadTimeout);
         }
 
         // Test hook: the device's sensor of this type reports the values to every registered listener.
         public static void PushSensorEvent(SensorType type, params float[] values)
         {
-            Run(() => SensorManager.Deliver(type, values));
+            Press(() => SensorManager.Deliver(type, values));
         }
 
         public static bool IsPermissionGranted(string permission)
@@ -218,17 +246,17 @@ namespace Android.App
                 throw new ArgumentNullException(nameof(intent));
             }
 
-            Run(() => DoStartActivity(from, intent));
+            Run(LooperOf(from), () => DoStartActivity(from, intent));
         }
 
         internal static void FinishActivity(Activity activity)
         {
-            Run(() => DoFinish(activity));
+            Run(LooperOf(activity), () => DoFinish(activity));
         }
 
         internal static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
-            Run(() =>
+            Run(LooperOf(activity), () =>
             {
                 var results = permissions.Select(p => IsPermissionGranted(p) ? Permission.Granted : Permission.Denied).ToArray();
                 activity.PerformRequestPermissionsResult(requestCode, permissions, results);
@@ -242,6 +270,36 @@ namespace Android.App
         internal static void RecordNotification(Notification notification) => Record(NotificationList, notification);
 
         internal static void RecordMissedView(int id) => Record(MissedViewIdList, id);
+
+        // The main thread a context's work goes to: the one of the launch that created it (else the running one).
+        internal static MainLooper LooperOf(Context context) => context?.Looper ?? Looper;
+
+        // RunOnUiThread, Handler.Post, View.Post: inline on the main thread, posted to it from another thread
+        // (dropped once that app has stopped); inline when there is no app at all.
+        internal static void Post(MainLooper looper, Action work)
+        {
+            if (looper == null || looper.IsCurrent)
+            {
+                work();
+                return;
+            }
+
+            looper.Enqueue(work);
+        }
+
+        // A tap or other input on a view: runs on the context's main thread; from another thread it waits for it.
+        internal static T OnMainThread<T>(Context context, Func<T> work)
+        {
+            var looper = LooperOf(context);
+            if (looper == null || looper.IsCurrent)
+            {
+                return work();
+            }
+
+            var result = default(T);
+            looper.Invoke(() => result = work(), MainThreadTimeout);
+            return result;
+        }
 
         internal static ISharedPreferences GetSharedPreferences(string name)
         {
@@ -258,68 +316,122 @@ namespace Android.App
             }
         }
 
-        // Runs lifecycle work as the main looper would (see the header).
-        internal static void Run(Action work)
+        // Runs lifecycle work as the main looper does (see the header); dropped when its app is gone.
+        private static void Run(MainLooper looper, Action work)
         {
-            lock (Sync)
+            if (looper == null)
             {
-                Pending.Enqueue(work);
-                if (_running)
-                {
-                    return;
-                }
+                return;
+            }
 
-                _running = true;
-                try
-                {
-                    while (Pending.Count > 0)
-                    {
-                        Pending.Dequeue()();
-                    }
-                }
-                catch
-                {
-                    Pending.Clear();
-                    throw;
-                }
-                finally
-                {
-                    _running = false;
-                }
+            if (!looper.IsCurrent)
+            {
+                looper.Enqueue(() => Run(looper, work));
+                return;
+            }
+
+            if (looper.InStep)
+            {
+                looper.Pending.Enqueue(work);
+                return;
+            }
+
+            Step(looper, work);
+        }
+
+        // Runs work at once as a lifecycle step (inline inside one) on the context's main thread; from another thread it
+        // waits for the main thread to run it. Work queued meanwhile runs after.
+        internal static void RunNow(Context context, Action work)
+        {
+            var looper = LooperOf(context);
+            if (looper == null)
+            {
+                work();
+            }
+            else if (!looper.IsCurrent)
+            {
+                looper.Invoke(() => RunNow(context, work), MainThreadTimeout);
+            }
+            else if (looper.InStep)
+            {
+                work();
+            }
+            else
+            {
+                Step(looper, work);
             }
         }
 
-        // Runs work at once on the calling thread, holding the device like a lifecycle step: inside a lifecycle step
-        // it runs inline; from another thread it waits until the device is idle. Work queued meanwhile runs after.
-        internal static void RunNow(Action work)
+        // A test's press (back button, sensor): a lifecycle step on the main thread; the caller waits for it.
+        private static void Press(Action work)
         {
-            lock (Sync)
-            {
-                if (_running)
-                {
-                    work();
-                    return;
-                }
+            var looper = Looper;
+            looper?.Invoke(() => Run(looper, work), MainThreadTimeout);
+        }
 
-                _running = true;
-                try
+        private static void Step(MainLooper looper, Action work)
+        {
+            looper.InStep = true;
+            try
+            {
+                work();
+                while (looper.Pending.Count > 0)
                 {
-                    work();
-                    while (Pending.Count > 0)
-                    {
-                        Pending.Dequeue()();
-                    }
-                }
-                catch
-                {
-                    Pending.Clear();
-                    throw;
-                }
-                finally
-                {
-                    _running = false;
+                    looper.Pending.Dequeue()();
                 }
             }
+            catch
+            {
+                looper.Pending.Clear();
+                throw;
+            }
+            finally
+            {
+                looper.InStep = false;
+            }
+        }
+
+        // On the main thread, before it stops: destroys every activity and terminates the application.
+        private static void TearDown(MainLooper looper)
+        {
+            looper.Pending.Clear();
+            for (var i = Stack.Count - 1; i >= 0; i--)
+            {
+                var activity = Stack[i];
+                Quietly(() =>
+                {
+                    if (activity.State == ActivityState.Resumed)
+                    {
+                        activity.PerformPause();
+                    }
+
+                    if (activity.State == ActivityState.Started)
+                    {
+                        activity.PerformStop();
+                    }
+
+                    activity.PerformDestroy();
+                });
+            }
+
+            lock (Sync)
+            {
+                Stack.Clear();
+            }
+
+            var application = Application;
+            if (application != null)
+            {
+                Quietly(application.OnTerminate);
+            }
+
+            Application = null;
+        }
+
+        private static void RecordCrash(Exception ex)
+        {
+            Trace.WriteLine($"Device: the app crashed on its main thread: {ex}");
+            Record(CrashList, ex);
         }
 
         private static void DoStartActivity(Context from, Intent intent)
@@ -389,13 +501,21 @@ namespace Android.App
             var created = (Activity)Activator.CreateInstance(type, nonPublic: true);
             created.Intent = intent;
             created.LaunchedFrom = from as Activity;
-            Stack.Add(created);
+            lock (Sync)
+            {
+                Stack.Add(created);
+            }
+
             created.PerformCreate(null);
             ActivityCreated?.Invoke(created);
 
             if (created.IsFinishing)
             {
-                Stack.Remove(created);
+                lock (Sync)
+                {
+                    Stack.Remove(created);
+                }
+
                 created.PerformDestroy();
                 ResumeTop();
                 return;
@@ -438,7 +558,11 @@ namespace Android.App
                 activity.PerformPause();
             }
 
-            Stack.Remove(activity);
+            lock (Sync)
+            {
+                Stack.Remove(activity);
+            }
+
             if (wasTop)
             {
                 ResumeTop();
@@ -458,7 +582,11 @@ namespace Android.App
         private static void Destroy(Activity activity)
         {
             activity.IsFinishing = true;
-            Stack.Remove(activity);
+            lock (Sync)
+            {
+                Stack.Remove(activity);
+            }
+
             if (activity.State == ActivityState.Resumed)
             {
                 activity.PerformPause();

@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android (Android.Content.Context): what activities, fragments, services and the application
 // ask their context for. Resources, assets, preferences and system services come from the stand-in device
-// (Android.App.Device); StartActivity hands the intent to it.
+// (Android.App.Device); StartActivity hands the intent to it. A context belongs to the main thread of the launch
+// that created it (Looper): its lifecycle calls, taps and posts go there, and are dropped once that app has stopped.
 using System;
 using Android.App;
 using Android.Content.PM;
@@ -20,6 +21,8 @@ namespace Android.Content
 
         private LayoutInflater _layoutInflater;
         private Resources _resources;
+
+        internal MainLooper Looper { get; } = Device.Looper;
 
         protected Context()
         {

@@ -1,4 +1,5 @@
-// Stand-in for Mono.Android (Android.OS): build version, Handler (runs posted work inline), Parcel and the
+// Stand-in for Mono.Android (Android.OS): build version, Handler (bound to the main thread of the running app when
+// created: Post runs the work at once on that thread and posts it there from another thread), Parcel and the
 // parcelable interfaces, Environment.
 using System;
 using System.Collections.Generic;
@@ -34,13 +35,15 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
+        private readonly Android.App.MainLooper _looper = Android.App.Device.Looper;
+
         public Handler()
         {
         }
 
         public bool Post(Action action)
         {
-            action();
+            Android.App.Device.Post(_looper, action);
             return true;
         }
 

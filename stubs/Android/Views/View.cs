@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android (Android.Views.View): a view keeps its state (id, visibility, enabled, selected,
 // layout params, padding, background, animation) in memory; nothing is drawn. PerformClick raises Click, as a tap
-// would. Post runs the action inline. FindViewById tells the device about ids it finds no view for
-// (Device.MissedViewIds).
+// would; a tap (PerformClick, PerformLongClick) is delivered on the main thread of the view's app: called from another
+// thread it runs there and returns when done. Post runs the action at once on the main thread and posts it there
+// from another thread. FindViewById tells the device about ids it finds no view for (Device.MissedViewIds).
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -196,6 +197,11 @@ namespace Android.Views
         // A tap: raises Click when the view is enabled. Returns whether anyone listened.
         public virtual bool PerformClick()
         {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, PerformClick);
+            }
+
             if (!Enabled)
             {
                 return false;
@@ -220,6 +226,11 @@ namespace Android.Views
 
         public virtual bool PerformLongClick()
         {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, PerformLongClick);
+            }
+
             var handler = LongClick;
             if (handler == null || !Enabled)
             {
@@ -272,9 +283,12 @@ namespace Android.Views
 
         public bool Post(Action action)
         {
-            action();
+            Android.App.Device.Post(Android.App.Device.LooperOf(Context), action);
             return true;
         }
+
+        // Whether the calling thread is the main thread of the view's app (or no app runs).
+        internal bool OnMainThread => Android.App.Device.LooperOf(Context)?.IsCurrent ?? true;
 
         public void Invalidate()
         {

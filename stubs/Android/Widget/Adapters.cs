@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android (Android.Widget adapters and adapter views): ArrayAdapter<T> makes each row by
 // inflating its layout and putting the item's ToString() into the row's TextView; Spinner keeps its selection and
-// raises ItemSelected when SetSelection changes it.
+// raises ItemSelected when SetSelection changes it. PerformItemClick is a tap: it runs on the main thread (see View).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -178,6 +178,11 @@ namespace Android.Widget
 
         public bool PerformItemClick(View view, int position, long id)
         {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, () => PerformItemClick(view, position, id));
+            }
+
             var handler = ItemClick;
             handler?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
             return handler != null;

@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (Android.Widget.CompoundButton, CheckBox, RadioButton): Checked is kept and raises
-// CheckedChange; PerformClick toggles first, as a tap does (a radio button only checks itself).
+// CheckedChange; PerformClick toggles first, as a tap does (a radio button only checks itself), on the main thread
+// like every tap (see View).
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -49,6 +50,11 @@ namespace Android.Widget
 
         public override bool PerformClick()
         {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, PerformClick);
+            }
+
             if (Enabled)
             {
                 Toggle();

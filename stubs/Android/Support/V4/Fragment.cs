@@ -1,7 +1,7 @@
 // Stand-in for the Android Support Library v4 (Android.Support.V4.App.Fragment, DialogFragment): a fragment's
 // lifecycle is run by its FragmentManager: OnAttach, OnCreate, OnCreateView (its view goes into the container),
 // OnViewCreated, OnActivityCreated, OnStart, OnResume, and back down OnPause, OnStop, OnDestroyView, OnDestroy,
-// OnDetach.
+// OnDetach. RequestPermissions answers on the host activity's main thread (from another thread it waits for it).
 using System;
 using Android.App;
 using Android.Content;
@@ -81,7 +81,7 @@ namespace Android.Support.V4.App
 
         public void RequestPermissions(string[] permissions, int requestCode)
         {
-            Device.RunNow(() =>
+            Device.RunNow(Activity, () =>
             {
                 var results = Array.ConvertAll(permissions, p => Device.IsPermissionGranted(p) ? Permission.Granted : Permission.Denied);
                 OnRequestPermissionsResult(requestCode, permissions, results);

@@ -2,7 +2,8 @@
 // FragmentActivity): transactions run when committed (synchronously, as CommitNow), moving each fragment to its
 // host's state: while the host activity is created its fragments get their views; they start and resume with it.
 // Replace removes the container's fragments; a transaction added to the back stack is reversed by PopBackStack
-// (FragmentActivity.OnBackPressed pops before finishing).
+// (FragmentActivity.OnBackPressed pops before finishing). Transactions and pops run on the host's main thread (a
+// commit from another thread waits for it); the list of fragments is locked, so Fragments can be read from any thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,14 +96,14 @@ namespace Android.Support.V4.App
 
         public event EventHandler BackStackChanged;
 
-        // Read holding the device, as transactions change the list while they hold it (a test reads from its own thread).
         public IList<Fragment> Fragments
         {
             get
             {
-                IList<Fragment> fragments = null;
-                Device.RunNow(() => fragments = _active.Where(f => !f.IsDetached).ToList());
-                return fragments;
+                lock (_active)
+                {
+                    return _active.Where(f => !f.IsDetached).ToList();
+                }
             }
         }
 
@@ -138,9 +139,9 @@ namespace Android.Support.V4.App
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        public Fragment FindFragmentById(int id) => _active.LastOrDefault(f => f.Id == id && !f.IsDetached);
+        public Fragment FindFragmentById(int id) => Active().LastOrDefault(f => f.Id == id && !f.IsDetached);
 
-        public Fragment FindFragmentByTag(string tag) => tag == null ? null : _active.LastOrDefault(f => f.Tag == tag);
+        public Fragment FindFragmentByTag(string tag) => tag == null ? null : Active().LastOrDefault(f => f.Tag == tag);
 
         public IBackStackEntry GetBackStackEntryAt(int index) => _backStack[index];
 
@@ -169,7 +170,7 @@ namespace Android.Support.V4.App
 
         internal void Execute(FragmentTransaction transaction)
         {
-            Device.RunNow(() =>
+            Device.RunNow(HostActivity, () =>
             {
                 transaction.RunForward();
                 if (transaction.AddedToBackStack)
@@ -193,9 +194,12 @@ namespace Android.Support.V4.App
             fragment.Container = container;
             fragment.IsRemoving = false;
             fragment.IsDetached = false;
-            if (!_active.Contains(fragment))
+            lock (_active)
             {
-                _active.Add(fragment);
+                if (!_active.Contains(fragment))
+                {
+                    _active.Add(fragment);
+                }
             }
 
             MoveToState(fragment, HostState);
@@ -204,9 +208,12 @@ namespace Android.Support.V4.App
         // Removes a fragment; one kept for the back stack keeps its instance but loses its view.
         internal void RemoveFragment(Fragment fragment, bool keepForBackStack)
         {
-            if (!_active.Remove(fragment))
+            lock (_active)
             {
-                return;
+                if (!_active.Remove(fragment))
+                {
+                    return;
+                }
             }
 
             fragment.IsRemoving = true;
@@ -241,11 +248,11 @@ namespace Android.Support.V4.App
             fragment.OnHiddenChanged(hidden);
         }
 
-        internal IEnumerable<Fragment> InContainer(int containerId) => _active.Where(f => f.Id == containerId).ToList();
+        internal IEnumerable<Fragment> InContainer(int containerId) => Active().Where(f => f.Id == containerId).ToList();
 
         internal void MoveAll(FragmentState target)
         {
-            var fragments = target > FragmentState.Initializing ? _active.Where(f => !f.IsDetached).ToList() : _active.ToList();
+            var fragments = target > FragmentState.Initializing ? Active().Where(f => !f.IsDetached).ToList() : Active();
             if (target < FragmentState.Resumed)
             {
                 fragments.Reverse();
@@ -254,6 +261,14 @@ namespace Android.Support.V4.App
             foreach (var fragment in fragments)
             {
                 MoveToState(fragment, target);
+            }
+        }
+
+        private List<Fragment> Active()
+        {
+            lock (_active)
+            {
+                return _active.ToList();
             }
         }
 
@@ -382,7 +397,7 @@ namespace Android.Support.V4.App
         private bool PopWhile(Func<FragmentTransaction, bool> condition, int max)
         {
             var popped = false;
-            Device.RunNow(() =>
+            Device.RunNow(HostActivity, () =>
             {
                 while (max-- > 0 && _backStack.Count > 0 && condition(_backStack[_backStack.Count - 1]))
                 {

@@ -1,8 +1,8 @@
 // Stand-in for the Android Support Library v7 RecyclerView (Android.Support.V7.Widget.RecyclerView,
 // LinearLayoutManager): the recycler keeps its adapter, layout manager, decorations and scroll listeners. Nothing
 // lays it out on its own: LayoutItems() (test hook) asks the adapter for ItemCount and creates and binds a view
-// holder per item, whose item views become the recycler's children; adapter notifications lay it out again once
-// it has been laid out. ScrollBy tells the scroll listeners.
+// holder per item, whose item views become the recycler's children (on the main thread: from another thread it
+// waits for it); adapter notifications lay it out again once it has been laid out. ScrollBy tells the scroll listeners.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,6 +115,11 @@ namespace Android.Support.V7.Widget
         // Test hook: lays the list out: one view holder per adapter item, created and bound, in order.
         public IReadOnlyList<ViewHolder> LayoutItems()
         {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, LayoutItems);
+            }
+
             ClearItems();
             _laidOut = true;
             if (_adapter == null)
