@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross (MvvmCross.Base): main-thread dispatcher that runs the action inline on the calling thread
-// (there is no UI thread here). With maskExceptions, as in MvvmCross, an exception is caught and traced, not thrown.
+// (the core knows no UI thread; the Android part's dispatcher posts to the device's main thread). With maskExceptions, as in MvvmCross, an exception is caught and traced, not thrown.
 // Constructing it makes it MvxSingleton<IMvxMainThreadDispatcher>.Instance. The Android part may derive from it.
 using System;
 using System.Diagnostics;

@@ -1,7 +1,8 @@
 // Stand-in for MvvmCross (MvvmCross.Navigation): navigation service. Navigate builds the view model through
 // IMvxViewModelLoader (IoC constructor injection, then the MvvmCross 6 order Start, Prepare(), Prepare(param),
 // Initialize) and hands an MvxViewModelInstanceRequest (PresentationValues = the bundle's data) to the
-// IMvxViewDispatcher resolved from IoC. Close sends an MvxClosePresentationHint through ChangePresentation, as MvvmCross
+// IMvxViewDispatcher resolved from IoC (once found, kept: a view model of an app that has stopped does not reach the
+// dispatcher of a later launch). Close sends an MvxClosePresentationHint through ChangePresentation, as MvvmCross
 // does; the presenter turns it into Close(viewModel). Without a registered dispatcher it only raises the events and
 // returns true. Nothing waits on another thread, so calls from thread-pool threads cannot deadlock.
 using System;
@@ -74,7 +75,9 @@ namespace MvvmCross.Navigation
         private static IMvxViewModelLoader Loader
             => Mvx.IoCProvider.TryResolve(out IMvxViewModelLoader loader) ? loader : new MvxViewModelLoader();
 
-        private static IMvxViewDispatcher ViewDispatcher
-            => Mvx.IoCProvider.TryResolve(out IMvxViewDispatcher dispatcher) ? dispatcher : null;
+        private IMvxViewDispatcher _viewDispatcher;
+
+        private IMvxViewDispatcher ViewDispatcher
+            => _viewDispatcher ??= Mvx.IoCProvider.TryResolve(out IMvxViewDispatcher dispatcher) ? dispatcher : null;
     }
 }

@@ -1,11 +1,16 @@
-// Stand-in for MvvmCross (MvvmCross.ViewModels): INotifyPropertyChanged base. Events are raised inline on the
-// calling thread. No public properties: subclasses are JSON round-tripped by the project.
+// Stand-in for MvvmCross (MvvmCross.ViewModels): INotifyPropertyChanged base. As MvvmCross does by default
+// (ShouldAlwaysRaiseInpcOnUserInterfaceThread), PropertyChanged is raised through the main-thread dispatcher
+// (MvxSingleton<IMvxMainThreadDispatcher>.Instance): at once on the UI thread, posted to it from another thread (the
+// value itself is stored at once); nothing is dispatched while nobody listens, and without a dispatcher it is raised
+// on the calling thread. Exceptions of the listeners are masked (traced) as the dispatcher masks them. The returned
+// task is complete at once. No public properties: subclasses are JSON round-tripped by the project.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System;
+using MvvmCross.Base;
 
 namespace MvvmCross.ViewModels
 {
@@ -32,7 +37,19 @@ namespace MvvmCross.ViewModels
 
         public virtual Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
-            PropertyChanged?.Invoke(this, changedArgs);
+            if (PropertyChanged == null)
+            {
+                return Task.CompletedTask;
+            }
+            var dispatcher = MvxSingleton<IMvxMainThreadDispatcher>.Instance;
+            if (dispatcher != null)
+            {
+                dispatcher.RequestMainThreadAction(() => PropertyChanged?.Invoke(this, changedArgs));
+            }
+            else
+            {
+                PropertyChanged?.Invoke(this, changedArgs);
+            }
             return Task.CompletedTask;
         }
 

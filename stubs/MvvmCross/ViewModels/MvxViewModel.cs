@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross (MvvmCross.ViewModels): view model base. Lifecycle order (run by MvxViewModelLoader):
-// Start, Prepare(), Prepare(parameter), Initialize. InvokeOnMainThread runs through the main-thread dispatcher
-// (inline here), or inline when there is none.
+// Start, Prepare(), Prepare(parameter), Initialize. InvokeOnMainThread runs through the main-thread dispatcher (at
+// once on the UI thread, posted to it from another thread on Android), or inline when there is none.
 using System;
 using System.Threading.Tasks;
 using MvvmCross.Base;

@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross (MvvmCross.Plugin.Messenger): messenger. Publish delivers synchronously, on the publishing
 // thread, to the live subscribers of exactly the message's runtime type. Main-thread subscriptions go through the
-// main-thread dispatcher (inline here). Subscriptions are weak: they end when their token is collected or disposed.
+// main-thread dispatcher (posted to the UI thread on Android when published from another thread). Subscriptions are weak: they end when their token is collected or disposed.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross (MvvmCross.Platforms.Android.Core): the Android setup on top of the core MvxSetup.
-// Adds to the core order: the main-thread dispatcher is an MvxAndroidViewDispatcher handing navigation to the
-// presenter (CreateViewPresenter, built over AndroidViewAssemblies = the setup's own assembly + MvvmCross.Android);
+// Adds to the core order: the main-thread dispatcher is an MvxAndroidViewDispatcher bound to the device's main
+// thread, handing navigation to the presenter there (CreateViewPresenter, built over AndroidViewAssemblies = the setup's own assembly + MvvmCross.Android);
 // InitializePlatformServices registers IMvxAndroidCurrentTopActivity (the device's top activity), IMvxViewPresenter
 // and IMvxChildViewModelCache; FillTargetFactories/FillBindingNames register the Android target bindings ("Visible",
 // "Visibility" on View, two-way "Text" on TextView, "Checked" on CompoundButton) and default binding names.
