@@ -8,6 +8,7 @@ using Android.App;
 using Android.Support.V4.App;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
+using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
@@ -30,6 +31,10 @@ namespace Renroren.Tests
     /// Boots the program as the example does (the device launches MainApplication, then SplashScreen; Setup, App and
     /// the app start follow) against the API stand-in started in-process on a free loopback port, with a freshly
     /// installed app: settings, caches and device hooks cleared.
+    /// As on Android, the app's views, bindings and view models belong to the device's main thread: a test taps
+    /// (<see cref="Tap"/>) and types (<see cref="OnMainThread(Action)"/>) there, and reads what is on screen there
+    /// (<see cref="WaitFor"/>, <see cref="Shown{T}"/>). Dispose stops the app and its main thread, so work the app
+    /// left running cannot reach the next test's app.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -41,6 +46,8 @@ namespace Renroren.Tests
         protected const string SeededPassword = "Password1";
 
         private readonly List<IMvxViewModel> _navigated = new List<IMvxViewModel>();
+
+        private readonly List<Exception> _crashes = new List<Exception>();
 
         protected AppTest()
         {
@@ -83,6 +90,7 @@ namespace Renroren.Tests
         protected void Relaunch()
         {
             Device.ActivityCreated -= OnActivityCreated;
+            _crashes.AddRange(Device.Crashes);
             Device.Reset(clearData: false);
             Launch();
         }
@@ -91,11 +99,14 @@ namespace Renroren.Tests
         protected GlobalNavigationViewModel SignIn(string username = SeededEmail, string password = SeededPassword)
         {
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Shown<LoginViewModel>();
-            login.Username = username;
-            login.Password = password;
-            login.LoginCommand.Execute();
+            OnMainThread(() =>
+            {
+                login.Username = username;
+                login.Password = password;
+            });
+            Tap(login.LoginCommand);
             return Shown<GlobalNavigationViewModel>();
         }
 
@@ -136,28 +147,67 @@ namespace Renroren.Tests
             return found;
         }
 
+        /// <summary>Waits until the condition, read on the app's main thread, holds.</summary>
         protected static void WaitFor(Func<bool> condition, string what)
         {
             var clock = Stopwatch.StartNew();
-            while (!condition())
+            while (!OnMainThread(condition))
             {
                 if (clock.Elapsed > Timeout)
                 {
                     throw new TimeoutException("Timed out waiting for " + what + ". On screen: " +
-                        string.Join(", ", OnScreen().Select(vm => vm.GetType().Name)));
+                        string.Join(", ", OnMainThread(() => OnScreen().Select(vm => vm.GetType().Name).ToList())));
                 }
 
                 Thread.Sleep(20);
             }
         }
 
+        /// <summary>
+        /// Taps the button bound to the command: runs command.Execute(parameter) on the app's main thread and returns
+        /// once it has been dispatched (what the command goes on doing asynchronously is not waited for).
+        /// </summary>
+        protected static void Tap(IMvxCommand command, object parameter = null)
+        {
+            OnMainThread(() => command.Execute(parameter));
+        }
+
+        /// <summary>
+        /// Runs the work on the app's main thread, as the views do (e.g. a field typed into sets its view model's
+        /// property), and waits for it; on the test's thread when no app runs.
+        /// </summary>
+        protected static void OnMainThread(Action work)
+        {
+            if (Device.Application == null)
+            {
+                work();
+                return;
+            }
+
+            Device.RunOnMainThread(work);
+        }
+
+        /// <summary>Reads a value on the app's main thread (see <see cref="OnMainThread(Action)"/>).</summary>
+        protected static T OnMainThread<T>(Func<T> read)
+        {
+            var value = default(T);
+            OnMainThread(() => { value = read(); });
+            return value;
+        }
+
+        /// <summary>
+        /// Stops the app (its main thread runs what is queued, tears the app down and stops) and the API stand-in; then
+        /// fails the test if the app crashed on its main thread meanwhile (on a phone it would have closed).
+        /// </summary>
         public void Dispose()
         {
             Device.ActivityCreated -= OnActivityCreated;
+            _crashes.AddRange(Device.Crashes);
             ClearDevice(clearData: true);
             Environment.SetEnvironmentVariable("RENROREN_API", null);
             Api.StopAsync().GetAwaiter().GetResult();
             Api.DisposeAsync().AsTask().GetAwaiter().GetResult();
+            Assert.True(_crashes.Count == 0, "The app crashed on its main thread: " + string.Join("\n", _crashes));
         }
 
         private void OnActivityCreated(Android.App.Activity activity)

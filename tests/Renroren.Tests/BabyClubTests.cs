@@ -24,14 +24,14 @@ namespace Renroren.Tests
         {
             var decision = OpenDecision();
 
-            decision.CurrentPragnantCommand.Execute();
+            Tap(decision.CurrentPragnantCommand);
             var pregnant = Shown<OtpInCurrentlyPregnantViewModel>();
             Assert.IsType<OtpInCurrentlyPregnantView>(Device.CurrentActivity);
             PickDate(Resource.Id.dateExpectedSelect, 2027, 0, 15);
             Assert.Equal(new DateTime(2027, 1, 15), pregnant.ExpectedDate);
             Assert.Equal("15 Jan 2027", pregnant.ExpectedDateFormatted);
 
-            pregnant.OptInCommand.Execute();
+            Tap(pregnant.OptInCommand);
             Shown<BabyClubHomeViewModel>();
             Assert.IsType<BabyClubHomeView>(Device.CurrentActivity);
             Assert.Equal(
@@ -42,7 +42,7 @@ namespace Renroren.Tests
         [Fact]
         public void OptingInWithAChildShowsTheChildsDetailsAndOpensTheHub()
         {
-            OpenDecision().AlreadyPragnantCommand.Execute();
+            Tap(OpenDecision().AlreadyPragnantCommand);
             var parent = Shown<OptInAlreadyPregnantViewModel>();
             var view = Assert.IsType<OptInAlreadyPregnantView>(Device.CurrentActivity);
             var children = view.FindViewById<RecyclerView>(Resource.Id.recylerView__addChildDetail);
@@ -53,19 +53,22 @@ namespace Renroren.Tests
             Assert.Equal(2, children.LayoutItems().Count);
             Assert.Equal(new[] { "Not sure yet", "Boy", "Girl" }, SpinnerItems(view.FindViewById<Spinner>(Resource.Id.spinner)));
             PickDate(Resource.Id.dateSelect, 2025, 2, 9);
-            parent.ChildNameEntry = "Lwazi";
-            parent.ChildSurnameEntry = "Nkosi";
+            OnMainThread(() =>
+            {
+                parent.ChildNameEntry = "Lwazi";
+                parent.ChildSurnameEntry = "Nkosi";
+            });
             Assert.Equal(("Lwazi", "Nkosi", "09 Mar 2025"), (parent.ChildNameEntry, parent.ChildSurnameEntry, parent.DobOrExpectedDateFormatted));
 
-            parent.OptInCommand.Execute();
+            Tap(parent.OptInCommand);
             Shown<BabyClubHomeViewModel>();
         }
 
         [Fact]
         public void EveryHubEntryOpensTheStampCardsAndTheirBrands()
         {
-            OpenDecision().CurrentPragnantCommand.Execute();
-            Shown<OtpInCurrentlyPregnantViewModel>().OptInCommand.Execute();
+            Tap(OpenDecision().CurrentPragnantCommand);
+            Tap(Shown<OtpInCurrentlyPregnantViewModel>().OptInCommand);
             var hub = Shown<BabyClubHomeViewModel>();
 
             for (var row = 0; row < 6; row++)
@@ -82,11 +85,11 @@ namespace Renroren.Tests
             }
 
             var stampCards = Shown<YourStampCardViewModel>();
-            stampCards.BrandACommand.Execute();
+            Tap(stampCards.BrandACommand);
             Assert.Equal("BabyClub", Shown<BrandAViewModel>().Heading);
             Assert.IsType<BrandAView>(Device.CurrentActivity);
             Device.Back();
-            Shown<YourStampCardViewModel>().BrandBCommand.Execute();
+            Tap(Shown<YourStampCardViewModel>().BrandBCommand);
             Shown<BrandBViewModel>();
             Assert.IsType<BrandBView>(Device.CurrentActivity);
         }
@@ -94,11 +97,11 @@ namespace Renroren.Tests
         private OptInPragnantDecisionViewModel OpenDecision()
         {
             SignIn();
-            Shown<HomeViewModel>().BabyClubServiceCommand.Execute();
+            Tap(Shown<HomeViewModel>().BabyClubServiceCommand);
             var optIn = Shown<OptInHomePageViewModel>();
             Assert.IsType<OptInHomePageView>(Device.CurrentActivity);
             Assert.Equal("BabyClub", optIn.Heading);
-            optIn.OptInCommand.Execute();
+            Tap(optIn.OptInCommand);
             var decision = Shown<OptInPragnantDecisionViewModel>();
             Assert.IsType<OptInPragnantDecisionView>(Device.CurrentActivity);
             return decision;
@@ -110,7 +113,7 @@ namespace Renroren.Tests
             Device.CurrentActivity.FindViewById<EditText>(fieldId).PerformClick();
             var picker = Assert.IsType<DatePickerDialog>(Device.Dialogs.Last());
             Assert.Equal(DateTime.Today, new DateTime(picker.DatePicker.Year, picker.DatePicker.Month + 1, picker.DatePicker.DayOfMonth));
-            picker.UpdateDate(year, month, day);
+            OnMainThread(() => picker.UpdateDate(year, month, day));
             picker.GetButton((int)DialogButtonType.Positive).PerformClick();
         }
 

@@ -39,13 +39,13 @@ namespace Renroren.Tests
             Assert.Equal("1", home.PaymentHistoryCount);
             Assert.StartsWith("Last payment ", home.LastUpdated);
 
-            Opens<PayBillsViewModel>(() => home.BillTypeCommand.Execute(EasyPay), vm => vm.DescriptionTxt, "Enter the EasyPay number printed on your bill.");
-            Opens<PrepaidViewModel>(() => home.BillTypeCommand.Execute(Electricity), vm => vm.DescriptionTxt, "Add your meter number to buy a token.");
-            Opens<PayTrafficFineViewModel>(() => home.BillTypeCommand.Execute(TrafficFines), vm => vm.DescriptionTxt, "Enter the notice number on your fine.");
-            Opens<PayDstvViewModel>(() => home.BillTypeCommand.Execute(Dstv), vm => vm.DescriptionTxt, "Enter your ID, smart card or customer number.");
-            Opens<PaymentHistoryViewModel>(() => home.HistoryCommand.Execute(), vm => vm.BillPaymentHistoryList.Count.ToString(), "1");
+            Opens<PayBillsViewModel>(() => Tap(home.BillTypeCommand, EasyPay), vm => vm.DescriptionTxt, "Enter the EasyPay number printed on your bill.");
+            Opens<PrepaidViewModel>(() => Tap(home.BillTypeCommand, Electricity), vm => vm.DescriptionTxt, "Add your meter number to buy a token.");
+            Opens<PayTrafficFineViewModel>(() => Tap(home.BillTypeCommand, TrafficFines), vm => vm.DescriptionTxt, "Enter the notice number on your fine.");
+            Opens<PayDstvViewModel>(() => Tap(home.BillTypeCommand, Dstv), vm => vm.DescriptionTxt, "Enter your ID, smart card or customer number.");
+            Opens<PaymentHistoryViewModel>(() => Tap(home.HistoryCommand), vm => vm.BillPaymentHistoryList.Count.ToString(), "1");
 
-            home.FinishCommand.Execute();
+            Tap(home.FinishCommand);
             WaitFor(() => Navigated.Last() is GlobalNavigationViewModel, "the home shell");
         }
 
@@ -57,13 +57,13 @@ namespace Renroren.Tests
             Assert.Equal("Cape Town rates", bills.BillList[0].BillerCustomName);
             Assert.Equal("Enter the EasyPay number printed on your bill.", bills.DescriptionTxt);
 
-            bills.EasyPayEntry = "91234567890555";
-            bills.VerifyBillCommand.Execute();
+            OnMainThread(() => bills.EasyPayEntry = "91234567890555");
+            Tap(bills.VerifyBillCommand);
 
             var verify = Shown<VerifyBillViewModel>();
             Assert.Equal(new[] { "Vendor Name |City of Johannesburg", "Easypay Number  |91234567890555", "Min Amount |50.00" }, verify.BillDetailsList);
-            verify.AddAmountEntry = "75";
-            verify.SubmitAmountCommand.Execute();
+            OnMainThread(() => verify.AddAmountEntry = "75");
+            Tap(verify.SubmitAmountCommand);
             Shown<SelectPaymentViewModel>();
         }
 
@@ -74,18 +74,18 @@ namespace Renroren.Tests
             WaitFor(() => dstv.DescriptionTxt != null, "the DSTV screen loaded");
             Assert.Empty(dstv.DstvList);
 
-            dstv.IDNumber = "12345678";
-            dstv.AddAccountCommand.Execute();
+            OnMainThread(() => dstv.IDNumber = "12345678");
+            Tap(dstv.AddAccountCommand);
             WaitFor(() => dstv.DstvList.Count == 1, "the account listed");
             Assert.Equal("DSTV-77123", dstv.DstvList[0].BillerCustomName);
             Assert.Contains(SavedBillers(), b => b.Type == "DSTV" && b.Number == "12345678" && b.Name == "DSTV-77123");
 
-            dstv.DstvDetailsCommand.Execute(0);
+            Tap(dstv.DstvDetailsCommand, 0);
             var detail = Shown<PayDstvAndBoxofficeDetailViewModel>();
             Assert.Contains("Surname |Nkosi", detail.DSTVDetailsList);
             Assert.Contains("Minimum Amount |R100.00", detail.DSTVDetailsList);
-            detail.AddAmountEntry = "100";
-            detail.ProceedCommand.Execute();
+            OnMainThread(() => detail.AddAmountEntry = "100");
+            Tap(detail.ProceedCommand);
             Shown<SelectPaymentViewModel>();
         }
 
@@ -96,15 +96,18 @@ namespace Renroren.Tests
             WaitFor(() => fine.NoteTxt != null, "the traffic fines screen loaded");
             Assert.Equal("Fines with a summons cannot be paid here.", fine.NoteTxt);
 
-            fine.TrafficFineNumber = "0212345678";
-            fine.TrafficFineName = "Speeding in town";
-            fine.VerifyFineCommand.Execute();
+            OnMainThread(() =>
+            {
+                fine.TrafficFineNumber = "0212345678";
+                fine.TrafficFineName = "Speeding in town";
+            });
+            Tap(fine.VerifyFineCommand);
 
             var detail = Shown<PayTrafficFinesDetailViewModel>();
             Assert.Contains("Offence Type |Speeding 80 in 60 zone", detail.TrafficFineDetailsList);
             Assert.Contains("Vehicle Registration Number |CA 123-456", detail.TrafficFineDetailsList);
             Assert.Equal("Amount Due |R500", detail.TrafficFineDetailsList.Last());
-            detail.ProceedCommand.Execute();
+            Tap(detail.ProceedCommand);
             Shown<SelectPaymentViewModel>();
         }
 
@@ -114,21 +117,24 @@ namespace Renroren.Tests
             var prepaid = Open<PrepaidViewModel>(Electricity);
             WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
 
-            prepaid.MeterName = "Cottage";
-            prepaid.MeterNumber = "04444444444";
-            prepaid.AddMeterCommand.Execute();
+            OnMainThread(() =>
+            {
+                prepaid.MeterName = "Cottage";
+                prepaid.MeterNumber = "04444444444";
+            });
+            Tap(prepaid.AddMeterCommand);
             WaitFor(() => prepaid.MeterList.Count == 2, "the new meter listed");
             Assert.Equal(new[] { "Flat", "Cottage" }, prepaid.MeterList.Select(m => m.BillerCustomName));
             Assert.Contains(SavedBillers(), b => b.Type == "PREPAIDELECTRICITY" && b.Number == "04444444444" && b.Name == "Cottage");
 
-            prepaid.PayBillCommand.Execute(0);
+            Tap(prepaid.PayBillCommand, 0);
             var amount = Shown<PrepaidServiceAmountPayViewModel>();
             Assert.Equal("Flat", amount.MeterName);
             Assert.Equal("01234567890", amount.MeterNumber);
-            amount.Add500Command.Execute();
+            Tap(amount.Add500Command);
             Assert.Equal("500", amount.AddAmountEntry);
-            amount.AddAmountEntry = "250";
-            amount.SubmitAmountCommand.Execute();
+            OnMainThread(() => amount.AddAmountEntry = "250");
+            Tap(amount.SubmitAmountCommand);
             Shown<SelectPaymentViewModel>();
         }
 
@@ -137,13 +143,13 @@ namespace Renroren.Tests
         {
             var select = ToPayment("120,50");
 
-            Tap(select.PayNowCommand.ExecuteAsync());
+            TapAndWait(() => select.PayNowCommand.ExecuteAsync());
             SeesError("Error", "Select payment method");
             Assert.Empty(Pending());
 
-            select.IsEftChecked = true;
-            select.EftCommand.Execute();
-            select.PayNowCommand.Execute();
+            OnMainThread(() => select.IsEftChecked = true);
+            Tap(select.EftCommand);
+            Tap(select.PayNowCommand);
 
             var online = Shown<OnlineBillPaymentViewModel>();
             var payment = Assert.Single(Pending());
@@ -168,11 +174,11 @@ namespace Renroren.Tests
             Assert.Equal("26.09", receipt["Vat Amount"]);
             Assert.Equal(payment.Prepaid.Sequence, receipt["TNS"]);
 
-            Tap(status.SaveBillCommand.ExecuteAsync());
+            TapAndWait(() => status.SaveBillCommand.ExecuteAsync());
             Assert.Equal("Please enter bill name", status.Errors["BillNameEntry"].Message);
 
-            status.BillNameEntry = "Beach flat";
-            status.SaveBillCommand.Execute();
+            OnMainThread(() => status.BillNameEntry = "Beach flat");
+            Tap(status.SaveBillCommand);
             Shown<BillPaymentsHomePageViewModel>();
             Assert.Contains(SavedBillers(), b => b.Number == "01234567890" && b.Name == "Beach flat");
         }
@@ -180,12 +186,12 @@ namespace Renroren.Tests
         [Fact]
         public void PaymentHistoryOpensAReceipt()
         {
-            BillsHome().HistoryCommand.Execute();
+            Tap(BillsHome().HistoryCommand);
             var history = Shown<PaymentHistoryViewModel>();
             WaitFor(() => history.BillPaymentHistoryList.Count == 1, "the seeded order");
             Assert.Equal(("City of Cape Town", "450.00"), (history.BillPaymentHistoryList[0].BillName, history.BillPaymentHistoryList[0].TotalAmount));
 
-            history.HistoryDetailsCommand.Execute(0);
+            Tap(history.HistoryDetailsCommand, 0);
             var status = Shown<TransactionStatusViewModel>();
             var receipt = Receipt(status, "Amount paid");
             Assert.Equal("historyPage", status.page);
@@ -201,21 +207,21 @@ namespace Renroren.Tests
             var bills = Open<PayBillsViewModel>(EasyPay);
             RulesSet(bills);
 
-            Tap(bills.VerifyBillCommand.ExecuteAsync());
+            TapAndWait(() => bills.VerifyBillCommand.ExecuteAsync());
             Assert.Equal("Please enter EasyPay name", bills.Errors["EasyPayEntry"].Message);
 
-            bills.EasyPayEntry = "91234567890999";
-            Refused(bills.VerifyBillCommand.ExecuteAsync(), "EasyPay Number is not payable");
+            OnMainThread(() => bills.EasyPayEntry = "91234567890999");
+            Refused(() => bills.VerifyBillCommand.ExecuteAsync(), "EasyPay Number is not payable");
 
-            bills.EasyPayEntry = "91234567890000";
-            Refused(bills.VerifyBillCommand.ExecuteAsync(), "Invalid EasyPay number");
+            OnMainThread(() => bills.EasyPayEntry = "91234567890000");
+            Refused(() => bills.VerifyBillCommand.ExecuteAsync(), "Invalid EasyPay number");
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            Tap(bills.BillDetailsCommand.ExecuteAsync(0));
+            TapAndWait(() => bills.BillDetailsCommand.ExecuteAsync(0));
             SeesError("No internet connectivity", "Please check if your mobile data is switched on or you are connected to a Wi-Fi network.");
             Connectivity.NetworkAccess = NetworkAccess.Internet;
 
-            bills.BillDetailsCommand.Execute(0);
+            Tap(bills.BillDetailsCommand, 0);
             var verify = Shown<VerifyBillViewModel>();
             Assert.Contains("Vendor Name |City of Cape Town", verify.BillDetailsList);
             AmountsRefused(verify, entry => verify.AddAmountEntry = entry, verify.SubmitAmountCommand,
@@ -230,20 +236,20 @@ namespace Renroren.Tests
             var dstv = Open<PayDstvViewModel>(Dstv);
             RulesSet(dstv);
 
-            Tap(dstv.AddAccountCommand.ExecuteAsync());
+            TapAndWait(() => dstv.AddAccountCommand.ExecuteAsync());
             Assert.Equal("ID, Smart Card or Customer Number", dstv.Errors["IDNumber"].Message);
 
-            dstv.IDNumber = "87654321";
-            Refused(dstv.AddAccountCommand.ExecuteAsync(), "Customer Number is not payable");
+            OnMainThread(() => dstv.IDNumber = "87654321");
+            Refused(() => dstv.AddAccountCommand.ExecuteAsync(), "Customer Number is not payable");
 
-            dstv.IDNumber = "11111111";
-            Refused(dstv.AddAccountCommand.ExecuteAsync(), "Invalid customer number");
+            OnMainThread(() => dstv.IDNumber = "11111111");
+            Refused(() => dstv.AddAccountCommand.ExecuteAsync(), "Invalid customer number");
             Assert.DoesNotContain(SavedBillers(), b => b.Type == "DSTV");
 
-            dstv.IDNumber = "12345678";
-            dstv.AddAccountCommand.Execute();
+            OnMainThread(() => dstv.IDNumber = "12345678");
+            Tap(dstv.AddAccountCommand);
             WaitFor(() => dstv.DstvList.Count == 1, "the account listed");
-            dstv.DstvDetailsCommand.Execute(0);
+            Tap(dstv.DstvDetailsCommand, 0);
             var detail = Shown<PayDstvAndBoxofficeDetailViewModel>();
             AmountsRefused(detail, entry => detail.AddAmountEntry = entry, detail.ProceedCommand,
                 (null, "Please enter amount"),
@@ -257,34 +263,40 @@ namespace Renroren.Tests
             var fine = Open<PayTrafficFineViewModel>(TrafficFines);
             RulesSet(fine);
 
-            fine.TrafficFineNumber = "0212345678";
-            Tap(fine.VerifyFineCommand.ExecuteAsync());
+            OnMainThread(() => fine.TrafficFineNumber = "0212345678");
+            TapAndWait(() => fine.VerifyFineCommand.ExecuteAsync());
             Assert.Equal("Please enter EasyPay or Traffic name", fine.Errors["TrafficFineName"].Message);
             Assert.False(fine.Errors.ContainsKey("TrafficFineNumber"));
 
-            fine.TrafficFineName = "Red light";
-            fine.TrafficFineNumber = "0299999999";
-            Refused(fine.VerifyFineCommand.ExecuteAsync(), "Notice Number / EasyPay Number is not payable");
+            OnMainThread(() =>
+            {
+                fine.TrafficFineName = "Red light";
+                fine.TrafficFineNumber = "0299999999";
+            });
+            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "Notice Number / EasyPay Number is not payable");
 
-            fine.TrafficFineNumber = "0200000000";
-            Refused(fine.VerifyFineCommand.ExecuteAsync(), "Notice number not found");
+            OnMainThread(() => fine.TrafficFineNumber = "0200000000");
+            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "Notice number not found");
 
-            fine.TrafficFineNumber = "0212345678";
-            fine.VerifyFineCommand.Execute();
-            Shown<PayTrafficFinesDetailViewModel>().ProceedCommand.Execute();
+            OnMainThread(() => fine.TrafficFineNumber = "0212345678");
+            Tap(fine.VerifyFineCommand);
+            Tap(Shown<PayTrafficFinesDetailViewModel>().ProceedCommand);
             var status = PayByCard();
             var receipt = Receipt(status, "Amount paid");
             Assert.Equal("Red light", receipt["Fine Name"]);
             Assert.Equal("500.00", receipt["Amount paid"]);
 
-            status.PayAnotherBillCommand.Execute();
+            Tap(status.PayAnotherBillCommand);
             var home = Shown<BillPaymentsHomePageViewModel>();
             WaitFor(() => home.BillPaymentList.Count == 4, "the bill-pay services");
-            home.BillTypeCommand.Execute(TrafficFines);
+            Tap(home.BillTypeCommand, TrafficFines);
             fine = Shown<PayTrafficFineViewModel>();
-            fine.TrafficFineNumber = "0212345678";
-            fine.TrafficFineName = "Speeding";
-            Refused(fine.VerifyFineCommand.ExecuteAsync(), "This fine has already been paid");
+            OnMainThread(() =>
+            {
+                fine.TrafficFineNumber = "0212345678";
+                fine.TrafficFineName = "Speeding";
+            });
+            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "This fine has already been paid");
         }
 
         [Fact]
@@ -293,15 +305,15 @@ namespace Renroren.Tests
             var prepaid = Open<PrepaidViewModel>(Electricity);
             RulesSet(prepaid);
 
-            prepaid.MeterName = "Cottage";
-            Tap(prepaid.AddMeterCommand.ExecuteAsync());
+            OnMainThread(() => prepaid.MeterName = "Cottage");
+            TapAndWait(() => prepaid.AddMeterCommand.ExecuteAsync());
             Assert.Equal("Please enter meter number", prepaid.Errors["MeterNumber"].Message);
 
-            prepaid.MeterNumber = "09999999999";
-            Refused(prepaid.AddMeterCommand.ExecuteAsync(), "Invalid meter number");
+            OnMainThread(() => prepaid.MeterNumber = "09999999999");
+            Refused(() => prepaid.AddMeterCommand.ExecuteAsync(), "Invalid meter number");
             Assert.Single(prepaid.MeterList);
 
-            prepaid.PayBillCommand.Execute(0);
+            Tap(prepaid.PayBillCommand, 0);
             var amount = Shown<PrepaidServiceAmountPayViewModel>();
             AmountsRefused(amount, entry => amount.AddAmountEntry = entry, amount.SubmitAmountCommand,
                 (null, "Please enter amount"),
@@ -327,7 +339,7 @@ namespace Renroren.Tests
             Assert.Equal("Successful", receipt["Refund Status"]);
             Assert.Equal("The electricity token could not be issued. Your payment has been refunded.", receipt["Message"]);
 
-            status.PaymentFinishCommand.Execute();
+            Tap(status.PaymentFinishCommand);
             Shown<GlobalNavigationViewModel>();
         }
 
@@ -335,16 +347,16 @@ namespace Renroren.Tests
         public void APaymentTheServerRefusesShowsATechnicalError()
         {
             var select = ToPayment("20");
-            select.IsVisaChecked = true;
-            select.VisaCommand.Execute();
-            Refused(select.PayNowCommand.ExecuteAsync(), "Please try again later.");
+            OnMainThread(() => select.IsVisaChecked = true);
+            Tap(select.VisaCommand);
+            Refused(() => select.PayNowCommand.ExecuteAsync(), "Please try again later.");
             Assert.Empty(Pending());
         }
 
         private BillPaymentsHomePageViewModel BillsHome()
         {
             SignIn();
-            Shown<HomeViewModel>().BillAndPrepaidServiceCommand.Execute();
+            Tap(Shown<HomeViewModel>().BillAndPrepaidServiceCommand);
             var home = Shown<BillPaymentsHomePageViewModel>();
             WaitFor(() => home.BillPaymentList.Count == 4, "the bill-pay services");
             return home;
@@ -353,7 +365,7 @@ namespace Renroren.Tests
         /// <summary>Signs in and opens a bill-pay service from the bills home.</summary>
         private TViewModel Open<TViewModel>(int service) where TViewModel : class, IMvxViewModel
         {
-            BillsHome().BillTypeCommand.Execute(service);
+            Tap(BillsHome().BillTypeCommand, service);
             return Shown<TViewModel>();
         }
 
@@ -372,11 +384,11 @@ namespace Renroren.Tests
         private SelectPaymentViewModel ToPayment(string amount)
         {
             var bills = Open<PayBillsViewModel>(EasyPay);
-            bills.EasyPayEntry = "91234567890555";
-            bills.VerifyBillCommand.Execute();
+            OnMainThread(() => bills.EasyPayEntry = "91234567890555");
+            Tap(bills.VerifyBillCommand);
             var verify = Shown<VerifyBillViewModel>();
-            verify.AddAmountEntry = amount;
-            verify.SubmitAmountCommand.Execute();
+            OnMainThread(() => verify.AddAmountEntry = amount);
+            Tap(verify.SubmitAmountCommand);
             return Shown<SelectPaymentViewModel>();
         }
 
@@ -385,10 +397,10 @@ namespace Renroren.Tests
         {
             var prepaid = Open<PrepaidViewModel>(Electricity);
             WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
-            prepaid.PayBillCommand.Execute(0);
+            Tap(prepaid.PayBillCommand, 0);
             var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            quickAmount(amount).Execute();
-            amount.SubmitAmountCommand.Execute();
+            Tap(quickAmount(amount));
+            Tap(amount.SubmitAmountCommand);
             return PayByCard();
         }
 
@@ -396,10 +408,10 @@ namespace Renroren.Tests
         private TransactionStatusViewModel PayByCard()
         {
             var select = Shown<SelectPaymentViewModel>();
-            select.IsCreditCardChecked = true;
-            select.CreditCardCommand.Execute();
-            select.PayNowCommand.Execute();
-            Shown<OnlineBillPaymentViewModel>().TransactionStatusCommand.Execute();
+            OnMainThread(() => select.IsCreditCardChecked = true);
+            Tap(select.CreditCardCommand);
+            Tap(select.PayNowCommand);
+            Tap(Shown<OnlineBillPaymentViewModel>().TransactionStatusCommand);
             return Shown<TransactionStatusViewModel>();
         }
 
@@ -407,7 +419,7 @@ namespace Renroren.Tests
         private static Dictionary<string, string> Receipt(TransactionStatusViewModel status, string lastHeading)
         {
             WaitFor(() => status.TransactionStatusList.ToList().Any(line => line.StartsWith(lastHeading + "|")), "the receipt");
-            return status.TransactionStatusList.Select(line => line.Split('|')).ToDictionary(p => p[0], p => p[1]);
+            return OnMainThread(() => status.TransactionStatusList.Select(line => line.Split('|')).ToDictionary(p => p[0], p => p[1]));
         }
 
         /// <summary>
@@ -426,24 +438,25 @@ namespace Renroren.Tests
         {
             foreach (var (amount, message) in amounts)
             {
-                enter(amount);
-                Tap(submit.ExecuteAsync());
+                OnMainThread(() => enter(amount));
+                TapAndWait(() => submit.ExecuteAsync());
                 Assert.Equal(message, screen.Errors["AddAmountEntry"].Message);
             }
 
             Assert.DoesNotContain(Navigated, vm => vm is SelectPaymentViewModel);
         }
 
-        /// <summary>Presses a button and waits for what it does, so the next press is not ignored.</summary>
-        private static void Tap(Task press)
+        /// <summary>Taps a button and waits for what it does, so the next tap is not ignored.</summary>
+        private static void TapAndWait(Func<Task> press)
         {
-            Assert.True(press.Wait(Timeout), "the command did not finish");
+            var pressed = OnMainThread(press);
+            Assert.True(pressed.Wait(Timeout), "the command did not finish");
         }
 
-        /// <summary>Presses a button whose request the server or the app refuses with a technical error.</summary>
-        private void Refused(Task press, string message)
+        /// <summary>Taps a button whose request the server or the app refuses with a technical error.</summary>
+        private void Refused(Func<Task> press, string message)
         {
-            Tap(press);
+            TapAndWait(press);
             SeesError("Technical error", message);
         }
 

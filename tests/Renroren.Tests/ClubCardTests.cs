@@ -43,7 +43,7 @@ namespace Renroren.Tests
             });
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            home.ScrollToRefreshCommand.Execute();
+            Tap(home.ScrollToRefreshCommand);
             WaitFor(() => !home.ShowScrollToRefresh, "the refresh to end");
             var card = Opens<ClubCardViewModel>(home.ViewClubCardCommand);
             Assert.Same(card, Shown<ClubCardViewModel>());
@@ -66,14 +66,16 @@ namespace Renroren.Tests
         {
             SignInToHome();
             var more = SelectTab<MoreMenuViewModel>(4);
-            Opens<SettingsViewModel>(more.SettingsCommand).AllowShake = false;
+            var settings = Opens<SettingsViewModel>(more.SettingsCommand);
+            OnMainThread(() => settings.AllowShake = false);
             Device.Back();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
             var before = Navigated.Count;
             Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
             Assert.Equal(before, Navigated.Count);
 
-            Opens<SettingsViewModel>(more.SettingsCommand).AllowShake = true;
+            settings = Opens<SettingsViewModel>(more.SettingsCommand);
+            OnMainThread(() => settings.AllowShake = true);
             Assert.True(Settings.AllowShakeForClubCard);
             Device.Back();
             before = Navigated.Count;
@@ -114,7 +116,7 @@ namespace Renroren.Tests
             Assert.Equal("https://shop.example/mobileAppContent/partnerdoublepointpage?utm_medium=app&utm_source=app",
                 OpensWebPage(rewards.ClubCardRewardsCommand, rows["Double points"]));
             var before = Navigated.Count;
-            rewards.ClubCardRewardsCommand.Execute(rows["Pharmacy points"]);
+            Tap(rewards.ClubCardRewardsCommand, rows["Pharmacy points"]);
             Assert.Equal(before, Navigated.Count);
             Opens<ClubCardViewModel>(rewards.ViewClubCardCommand);
         }
@@ -196,7 +198,7 @@ namespace Renroren.Tests
         {
             var home = SignInToHome();
             EditApi(api => api.Tokens.Clear());
-            home.ScrollToRefreshCommand.Execute();
+            Tap(home.ScrollToRefreshCommand);
             Shown<ErrorViewModel>();
             Device.Back();
             Shown<GlobalNavigationViewModel>();

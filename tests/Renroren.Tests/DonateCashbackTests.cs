@@ -21,8 +21,8 @@ namespace Renroren.Tests
 
             var charity = OpenCharity(charities, 0);
             Assert.Equal("Feeds and clothes children in need across South Africa.", charity.CharityDescription);
-            charity.AmountToDonateEntry = "20.50";
-            charity.DonateCommand.Execute();
+            OnMainThread(() => charity.AmountToDonateEntry = "20.50");
+            Tap(charity.DonateCommand);
 
             WaitFor(() => charity.IsTransactionSucessVisibility, "the donation to go through");
             Assert.False(charity.IsDonateVisibility);
@@ -33,7 +33,7 @@ namespace Renroren.Tests
                 Assert.Equal(20.50m, State.Donations.Single(d => d.ReasonCode == "R01").Amount);
             }
 
-            charity.ShareCommand.Execute();
+            Tap(charity.ShareCommand);
             Assert.Equal("Brightway", Share.Requests.Last().Title);
         }
 
@@ -47,8 +47,8 @@ namespace Renroren.Tests
             Assert.Equal("Please enter valid cashback value", DonationError(charity, "0"));
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            charity.AmountToDonateEntry = "5";
-            charity.DonateCommand.Execute();
+            OnMainThread(() => charity.AmountToDonateEntry = "5");
+            Tap(charity.DonateCommand);
             var error = Shown<ErrorViewModel>();
             Assert.Equal("No internet connectivity", error.Heading);
 
@@ -68,19 +68,19 @@ namespace Renroren.Tests
             }
 
             var charities = OpenCharities();
-            charities.TotalCashbackCommand.Execute();
+            Tap(charities.TotalCashbackCommand);
             var history = OpenHistory();
             Assert.Equal(new[] { "All charities", "Helping Hand Trust", "Ocean Care" }, history.CharityDetailsMaps.Select(m => m.Value));
             Assert.Equal(new[] { "Ocean Care:R10.00", "Helping Hand Trust:R5.00" }, Listed(history));
 
-            history.SelectedCharityAsync(2);
+            OnMainThread(() => history.SelectedCharityAsync(2));
             Assert.Equal(new[] { "Ocean Care:R10.00" }, Listed(history));
-            history.SelectedCharityAsync(0);
+            OnMainThread(() => history.SelectedCharityAsync(0));
             Assert.Equal(2, history.CharityHistoryList.Count);
 
             Device.Back();
             var charity = OpenCharity(charities, 0);
-            charity.DonationHistoryViewCommand.Execute(charity.CharityName);
+            Tap(charity.DonationHistoryViewCommand, charity.CharityName);
 
             WaitFor(() => Navigated.OfType<DonationHistoryViewModel>().Count() == 2, "the charity's history");
             Assert.Equal(new[] { "Helping Hand Trust:R5.00" }, Listed(OpenHistory()));
@@ -88,7 +88,7 @@ namespace Renroren.Tests
 
         private DonateCashbackHomePageViewModel OpenCharities()
         {
-            SignInToHome().DonateCashbackServiceCommand.Execute();
+            Tap(SignInToHome().DonateCashbackServiceCommand);
             var charities = Shown<DonateCashbackHomePageViewModel>();
             WaitFor(() => charities.IsDataLoaded, "the charities");
             return charities;
@@ -96,7 +96,7 @@ namespace Renroren.Tests
 
         private HelpingHandTrustViewModel OpenCharity(DonateCashbackHomePageViewModel charities, int index)
         {
-            charities.HelpingHandTrustServiceCommand.Execute(index);
+            Tap(charities.HelpingHandTrustServiceCommand, index);
             var charity = Shown<HelpingHandTrustViewModel>();
             WaitFor(() => charity.CharityName == charities.Charities[index].CharityName, "the charity's details");
             return charity;
@@ -111,8 +111,8 @@ namespace Renroren.Tests
 
         private static string DonationError(HelpingHandTrustViewModel charity, string amount)
         {
-            charity.AmountToDonateEntry = amount;
-            charity.DonateCommand.Execute();
+            OnMainThread(() => charity.AmountToDonateEntry = amount);
+            Tap(charity.DonateCommand);
             return charity.Errors["AmountToDonateEntry"].Message;
         }
 

@@ -31,18 +31,18 @@ namespace Renroren.Tests
         {
             var shell = Device.Activities.OfType<GlobalNavigationView>().Last();
             var before = Navigated.Count;
-            shell.RunOnUiThread(() => shell.FindViewById<TabLayout>(Resource.Id.tabs).GetTabAt(position).Select());
+            OnMainThread(() => shell.FindViewById<TabLayout>(Resource.Id.tabs).GetTabAt(position).Select());
             T shown = null;
             WaitFor(() => (shown = shell.SupportFragmentManager.Fragments.OfType<IMvxView>().Select(f => f.ViewModel).OfType<T>()
                 .FirstOrDefault(Navigated.Skip(before).Contains)) != null, "the tab showing " + typeof(T).Name);
             return shown;
         }
 
-        /// <summary>Runs a command as its view does; returns the view model it navigated to.</summary>
+        /// <summary>Taps the command as its view does; returns the view model it navigated to.</summary>
         protected T Opens<T>(IMvxCommand command, object parameter = null) where T : class, IMvxViewModel
         {
             var before = Navigated.Count;
-            command.Execute(parameter);
+            Tap(command, parameter);
             T opened = null;
             WaitFor(() => (opened = Navigated.Skip(before).OfType<T>().FirstOrDefault()) != null, "navigation to " + typeof(T).Name);
             return opened;
@@ -104,7 +104,7 @@ namespace Renroren.Tests
             home = SelectTab<HomeViewModel>(0);
             Assert.Equal("Hi Thandi!", home.Greeting);
 
-            home.ScrollToRefreshCommand.Execute();
+            Tap(home.ScrollToRefreshCommand);
             WaitFor(() => home.Greeting == "Hi Thandeka!" && home.MessageCount == 4, "the fresh details");
             Assert.Equal("Thandeka Nkosi", Settings.FullName);
         }
@@ -141,7 +141,7 @@ namespace Renroren.Tests
             WaitFor(() => home.MessageCount == 3, "the home dashboard");
 
             EditApi(api => api.Tokens.Clear());
-            home.ScrollToRefreshCommand.Execute();
+            Tap(home.ScrollToRefreshCommand);
 
             var error = Shown<ErrorViewModel>();
             Assert.Equal("Connection error", error.Heading);
@@ -251,7 +251,7 @@ namespace Renroren.Tests
             Assert.Equal("https://pharmacy-retailer.example/legalHelp?utm_medium=app&utm_source=app", web.Url);
             Assert.Equal("Bearer " + Settings.AccessTokenSecure, web.LastRequestHeaders["Authorization"]);
 
-            terms.CloseDialogCommand.Execute(null);
+            OnMainThread(() => terms.CloseDialogCommand.Execute(null));
             Shown<AppOnlyDetailsPopupViewModel>();
         }
     }

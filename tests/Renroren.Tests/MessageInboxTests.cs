@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Support.V7.Widget;
 using Firebase.Messaging;
@@ -40,7 +41,7 @@ namespace Renroren.Tests
             Assert.Equal((SeededEmail, "fcm-token-1", true), (subscription.Email, subscription.PushToken, subscription.Active));
             Assert.Equal((subscription.PnsId, subscription.DeviceId), (Settings.PushSubscriptionIdiOS, Settings.PushDeviceIdiOS));
 
-            home.MessageInboxCommand.Execute();
+            Tap(home.MessageInboxCommand);
             Shown<MessageInboxViewModel>();
             messaging.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["title"] = "Flu season", ["body"] = "Flu shots at all clinics." }));
 
@@ -49,6 +50,7 @@ namespace Renroren.Tests
                 (notification.Title, notification.Text, notification.BigText, notification.AutoCancel));
             Assert.Equal(typeof(GlobalNavigationView), notification.ContentIntent.Intent.ComponentType);
             notification.ContentIntent.Send();
+            WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell the notification opens");
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
             Assert.DoesNotContain(Device.Activities, a => a is MessageInboxView);
         }
@@ -178,12 +180,12 @@ namespace Renroren.Tests
             FollowLink<MyProfileViewModel>(message, 11);
 
             var navigations = Navigated.Count;
-            message.ClickableLinkCommand.Execute(new InboxMessageLinkItem { AppInternalLinkCode = 2 });
-            message.ClickableLinkCommand.Execute(new InboxMessageLinkItem { AppInternalLinkCode = 9 });
+            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 2 });
+            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 9 });
             Assert.Equal(navigations, Navigated.Count);
 
             // Code 1 opens the home, on a new tab shell.
-            message.ClickableLinkCommand.Execute(new InboxMessageLinkItem { AppInternalLinkCode = 1 });
+            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 1 });
             WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell");
             Shown<HomeViewModel>();
         }
@@ -198,13 +200,13 @@ namespace Renroren.Tests
 
         private static void Refresh(HomeViewModel home)
         {
-            home.ScrollToRefreshCommand.Execute();
+            Tap(home.ScrollToRefreshCommand);
             WaitFor(() => !home.ShowScrollToRefresh, "the home to refresh");
         }
 
         private MessageInboxViewModel OpenInbox(HomeViewModel home, bool loaded = true)
         {
-            home.MessageInboxCommand.Execute();
+            Tap(home.MessageInboxCommand);
             var inbox = Shown<MessageInboxViewModel>();
             WaitFor(() => !loaded || inbox.MessageList != null, "the inbox");
             WaitFor(() => !inbox.IsBusy, "the inbox to load");
@@ -220,7 +222,7 @@ namespace Renroren.Tests
 
         private T FollowLink<T>(MessageInboxDetailViewModel message, int code) where T : class, IMvxViewModel
         {
-            message.ClickableLinkCommand.Execute(new InboxMessageLinkItem { AppInternalLinkCode = code });
+            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = code });
             var opened = Shown<T>();
             for (var i = 0; i < 2 && !(Device.CurrentActivity is MessageInboxDetailView); i++)
             {
@@ -249,10 +251,13 @@ namespace Renroren.Tests
             }
         }
 
-        /// <summary>The app's local store of messages for the signed-in contact.</summary>
+        /// <summary>
+        /// The app's local store of messages for the signed-in contact, read on a pool thread: the read awaits the cache,
+        /// which resumes on the caller's main thread, so blocking the main thread on it would wait forever.
+        /// </summary>
         private static List<MessageListItem> Stored()
         {
-            return PushNotificationTempDatabase.GetMessageListFromDatabase(SeededEmail).GetAwaiter().GetResult();
+            return Task.Run(() => PushNotificationTempDatabase.GetMessageListFromDatabase(SeededEmail)).GetAwaiter().GetResult();
         }
     }
 }

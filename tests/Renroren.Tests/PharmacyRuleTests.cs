@@ -20,8 +20,11 @@ namespace Renroren.Tests
             var step1 = Shown<RegisterMedicalProfileStep1ViewModel>();
             WaitFor(() => step1.AreTitlesLoaded && step1.Address.AddressLine1 != null, "customer details and titles");
 
-            step1.Address.AddressLine1 = new string('a', 31);
-            step1.Address.Postcode = "12";
+            OnMainThread(() =>
+            {
+                step1.Address.AddressLine1 = new string('a', 31);
+                step1.Address.Postcode = "12";
+            });
             Tap(step1.SaveCommand);
             Assert.Equal(new[]
             {
@@ -29,9 +32,12 @@ namespace Renroren.Tests
                 "Postcode is not valid", "Terms & conditions need to be accepted in order to continue."
             }.OrderBy(m => m), Messages(step1.Errors).OrderBy(m => m));
 
-            step1.Address.AddressLine1 = "5 Jan Smuts Ave";
-            step1.Address.Postcode = "2196";
-            step1.SelectedTitle = step1.Titles.First();
+            OnMainThread(() =>
+            {
+                step1.Address.AddressLine1 = "5 Jan Smuts Ave";
+                step1.Address.Postcode = "2196";
+                step1.SelectedTitle = step1.Titles.First();
+            });
             Tap(step1.SelectPharmacyCommand);
             PickPharmacy("Gardens");
             WaitFor(() => step1.PreferredPharmacy != null && OnScreen().Contains(step1), "the pharmacy picked");
@@ -49,8 +55,11 @@ namespace Renroren.Tests
         public void ProfileAndChildFormsRefuseWhatTheirRulesForbid()
         {
             var profile = ScriptProfile();
-            profile.FirstName = new string('a', 31);
-            profile.CellNumber = "08212";
+            OnMainThread(() =>
+            {
+                profile.FirstName = new string('a', 31);
+                profile.CellNumber = "08212";
+            });
             Tap(profile.SaveCommand);
             Assert.Equal(new[] { "Cell number must be 10 digits", "First name must be 30 characters or less" },
                 Messages(profile.Errors).OrderBy(m => m));
@@ -66,12 +75,15 @@ namespace Renroren.Tests
                 "Title can't be empty"
             }, Messages(child.Errors).OrderBy(m => m));
 
-            child.SelectedTitle = child.Titles.First();
-            child.FirstName = "Ayanda";
-            child.LastName = "Nkosi";
+            OnMainThread(() =>
+            {
+                child.SelectedTitle = child.Titles.First();
+                child.FirstName = "Ayanda";
+                child.LastName = "Nkosi";
+            });
             Tap(child.SetResidentAsNoCommand);
             Tap(child.SetGenderAsFemaleCommand);
-            child.DateOfBirth = DateTime.Today.AddYears(-19);
+            OnMainThread(() => child.DateOfBirth = DateTime.Today.AddYears(-19));
             Tap(child.SaveDependantCommand);
             Assert.Equal(new[] { "Date of birth is not valid" }, Messages(child.Errors));
 

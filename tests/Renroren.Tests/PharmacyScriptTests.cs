@@ -46,7 +46,7 @@ namespace Renroren.Tests
             var step2 = SubmitScriptStep2(PharmacyMenu(), step1 => step1.TakePhotoCommand);
             Assert.Equal(File.ReadAllBytes(CrossMedia.CameraPhotoPath), step2.Image);
             Tap(step2.SetScriptForMeNoCommand);
-            step2.SelectedDependant = step2.Dependants.Single(d => d.Title == "Lwazi Nkosi");
+            OnMainThread(() => step2.SelectedDependant = step2.Dependants.Single(d => d.Title == "Lwazi Nkosi"));
             Tap(step2.SetMedicalAidAsNoCommand);
             Tap(step2.ToggleHasAcceptedTermsAndConditionsCommand);
             Tap(step2.SubmitCommand);
@@ -115,7 +115,7 @@ namespace Renroren.Tests
             Tap(ViewScript(scripts, Metformin).NextViewCommand);
             var confirm = Shown<RPSConfirmationViewModel>();
             WaitFor(() => confirm.CollectionPharmacy != null, "the collection pharmacy");
-            confirm.IsRepeatPrescriptionServiceYes = true;
+            OnMainThread(() => confirm.IsRepeatPrescriptionServiceYes = true);
             Tap(confirm.RequestRepeatCommand);
 
             var ordered = Shown<NewScriptSubmissionViewModel>();
@@ -159,7 +159,7 @@ namespace Renroren.Tests
             Device.Back();
 
             var row = YourScripts(menu).ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
-            OnUiThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
+            OnMainThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
             var form = Shown<RequestRepeatViewModel>();
             WaitFor(() => form.PreferredPharmacy != null, "the script's pharmacy");
             Assert.Equal(("Thandi Nkosi", "0821234567", "Renroren Sea Point"), (form.Name, form.ContactNumber, form.PreferredPharmacy.Name));

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Android.App;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -15,8 +14,8 @@ using Xunit;
 namespace Renroren.Tests
 {
     /// <summary>
-    /// Helpers for the pharmacy tests: taps on a UI thread, the pharmacy tab, a pharmacy picked through the store locator,
-    /// the script profile, the way to step 2 of submitting a script, a photo file.
+    /// Helpers for the pharmacy tests: the pharmacy tab, a pharmacy picked through the store locator, the script profile,
+    /// the way to step 2 of submitting a script, a photo file.
     /// </summary>
     public abstract class PharmacyTest : AppTest
     {
@@ -27,39 +26,20 @@ namespace Renroren.Tests
 
         protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
 
-        private readonly UiThread _ui = new UiThread();
-
         /// <summary>Signs in, waits for the home screen to learn the pharmacy status, then opens the Pharmacy tab.</summary>
         protected PharmacyMenuViewModel PharmacyMenu(string email = SeededEmail, string password = SeededPassword)
         {
-            SynchronizationContext.SetSynchronizationContext(_ui);
             var shell = SignIn(email, password);
             WaitFor(() => Settings.PharmacyRegistrationStatus != PharmacyRegistrationStatus.Unknown, "the pharmacy status");
             Tap(shell.ShowPharmacyMenuCommand);
             return Shown<PharmacyMenuViewModel>();
         }
 
-        /// <summary>Runs a command as a tap on the screen does: on the UI thread.</summary>
-        protected void Tap(IMvxCommand command)
-        {
-            OnUiThread(() => command.Execute());
-        }
-
-        protected void Tap<T>(MvxCommand<T> command, T item)
-        {
-            OnUiThread(() => command.Execute(item));
-        }
-
-        protected void OnUiThread(Action work)
-        {
-            _ui.Run(work);
-        }
-
         /// <summary>On the store locator just opened: searches, opens the first pharmacy found and selects it.</summary>
         protected void PickPharmacy(string query)
         {
             var locator = Shown<StoreLocatorViewModel>();
-            locator.SearchCriteria = query;
+            OnMainThread(() => locator.SearchCriteria = query);
             Tap(locator.SearchCommand);
             WaitFor(() => locator.StoreResultsPharmacy.StoreList.Count > 0, "pharmacies found");
             Tap(locator.StoreResultsPharmacy.StoreClickedCommand, locator.StoreResultsPharmacy.StoreList[0]);
@@ -108,42 +88,6 @@ namespace Renroren.Tests
         }
     }
 
-    /// <summary>
-    /// The Android UI thread: one piece of UI work at a time, a user's tap or a continuation the app posted back to the UI
-    /// thread; what is posted runs once the work in hand is done (e.g. after a navigation has prepared its view model).
-    /// </summary>
-    public sealed class UiThread : SynchronizationContext
-    {
-        private readonly object _gate = new object();
-
-        public override void Post(SendOrPostCallback callback, object state)
-        {
-            ThreadPool.QueueUserWorkItem(_ => Run(() => callback(state)));
-        }
-
-        public override void Send(SendOrPostCallback callback, object state)
-        {
-            Run(() => callback(state));
-        }
-
-        public void Run(Action work)
-        {
-            lock (_gate)
-            {
-                var previous = Current;
-                SetSynchronizationContext(this);
-                try
-                {
-                    work();
-                }
-                finally
-                {
-                    SetSynchronizationContext(previous);
-                }
-            }
-        }
-    }
-
     public class PharmacyTests : PharmacyTest
     {
         [Fact]
@@ -155,7 +99,7 @@ namespace Renroren.Tests
             WaitFor(() => step1.AreTitlesLoaded && step1.Address.AddressLine1 != null, "customer details and titles");
             Assert.Equal("5 Jan Smuts Ave", step1.Address.AddressLine1);
 
-            step1.SelectedTitle = step1.Titles.First(t => t.Id == "MR");
+            OnMainThread(() => step1.SelectedTitle = step1.Titles.First(t => t.Id == "MR"));
             Tap(step1.SelectPharmacyCommand);
             PickPharmacy("Gardens");
             WaitFor(() => step1.PreferredPharmacy != null, "the pharmacy picked");
@@ -173,10 +117,13 @@ namespace Renroren.Tests
             Tap(step2.AddDependantCommand);
             var child = Shown<EditDependantViewModel>();
             WaitFor(() => child.AreTitlesLoaded && !child.IsBusy, "the new child's form");
-            child.SelectedTitle = child.Titles.First(t => t.Id == "MSTR");
-            child.FirstName = "Musa";
-            child.LastName = "Dlamini";
-            child.IdNumber = "1803125123089";
+            OnMainThread(() =>
+            {
+                child.SelectedTitle = child.Titles.First(t => t.Id == "MSTR");
+                child.FirstName = "Musa";
+                child.LastName = "Dlamini";
+                child.IdNumber = "1803125123089";
+            });
             Tap(child.SaveDependantCommand);
 
             WaitFor(() => step2.Dependants?.Count == 1 && OnScreen().Contains(step2), "the child listed in step 2");
@@ -207,7 +154,7 @@ namespace Renroren.Tests
             Assert.Equal("Renroren Sea Point", profile.PreferredPharmacy.Name);
             Assert.Equal("Lwazi Nkosi", profile.Dependants.Single().Name);
 
-            profile.CellNumber = "0837778888";
+            OnMainThread(() => profile.CellNumber = "0837778888");
             Tap(profile.SelectPharmacyCommand);
             PickPharmacy("Gardens");
             WaitFor(() => profile.PreferredPharmacy.Id == "1002" && OnScreen().Contains(profile), "the new pharmacy");
@@ -227,7 +174,7 @@ namespace Renroren.Tests
             WaitFor(() => child.SelectedTitle != null, "the child's details");
             Assert.Equal(("Edit child", "Lwazi", true, "1506045001083"), (child.Heading, child.FirstName, child.IsMale, child.IdNumber));
 
-            child.FirstName = "Lwandle";
+            OnMainThread(() => child.FirstName = "Lwandle");
             Tap(child.SaveDependantCommand);
 
             Assert.Equal("The dependant's details have been updated.", Shown<SuccessViewModel>().Message);
@@ -249,9 +196,12 @@ namespace Renroren.Tests
             CrossMedia.GalleryPhotoPath = Photo("back");
             Tap(aid.SelectBackSidePhotoFromGalleryCommand);
             WaitFor(() => aid.BackSideMedicalCardImage != null, "the back photo");
-            aid.MedicalAidSchemeName = "Bonitas";
-            aid.MedicalAidSchemeNumber = "987654321";
-            aid.DependantCode = 2;
+            OnMainThread(() =>
+            {
+                aid.MedicalAidSchemeName = "Bonitas";
+                aid.MedicalAidSchemeNumber = "987654321";
+                aid.DependantCode = 2;
+            });
             Tap(aid.UpdateMedicalAidCommand);
 
             WaitFor(() => State.MedicalAidUpdates.Count == 1, "the medical aid sent");

@@ -20,16 +20,19 @@ namespace Renroren.Tests
             Assert.Equal("12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", profile.AddressSummary);
             Assert.Equal(("Email and SMS", "Email"), (profile.ContactCashbackSummary, profile.ContactMarketingSummary));
 
-            profile.EditNameCommand.Execute();
-            profile.FirstName = "Thandiwe";
-            profile.EditCellNumberCommand.Execute();
-            profile.CellNumber = "0831112222";
-            profile.EditAddressCommand.Execute();
-            profile.PhysicalAddress.AddressLine1 = "14 Main Road";
-            profile.PhysicalAddress.Postcode = "8001";
-            profile.EditContactSettingsCommand.Execute();
-            profile.AllowMarketingContactViaSms = true;
-            profile.SaveCommand.Execute();
+            Tap(profile.EditNameCommand);
+            OnMainThread(() => profile.FirstName = "Thandiwe");
+            Tap(profile.EditCellNumberCommand);
+            OnMainThread(() => profile.CellNumber = "0831112222");
+            Tap(profile.EditAddressCommand);
+            OnMainThread(() =>
+            {
+                profile.PhysicalAddress.AddressLine1 = "14 Main Road";
+                profile.PhysicalAddress.Postcode = "8001";
+            });
+            Tap(profile.EditContactSettingsCommand);
+            OnMainThread(() => profile.AllowMarketingContactViaSms = true);
+            Tap(profile.SaveCommand);
 
             var success = Shown<SuccessViewModel>();
             Assert.Equal(("Success", "Your details have been updated."), (success.Heading, success.Message));
@@ -39,7 +42,7 @@ namespace Renroren.Tests
                 (user.FirstName, user.CellNumber, user.Address.Line1, user.Address.PostalCode, user.MarketingSmsConsent));
 
             Device.Back();
-            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
             profile = OpenProfile(SignInAgain());
             Assert.Equal(("Thandiwe", "0831112222"), (profile.FirstName, profile.CellNumber));
             Assert.Equal("14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa", profile.AddressSummary);
@@ -50,18 +53,21 @@ namespace Renroren.Tests
         public void ProfilePersonAndAddressRules()
         {
             var profile = OpenProfile(SignIn());
-            profile.FirstName = string.Empty;
-            profile.LastName = new string('n', 31);
-            profile.IdNumber = "9007150123088";
-            profile.CellNumber = "08212";
-            profile.EmailAddress = "thandi@example";
-            profile.PhysicalAddress.AddressLine1 = string.Empty;
-            profile.PhysicalAddress.AddressLine2 = new string('a', 31);
-            profile.PhysicalAddress.Suburb = new string('s', 31);
-            profile.PhysicalAddress.Postcode = "80";
-            profile.AllowBenefitsContactViaEmail = false;
-            profile.AllowBenefitsContactViaSms = false;
-            profile.SaveCommand.Execute();
+            OnMainThread(() =>
+            {
+                profile.FirstName = string.Empty;
+                profile.LastName = new string('n', 31);
+                profile.IdNumber = "9007150123088";
+                profile.CellNumber = "08212";
+                profile.EmailAddress = "thandi@example";
+                profile.PhysicalAddress.AddressLine1 = string.Empty;
+                profile.PhysicalAddress.AddressLine2 = new string('a', 31);
+                profile.PhysicalAddress.Suburb = new string('s', 31);
+                profile.PhysicalAddress.Postcode = "80";
+                profile.AllowBenefitsContactViaEmail = false;
+                profile.AllowBenefitsContactViaSms = false;
+            });
+            Tap(profile.SaveCommand);
 
             Assert.Equal(new Dictionary<string, string>
             {
@@ -87,16 +93,22 @@ namespace Renroren.Tests
         public void ProfileRefusedByTheServerShowsItsHintsAsFieldErrors()
         {
             var profile = OpenProfile(SignIn());
-            profile.EditEmailAddressCommand.Execute();
-            profile.EmailAddress = "sipho@example.com";
-            profile.Password = SeededPassword;
-            profile.SaveCommand.Execute();
+            Tap(profile.EditEmailAddressCommand);
+            OnMainThread(() =>
+            {
+                profile.EmailAddress = "sipho@example.com";
+                profile.Password = SeededPassword;
+            });
+            Tap(profile.SaveCommand);
             WaitFor(() => profile.Errors.ContainsKey("EmailAddress"), "the email error");
             Assert.Equal("Email address is not valid", profile.Errors["EmailAddress"].Message);
 
-            profile.EmailAddress = "thandi.n@example.com";
-            profile.Password = "Wrong12";
-            profile.SaveCommand.Execute();
+            OnMainThread(() =>
+            {
+                profile.EmailAddress = "thandi.n@example.com";
+                profile.Password = "Wrong12";
+            });
+            Tap(profile.SaveCommand);
             WaitFor(() => profile.Errors.ContainsKey("Password"), "the password error");
             Assert.Equal("Password mismatch", profile.Errors["Password"].Message);
             Assert.True(profile.IsEditingEmailAddress);
@@ -110,9 +122,9 @@ namespace Renroren.Tests
             // Offline: online, the home screen's customer-details call sends a guest back to the start screen at once.
             Launch();
             Connectivity.NetworkAccess = NetworkAccess.None;
-            Shown<StartViewModel>().ExploreCommand.Execute();
-            Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().MyProfileCommand.Execute();
+            Tap(Shown<StartViewModel>().ExploreCommand);
+            Tap(Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
 
             var error = Shown<ErrorViewModel>();
             Assert.Equal(("My profile", "To access My profile, we need additional information. Select SIGN IN or JOIN to proceed."),
@@ -123,25 +135,28 @@ namespace Renroren.Tests
         [Fact]
         public void SettingsSwitchesAreKeptAndReadByHomeAndSignIn()
         {
-            SignIn().ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().SettingsCommand.Execute();
+            Tap(SignIn().ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
             var settings = Shown<SettingsViewModel>();
             Assert.Equal((true, false, SeededEmail), (settings.AllowShake, settings.EnableBiometricLogin, settings.UserLoginId));
-            settings.AllowShake = false;
-            settings.EnableBiometricLogin = true;
+            OnMainThread(() =>
+            {
+                settings.AllowShake = false;
+                settings.EnableBiometricLogin = true;
+            });
 
             Relaunch();
             Assert.True(Shown<HomeViewModel>().HideBiometricEnablePopup);
-            Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().SettingsCommand.Execute();
+            Tap(Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
             settings = Shown<SettingsViewModel>();
             Assert.Equal((false, true), (settings.AllowShake, settings.EnableBiometricLogin));
 
             Device.Back();
-            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
             FingerprintManagerCompat.HardwareDetected = true;
             FingerprintManagerCompat.FingerprintsEnrolled = true;
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             Assert.False(Shown<LoginViewModel>().ShowBiometricButton);
             Assert.Contains(Device.Dialogs, d => d.Title == "Use your fingerprint to login");
         }
@@ -149,8 +164,8 @@ namespace Renroren.Tests
         /// <summary>Opens My profile from the More menu and waits until the details are loaded.</summary>
         private MyProfileViewModel OpenProfile(GlobalNavigationViewModel home)
         {
-            home.ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().MyProfileCommand.Execute();
+            Tap(home.ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
             var profile = Shown<MyProfileViewModel>();
             WaitFor(() => profile.AllowBenefitsContactViaEmail, "the profile details");
             return profile;
@@ -159,11 +174,14 @@ namespace Renroren.Tests
         /// <summary>Signs the seeded user in from the start screen the app shows after signing out.</summary>
         private GlobalNavigationViewModel SignInAgain()
         {
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Shown<LoginViewModel>();
-            login.Username = SeededEmail;
-            login.Password = SeededPassword;
-            login.LoginCommand.Execute();
+            OnMainThread(() =>
+            {
+                login.Username = SeededEmail;
+                login.Password = SeededPassword;
+            });
+            Tap(login.LoginCommand);
             return Shown<GlobalNavigationViewModel>();
         }
     }

@@ -31,7 +31,7 @@ namespace Renroren.Tests
             Assert.False(form.ShowGenderPrefrenceView);
 
             Fill(form, "lerato@example.com");
-            form.CreateAccountCommand.Execute();
+            Tap(form.CreateAccountCommand);
 
             Shown<GlobalNavigationViewModel>();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
@@ -48,29 +48,29 @@ namespace Renroren.Tests
         public void ClubCardWithoutConsentsOnFileAsksForThemBeforeTheAccountIsCreated()
         {
             var questions = Questions();
-            questions.SetResidentAsNoCommand.Execute();
-            questions.DateOfBirth = new DateTime(1979, 1, 1);
+            Tap(questions.SetResidentAsNoCommand);
+            OnMainThread(() => questions.DateOfBirth = new DateTime(1979, 1, 1));
             var form = MemberForm(questions, CardWithoutConsents, null);
             Assert.True(form.ShowGenderPrefrenceView);
             Fill(form, "lerato@example.com");
-            form.SetGenderAsFemaleCommand.Execute();
-            form.CreateAccountCommand.Execute();
+            Tap(form.SetGenderAsFemaleCommand);
+            Tap(form.CreateAccountCommand);
 
             var consents = Shown<NewRegistrationPromotionViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example.com"));
-            consents.CreateAccountCommand.Execute();
+            Tap(consents.CreateAccountCommand);
             Assert.Equal(new Dictionary<string, string>
             {
                 ["HasSelectedEmailCashbackCheckbox"] = "At least one option must be selected.",
                 ["HasSelectedEmailPromotionCheckbox"] = "At least one option must be selected."
             }, Messages(consents.Errors));
 
-            consents.HasSelectedSmsCashbackCheckbox = true;
-            consents.CreateAccountCommand.Execute();
+            OnMainThread(() => consents.HasSelectedSmsCashbackCheckbox = true);
+            Tap(consents.CreateAccountCommand);
             Assert.Equal(new[] { "HasSelectedEmailPromotionCheckbox" }, consents.Errors.Keys);
 
-            consents.HasSelectedEmailPromotionCheckbox = true;
-            consents.CreateAccountCommand.Execute();
+            OnMainThread(() => consents.HasSelectedEmailPromotionCheckbox = true);
+            Tap(consents.CreateAccountCommand);
             Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Equal((CardWithoutConsents, false, null, "1979-01-01", "2"),
@@ -98,7 +98,7 @@ namespace Renroren.Tests
 
             var form = MemberForm(questions, CardWithoutConsents, CardWithoutConsentsHolderId);
             Fill(form, SeededEmail);
-            form.CreateAccountCommand.Execute();
+            Tap(form.CreateAccountCommand);
             var info = Shown<Renroren.ViewModels.AlertViewModel.InfoViewModel>();
             Assert.Equal(("Account exists", "An account with this email address already exists. Please sign in."), (info.Heading, info.Message));
             Assert.IsType<StartView>(Device.Activities[Device.Activities.Count - 2]);
@@ -109,7 +109,7 @@ namespace Renroren.Tests
         public void ClubCardMemberFormRules()
         {
             var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
-            form.CreateAccountCommand.Execute();
+            Tap(form.CreateAccountCommand);
             Assert.Equal(new Dictionary<string, string>
             {
                 ["FirstName"] = "First name can't be empty",
@@ -122,12 +122,15 @@ namespace Renroren.Tests
             }, Messages(form.Errors));
 
             Fill(form, "lerato@example", new string('a', 31));
-            form.LastName = new string('b', 31);
-            form.CellNumber = "082111000";
-            form.Password = "Abc12";
-            form.ConfirmPassword = "Abc123";
-            form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
-            form.CreateAccountCommand.Execute();
+            OnMainThread(() =>
+            {
+                form.LastName = new string('b', 31);
+                form.CellNumber = "082111000";
+                form.Password = "Abc12";
+                form.ConfirmPassword = "Abc123";
+            });
+            Tap(form.ToggleHasAcceptedTermsAndConditionsCommand);
+            Tap(form.CreateAccountCommand);
             Assert.Equal(new Dictionary<string, string>
             {
                 ["FirstName"] = "First name must be 30 characters or less",
@@ -163,39 +166,42 @@ namespace Renroren.Tests
         public void QuestionsCheckTheAnswersAndLeadToTheMatchingForm()
         {
             var questions = Questions();
-            questions.NextCommand.Execute();
+            Tap(questions.NextCommand);
             Assert.Equal("Please enter ClubCard no.", questions.Errors["ClubCardNumber"].Message);
             Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
 
-            questions.ClubCardNumber = "0312345678901";
-            questions.SouthAfricanIdNumber = "8806125123084";
-            questions.NextCommand.Execute();
+            OnMainThread(() =>
+            {
+                questions.ClubCardNumber = "0312345678901";
+                questions.SouthAfricanIdNumber = "8806125123084";
+            });
+            Tap(questions.NextCommand);
             Assert.Equal("Please check ClubCard no.", questions.Errors["ClubCardNumber"].Message);
             Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
             Assert.Null(questions.DateOfBirth);
 
-            questions.SouthAfricanIdNumber = CardWithConsentsHolderId;
+            OnMainThread(() => questions.SouthAfricanIdNumber = CardWithConsentsHolderId);
             Assert.Equal(new DateTime(1988, 6, 12), questions.DateOfBirth);
 
-            questions.SetHaveClubCardAsNoCommand.Execute();
-            questions.NextCommand.Execute();
+            Tap(questions.SetHaveClubCardAsNoCommand);
+            Tap(questions.NextCommand);
             Shown<NewRegistrationNonCCMemberViewModel>();
             Device.Back();
 
-            questions.SetResidentAsNoCommand.Execute();
-            questions.DateOfBirth = DateTime.Today.AddYears(-17);
+            Tap(questions.SetResidentAsNoCommand);
+            OnMainThread(() => questions.DateOfBirth = DateTime.Today.AddYears(-17));
             Assert.Equal("Please enter/check Date of birth", questions.Errors["DateOfBirth"].Message);
-            questions.NextCommand.Execute();
+            Tap(questions.NextCommand);
             Assert.Same(questions, Shown<NewRegistrationViewModel>());
 
-            questions.DateOfBirth = new DateTime(1990, 5, 20);
-            questions.NextCommand.Execute();
+            OnMainThread(() => questions.DateOfBirth = new DateTime(1990, 5, 20));
+            Tap(questions.NextCommand);
             Shown<NewRegistrationNonCCMemberNonSAViewModel>();
             Device.Back();
 
-            questions.SetHaveClubCardAsYesCommand.Execute();
-            questions.ClubCardNumber = "02 5555 5555 550";
-            questions.NextCommand.Execute();
+            Tap(questions.SetHaveClubCardAsYesCommand);
+            OnMainThread(() => questions.ClubCardNumber = "02 5555 5555 550");
+            Tap(questions.NextCommand);
             Assert.True(Shown<NewRegistrationCCMemberViewModel>().ShowGenderPrefrenceView);
         }
 
@@ -203,18 +209,21 @@ namespace Renroren.Tests
         public void NewCustomerJoinsClubCardAndCanSignInAgainWithThatPassword()
         {
             var questions = Questions();
-            questions.SetHaveClubCardAsNoCommand.Execute();
-            questions.SouthAfricanIdNumber = "9202204720083";
-            questions.NextCommand.Execute();
+            Tap(questions.SetHaveClubCardAsNoCommand);
+            OnMainThread(() => questions.SouthAfricanIdNumber = "9202204720083");
+            Tap(questions.NextCommand);
             var form = Shown<NewRegistrationNonCCMemberViewModel>();
             Fill(form, "lerato@example.com");
-            form.NextCommand.Execute();
+            Tap(form.NextCommand);
 
             var consents = Shown<NewRegistrationPromotionViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example.com"));
-            consents.HasSelectedEmailCashbackCheckbox = true;
-            consents.HasSelectedSmsPromotionCheckbox = true;
-            consents.CreateAccountCommand.Execute();
+            OnMainThread(() =>
+            {
+                consents.HasSelectedEmailCashbackCheckbox = true;
+                consents.HasSelectedSmsPromotionCheckbox = true;
+            });
+            Tap(consents.CreateAccountCommand);
 
             var home = Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("lerato@example.com");
@@ -222,13 +231,16 @@ namespace Renroren.Tests
             Assert.Equal(user.CustomerId, State.FindCard(user.ClubCardNumber).LinkedCustomerId);
             Assert.Equal(("9202204720083", "1992-02-20", "2", true), (user.IdNumber, user.DateOfBirth, user.Gender, user.SaResident));
 
-            home.ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(home.ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Shown<LoginViewModel>();
-            login.Username = "lerato@example.com";
-            login.Password = "Secret12";
-            login.LoginCommand.Execute();
+            OnMainThread(() =>
+            {
+                login.Username = "lerato@example.com";
+                login.Password = "Secret12";
+            });
+            Tap(login.LoginCommand);
             Shown<GlobalNavigationViewModel>();
         }
 
@@ -236,19 +248,22 @@ namespace Renroren.Tests
         public void NonResidentNewCustomerRegistersWithDateOfBirthAndGender()
         {
             var questions = Questions();
-            questions.SetHaveClubCardAsNoCommand.Execute();
-            questions.SetResidentAsNoCommand.Execute();
-            questions.DateOfBirth = new DateTime(1990, 5, 20);
-            questions.NextCommand.Execute();
+            Tap(questions.SetHaveClubCardAsNoCommand);
+            Tap(questions.SetResidentAsNoCommand);
+            OnMainThread(() => questions.DateOfBirth = new DateTime(1990, 5, 20));
+            Tap(questions.NextCommand);
             var form = Shown<NewRegistrationNonCCMemberNonSAViewModel>();
             Fill(form, "anna@example.com");
-            form.SetGenderAsFemaleCommand.Execute();
-            form.NextCommand.Execute();
+            Tap(form.SetGenderAsFemaleCommand);
+            Tap(form.NextCommand);
 
             var consents = Shown<NewRegistrationPromotionViewModel>();
-            consents.HasSelectedSmsCashbackCheckbox = true;
-            consents.HasSelectedEmailPromotionCheckbox = true;
-            consents.CreateAccountCommand.Execute();
+            OnMainThread(() =>
+            {
+                consents.HasSelectedSmsCashbackCheckbox = true;
+                consents.HasSelectedEmailPromotionCheckbox = true;
+            });
+            Tap(consents.CreateAccountCommand);
 
             Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("anna@example.com");
@@ -259,7 +274,7 @@ namespace Renroren.Tests
         private NewRegistrationViewModel Questions()
         {
             Launch();
-            Shown<StartViewModel>().JoinCommand.Execute();
+            Tap(Shown<StartViewModel>().JoinCommand);
             return Shown<NewRegistrationViewModel>();
         }
 
@@ -267,30 +282,36 @@ namespace Renroren.Tests
         private NewRegistrationCCMemberViewModel MemberForm(NewRegistrationViewModel questions, string card, string idNumber)
         {
             WaitFor(() => Device.CurrentActivity is NewRegistrationView, "the registration questions");
-            questions.SetHaveClubCardAsYesCommand.Execute();
-            questions.ClubCardNumber = card;
+            Tap(questions.SetHaveClubCardAsYesCommand);
+            OnMainThread(() => questions.ClubCardNumber = card);
             if (idNumber != null)
             {
-                questions.SouthAfricanIdNumber = idNumber;
+                OnMainThread(() => questions.SouthAfricanIdNumber = idNumber);
             }
 
-            questions.NextCommand.Execute();
+            Tap(questions.NextCommand);
             return Shown<NewRegistrationCCMemberViewModel>();
         }
 
         /// <summary>Fills a registration form (the three forms share these members) with valid details.</summary>
         private static void Fill(dynamic form, string email, string firstName = "Lerato")
         {
-            form.FirstName = firstName;
-            form.LastName = "Mokoena";
-            form.EmailAddress = email;
-            form.CellNumber = "0821110000";
-            form.Password = "Secret12";
-            form.ConfirmPassword = "Secret12";
-            if (!form.HasAcceptedTermsAndConditions)
+            OnMainThread(() =>
             {
-                form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
-            }
+                OnMainThread(() =>
+                {
+                    form.FirstName = firstName;
+                    form.LastName = "Mokoena";
+                    form.EmailAddress = email;
+                    form.CellNumber = "0821110000";
+                    form.Password = "Secret12";
+                    form.ConfirmPassword = "Secret12";
+                });
+                if (!form.HasAcceptedTermsAndConditions)
+                {
+                    form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
+                }
+            });
         }
 
         /// <summary>A form's errors as the user reads them: field and message.</summary>
@@ -302,7 +323,7 @@ namespace Renroren.Tests
         private void ExpectError(NewRegistrationCCMemberViewModel form, string email, string firstName, string heading, string message)
         {
             Fill(form, email, firstName);
-            form.CreateAccountCommand.Execute();
+            Tap(form.CreateAccountCommand);
             var error = Shown<PharmacyErrorViewModel>();
             Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
             Device.Back();

@@ -12,16 +12,16 @@ namespace Renroren.Tests
         private ResetPasswordViewModel OpenResetPassword()
         {
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
-            Shown<LoginViewModel>().ResetPasswordCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
+            Tap(Shown<LoginViewModel>().ResetPasswordCommand);
             return Shown<ResetPasswordViewModel>();
         }
 
         private ResetPasswordOtpViewModel SendOtp(string username)
         {
             var reset = OpenResetPassword();
-            reset.Username = username;
-            reset.SubmitCommand.Execute();
+            OnMainThread(() => reset.Username = username);
+            Tap(reset.SubmitCommand);
             return Shown<ResetPasswordOtpViewModel>();
         }
 
@@ -33,27 +33,30 @@ namespace Renroren.Tests
             Assert.Equal(SeededEmail, otp.UserEmail);
             Assert.Equal("*******567", otp.UserPhoneNumber);
 
-            otp.OtpEntry = State.LatestOtp(SeededEmail);
-            otp.SubmitCommand.Execute();
+            OnMainThread(() => otp.OtpEntry = State.LatestOtp(SeededEmail));
+            Tap(otp.SubmitCommand);
 
             var newPassword = Shown<ResetPasswordNewPasswordViewModel>();
             Assert.IsType<ResetPasswordNewPasswordView>(Device.CurrentActivity);
-            newPassword.NewPasswordEntry = "Sunshine42";
-            newPassword.ConfirmPasswordEntry = "Sunshine42 "; // compared trimmed
-            newPassword.ResetPasswordCommand.Execute();
+            OnMainThread(() =>
+            {
+                newPassword.NewPasswordEntry = "Sunshine42";
+                newPassword.ConfirmPasswordEntry = "Sunshine42 "; // compared trimmed
+            });
+            Tap(newPassword.ResetPasswordCommand);
 
             Shown<StartViewModel>();
             Assert.Contains("Your password has been reset. You can now sign in with your new password.", Device.Toasts);
             Assert.Equal("Sunshine42", Seeded.Password);
 
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Login(SeededEmail, SeededPassword);
             var error = Shown<ErrorViewModel>();
             Assert.Equal("Sign in failed", error.Heading);
-            error.CloseViewCommand.Execute();
+            Tap(error.CloseViewCommand);
             Assert.Same(login, Shown<LoginViewModel>());
-            login.Password = "Sunshine42";
-            login.LoginCommand.Execute();
+            OnMainThread(() => login.Password = "Sunshine42");
+            Tap(login.LoginCommand);
             Shown<GlobalNavigationViewModel>();
             WaitForHome();
         }
@@ -63,30 +66,30 @@ namespace Renroren.Tests
         {
             var reset = OpenResetPassword();
 
-            reset.SubmitCommand.Execute();
+            Tap(reset.SubmitCommand);
             Assert.Equal("Please enter email or ClubCard no. or ID No.", reset.Errors["Username"].Message);
-            reset.Username = "12345";
-            reset.SubmitCommand.Execute();
+            OnMainThread(() => reset.Username = "12345");
+            Tap(reset.SubmitCommand);
             Assert.Equal("Please check email or ClubCard no. or ID No.", reset.Errors["Username"].Message);
 
             // A ClubCard holder's SA ID with no online account.
-            reset.Username = "7901015001086";
-            reset.SubmitCommand.Execute();
+            OnMainThread(() => reset.Username = "7901015001086");
+            Tap(reset.SubmitCommand);
             WaitFor(() => Device.Toasts.Contains("These details are not linked to an online account. Please register first."), "the inline message");
             Assert.Same(reset, Shown<ResetPasswordViewModel>());
 
-            reset.Username = "nobody@example.com";
-            reset.SubmitCommand.Execute();
+            OnMainThread(() => reset.Username = "nobody@example.com");
+            Tap(reset.SubmitCommand);
             var error = Shown<ResetPasswordErrorViewModel>();
             Assert.IsType<ResetPasswordErrorView>(Device.CurrentActivity);
 
-            error.ResetPasswordAgainCommand.Execute();
+            Tap(error.ResetPasswordAgainCommand);
             Assert.NotSame(reset, Shown<ResetPasswordViewModel>());
             Device.Back();
-            error.ContactUsCommand.Execute();
+            Tap(error.ContactUsCommand);
             Shown<ContactDetailsViewModel>();
             Device.Back();
-            error.NewRegistrationCommand.Execute();
+            Tap(error.NewRegistrationCommand);
             Shown<StartViewModel>();
             Assert.Empty(Navigated.OfType<NewRegistrationViewModel>());
         }
@@ -97,16 +100,16 @@ namespace Renroren.Tests
             var otp = SendOtp(SeededEmail);
             var first = State.LatestOtp(SeededEmail);
 
-            otp.SubmitCommand.Execute();
+            Tap(otp.SubmitCommand);
             Assert.Equal("Please enter OTP", otp.Errors["OtpEntry"].Message);
-            otp.OtpEntry = "12345";
-            otp.SubmitCommand.Execute();
+            OnMainThread(() => otp.OtpEntry = "12345");
+            Tap(otp.SubmitCommand);
             Assert.Equal("Invalid OTP", otp.Errors["OtpEntry"].Message);
-            otp.OtpEntry = first == "000000" ? "000001" : "000000";
-            otp.SubmitCommand.Execute();
+            OnMainThread(() => otp.OtpEntry = first == "000000" ? "000001" : "000000");
+            Tap(otp.SubmitCommand);
             WaitFor(() => Device.Toasts.Contains("The OTP you entered is incorrect."), "the wrong OTP message");
 
-            otp.ResendOtpCommand.Execute();
+            Tap(otp.ResendOtpCommand);
             WaitFor(() => Device.Toasts.Contains("A new OTP has been generated"), "the resend message");
             var second = State.LatestOtp(SeededEmail);
             lock (State.Sync)
@@ -114,31 +117,34 @@ namespace Renroren.Tests
                 Assert.Equal(2, State.Otps.Single().Sends);
             }
 
-            otp.OtpEntry = second;
-            otp.SubmitCommand.Execute();
+            OnMainThread(() => otp.OtpEntry = second);
+            Tap(otp.SubmitCommand);
             var newPassword = Shown<ResetPasswordNewPasswordViewModel>();
 
-            newPassword.ResetPasswordCommand.Execute();
+            Tap(newPassword.ResetPasswordCommand);
             Assert.Equal("Please enter new password", newPassword.Errors["NewPasswordEntry"].Message);
             Assert.Equal("Please enter confirm password", newPassword.Errors["ConfirmPasswordEntry"].Message);
 
-            newPassword.NewPasswordEntry = "sunshine";
+            OnMainThread(() => newPassword.NewPasswordEntry = "sunshine");
             Assert.False(newPassword.IsUpperCaseVisibility);
             Assert.True(newPassword.IsLowerCaseVisibility);
             Assert.False(newPassword.IsNumberVisibility);
             Assert.True(newPassword.IsMoreThan8CharsVisibility);
-            newPassword.ConfirmPasswordEntry = "sunshine";
-            newPassword.ResetPasswordCommand.Execute();
+            OnMainThread(() => newPassword.ConfirmPasswordEntry = "sunshine");
+            Tap(newPassword.ResetPasswordCommand);
             Assert.Equal("Invalid password", newPassword.Errors["NewPasswordEntry"].Message);
 
-            newPassword.NewPasswordEntry = "Sunshine42!";
+            OnMainThread(() => newPassword.NewPasswordEntry = "Sunshine42!");
             Assert.True(newPassword.IsSpecialCharacter);
-            newPassword.ResetPasswordCommand.Execute();
+            Tap(newPassword.ResetPasswordCommand);
             Assert.Equal("Invalid password", newPassword.Errors["NewPasswordEntry"].Message);
 
-            newPassword.NewPasswordEntry = "Sunshine42";
-            newPassword.ConfirmPasswordEntry = "Sunshine43";
-            newPassword.ResetPasswordCommand.Execute();
+            OnMainThread(() =>
+            {
+                newPassword.NewPasswordEntry = "Sunshine42";
+                newPassword.ConfirmPasswordEntry = "Sunshine43";
+            });
+            Tap(newPassword.ResetPasswordCommand);
             Assert.Equal("Password mismatch", newPassword.Errors["ConfirmPasswordEntry"].Message);
             Assert.Equal(SeededPassword, Seeded.Password);
         }

@@ -30,11 +30,14 @@ namespace Renroren.Tests
         public void SignInWithAWrongPasswordShowsTheErrorScreen()
         {
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Shown<LoginViewModel>();
-            login.Username = SeededEmail;
-            login.Password = "Wrong1";
-            login.LoginCommand.Execute();
+            OnMainThread(() =>
+            {
+                login.Username = SeededEmail;
+                login.Password = "Wrong1";
+            });
+            Tap(login.LoginCommand);
 
             var error = Shown<ErrorViewModel>();
             var view = Assert.IsType<ErrorView>(Device.CurrentActivity);
@@ -74,7 +77,7 @@ namespace Renroren.Tests
                 var missedBefore = Device.MissedViewIds.Count;
                 try
                 {
-                    var shown = Open(navigation, viewModelType).GetAwaiter().GetResult();
+                    var shown = OnMainThread(() => Open(navigation, viewModelType)).GetAwaiter().GetResult();
                     var viewModel = Navigated.Last(vm => vm.GetType() == viewModelType);
                     var view = Views().FirstOrDefault(v => ReferenceEquals(v.ViewModel, viewModel));
                     if (!shown || view?.GetType() != viewType)
@@ -85,7 +88,7 @@ namespace Renroren.Tests
 
                     seen.UnionWith(Views().Select(v => v.GetType()));
                     var activity = view as Activity ?? ((Fragment)view).Activity;
-                    TurnPages(activity.Window.DecorView, () => seen.UnionWith(Views().Select(v => v.GetType())));
+                    OnMainThread(() => TurnPages(activity.Window.DecorView, () => seen.UnionWith(Views().Select(v => v.GetType()))));
                 }
                 catch (Exception ex)
                 {
@@ -116,7 +119,7 @@ namespace Renroren.Tests
                 .ThenBy(t => t.FullName);
         }
 
-        // Navigates as the program does: with a minimal value of the parameter its Prepare takes, if any.
+        // Navigates as the program does (the caller runs it on the main thread): with a minimal value of the parameter its Prepare takes, if any.
         private static Task<bool> Open(IMvxNavigationService navigation, Type viewModelType)
         {
             var parameterType = viewModelType.GetInterfaces()

@@ -17,8 +17,7 @@ using Xunit;
 namespace Renroren.Tests
 {
     /// <summary>
-    /// Signs in and waits until the home tab has finished its own start-up calls, so that nothing of it is still
-    /// running when the test ends.
+    /// Signs in and waits until the home tab has finished its own start-up calls.
     /// </summary>
     public abstract class WishListAppTest : AppTest
     {
@@ -51,14 +50,14 @@ namespace Renroren.Tests
         [Fact]
         public void ShopOnlineCategoryOpensItsPageWithTheToken()
         {
-            SignInToHome().ShopOnlineCommand.Execute();
+            Tap(SignInToHome().ShopOnlineCommand);
 
             var categories = Shown<ShopOnilneCategoryViewModel>();
             WaitFor(() => categories.IsDataLoaded, "the categories");
             Assert.Equal(new[] { "Health and pharmacy", "Baby", "Beauty", "Home and cleaning" },
                 categories.CategoryDetailsList.Select(c => c.CategoryName));
 
-            categories.CategoryWebViewPageCommand.Execute(categories.CategoryDetailsList[1]);
+            Tap(categories.CategoryWebViewPageCommand, categories.CategoryDetailsList[1]);
 
             Shown<ShopOnlineViewModel>();
             var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
@@ -76,14 +75,14 @@ namespace Renroren.Tests
             var lists = OpenShoppingLists();
             Assert.Equal(new[] { "Weekly shop", "Baby essentials" }, lists.UserShoppingLists.Select(l => l.ListName));
 
-            lists.ShoppinglistCommand.Execute(lists.UserShoppingLists[0]);
+            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[0]);
             var detail = Shown<ShoppingListDetailViewModel>();
             Assert.Equal("Weekly shop", detail.WishName);
             Assert.Equal(new[] { "Purity Apple and Pear 125ml", "Colgate Cavity Protection 100ml", "Dettol Antiseptic Liquid 500ml" },
                 detail.ProductsList.Select(p => p.ProductName));
 
-            detail.SelectAllCommand.Execute();
-            detail.AddItemsToBasketCommand.Execute();
+            Tap(detail.SelectAllCommand);
+            Tap(detail.AddItemsToBasketCommand);
 
             var shop = Shown<ShopOnlineViewModel>();
             Assert.Equal("https://shop.example?utm_medium=app&utm_source=app", shop.WebsiteUrl);
@@ -100,23 +99,23 @@ namespace Renroren.Tests
                 State.FindUserByEmail(SeededEmail).ShoppingLists.RemoveAt(1);
             }
 
-            lists.ShoppinglistCommand.Execute(lists.UserShoppingLists[1]);
+            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[1]);
             var error = Shown<ErrorViewModel>();
             Assert.Equal(("Technical error", "Please try again later."), (error.Heading, error.Message));
             Device.Back();
 
-            lists.ShoppinglistCommand.Execute(lists.UserShoppingLists[0]);
+            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[0]);
             var detail = Shown<ShoppingListDetailViewModel>();
-            detail.SelectAllCommand.Execute();
+            Tap(detail.SelectAllCommand);
             Assert.All(detail.ProductsList, p => Assert.True(p.AddedToCart));
-            detail.DeSelectAllCommand.Execute();
-            detail.AddItemsToBasketCommand.Execute();
+            Tap(detail.DeSelectAllCommand);
+            Tap(detail.AddItemsToBasketCommand);
 
             var info = Shown<InfoViewModel>();
             Assert.Equal(("Info", "Please select atleast one item"), (info.Heading, info.Message));
             Assert.Empty(Cart());
 
-            detail.ShareCommand.Execute();
+            Tap(detail.ShareCommand);
             var shared = Share.Requests.Last();
             Assert.Equal(("Club Rewards", "You should check out ", "https://retailer.example/shoppinglist/share/W1001"),
                 (shared.Title, shared.Text, shared.Uri));
@@ -126,11 +125,11 @@ namespace Renroren.Tests
         public void DealTermsAreAcceptedOnceThenTheDealsOpenStraightAway()
         {
             var home = SignInToHome();
-            home.AppOnlyPromoCommand.Execute();
+            Tap(home.AppOnlyPromoCommand);
 
             var popup = Shown<AppOnlyDetailsPopupViewModel>();
             Assert.StartsWith("Deals are personal to the ClubCard holder", popup.TermAndConditionText);
-            popup.AcceptTermsAndConditions.Execute();
+            Tap(popup.AcceptTermsAndConditions);
 
             Shown<AppOnlyDealsViewModel>();
             lock (State.Sync)
@@ -140,7 +139,7 @@ namespace Renroren.Tests
 
             Device.Back();
             Shown<HomeViewModel>();
-            home.AppOnlyPromoCommand.Execute();
+            Tap(home.AppOnlyPromoCommand);
 
             WaitFor(() => Navigated.OfType<AppOnlyDealsViewModel>().Count() == 2, "the deals a second time");
             Shown<AppOnlyDealsViewModel>();
@@ -156,8 +155,8 @@ namespace Renroren.Tests
             Assert.Equal("New deals coming 01 Jan 2031", deals.NewDealsComing);
             Assert.Equal(new[] { "P1003:True", "P1001:False", "P1002:False" }, Listed(deals));
 
-            deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[2];
-            deals.LoadDealToClubCardCommand.Execute();
+            OnMainThread(() => deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[2]);
+            Tap(deals.LoadDealToClubCardCommand);
 
             WaitFor(() => Device.Toasts.Contains("The deal has been loaded to your ClubCard."), "the loaded message");
             Assert.Equal(new[] { "P1003:True", "P1002:True", "P1001:False" }, Listed(deals));
@@ -166,7 +165,7 @@ namespace Renroren.Tests
                 Assert.Contains("P1002", State.FindCard("0212345678901").LoadedDeals);
             }
 
-            deals.HowItWorksCommand.Execute();
+            Tap(deals.HowItWorksCommand);
             Assert.Equal("Thandi's Deals!", Shown<AppOnlyPromoTutorialViewModel>().Heading);
         }
 
@@ -174,8 +173,8 @@ namespace Renroren.Tests
         public void LoadingADealTheCardAlreadyHoldsShowsTheErrorMessage()
         {
             var deals = OpenDeals();
-            deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[0];
-            deals.LoadDealToClubCardCommand.Execute();
+            OnMainThread(() => deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[0]);
+            Tap(deals.LoadDealToClubCardCommand);
 
             WaitFor(() => Device.Toasts.Contains("The deal could not be loaded to your ClubCard. Please try again later."),
                 "the error message");
@@ -186,23 +185,26 @@ namespace Renroren.Tests
         public void ADealsProductsGoToTheBasketWithTheirStatus()
         {
             var deals = OpenDeals();
-            deals.DealsDetailViewCommand.Execute(2);
+            Tap(deals.DealsDetailViewCommand, 2);
 
             var detail = Shown<AppOnlyDealsDetailViewModel>();
             Assert.Equal("Buy 2 Colgate, get 1 free", detail.PromotionName);
             Assert.Equal(new[] { "Colgate Cavity Protection 100ml:R24.99", "Colgate Max Fresh 75ml:R29.99" },
                 detail.PromotionItemsList.Select(p => p.ProductName + ":" + p.ProductPrice));
 
-            detail.AddItemsToBasketCommand.Execute();
+            Tap(detail.AddItemsToBasketCommand);
             var info = Shown<InfoViewModel>();
             Assert.Equal(("Info", "Please select at least one item"), (info.Heading, info.Message));
 
-            foreach (var product in detail.PromotionItemsList)
+            OnMainThread(() =>
             {
-                product.AddedToCart = true;
-            }
+                foreach (var product in detail.PromotionItemsList)
+                {
+                    product.AddedToCart = true;
+                }
+            });
 
-            detail.AddItemsToBasketCommand.Execute();
+            Tap(detail.AddItemsToBasketCommand);
             WaitFor(() => detail.ProductAddedToBasketStatus != null, "the basket status");
             Assert.Equal("SUCCESS^ERROR^", detail.ProductAddedToBasketStatus);
             Assert.Equal(new[] { "600003" }, Cart());
@@ -211,7 +213,7 @@ namespace Renroren.Tests
         [Fact]
         public void NoDealsForTheCardGivesItsMessage()
         {
-            SignInToHome("sipho@example.com", "Password2").AppOnlyDealsCommand.Execute();
+            Tap(SignInToHome("sipho@example.com", "Password2").AppOnlyDealsCommand);
 
             var info = Shown<InfoViewModel>();
             Assert.Equal(("Info", "We are busy building deals that are just for you! Please check back later."),
@@ -222,8 +224,8 @@ namespace Renroren.Tests
         private ShoppingListsViewModel OpenShoppingLists()
         {
             SignInToHome();
-            Shown<GlobalNavigationViewModel>().ShowShopMenuCommand.Execute();
-            Shown<ShopMenuViewModel>().ShowShoppinglistCommand.Execute();
+            Tap(Shown<GlobalNavigationViewModel>().ShowShopMenuCommand);
+            Tap(Shown<ShopMenuViewModel>().ShowShoppinglistCommand);
 
             var lists = Shown<ShoppingListsViewModel>();
             WaitFor(() => lists.IsDataLoaded, "the shopping lists");
@@ -243,7 +245,7 @@ namespace Renroren.Tests
             var refreshes = 0;
             var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
             var token = messenger.Subscribe<RefreshAppOnlyDealsView>(m => Interlocked.Increment(ref refreshes));
-            home.AppOnlyPromoCommand.Execute();
+            Tap(home.AppOnlyPromoCommand);
             var deals = Shown<AppOnlyDealsViewModel>();
             WaitFor(() => refreshes == 2, "the deals page to finish loading");
             messenger.Unsubscribe<RefreshAppOnlyDealsView>(token);

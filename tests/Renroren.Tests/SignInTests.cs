@@ -49,9 +49,12 @@ namespace Renroren.Tests
         protected LoginViewModel Login(string username, string password)
         {
             var login = Shown<LoginViewModel>();
-            login.Username = username;
-            login.Password = password;
-            login.LoginCommand.Execute();
+            OnMainThread(() =>
+            {
+                login.Username = username;
+                login.Password = password;
+            });
+            Tap(login.LoginCommand);
             return login;
         }
     }
@@ -61,8 +64,8 @@ namespace Renroren.Tests
         private StartViewModel SignOut(GlobalNavigationViewModel shell)
         {
             WaitForHome();
-            shell.ShowMoreMenuCommand.Execute();
-            Shown<MoreMenuViewModel>().SignOutCommand.Execute();
+            Tap(shell.ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
             return Shown<StartViewModel>();
         }
 
@@ -73,15 +76,15 @@ namespace Renroren.Tests
             var start = Shown<StartViewModel>();
             Assert.False(start.HasVirtualClubCard);
 
-            start.LoginCommand.Execute();
+            Tap(start.LoginCommand);
             Shown<LoginViewModel>();
             Device.Back();
-            Shown<StartViewModel>().JoinCommand.Execute();
+            Tap(Shown<StartViewModel>().JoinCommand);
             Shown<NewRegistrationViewModel>();
             Device.Back();
 
             // A guest's home asks for the customer and the pharmacy record; each is refused and sends the guest back.
-            Shown<StartViewModel>().ExploreCommand.Execute();
+            Tap(Shown<StartViewModel>().ExploreCommand);
             NavigatedTo<GlobalNavigationViewModel>();
             WaitFor(() => Navigated.OfType<StartViewModel>().Count() == 2, "the guest sent back to the start screen");
             Assert.IsType<StartView>(Device.Activities.Single());
@@ -111,7 +114,7 @@ namespace Renroren.Tests
             var start = SignOut(SignIn());
             Assert.True(start.HasVirtualClubCard);
 
-            start.VirtualClubCardCommand.Execute();
+            Tap(start.VirtualClubCardCommand);
 
             var card = Shown<VirtualClubCardViewModel>();
             Assert.IsType<VirtualClubCardView>(Device.CurrentActivity);
@@ -126,7 +129,7 @@ namespace Renroren.Tests
         {
             MarkWalkthroughSeen(false);
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             Shown<WalkthroughViewModel>();
 
             Device.CurrentActivity.FindViewById<Button>(Resource.Id.btnSkip_Walk).PerformClick();
@@ -135,7 +138,7 @@ namespace Renroren.Tests
             Assert.False(Settings.MustShowWalkthrough);
             Assert.DoesNotContain(Device.Activities, a => a is WalkthroughView);
             Device.Back();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             Shown<LoginViewModel>();
         }
 
@@ -165,7 +168,7 @@ namespace Renroren.Tests
         public void SignInRulesAndErrorsThenAClubCardNumberSignsIn()
         {
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
 
             var login = Login(null, null);
             Assert.Equal("Please enter email or ClubCard no.", login.Errors["Username"].Message);
@@ -183,14 +186,14 @@ namespace Renroren.Tests
             var error = Shown<ErrorViewModel>();
             Assert.Equal("Sign in failed", error.Heading);
             Assert.Equal("Please ensure that your details are correct.", error.Message);
-            error.CloseViewCommand.Execute();
+            Tap(error.CloseViewCommand);
 
             Connectivity.NetworkAccess = NetworkAccess.None;
             Login(SeededEmail, SeededPassword);
             error = Shown<ErrorViewModel>();
             Assert.Equal("No internet connectivity", error.Heading);
             Assert.Equal("Please check if your mobile data is switched on or you are connected to a Wi-Fi network.", error.Message);
-            error.CloseViewCommand.Execute();
+            Tap(error.CloseViewCommand);
             Connectivity.NetworkAccess = NetworkAccess.Internet;
 
             Login("02 1234 5678 901", SeededPassword);
@@ -203,15 +206,15 @@ namespace Renroren.Tests
         public void RememberMePrefillsTheUserNameNextTime()
         {
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
             var login = Shown<LoginViewModel>();
             Assert.False(login.RememberMe);
-            login.ToggleRememberMeCommand.Execute();
+            Tap(login.ToggleRememberMeCommand);
             Login(SeededEmail, SeededPassword);
             SignOut(Shown<GlobalNavigationViewModel>());
 
             Relaunch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
 
             login = Shown<LoginViewModel>();
             Assert.True(login.RememberMe);
@@ -243,7 +246,7 @@ namespace Renroren.Tests
                 refresh.ExpiresAt = DateTime.UtcNow.AddSeconds(-1);
             }
 
-            Shown<HomeViewModel>().ScrollToRefreshCommand.Execute();
+            Tap(Shown<HomeViewModel>().ScrollToRefreshCommand);
 
             Shown<StartViewModel>();
             Assert.Null(Settings.RefreshTokenSecure);
@@ -277,7 +280,7 @@ namespace Renroren.Tests
         {
             State.Settings.LatestAppVersion = "2.0";
             Launch();
-            Shown<StartViewModel>().LoginCommand.Execute();
+            Tap(Shown<StartViewModel>().LoginCommand);
 
             Login(SeededEmail, SeededPassword);
 

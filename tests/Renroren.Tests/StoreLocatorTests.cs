@@ -55,7 +55,7 @@ namespace Renroren.Tests
             Assert.Equal(10, locator.StoreResultsAll.StoreList.Count);
             Assert.Equal(12, locator.TotalResults);
 
-            locator.StoreResultsAll.NextPageCommand.Execute();
+            Tap(locator.StoreResultsAll.NextPageCommand);
 
             WaitFor(() => locator.StoreResultsAll.StoreList.Count == 12, "the second page");
             Assert.Equal(new[] { 2002, 2001 }, Ids(locator.StoreResultsAll).Skip(10));
@@ -74,7 +74,7 @@ namespace Renroren.Tests
                 var locator = OpenLocator(home);
                 Assert.Equal(EnableLocation, Shown<InfoViewModel>().Message);
                 Device.Back();
-                locator.StoreResultsAll.GoToSettingsCommand.Execute();
+                Tap(locator.StoreResultsAll.GoToSettingsCommand);
                 var settings = Device.ExternalIntents.Last();
                 Assert.Equal(Android.Provider.Settings.ActionApplicationDetailsSettings, settings.Action);
                 Assert.Equal("package:" + Device.PackageName, settings.Data.ToString());
@@ -101,8 +101,9 @@ namespace Renroren.Tests
             Assert.Empty(denied.StoreResultsAll.StoreList);
             Assert.Equal(infos, Navigated.OfType<InfoViewModel>().Count());
             CrossPermissions.SetStatus(Permission.Location, PermissionStatus.Granted);
-            ((StoreLocatorView)Device.CurrentActivity).OnRequestPermissionsResult(
-                1, new[] { "android.permission.ACCESS_FINE_LOCATION" }, new[] { Android.Content.PM.Permission.Granted });
+            var view = (StoreLocatorView)Device.CurrentActivity;
+            OnMainThread(() => view.OnRequestPermissionsResult(
+                1, new[] { "android.permission.ACCESS_FINE_LOCATION" }, new[] { Android.Content.PM.Permission.Granted }));
             WaitFor(() => denied.StoreResultsAll.HasResults, "stores near me once granted");
         }
 
@@ -113,7 +114,7 @@ namespace Renroren.Tests
             var home = SignIn();
             var online = OpenLocator(home);
             WaitFor(() => online.StoreResultsAll.HasResults, "stores near me");
-            online.StoreResultsAll.StoreClickedCommand.Execute(online.StoreResultsAll.StoreList[1]);
+            Tap(online.StoreResultsAll.StoreClickedCommand, online.StoreResultsAll.StoreList[1]);
             WaitFor(() => Shown<StoreDetailViewModel>().StoreDetails.Any(), "the store's details");
             Device.Back();
             Device.Back();
@@ -125,7 +126,7 @@ namespace Renroren.Tests
             WaitFor(() => offline.StoreResultsAll.HasResults, "the last results");
             Assert.Equal(Ids(online.StoreResultsAll), Ids(offline.StoreResultsAll));
             Assert.Equal(Ids(online.StoreResultsClinic), Ids(offline.StoreResultsClinic));
-            offline.StoreResultsAll.StoreClickedCommand.Execute(offline.StoreResultsAll.StoreList[1]);
+            Tap(offline.StoreResultsAll.StoreClickedCommand, offline.StoreResultsAll.StoreList[1]);
             var detail = Shown<StoreDetailViewModel>();
             WaitFor(() => detail.StoreDetails.Any(), "the cached details");
             Assert.Equal("Renroren Sea Point", detail.StoreName);
@@ -136,8 +137,8 @@ namespace Renroren.Tests
         {
             var locator = OpenLocator(SignIn());
 
-            locator.SearchCriteria = " Johannesburg ";
-            locator.SearchCommand.Execute();
+            OnMainThread(() => locator.SearchCriteria = " Johannesburg ");
+            Tap(locator.SearchCommand);
 
             WaitFor(() => locator.StoreResultsAll.HasResults, "the matching stores");
             Assert.Equal(new[] { "Renroren Rosebank Mall", "Renroren Sandton City" }, locator.StoreResultsAll.StoreList.Select(s => s.StoreName));
@@ -152,20 +153,20 @@ namespace Renroren.Tests
             var locator = OpenLocator(SignIn());
             WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
 
-            locator.SearchCriteria = "Ca ";
-            locator.SearchCommand.Execute();
+            OnMainThread(() => locator.SearchCriteria = "Ca ");
+            Tap(locator.SearchCommand);
             Assert.Equal("At least 3 characters are required", locator.Errors["SearchCriteria"].Message);
             Assert.Equal(7, locator.StoreResultsAll.StoreList.Count);
 
-            locator.SearchCriteria = "Nowhere";
-            locator.SearchCommand.Execute();
+            OnMainThread(() => locator.SearchCriteria = "Nowhere");
+            Tap(locator.SearchCommand);
             WaitFor(() => locator.StoreResultsAll.NoResultsFound, "no results");
             Assert.Empty(locator.StoreResultsAll.StoreList);
             Assert.Empty(locator.Errors);
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            locator.SearchCriteria = "Claremont";
-            locator.SearchCommand.Execute();
+            OnMainThread(() => locator.SearchCriteria = "Claremont");
+            Tap(locator.SearchCommand);
             var error = Shown<ErrorViewModel>();
             Assert.Equal("No internet connectivity", error.Heading);
         }
@@ -177,7 +178,7 @@ namespace Renroren.Tests
             var locator = OpenLocator(SignIn());
             WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
 
-            locator.StoreResultsAll.StoreClickedCommand.Execute(locator.StoreResultsAll.StoreList[1]);
+            Tap(locator.StoreResultsAll.StoreClickedCommand, locator.StoreResultsAll.StoreList[1]);
 
             var detail = Shown<StoreDetailViewModel>();
             Assert.IsType<StoreDetailView>(Device.CurrentActivity);
@@ -195,7 +196,7 @@ namespace Renroren.Tests
             Assert.Equal("Sun=Closed", lines.SkipWhile(l => l != "Clinic=").ElementAt(7));
             Assert.True(detail.StoreDetails.OfType<StoreDetailPhoneNumber>().Single(p => p.Description == "Pharmacy tel").CanCall);
 
-            detail.ViewMapCommand.Execute();
+            Tap(detail.ViewMapCommand);
 
             var map = Device.ExternalIntents.Last();
             Assert.Equal(Intent.ActionView, map.Action);
@@ -213,7 +214,7 @@ namespace Renroren.Tests
                 State.Stores.RemoveAll(s => s.Id == 1002);
             }
 
-            locator.StoreResultsAll.StoreClickedCommand.Execute(locator.StoreResultsAll.StoreList[0]);
+            Tap(locator.StoreResultsAll.StoreClickedCommand, locator.StoreResultsAll.StoreList[0]);
 
             var error = Shown<ErrorViewModel>();
             Assert.Equal("Unexpected error", error.Heading);
@@ -224,23 +225,23 @@ namespace Renroren.Tests
         public void PickedPharmacyReachesTheScriptProfile()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            SignIn().ShowPharmacyMenuCommand.Execute();
-            Shown<PharmacyMenuViewModel>().ScriptProfileCommand.Execute();
+            Tap(SignIn().ShowPharmacyMenuCommand);
+            Tap(Shown<PharmacyMenuViewModel>().ScriptProfileCommand);
             var profile = Shown<ScriptProfileViewModel>();
             WaitFor(() => profile.PreferredPharmacy != null, "the script profile");
 
-            profile.SelectPharmacyCommand.Execute();
+            Tap(profile.SelectPharmacyCommand);
             var pharmacies = Shown<StoreResultsPharmacyViewModel>();
             WaitFor(() => pharmacies.HasResults, "pharmacies near me");
             var all = Shown<StoreLocatorViewModel>().StoreResultsAll;
-            all.StoreClickedCommand.Execute(all.StoreList.Single(s => s.Id == 1004));
+            Tap(all.StoreClickedCommand, all.StoreList.Single(s => s.Id == 1004));
             Assert.False(Shown<StoreDetailViewModel>().IsSelectingPharmacy);
             Device.Back();
-            pharmacies.StoreClickedCommand.Execute(pharmacies.StoreList.Single(s => s.Id == 1003));
+            Tap(pharmacies.StoreClickedCommand, pharmacies.StoreList.Single(s => s.Id == 1003));
             var detail = Shown<StoreDetailViewModel>();
             WaitFor(() => detail.IsSelectingPharmacy, "a pharmacy to pick");
 
-            detail.SelectPharmacyCommand.Execute();
+            Tap(detail.SelectPharmacyCommand);
 
             Assert.Same(profile, Shown<ScriptProfileViewModel>());
             Assert.Equal("1003", profile.PreferredPharmacy.Id);
@@ -252,7 +253,7 @@ namespace Renroren.Tests
         private StoreLocatorViewModel OpenLocator(GlobalNavigationViewModel from)
         {
             var before = Navigated.OfType<StoreLocatorViewModel>().Count();
-            from.StoreLocatorCommand.Execute();
+            Tap(from.StoreLocatorCommand);
             WaitFor(() => Navigated.OfType<StoreLocatorViewModel>().Count() > before, "the store locator");
             return Navigated.OfType<StoreLocatorViewModel>().Last();
         }
