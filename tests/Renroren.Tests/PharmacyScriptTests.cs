@@ -5,6 +5,7 @@ using Android.App;
 using MvvmCross;
 using MvvmCross.Navigation;
 using Plugin.Media;
+using Renroren.Droid.Views;
 using RenrorenApi.State;
 using Renroren.ViewModels;
 using Xunit;
@@ -52,6 +53,7 @@ namespace Renroren.Tests
             Tap(step2.SubmitCommand);
 
             var submitted = Shown<ScriptSubmittedViewModel>();
+            Assert.DoesNotContain(Device.Activities, a => a is SubmitScriptView);
             var request = State.ScriptRequests.Single();
             Assert.Equal(("Script", "500102", "1001", 1), (request.Kind, request.MarconiId, request.StoreId, request.ImageCount));
             Assert.Null(request.MedicalAid);
@@ -88,8 +90,8 @@ namespace Renroren.Tests
         [Fact]
         public void RepeatWithoutRpsThenOptingIntoRpsShowsInTheHistory()
         {
-            var menu = PharmacyMenu();
-            var view = ViewScript(YourScripts(menu), Metformin);
+            var scripts = YourScripts(PharmacyMenu());
+            var view = ViewScript(scripts, Metformin);
             Assert.Equal("Renroren Sea Point", view.CollectionPharmacy);
             Tap(view.RequestRepeatCommand);
 
@@ -102,7 +104,11 @@ namespace Renroren.Tests
             Tap(ordered.YesCommand);
             WaitFor(() => Line(90011).RpsFlag == "Y", "the line on the repeat prescription service");
 
-            var metformin = YourScripts(menu).ActiveScripts.Scripts.Single(s => s.MedicationName == Metformin);
+            YourScriptsViewModel refreshed = null;
+            WaitFor(() => (refreshed = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault()) != null && refreshed != scripts
+                && refreshed.ActiveScripts.Scripts != null, "the script history opened again");
+            Assert.Equal(new[] { "GlobalNavigationView", "YourScriptsView" }, Device.Activities.Select(a => a.GetType().Name));
+            var metformin = refreshed.ActiveScripts.Scripts.Single(s => s.MedicationName == Metformin);
             Assert.Equal(2, metformin.RepeatsRemaining);
             Assert.Equal(DateTime.Today.AddDays(30).ToString("dd/MM/yyyy"), metformin.NextDueDate);
         }

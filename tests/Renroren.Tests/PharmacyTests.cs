@@ -6,6 +6,7 @@ using MvvmCross;
 using MvvmCross.Commands;
 using Plugin.Media;
 using Renroren.Enumerations;
+using Renroren.Droid.Views;
 using Renroren.Helpers;
 using Renroren.Models;
 using Renroren.ViewModels;
@@ -139,6 +140,7 @@ namespace Renroren.Tests
 
             Tap(Shown<RegisterMedicalProfileStep2ViewModel>().NextCommand);
             Assert.Equal("Thank you for registering for the Medora Script Management service", Shown<SuccessViewModel>().Heading);
+            Assert.DoesNotContain(Device.Activities, a => a is RegisterMedicalProfileView);
 
             Tap(menu.ManageScriptsCommand);
             var pending = Shown<ValidationPendingErrorViewModel>();

@@ -47,6 +47,23 @@ namespace Renroren.Droid
             });
             presenter.AddPresentationHintHandler<SettingsPresentationHint>(hint => StartActivity(new Intent(
                 Android.Provider.Settings.ActionApplicationDetailsSettings, Android.Net.Uri.Parse("package:" + Application.Context.PackageName))));
+            presenter.AddPresentationHintHandler<BackPresentationHint>(hint =>
+            {
+                var activity = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>().Activity;
+                switch (hint.BackNavigation)
+                {
+                    case BackNavigation.Back:
+                        activity.OnBackPressed();
+                        return Task.FromResult(true);
+                    case BackNavigation.CloseProcess:
+                        activity.Finish();
+                        return Task.FromResult(true);
+                    case BackNavigation.BackToManageScripts:
+                        return StartActivity(new Intent(activity, typeof(Views.YourScriptsView)).AddFlags(ActivityFlags.ClearTop));
+                    default:
+                        return Task.FromResult(false);
+                }
+            });
         }
 
         private static Task<bool> StartActivity(Intent intent)
