@@ -13,41 +13,30 @@ namespace MvvmCross.Droid.Support.V4
 {
     public abstract class MvxFragment : Fragment, IMvxView, IMvxBindingContextOwner
     {
-        private IMvxViewModel _viewModel;
+        private readonly MvxAndroidViewHelper _helper = new MvxAndroidViewHelper();
 
-        protected MvxFragment()
+        public IMvxBindingContext BindingContext
         {
-            BindingContext = new MvxBindingContext();
+            get => _helper.BindingContext;
+            set => _helper.BindingContext = value;
         }
-
-        public IMvxBindingContext BindingContext { get; set; }
 
         public IMvxViewModel ViewModel
         {
-            get => _viewModel;
-            set
-            {
-                _viewModel = value;
-                if (BindingContext != null)
-                {
-                    BindingContext.DataContext = value;
-                }
-            }
+            get => _helper.ViewModel;
+            set => _helper.ViewModel = value;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            if (ViewModel == null)
-            {
-                ViewModel = MvxAndroidViewHelper.LoadViewModel(GetType());
-            }
+            _helper.OnFragmentCreate(this);
         }
 
         public override void OnDestroyView()
         {
             base.OnDestroyView();
-            MvxAndroidViewHelper.OnViewDestroy(this);
+            _helper.OnViewDestroy();
         }
     }
 

@@ -11,38 +11,30 @@ namespace MvvmCross.Droid.Support.V4
 {
     public abstract class MvxFragmentActivity : FragmentActivity, IMvxView, IMvxBindingContextOwner
     {
-        private IMvxViewModel _viewModel;
+        private readonly MvxAndroidViewHelper _helper = new MvxAndroidViewHelper();
 
-        protected MvxFragmentActivity()
+        public IMvxBindingContext BindingContext
         {
-            BindingContext = new MvxBindingContext();
+            get => _helper.BindingContext;
+            set => _helper.BindingContext = value;
         }
-
-        public IMvxBindingContext BindingContext { get; set; }
 
         public IMvxViewModel ViewModel
         {
-            get => _viewModel;
-            set
-            {
-                _viewModel = value;
-                if (BindingContext != null)
-                {
-                    BindingContext.DataContext = value;
-                }
-            }
+            get => _helper.ViewModel;
+            set => _helper.ViewModel = value;
         }
 
         protected override void OnCreate(Bundle bundle)
         {
-            MvxAndroidViewHelper.OnActivityCreate(this, this);
+            _helper.OnActivityCreate(this);
             base.OnCreate(bundle);
         }
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            MvxAndroidViewHelper.OnViewDestroy(this);
+            _helper.OnViewDestroy();
         }
     }
 

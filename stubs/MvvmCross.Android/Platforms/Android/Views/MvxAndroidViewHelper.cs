@@ -1,37 +1,69 @@
-// Stand-in for MvvmCross (the activity/fragment adapters of MvvmCross.Platforms.Android.Views): what every Mvx
-// activity and fragment does when it is created: run the setup if needed, then take its view model from the
-// request that started it (the IMvxChildViewModelCache key in the Intent, put there by the presenter) or, when it
-// was started without one, load one through IMvxViewModelLoader (IoC construction + lifecycle) by its view model
-// type (generic argument, or by name for non-generic views).
+// Stand-in for MvvmCross (the activity/fragment adapters of MvvmCross.Platforms.Android.Views): the view model and
+// binding plumbing every Mvx activity and fragment delegates to, one helper per view. It keeps the view's binding
+// context and view model (BindingContext.DataContext follows ViewModel). When an activity is created it runs the
+// setup if needed, then takes its view model from the request that started it (the IMvxChildViewModelCache key in
+// the Intent, put there by the presenter) or, when it was started without one, loads one through IMvxViewModelLoader
+// (IoC construction + lifecycle) by its view model type (generic argument, or by name for non-generic views); a
+// fragment created without a view model loads one the same way. When the view goes, its bindings are cleared.
 using System;
 using Android.App;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Exceptions;
 using MvvmCross.Platforms.Android.Core;
 using MvvmCross.ViewModels;
-using MvvmCross.Views;
+using Fragment = Android.Support.V4.App.Fragment;
 
 namespace MvvmCross.Platforms.Android.Views
 {
-    internal static class MvxAndroidViewHelper
+    internal sealed class MvxAndroidViewHelper
     {
         public const string ViewModelKeyExtra = "MvxChildViewModelKey";
 
-        public static void OnActivityCreate(Activity activity, IMvxView view)
+        private IMvxViewModel _viewModel;
+
+        public IMvxBindingContext BindingContext { get; set; } = new MvxBindingContext();
+
+        public IMvxViewModel ViewModel
+        {
+            get => _viewModel;
+            set
+            {
+                _viewModel = value;
+                if (BindingContext != null)
+                {
+                    BindingContext.DataContext = value;
+                }
+            }
+        }
+
+        public void OnActivityCreate(Activity activity)
         {
             MvxAndroidSetupSingleton.EnsureInitialized();
-            if (view.ViewModel != null)
+            if (ViewModel != null)
             {
                 return;
             }
             var key = activity.Intent?.GetIntExtra(ViewModelKeyExtra, 0) ?? 0;
             if (key != 0 && Mvx.IoCProvider.TryResolve(out IMvxChildViewModelCache cache) && cache.Exists(key))
             {
-                view.ViewModel = cache.Get(key);
+                ViewModel = cache.Get(key);
                 cache.Remove(key);
                 return;
             }
-            view.ViewModel = LoadViewModel(activity.GetType());
+            ViewModel = LoadViewModel(activity.GetType());
+        }
+
+        public void OnFragmentCreate(Fragment fragment)
+        {
+            if (ViewModel == null)
+            {
+                ViewModel = LoadViewModel(fragment.GetType());
+            }
+        }
+
+        public void OnViewDestroy()
+        {
+            BindingContext?.ClearAllBindings();
         }
 
         // A view model for a view shown without one; null when the view has no view model type (e.g. the splash).
@@ -54,11 +86,6 @@ namespace MvvmCross.Platforms.Android.Views
             var provider = Mvx.IoCProvider ?? throw new MvxException("MvvmCross is not initialized: no IoC provider");
             var loader = provider.TryResolve(out IMvxViewModelLoader registered) ? registered : new MvxViewModelLoader();
             return loader.LoadViewModel(request, null);
-        }
-
-        public static void OnViewDestroy(IMvxBindingContextOwner owner)
-        {
-            owner.BindingContext?.ClearAllBindings();
         }
     }
 }

@@ -11,26 +11,18 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 {
     public abstract class MvxAppCompatActivity : AppCompatActivity, IMvxView, IMvxBindingContextOwner
     {
-        private IMvxViewModel _viewModel;
+        private readonly MvxAndroidViewHelper _helper = new MvxAndroidViewHelper();
 
-        protected MvxAppCompatActivity()
+        public IMvxBindingContext BindingContext
         {
-            BindingContext = new MvxBindingContext();
+            get => _helper.BindingContext;
+            set => _helper.BindingContext = value;
         }
-
-        public IMvxBindingContext BindingContext { get; set; }
 
         public IMvxViewModel ViewModel
         {
-            get => _viewModel;
-            set
-            {
-                _viewModel = value;
-                if (BindingContext != null)
-                {
-                    BindingContext.DataContext = value;
-                }
-            }
+            get => _helper.ViewModel;
+            set => _helper.ViewModel = value;
         }
 
         protected override void OnCreate(Bundle bundle)
@@ -42,11 +34,11 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            MvxAndroidViewHelper.OnViewDestroy(this);
+            _helper.OnViewDestroy();
         }
 
         // The splash screen runs the setup itself and has no view model.
-        internal virtual void AttachViewModel() => MvxAndroidViewHelper.OnActivityCreate(this, this);
+        internal virtual void AttachViewModel() => _helper.OnActivityCreate(this);
     }
 
     public abstract class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity
