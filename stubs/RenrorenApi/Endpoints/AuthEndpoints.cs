@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
 using RenrorenApi.State;
 
 namespace RenrorenApi.Endpoints
@@ -16,12 +17,12 @@ namespace RenrorenApi.Endpoints
         public static void Map(WebApplication app)
         {
             app.MapPost("/authorizationserver/oauth/token", Token);
-            app.MapPost(Rest + "users/{uid}/login/version", Version);
-            app.MapPost(Rest + "forgottenotptokens/sendOTP", SendOtp);
-            app.MapPost(Rest + "forgottenotptokens/validateOTP", ValidateOtp);
-            app.MapPost(Rest + "forgottenotptokens/resetPassword", ResetPassword);
-            app.MapPost(Rest + "forgottenpasswordtokens", ForgottenPassword);
-            app.MapPost(Rest + "forgottendetails", ForgottenDetails);
+            app.MapPost(Rest + "users/{uid}/login/version", (HttpContext c, ApiState s, string uid) => Auth.Handle(c, s, true, (state, caller, body) => Version(state, body, uid)));
+            app.MapPost(Rest + "forgottenotptokens/sendOTP", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, SendOtp));
+            app.MapPost(Rest + "forgottenotptokens/validateOTP", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, ValidateOtp));
+            app.MapPost(Rest + "forgottenotptokens/resetPassword", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, ResetPassword));
+            app.MapPost(Rest + "forgottenpasswordtokens", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, ForgottenPassword));
+            app.MapPost(Rest + "forgottendetails", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, ForgottenDetails));
         }
 
         private static IResult OAuthError(int status, string error, string description)
@@ -106,41 +107,30 @@ namespace RenrorenApi.Endpoints
             }
         }
 
-        private static async System.Threading.Tasks.Task<IResult> Version(HttpContext context, ApiState state, string uid)
+        private static IResult Version(ApiState state, JObject body, string uid)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var user = state.FindUserByEmail(uid) ?? state.FindUserByCustomerId(uid);
+            if (user == null)
             {
-                Auth.Check(context, state, true, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = state.FindUserByEmail(uid) ?? state.FindUserByCustomerId(uid);
-                if (user == null)
-                {
-                    return Http.Errors(StatusCodes.Status400BadRequest, "UnknownIdentifierError", $"Cannot find user with uid '{uid}'");
-                }
-
-                user.AppVersion = body.Str("appVersion");
-                user.DeviceToken = body.Str("deviceToken") ?? user.DeviceToken;
-
-                if (IsOlder(user.AppVersion, state.Settings.LatestAppVersion))
-                {
-                    return Http.Json(new
-                    {
-                        result = new
-                        {
-                            code = "101",
-                            message = $"A new version of the app ({state.Settings.LatestAppVersion}) is available. Please update to keep using all features."
-                        }
-                    });
-                }
-
-                return Http.Json(new { result = new { code = "0", message = "The app is up to date." } });
+                return Http.Errors(StatusCodes.Status400BadRequest, "UnknownIdentifierError", $"Cannot find user with uid '{uid}'");
             }
+
+            user.AppVersion = body.Str("appVersion");
+            user.DeviceToken = body.Str("deviceToken") ?? user.DeviceToken;
+
+            if (IsOlder(user.AppVersion, state.Settings.LatestAppVersion))
+            {
+                return Http.Json(new
+                {
+                    result = new
+                    {
+                        code = "101",
+                        message = $"A new version of the app ({state.Settings.LatestAppVersion}) is available. Please update to keep using all features."
+                    }
+                });
+            }
+
+            return Http.Json(new { result = new { code = "0", message = "The app is up to date." } });
         }
 
         private static bool IsOlder(string version, string latest)
@@ -160,6 +150,16 @@ namespace RenrorenApi.Endpoints
             return new { responseCode = code, errorTitle = title, message, data };
         }
 
+        private static IResult AccountNotFound()
+        {
+            return Http.Json(OtpAnswer("999", "Account not found", "We could not find an account with these details."));
+        }
+
+        private static IResult TooManyAttempts()
+        {
+            return Http.Json(OtpAnswer("333", "Too many attempts", "Too many incorrect attempts. Please request a new OTP."));
+        }
+
         private static string MaskCell(string cell)
         {
             var digits = new string((cell ?? string.Empty).Where(char.IsDigit).ToArray());
@@ -170,218 +170,163 @@ namespace RenrorenApi.Endpoints
         /// sendOTP: "0" sent; "999" no account for these details; "555" ClubCard/ID known but not registered online;
         /// "444" no cell number on the account; "333" too many OTPs for this session.
         /// </summary>
-        private static async System.Threading.Tasks.Task<IResult> SendOtp(HttpContext context, ApiState state)
+        private static IResult SendOtp(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var input = body.Str("id")?.Trim();
+            var sessionId = body.Str("sessionId");
+            if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(sessionId))
             {
-                Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var input = body.Str("id")?.Trim();
-                var sessionId = body.Str("sessionId");
-                if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(sessionId))
-                {
-                    return Http.Json(OtpAnswer("999", "Reset password", "Please provide your email address, ClubCard number or ID number."));
-                }
-
-                var user = state.FindUserByLogin(input);
-                if (user == null)
-                {
-                    var digits = new string(input.Where(char.IsDigit).ToArray());
-                    var knownCard = digits.Length > 0 && state.ClubCards.Any(c => c.Number == digits || c.HolderIdNumber == digits);
-                    return knownCard
-                        ? Http.Json(OtpAnswer("555", "Not registered", "These details are not linked to an online account. Please register first."))
-                        : Http.Json(OtpAnswer("999", "Account not found", "We could not find an account with these details."));
-                }
-
-                if (string.IsNullOrWhiteSpace(user.CellNumber))
-                {
-                    return Http.Json(OtpAnswer("444", "No cell number", "There is no cell number on your account. Please contact us to reset your password."));
-                }
-
-                var otp = state.Otps.FirstOrDefault(o => o.SessionId == sessionId);
-                if (otp != null && otp.CustomerId != user.CustomerId)
-                {
-                    return Http.Json(OtpAnswer("999", "Reset password", "This reset session belongs to other details. Please start again."));
-                }
-
-                if (otp != null && otp.Sends >= state.Settings.OtpMaxSends)
-                {
-                    return Http.Json(OtpAnswer("333", "Too many requests", "You have requested too many OTPs. Please try again later."));
-                }
-
-                if (otp == null)
-                {
-                    otp = new Otp { SessionId = sessionId, Input = input, CustomerId = user.CustomerId };
-                    state.Otps.Add(otp);
-                }
-
-                otp.Code = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
-                otp.ExpiresAt = DateTime.UtcNow.AddSeconds(state.Settings.OtpSeconds);
-                otp.Sends++;
-                otp.FailedAttempts = 0;
-                otp.Validated = false;
-
-                state.Outbox.Add(new OutboxMessage
-                {
-                    Channel = "sms",
-                    To = user.CellNumber,
-                    Text = $"Your Renroren password reset OTP is {otp.Code}. It expires in {state.Settings.OtpSeconds / 60} minutes.",
-                    Code = otp.Code
-                });
-
-                return Http.Json(OtpAnswer("0", null, "An OTP has been sent to your cell number.", new { id = user.Email, mobile = MaskCell(user.CellNumber) }));
+                return Http.Json(OtpAnswer("999", "Reset password", "Please provide your email address, ClubCard number or ID number."));
             }
+
+            var user = state.FindUserByLogin(input);
+            if (user == null)
+            {
+                var digits = new string(input.Where(char.IsDigit).ToArray());
+                var knownCard = digits.Length > 0 && state.ClubCards.Any(c => c.Number == digits || c.HolderIdNumber == digits);
+                return knownCard
+                    ? Http.Json(OtpAnswer("555", "Not registered", "These details are not linked to an online account. Please register first."))
+                    : AccountNotFound();
+            }
+
+            if (string.IsNullOrWhiteSpace(user.CellNumber))
+            {
+                return Http.Json(OtpAnswer("444", "No cell number", "There is no cell number on your account. Please contact us to reset your password."));
+            }
+
+            var otp = state.Otps.FirstOrDefault(o => o.SessionId == sessionId);
+            if (otp != null && otp.CustomerId != user.CustomerId)
+            {
+                return Http.Json(OtpAnswer("999", "Reset password", "This reset session belongs to other details. Please start again."));
+            }
+
+            if (otp != null && otp.Sends >= state.Settings.OtpMaxSends)
+            {
+                return Http.Json(OtpAnswer("333", "Too many requests", "You have requested too many OTPs. Please try again later."));
+            }
+
+            if (otp == null)
+            {
+                otp = new Otp { SessionId = sessionId, Input = input, CustomerId = user.CustomerId };
+                state.Otps.Add(otp);
+            }
+
+            otp.Code = RandomNumberGenerator.GetInt32(0, 1000000).ToString("D6");
+            otp.ExpiresAt = DateTime.UtcNow.AddSeconds(state.Settings.OtpSeconds);
+            otp.Sends++;
+            otp.FailedAttempts = 0;
+            otp.Validated = false;
+
+            state.Outbox.Add(new OutboxMessage
+            {
+                Channel = "sms",
+                To = user.CellNumber,
+                Text = $"Your Renroren password reset OTP is {otp.Code}. It expires in {state.Settings.OtpSeconds / 60} minutes.",
+                Code = otp.Code
+            });
+
+            return Http.Json(OtpAnswer("0", null, "An OTP has been sent to your cell number.", new { id = user.Email, mobile = MaskCell(user.CellNumber) }));
         }
 
         /// <summary>
         /// validateOTP: "0" valid; "111" wrong OTP; "222" expired; "333" too many wrong attempts; "444" no OTP for these
         /// details; "999" unknown account.
         /// </summary>
-        private static async System.Threading.Tasks.Task<IResult> ValidateOtp(HttpContext context, ApiState state)
+        private static IResult ValidateOtp(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var user = state.FindUserByLogin(body.Str("id"));
+            if (user == null)
             {
-                Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = state.FindUserByLogin(body.Str("id"));
-                if (user == null)
-                {
-                    return Http.Json(OtpAnswer("999", "Account not found", "We could not find an account with these details."));
-                }
-
-                var otp = state.Otps.FirstOrDefault(o => o.SessionId == body.Str("sessionId") && o.CustomerId == user.CustomerId && !o.Used);
-                if (otp == null)
-                {
-                    return Http.Json(OtpAnswer("444", "No OTP", "No OTP was requested for these details. Please request a new OTP."));
-                }
-
-                if (otp.FailedAttempts >= state.Settings.OtpMaxAttempts)
-                {
-                    return Http.Json(OtpAnswer("333", "Too many attempts", "Too many incorrect attempts. Please request a new OTP."));
-                }
-
-                if (otp.ExpiresAt <= DateTime.UtcNow)
-                {
-                    return Http.Json(OtpAnswer("222", "OTP expired", "The OTP has expired. Please request a new OTP."));
-                }
-
-                if (otp.Code != body.Str("otp")?.Trim())
-                {
-                    otp.FailedAttempts++;
-                    return otp.FailedAttempts >= state.Settings.OtpMaxAttempts
-                        ? Http.Json(OtpAnswer("333", "Too many attempts", "Too many incorrect attempts. Please request a new OTP."))
-                        : Http.Json(OtpAnswer("111", "Incorrect OTP", "The OTP you entered is incorrect."));
-                }
-
-                otp.Validated = true;
-                return Http.Json(OtpAnswer("0", null, "OTP verified."));
+                return AccountNotFound();
             }
+
+            var otp = state.Otps.FirstOrDefault(o => o.SessionId == body.Str("sessionId") && o.CustomerId == user.CustomerId && !o.Used);
+            if (otp == null)
+            {
+                return Http.Json(OtpAnswer("444", "No OTP", "No OTP was requested for these details. Please request a new OTP."));
+            }
+
+            if (otp.FailedAttempts >= state.Settings.OtpMaxAttempts)
+            {
+                return TooManyAttempts();
+            }
+
+            if (otp.ExpiresAt <= DateTime.UtcNow)
+            {
+                return Http.Json(OtpAnswer("222", "OTP expired", "The OTP has expired. Please request a new OTP."));
+            }
+
+            if (otp.Code != body.Str("otp")?.Trim())
+            {
+                otp.FailedAttempts++;
+                return otp.FailedAttempts >= state.Settings.OtpMaxAttempts
+                    ? TooManyAttempts()
+                    : Http.Json(OtpAnswer("111", "Incorrect OTP", "The OTP you entered is incorrect."));
+            }
+
+            otp.Validated = true;
+            return Http.Json(OtpAnswer("0", null, "OTP verified."));
         }
 
         /// <summary>
         /// resetPassword: "0" password set; "333" the OTP session is no longer valid (start again); "444" the password
         /// does not meet the rules; "999" unknown account.
         /// </summary>
-        private static async System.Threading.Tasks.Task<IResult> ResetPassword(HttpContext context, ApiState state)
+        private static IResult ResetPassword(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var user = state.FindUserByLogin(body.Str("id"));
+            if (user == null)
             {
-                Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = state.FindUserByLogin(body.Str("id"));
-                if (user == null)
-                {
-                    return Http.Json(OtpAnswer("999", "Account not found", "We could not find an account with these details."));
-                }
-
-                var otp = state.Otps.FirstOrDefault(o => o.SessionId == body.Str("sessionId") && o.CustomerId == user.CustomerId);
-                if (otp == null || otp.Used || !otp.Validated || otp.Code != body.Str("otp")?.Trim()
-                    || otp.ExpiresAt.AddSeconds(state.Settings.OtpSeconds) <= DateTime.UtcNow)
-                {
-                    return Http.Json(OtpAnswer("333", "Session expired", "Your reset session has expired. Please start again."));
-                }
-
-                var password = body.Str("password") ?? string.Empty;
-                if (password.Length < 8 || !password.Any(char.IsUpper) || !password.Any(char.IsLower) || !password.Any(char.IsDigit)
-                    || !password.All(char.IsLetterOrDigit))
-                {
-                    return Http.Json(OtpAnswer("444", "Invalid password", "The password must have 8 or more letters and digits, with an upper-case letter, a lower-case letter and a digit."));
-                }
-
-                user.Password = password;
-                otp.Used = true;
-                Auth.Revoke(state, user.CustomerId);
-
-                return Http.Json(OtpAnswer("0", null, "Your password has been reset. You can now sign in with your new password."));
+                return AccountNotFound();
             }
+
+            var otp = state.Otps.FirstOrDefault(o => o.SessionId == body.Str("sessionId") && o.CustomerId == user.CustomerId);
+            if (otp == null || otp.Used || !otp.Validated || otp.Code != body.Str("otp")?.Trim()
+                || otp.ExpiresAt.AddSeconds(state.Settings.OtpSeconds) <= DateTime.UtcNow)
+            {
+                return Http.Json(OtpAnswer("333", "Session expired", "Your reset session has expired. Please start again."));
+            }
+
+            var password = body.Str("password") ?? string.Empty;
+            if (password.Length < 8 || !password.Any(char.IsUpper) || !password.Any(char.IsLower) || !password.Any(char.IsDigit)
+                || !password.All(char.IsLetterOrDigit))
+            {
+                return Http.Json(OtpAnswer("444", "Invalid password", "The password must have 8 or more letters and digits, with an upper-case letter, a lower-case letter and a digit."));
+            }
+
+            user.Password = password;
+            otp.Used = true;
+            Auth.Revoke(state, user.CustomerId);
+
+            return Http.Json(OtpAnswer("0", null, "Your password has been reset. You can now sign in with your new password."));
         }
 
-        private static async System.Threading.Tasks.Task<IResult> ForgottenPassword(HttpContext context, ApiState state)
+        private static IResult ForgottenPassword(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var user = state.FindUserByLogin(body.Str("userId"));
+            if (user == null)
             {
-                Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = state.FindUserByLogin(body.Str("userId"));
-                if (user == null)
-                {
-                    return Http.Errors(StatusCodes.Status400BadRequest, "UnknownIdentifierError", $"Cannot find user with uid '{body.Str("userId")}'");
-                }
-
-                var link = "https://retailer.example/login/pw/change?token=" + ApiState.NewGuid();
-                state.Outbox.Add(new OutboxMessage { Channel = "email", To = user.Email, Text = "Reset your password: " + link, Code = link });
-
-                return Results.Accepted();
+                return Http.Errors(StatusCodes.Status400BadRequest, "UnknownIdentifierError", $"Cannot find user with uid '{body.Str("userId")}'");
             }
+
+            var link = "https://retailer.example/login/pw/change?token=" + ApiState.NewGuid();
+            state.Outbox.Add(new OutboxMessage { Channel = "email", To = user.Email, Text = "Reset your password: " + link, Code = link });
+
+            return Results.Accepted();
         }
 
-        private static async System.Threading.Tasks.Task<IResult> ForgottenDetails(HttpContext context, ApiState state)
+        private static IResult ForgottenDetails(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
+            var user = state.FindUserByLogin(body.Str("emailAddress"))
+                ?? state.FindUserByLogin(body.Str("clubCardNumber"))
+                ?? state.FindUserByLogin(body.Str("residentNumber"));
 
-            lock (state.Sync)
+            if (user != null)
             {
-                Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = state.FindUserByLogin(body.Str("emailAddress"))
-                    ?? state.FindUserByLogin(body.Str("clubCardNumber"))
-                    ?? state.FindUserByLogin(body.Str("residentNumber"));
-
-                if (user != null)
-                {
-                    state.Outbox.Add(new OutboxMessage { Channel = "email", To = user.Email, Text = "Your Renroren username is " + user.Email, Code = user.Email });
-                }
-
-                return Http.Json(new { });
+                state.Outbox.Add(new OutboxMessage { Channel = "email", To = user.Email, Text = "Your Renroren username is " + user.Email, Code = user.Email });
             }
+
+            return Http.Json(new { });
         }
     }
 }

@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -24,25 +23,14 @@ namespace RenrorenApi.Endpoints
 
         public static void Map(WebApplication app)
         {
-            app.MapPost(Rest + "fetchBillPayServices", (HttpContext c, ApiState s) => Handle(c, s, FetchServices));
-            app.MapPost(Rest + "fetchServiceByType", (HttpContext c, ApiState s) => Handle(c, s, FetchServiceByType));
-            app.MapPost(Rest + "verifyUtilityDetails", (HttpContext c, ApiState s) => Handle(c, s, Verify));
-            app.MapPost(Rest + "saveUserBillerDetails", (HttpContext c, ApiState s) => Handle(c, s, SaveBiller));
-            app.MapPost(Rest + "initiatePayment", (HttpContext c, ApiState s) => Handle(c, s, Initiate));
-            app.MapPost(Rest + "utilityOrderConfirmation", (HttpContext c, ApiState s) => Handle(c, s, Confirmation));
-            app.MapPost(Rest + "userUtilityOrderHistory", (HttpContext c, ApiState s) => Handle(c, s, History));
-            app.MapPost(Rest + "utilityOrderDetails", (HttpContext c, ApiState s) => Handle(c, s, OrderDetails));
-        }
-
-        private static async Task<IResult> Handle(HttpContext context, ApiState state, Func<ApiState, User, JObject, object> handler)
-        {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
-            {
-                var caller = Auth.Check(context, state, true, out var error);
-                return error ?? Http.Json(handler(state, caller.User, body));
-            }
+            app.MapPost(Rest + "fetchBillPayServices", (HttpContext c, ApiState s) => Auth.ForUser(c, s, FetchServices));
+            app.MapPost(Rest + "fetchServiceByType", (HttpContext c, ApiState s) => Auth.ForUser(c, s, FetchServiceByType));
+            app.MapPost(Rest + "verifyUtilityDetails", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Verify));
+            app.MapPost(Rest + "saveUserBillerDetails", (HttpContext c, ApiState s) => Auth.ForUser(c, s, SaveBiller));
+            app.MapPost(Rest + "initiatePayment", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Initiate));
+            app.MapPost(Rest + "utilityOrderConfirmation", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Confirmation));
+            app.MapPost(Rest + "userUtilityOrderHistory", (HttpContext c, ApiState s) => Auth.ForUser(c, s, History));
+            app.MapPost(Rest + "utilityOrderDetails", (HttpContext c, ApiState s) => Auth.ForUser(c, s, OrderDetails));
         }
 
         private static object FetchServices(ApiState state, User user, JObject body)

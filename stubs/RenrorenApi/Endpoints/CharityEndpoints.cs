@@ -3,7 +3,6 @@
 // "INVALID_AMOUNT" or "ERROR"; amounts as "R0.00".
 using System;
 using System.Linq;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -17,21 +16,10 @@ namespace RenrorenApi.Endpoints
 
         public static void Map(WebApplication app)
         {
-            app.MapPost(Charities, (HttpContext c, ApiState s) => Handle(c, s, List));
-            app.MapPost(Charities + "/details", (HttpContext c, ApiState s) => Handle(c, s, Details));
-            app.MapPost(Charities + "/donations", (HttpContext c, ApiState s) => Handle(c, s, Donate));
-            app.MapPost(Charities + "/donations/history", (HttpContext c, ApiState s) => Handle(c, s, History));
-        }
-
-        private static async Task<IResult> Handle(HttpContext context, ApiState state, Func<ApiState, User, JObject, object> handler)
-        {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
-            {
-                var caller = Auth.Check(context, state, true, out var error);
-                return error ?? Http.Json(handler(state, caller.User, body));
-            }
+            app.MapPost(Charities, (HttpContext c, ApiState s) => Auth.ForUser(c, s, List));
+            app.MapPost(Charities + "/details", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Details));
+            app.MapPost(Charities + "/donations", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Donate));
+            app.MapPost(Charities + "/donations/history", (HttpContext c, ApiState s) => Auth.ForUser(c, s, History));
         }
 
         private static object Item(Charity charity)

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -36,9 +35,9 @@ namespace RenrorenApi.Endpoints
 
         public static void Map(WebApplication app)
         {
-            app.MapPost(Rest + "users", Register);
-            app.MapGet(Rest + "users/current", Current);
-            app.MapPost(Rest + "users/current", Update);
+            app.MapPost(Rest + "users", (HttpContext c, ApiState s) => Auth.Handle(c, s, false, Register));
+            app.MapGet(Rest + "users/current", (HttpContext c, ApiState s) => Auth.Handle(c, s, true, Current));
+            app.MapPost(Rest + "users/current", (HttpContext c, ApiState s) => Auth.Handle(c, s, true, Update));
         }
 
         private static object Result(string code, string title, string message)
@@ -64,121 +63,110 @@ namespace RenrorenApi.Endpoints
             return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? Http.Date(date) : null;
         }
 
-        private static async Task<IResult> Register(HttpContext context, ApiState state)
+        private static IResult Register(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
-
-            lock (state.Sync)
+            var email = body.Str("emailAddress")?.Trim();
+            var password = body.Str("password") ?? string.Empty;
+            var confirm = body.Str("confirmPassword");
+            if (string.IsNullOrWhiteSpace(body.Str("firstName")) || string.IsNullOrWhiteSpace(body.Str("lastName"))
+                || email == null || !EmailFormat.IsMatch(email) || password.Length < 6 || (confirm != null && confirm != password))
             {
-                var caller = Auth.Check(context, state, false, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var email = body.Str("emailAddress")?.Trim();
-                var password = body.Str("password") ?? string.Empty;
-                var confirm = body.Str("confirmPassword");
-                if (string.IsNullOrWhiteSpace(body.Str("firstName")) || string.IsNullOrWhiteSpace(body.Str("lastName"))
-                    || email == null || !EmailFormat.IsMatch(email) || password.Length < 6 || (confirm != null && confirm != password))
-                {
-                    return Refuse("999", "Registration failed", "Please check your details and try again.");
-                }
-
-                if (state.FindUserByEmail(email) != null)
-                {
-                    return Refuse("400", "Account exists", "An account with this email address already exists. Please sign in.");
-                }
-
-                var idNumber = string.IsNullOrWhiteSpace(body.Str("idNumber")) ? null : Digits(body.Str("idNumber"));
-                var dateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? DateOnly(body.Str("dateOfBirthString"));
-                var emailConsent = body.Bool("accEmailConsentInfo");
-                var smsConsent = body.Bool("accSMSConsentInfo");
-
-                if (idNumber != null && state.Users.Any(u => u.IdNumber == idNumber))
-                {
-                    return Refuse("3", "Already registered", "An online account already exists for this ID number. Please sign in or reset your password.");
-                }
-
-                ClubCard card = null;
-                var memberId = Digits(body.Str("memberID"));
-                if (memberId.Length > 0)
-                {
-                    card = state.FindCard(memberId);
-                    if (card == null)
-                    {
-                        return Refuse("1", "ClubCard not found", "We could not find a ClubCard with this number.");
-                    }
-
-                    if (card.LinkedCustomerId != null)
-                    {
-                        return Refuse("3", "ClubCard already registered", "This ClubCard is already linked to an online account.");
-                    }
-
-                    var idMismatch = idNumber != null && card.HolderIdNumber != null && card.HolderIdNumber != idNumber;
-                    var birthMismatch = idNumber == null && dateOfBirth != null && card.HolderDateOfBirth != null && card.HolderDateOfBirth != dateOfBirth;
-                    if (idMismatch || birthMismatch)
-                    {
-                        return Refuse("42", "Details do not match", "Your details do not match those of the ClubCard holder.");
-                    }
-
-                    emailConsent |= card.CashbackEmailConsent;
-                    smsConsent |= card.CashbackSmsConsent;
-                    if (!emailConsent && !smsConsent)
-                    {
-                        return Refuse("54", "Communication preferences", "Please tell us how we may send you your ClubCard cashback.");
-                    }
-                }
-                else if (body.Bool("joinClubCard"))
-                {
-                    card = new ClubCard
-                    {
-                        Number = NewCardNumber(state),
-                        HolderIdNumber = idNumber,
-                        HolderDateOfBirth = dateOfBirth,
-                        PointsToQualify = 2000
-                    };
-                    state.ClubCards.Add(card);
-                }
-
-                var user = new User
-                {
-                    CustomerId = "C" + state.NextInt().ToString("D6"),
-                    Email = email,
-                    Password = password,
-                    FirstName = body.Str("firstName").Trim(),
-                    LastName = body.Str("lastName").Trim(),
-                    Gender = body.Str("gender") ?? "0",
-                    SaResident = body.Bool("SAResident"),
-                    IdNumber = idNumber,
-                    DateOfBirth = dateOfBirth,
-                    CellNumber = Digits(body.Str("cellNumber")),
-                    Address = new Address
-                    {
-                        Line1 = body.Str("addressLine1"),
-                        Suburb = body.Str("suburb"),
-                        PostalCode = body.Str("postalCode"),
-                        Country = body.Bool("SAResident") ? "ZA" : null
-                    },
-                    AccountEmailConsent = emailConsent,
-                    AccountSmsConsent = smsConsent,
-                    MarketingEmailConsent = body.Bool("marketingEmailConsentInfo"),
-                    MarketingSmsConsent = body.Bool("marketingSMSConsentInfo"),
-                    ClubCardNumber = card?.Number,
-                    AppVersion = body.Str("appVersion"),
-                    DeviceToken = body.Str("deviceToken")
-                };
-                state.Users.Add(user);
-
-                if (card != null)
-                {
-                    card.LinkedCustomerId = user.CustomerId;
-                }
-
-                var (access, refresh) = Auth.Issue(state, caller.Token.ClientId, user.CustomerId);
-
-                return Http.Json(Payload(state, user, Result("0", null, "Registration successful"), access, refresh));
+                return Refuse("999", "Registration failed", "Please check your details and try again.");
             }
+
+            if (state.FindUserByEmail(email) != null)
+            {
+                return Refuse("400", "Account exists", "An account with this email address already exists. Please sign in.");
+            }
+
+            var idNumber = string.IsNullOrWhiteSpace(body.Str("idNumber")) ? null : Digits(body.Str("idNumber"));
+            var dateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? DateOnly(body.Str("dateOfBirthString"));
+            var emailConsent = body.Bool("accEmailConsentInfo");
+            var smsConsent = body.Bool("accSMSConsentInfo");
+
+            if (idNumber != null && state.Users.Any(u => u.IdNumber == idNumber))
+            {
+                return Refuse("3", "Already registered", "An online account already exists for this ID number. Please sign in or reset your password.");
+            }
+
+            ClubCard card = null;
+            var memberId = Digits(body.Str("memberID"));
+            if (memberId.Length > 0)
+            {
+                card = state.FindCard(memberId);
+                if (card == null)
+                {
+                    return Refuse("1", "ClubCard not found", "We could not find a ClubCard with this number.");
+                }
+
+                if (card.LinkedCustomerId != null)
+                {
+                    return Refuse("3", "ClubCard already registered", "This ClubCard is already linked to an online account.");
+                }
+
+                var idMismatch = idNumber != null && card.HolderIdNumber != null && card.HolderIdNumber != idNumber;
+                var birthMismatch = idNumber == null && dateOfBirth != null && card.HolderDateOfBirth != null && card.HolderDateOfBirth != dateOfBirth;
+                if (idMismatch || birthMismatch)
+                {
+                    return Refuse("42", "Details do not match", "Your details do not match those of the ClubCard holder.");
+                }
+
+                emailConsent |= card.CashbackEmailConsent;
+                smsConsent |= card.CashbackSmsConsent;
+                if (!emailConsent && !smsConsent)
+                {
+                    return Refuse("54", "Communication preferences", "Please tell us how we may send you your ClubCard cashback.");
+                }
+            }
+            else if (body.Bool("joinClubCard"))
+            {
+                card = new ClubCard
+                {
+                    Number = NewCardNumber(state),
+                    HolderIdNumber = idNumber,
+                    HolderDateOfBirth = dateOfBirth,
+                    PointsToQualify = 2000
+                };
+                state.ClubCards.Add(card);
+            }
+
+            var user = new User
+            {
+                CustomerId = "C" + state.NextInt().ToString("D6"),
+                Email = email,
+                Password = password,
+                FirstName = body.Str("firstName").Trim(),
+                LastName = body.Str("lastName").Trim(),
+                Gender = body.Str("gender") ?? "0",
+                SaResident = body.Bool("SAResident"),
+                IdNumber = idNumber,
+                DateOfBirth = dateOfBirth,
+                CellNumber = Digits(body.Str("cellNumber")),
+                Address = new Address
+                {
+                    Line1 = body.Str("addressLine1"),
+                    Suburb = body.Str("suburb"),
+                    PostalCode = body.Str("postalCode"),
+                    Country = body.Bool("SAResident") ? "ZA" : null
+                },
+                AccountEmailConsent = emailConsent,
+                AccountSmsConsent = smsConsent,
+                MarketingEmailConsent = body.Bool("marketingEmailConsentInfo"),
+                MarketingSmsConsent = body.Bool("marketingSMSConsentInfo"),
+                ClubCardNumber = card?.Number,
+                AppVersion = body.Str("appVersion"),
+                DeviceToken = body.Str("deviceToken")
+            };
+            state.Users.Add(user);
+
+            if (card != null)
+            {
+                card.LinkedCustomerId = user.CustomerId;
+            }
+
+            var (access, refresh) = Auth.Issue(state, caller.Token.ClientId, user.CustomerId);
+
+            return Http.Json(Payload(state, user, Result("0", null, "Registration successful"), access, refresh));
         }
 
         private static string NewCardNumber(ApiState state)
@@ -193,96 +181,81 @@ namespace RenrorenApi.Endpoints
             return number;
         }
 
-        private static IResult Current(HttpContext context, ApiState state)
+        private static IResult Current(ApiState state, Caller caller, JObject body)
         {
-            lock (state.Sync)
-            {
-                var caller = Auth.Check(context, state, true, out var error);
-                return error ?? Http.Json(Payload(state, caller.User, Result("0", null, null)));
-            }
+            return Http.Json(Payload(state, caller.User, Result("0", null, null)));
         }
 
-        private static async Task<IResult> Update(HttpContext context, ApiState state)
+        private static IResult Update(ApiState state, Caller caller, JObject body)
         {
-            var body = await Http.ReadJsonAsync(context);
+            var user = caller.User;
+            var invalid = new List<string>();
 
-            lock (state.Sync)
+            var email = body.Str("emailAddress")?.Trim() ?? user.Email;
+            var emailChanged = !string.Equals(email, user.Email, StringComparison.OrdinalIgnoreCase);
+            var other = state.FindUserByEmail(email);
+            if (!EmailFormat.IsMatch(email) || email.Length > 128 || (other != null && other != user))
             {
-                var caller = Auth.Check(context, state, true, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var user = caller.User;
-                var invalid = new List<string>();
-
-                var email = body.Str("emailAddress")?.Trim() ?? user.Email;
-                var emailChanged = !string.Equals(email, user.Email, StringComparison.OrdinalIgnoreCase);
-                var other = state.FindUserByEmail(email);
-                if (!EmailFormat.IsMatch(email) || email.Length > 128 || (other != null && other != user))
-                {
-                    invalid.Add("invalidEmail");
-                }
-
-                var cell = body.Str("cellNumber") == null ? user.CellNumber : Digits(body.Str("cellNumber"));
-                if (cell.Length != 10)
-                {
-                    invalid.Add("cellNumber");
-                }
-
-                var country = body.Str("country") ?? user.Address.Country;
-                var postalCode = body.Str("postalCode") ?? user.Address.PostalCode;
-                if (country == "ZA" && !string.IsNullOrEmpty(postalCode) && !Regex.IsMatch(postalCode, @"^\d{4}$"))
-                {
-                    invalid.Add("postalCode");
-                }
-
-                if (emailChanged && body.Str("password") != user.Password)
-                {
-                    invalid.Add("Password mismatch");
-                }
-
-                if (invalid.Count > 0)
-                {
-                    return Refuse("400", "Invalid details", "Please correct: " + string.Join(", ", invalid));
-                }
-
-                user.FirstName = body.Str("firstName") ?? user.FirstName;
-                user.LastName = body.Str("lastName") ?? user.LastName;
-                user.Gender = body.Str("gender") ?? user.Gender;
-                if (body["SAResident"] != null)
-                {
-                    user.SaResident = body.Bool("SAResident");
-                }
-
-                user.IdNumber = user.SaResident ? Digits(body.Str("idNumber") ?? user.IdNumber) : null;
-                user.DateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? user.DateOfBirth;
-                user.CellNumber = cell;
-                user.Address = new Address
-                {
-                    Line1 = body.Str("addressLine1") ?? user.Address.Line1,
-                    Line2 = body.Str("addressLine2") ?? user.Address.Line2,
-                    Suburb = body.Str("suburb") ?? user.Address.Suburb,
-                    Town = user.Address.Town,
-                    PostalCode = postalCode,
-                    Country = country
-                };
-                SetIfPresent(body, "accEmailConsentInfo", v => user.AccountEmailConsent = v);
-                SetIfPresent(body, "accSMSConsentInfo", v => user.AccountSmsConsent = v);
-                SetIfPresent(body, "marketingEmailConsentInfo", v => user.MarketingEmailConsent = v);
-                SetIfPresent(body, "marketingSMSConsentInfo", v => user.MarketingSmsConsent = v);
-
-                Token access = null;
-                Token refresh = null;
-                if (emailChanged)
-                {
-                    ChangeEmail(state, user, email);
-                    (access, refresh) = Auth.Issue(state, caller.Token.ClientId, user.CustomerId);
-                }
-
-                return Http.Json(Payload(state, user, Result("0", null, "Your details have been updated."), access, refresh));
+                invalid.Add("invalidEmail");
             }
+
+            var cell = body.Str("cellNumber") == null ? user.CellNumber : Digits(body.Str("cellNumber"));
+            if (cell.Length != 10)
+            {
+                invalid.Add("cellNumber");
+            }
+
+            var country = body.Str("country") ?? user.Address.Country;
+            var postalCode = body.Str("postalCode") ?? user.Address.PostalCode;
+            if (country == "ZA" && !string.IsNullOrEmpty(postalCode) && !Regex.IsMatch(postalCode, @"^\d{4}$"))
+            {
+                invalid.Add("postalCode");
+            }
+
+            if (emailChanged && body.Str("password") != user.Password)
+            {
+                invalid.Add("Password mismatch");
+            }
+
+            if (invalid.Count > 0)
+            {
+                return Refuse("400", "Invalid details", "Please correct: " + string.Join(", ", invalid));
+            }
+
+            user.FirstName = body.Str("firstName") ?? user.FirstName;
+            user.LastName = body.Str("lastName") ?? user.LastName;
+            user.Gender = body.Str("gender") ?? user.Gender;
+            if (body["SAResident"] != null)
+            {
+                user.SaResident = body.Bool("SAResident");
+            }
+
+            user.IdNumber = user.SaResident ? Digits(body.Str("idNumber") ?? user.IdNumber) : null;
+            user.DateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? user.DateOfBirth;
+            user.CellNumber = cell;
+            user.Address = new Address
+            {
+                Line1 = body.Str("addressLine1") ?? user.Address.Line1,
+                Line2 = body.Str("addressLine2") ?? user.Address.Line2,
+                Suburb = body.Str("suburb") ?? user.Address.Suburb,
+                Town = user.Address.Town,
+                PostalCode = postalCode,
+                Country = country
+            };
+            SetIfPresent(body, "accEmailConsentInfo", v => user.AccountEmailConsent = v);
+            SetIfPresent(body, "accSMSConsentInfo", v => user.AccountSmsConsent = v);
+            SetIfPresent(body, "marketingEmailConsentInfo", v => user.MarketingEmailConsent = v);
+            SetIfPresent(body, "marketingSMSConsentInfo", v => user.MarketingSmsConsent = v);
+
+            Token access = null;
+            Token refresh = null;
+            if (emailChanged)
+            {
+                ChangeEmail(state, user, email);
+                (access, refresh) = Auth.Issue(state, caller.Token.ClientId, user.CustomerId);
+            }
+
+            return Http.Json(Payload(state, user, Result("0", null, "Your details have been updated."), access, refresh));
         }
 
         private static void SetIfPresent(JObject body, string name, Action<bool> set)

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -21,27 +20,16 @@ namespace RenrorenApi.Endpoints
 
         public static void Map(WebApplication app)
         {
-            app.MapGet(Patient, (HttpContext c, ApiState s) => Handle(c, s, Details));
-            app.MapPost(Patient, (HttpContext c, ApiState s) => Handle(c, s, RegisterPatient));
-            app.MapPost(Patient + "/update", (HttpContext c, ApiState s) => Handle(c, s, UpdatePatient));
-            app.MapPost(Patient + "/dependants", (HttpContext c, ApiState s) => Handle(c, s, RegisterDependant));
-            app.MapPost(Patient + "/dependants/update", (HttpContext c, ApiState s) => Handle(c, s, UpdateDependant));
-            app.MapPost(Patient + "/medicalaid", (HttpContext c, ApiState s) => Handle(c, s, SubmitMedicalAid));
-            app.MapGet(Patient + "/scripts", (HttpContext c, ApiState s) => Handle(c, s, ScriptHistory));
-            app.MapPost(Patient + "/scripts", (HttpContext c, ApiState s) => Handle(c, s, SubmitScript));
-            app.MapPost(Patient + "/scripts/repeats", (HttpContext c, ApiState s) => Handle(c, s, RequestRepeat));
-            app.MapPost(Patient + "/scripts/rps", (HttpContext c, ApiState s) => Handle(c, s, Rps));
-        }
-
-        private static async Task<IResult> Handle(HttpContext context, ApiState state, Func<ApiState, User, JObject, object> handler)
-        {
-            var body = HttpMethods.IsPost(context.Request.Method) ? await Http.ReadJsonAsync(context) : new JObject();
-
-            lock (state.Sync)
-            {
-                var caller = Auth.Check(context, state, true, out var error);
-                return error ?? Http.Json(handler(state, caller.User, body));
-            }
+            app.MapGet(Patient, (HttpContext c, ApiState s) => Auth.ForUser(c, s, Details));
+            app.MapPost(Patient, (HttpContext c, ApiState s) => Auth.ForUser(c, s, RegisterPatient));
+            app.MapPost(Patient + "/update", (HttpContext c, ApiState s) => Auth.ForUser(c, s, UpdatePatient));
+            app.MapPost(Patient + "/dependants", (HttpContext c, ApiState s) => Auth.ForUser(c, s, RegisterDependant));
+            app.MapPost(Patient + "/dependants/update", (HttpContext c, ApiState s) => Auth.ForUser(c, s, UpdateDependant));
+            app.MapPost(Patient + "/medicalaid", (HttpContext c, ApiState s) => Auth.ForUser(c, s, SubmitMedicalAid));
+            app.MapGet(Patient + "/scripts", (HttpContext c, ApiState s) => Auth.ForUser(c, s, ScriptHistory));
+            app.MapPost(Patient + "/scripts", (HttpContext c, ApiState s) => Auth.ForUser(c, s, SubmitScript));
+            app.MapPost(Patient + "/scripts/repeats", (HttpContext c, ApiState s) => Auth.ForUser(c, s, RequestRepeat));
+            app.MapPost(Patient + "/scripts/rps", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Rps));
         }
 
         // ---- patient records ----

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -24,26 +23,15 @@ namespace RenrorenApi.Endpoints
 
         public static void Map(WebApplication app)
         {
-            app.MapGet(Rest + "shopcategories", (HttpContext c, ApiState s) => Handle(c, s, Categories));
-            app.MapGet(Rest + "banners/{id}", Banner);
-            app.MapPost(Current + "shoppinglists", (HttpContext c, ApiState s) => Handle(c, s, ShoppingLists));
-            app.MapPost(Current + "shoppinglists/products", (HttpContext c, ApiState s) => Handle(c, s, ShoppingListProducts));
-            app.MapPost(Current + "carts/current/entries", (HttpContext c, ApiState s) => Handle(c, s, AddToCart));
-            app.MapPost(Current + "appdeals/terms", (HttpContext c, ApiState s) => Handle(c, s, Terms));
-            app.MapPost(Current + "appdeals", (HttpContext c, ApiState s) => Handle(c, s, Deals));
-            app.MapPost(Current + "appdeals/load", (HttpContext c, ApiState s) => Handle(c, s, LoadDeal));
-            app.MapPost(Current + "appdeals/details", (HttpContext c, ApiState s) => Handle(c, s, DealDetails));
-        }
-
-        private static async Task<IResult> Handle(HttpContext context, ApiState state, Func<ApiState, User, JObject, object> handler)
-        {
-            var body = HttpMethods.IsPost(context.Request.Method) ? await Http.ReadJsonAsync(context) : new JObject();
-
-            lock (state.Sync)
-            {
-                var caller = Auth.Check(context, state, true, out var error);
-                return error ?? Http.Json(handler(state, caller.User, body));
-            }
+            app.MapGet(Rest + "shopcategories", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Categories));
+            app.MapGet(Rest + "banners/{id}", (HttpContext c, ApiState s, string id) => Auth.Handle(c, s, true, (state, caller, body) => Banner(state, id)));
+            app.MapPost(Current + "shoppinglists", (HttpContext c, ApiState s) => Auth.ForUser(c, s, ShoppingLists));
+            app.MapPost(Current + "shoppinglists/products", (HttpContext c, ApiState s) => Auth.ForUser(c, s, ShoppingListProducts));
+            app.MapPost(Current + "carts/current/entries", (HttpContext c, ApiState s) => Auth.ForUser(c, s, AddToCart));
+            app.MapPost(Current + "appdeals/terms", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Terms));
+            app.MapPost(Current + "appdeals", (HttpContext c, ApiState s) => Auth.ForUser(c, s, Deals));
+            app.MapPost(Current + "appdeals/load", (HttpContext c, ApiState s) => Auth.ForUser(c, s, LoadDeal));
+            app.MapPost(Current + "appdeals/details", (HttpContext c, ApiState s) => Auth.ForUser(c, s, DealDetails));
         }
 
         private static object Categories(ApiState state, User user, JObject body)
@@ -55,21 +43,12 @@ namespace RenrorenApi.Endpoints
             };
         }
 
-        private static IResult Banner(HttpContext context, ApiState state, string id)
+        private static IResult Banner(ApiState state, string id)
         {
-            lock (state.Sync)
-            {
-                Auth.Check(context, state, true, out var error);
-                if (error != null)
-                {
-                    return error;
-                }
-
-                var banner = state.Banners.FirstOrDefault(b => b.Id == id);
-                return banner == null
-                    ? Http.Errors(StatusCodes.Status404NotFound, "UnknownIdentifierError", $"Banner '{id}' not found")
-                    : Http.Json(new { id = banner.Id, imageUrl = banner.ImageUrl, link = banner.Link });
-            }
+            var banner = state.Banners.FirstOrDefault(b => b.Id == id);
+            return banner == null
+                ? Http.Errors(StatusCodes.Status404NotFound, "UnknownIdentifierError", $"Banner '{id}' not found")
+                : Http.Json(new { id = banner.Id, imageUrl = banner.ImageUrl, link = banner.Link });
         }
 
         // ---- shopping lists and basket ----
