@@ -398,20 +398,7 @@ namespace Android.App
             for (var i = Stack.Count - 1; i >= 0; i--)
             {
                 var activity = Stack[i];
-                Quietly(() =>
-                {
-                    if (activity.State == ActivityState.Resumed)
-                    {
-                        activity.PerformPause();
-                    }
-
-                    if (activity.State == ActivityState.Started)
-                    {
-                        activity.PerformStop();
-                    }
-
-                    activity.PerformDestroy();
-                });
+                Quietly(() => TakeDown(activity));
             }
 
             lock (Sync)
@@ -568,15 +555,7 @@ namespace Android.App
                 ResumeTop();
             }
 
-            if (activity.State == ActivityState.Started)
-            {
-                activity.PerformStop();
-            }
-
-            if (activity.State != ActivityState.Destroyed)
-            {
-                activity.PerformDestroy();
-            }
+            TakeDown(activity);
         }
 
         private static void Destroy(Activity activity)
@@ -587,6 +566,12 @@ namespace Android.App
                 Stack.Remove(activity);
             }
 
+            TakeDown(activity);
+        }
+
+        // Runs what is left of an activity's lifecycle: OnPause if it is resumed, OnStop if started, OnDestroy.
+        private static void TakeDown(Activity activity)
+        {
             if (activity.State == ActivityState.Resumed)
             {
                 activity.PerformPause();

@@ -125,7 +125,7 @@ namespace Android.App
         // that does not get there in time (stuck in some work) is stopped where it is.
         public void Quit(Action last, TimeSpan timeout)
         {
-            if (IsCurrent)
+            void LastThenStop()
             {
                 try
                 {
@@ -135,22 +135,15 @@ namespace Android.App
                 {
                     Stop();
                 }
+            }
 
+            if (IsCurrent)
+            {
+                LastThenStop();
                 return;
             }
 
-            var queued = Enqueue(() =>
-            {
-                try
-                {
-                    last();
-                }
-                finally
-                {
-                    Stop();
-                }
-            });
-            if (!queued || !_exited.Wait(timeout))
+            if (!Enqueue(LastThenStop) || !_exited.Wait(timeout))
             {
                 Stop();
             }

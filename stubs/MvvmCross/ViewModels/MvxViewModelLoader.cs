@@ -17,18 +17,15 @@ namespace MvvmCross.ViewModels
     {
         public IMvxViewModel LoadViewModel(MvxViewModelRequest request, IMvxBundle savedState)
         {
-            if (request is MvxViewModelInstanceRequest instanceRequest && instanceRequest.ViewModelInstance != null)
-            {
-                return instanceRequest.ViewModelInstance;
-            }
-            var viewModel = Construct(request.ViewModelType);
-            viewModel.Start();
-            viewModel.Prepare();
-            _ = viewModel.Initialize();
-            return viewModel;
+            return Load(request, null);
         }
 
         public IMvxViewModel LoadViewModel<TParameter>(MvxViewModelRequest request, TParameter param, IMvxBundle savedState)
+        {
+            return Load(request, viewModel => (viewModel as IMvxViewModel<TParameter>)?.Prepare(param));
+        }
+
+        private static IMvxViewModel Load(MvxViewModelRequest request, Action<IMvxViewModel> prepareParameter)
         {
             if (request is MvxViewModelInstanceRequest instanceRequest && instanceRequest.ViewModelInstance != null)
             {
@@ -37,10 +34,7 @@ namespace MvvmCross.ViewModels
             var viewModel = Construct(request.ViewModelType);
             viewModel.Start();
             viewModel.Prepare();
-            if (viewModel is IMvxViewModel<TParameter> withParameter)
-            {
-                withParameter.Prepare(param);
-            }
+            prepareParameter?.Invoke(viewModel);
             _ = viewModel.Initialize();
             return viewModel;
         }
