@@ -61,6 +61,9 @@ namespace Renroren.Tests
 
         protected ApiState State => Api.State();
 
+        /// <summary>The app's saved settings (UserSettings) of the running launch.</summary>
+        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
+
         /// <summary>Every view model navigated to since the launch, in order.</summary>
         protected IReadOnlyList<IMvxViewModel> Navigated
         {

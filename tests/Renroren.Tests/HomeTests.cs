@@ -24,8 +24,6 @@ namespace Renroren.Tests
     /// <summary>The signed-in customer's shell: its tabs, commands that open screens and in-app web pages.</summary>
     public abstract class ShellTest : AppTest
     {
-        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
-
         /// <summary>Selects a tab of the home shell as the user does and returns the view model it shows.</summary>
         protected T SelectTab<T>(int position) where T : class, IMvxViewModel
         {

@@ -27,8 +27,6 @@ namespace Renroren.Tests
     /// </summary>
     public class MessageInboxTests : AppTest
     {
-        private static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
-
         [Fact]
         public void DeviceTokenSubscribesThePhoneAndAPushShowsANotificationThatOpensTheApp()
         {

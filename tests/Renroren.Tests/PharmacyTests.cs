@@ -25,8 +25,6 @@ namespace Renroren.Tests
 
         protected const string SiphoPassword = "Password2";
 
-        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
-
         /// <summary>Signs in, waits for the home screen to learn the pharmacy status, then opens the Pharmacy tab.</summary>
         protected PharmacyMenuViewModel PharmacyMenu(string email = SeededEmail, string password = SeededPassword)
         {

@@ -25,8 +25,6 @@ namespace Renroren.Tests
     /// </summary>
     public abstract class SessionTest : AppTest
     {
-        protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
-
         protected User Seeded
         {
             get
