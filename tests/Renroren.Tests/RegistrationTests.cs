@@ -24,6 +24,13 @@ namespace Renroren.Tests
 
         private const string CardWithoutConsentsHolderId = "7901015001086";
 
+        /// <summary>Registering opens the home shell twice (on signing in, then on a cleared stack); the second one stays.</summary>
+        private GlobalNavigationViewModel HomeShellAfterRegistering()
+        {
+            WaitFor(() => Navigated.OfType<GlobalNavigationViewModel>().Count() == 2, "the home shell opened the second time");
+            return Shown<GlobalNavigationViewModel>();
+        }
+
         [Fact]
         public void ClubCardMemberRegistersAndLandsOnTheHomeShell()
         {
@@ -33,7 +40,7 @@ namespace Renroren.Tests
             Fill(form, "lerato@example.com");
             Tap(form.CreateAccountCommand);
 
-            Shown<GlobalNavigationViewModel>();
+            HomeShellAfterRegistering();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
             var home = Shown<HomeViewModel>();
             WaitFor(() => home.FirstName == "Lerato", "the new member's name on the home screen");
@@ -225,7 +232,7 @@ namespace Renroren.Tests
             });
             Tap(consents.CreateAccountCommand);
 
-            var home = Shown<GlobalNavigationViewModel>();
+            var home = HomeShellAfterRegistering();
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Matches(@"^02\d{11}$", user.ClubCardNumber);
             Assert.Equal(user.CustomerId, State.FindCard(user.ClubCardNumber).LinkedCustomerId);
