@@ -27,29 +27,6 @@ namespace Renroren.Tests
     public class ScreensTests : AppTest
     {
         [Fact]
-        public void SignInWithAWrongPasswordShowsTheErrorScreen()
-        {
-            Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = SeededEmail;
-                login.Password = "Wrong1";
-            });
-            Tap(login.LoginCommand);
-
-            var error = Shown<ErrorViewModel>();
-            var view = Assert.IsType<ErrorView>(Device.CurrentActivity);
-            Assert.Same(error, view.ViewModel);
-            Assert.Equal("Sign in failed", view.FindViewById<TextView>(Resource.Id.heading).Text);
-            Assert.Equal("Please ensure that your details are correct.", view.FindViewById<TextView>(Resource.Id.message).Text);
-
-            view.FindViewById<Button>(Resource.Id.close_view).PerformClick();
-            Assert.Same(login, Shown<LoginViewModel>());
-        }
-
-        [Fact]
         public void MyClubCardRewardsOnHomeSelectsTheClubCardTab()
         {
             SignIn();

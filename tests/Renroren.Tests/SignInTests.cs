@@ -182,9 +182,12 @@ namespace Renroren.Tests
 
             Login(SeededEmail, "Wrong1");
             var error = Shown<ErrorViewModel>();
-            Assert.Equal("Sign in failed", error.Heading);
-            Assert.Equal("Please ensure that your details are correct.", error.Message);
-            Tap(error.CloseViewCommand);
+            var view = Assert.IsType<ErrorView>(Device.CurrentActivity);
+            Assert.Same(error, view.ViewModel);
+            Assert.Equal("Sign in failed", view.FindViewById<TextView>(Resource.Id.heading).Text);
+            Assert.Equal("Please ensure that your details are correct.", view.FindViewById<TextView>(Resource.Id.message).Text);
+            view.FindViewById<Button>(Resource.Id.close_view).PerformClick();
+            Assert.Same(login, Shown<LoginViewModel>());
 
             Connectivity.NetworkAccess = NetworkAccess.None;
             Login(SeededEmail, SeededPassword);
