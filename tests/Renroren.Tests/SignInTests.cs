@@ -109,7 +109,9 @@ namespace Renroren.Tests
         [Fact]
         public void VirtualClubCardShowsTheSavedCardWhileSignedOut()
         {
-            var start = SignOut(SignIn());
+            var shell = SignIn();
+            WaitFor(() => Settings.VirtualClubCardType == ClubCardType.Gold, "the ClubCard saved by the home shell");
+            var start = SignOut(shell);
             Assert.True(start.HasVirtualClubCard);
 
             Tap(start.VirtualClubCardCommand);
