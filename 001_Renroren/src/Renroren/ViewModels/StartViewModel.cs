@@ -9,7 +9,7 @@ namespace Renroren.ViewModels
 {
     public class StartViewModel : MvxNavigationViewModel
     {
-        public const string ClearStackParameter = "__CLEAR_STACK__";
+        public const string ClearStackParameter = Constants.MvxBundle.ClearStack;
 
         protected readonly IUserSettings _userSettings;
 
