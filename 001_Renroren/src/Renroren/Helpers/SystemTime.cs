@@ -3,7 +3,7 @@ using System;
 namespace Renroren.Helpers
 {
     /// <summary>
-    /// The clock the app reads. Tests may replace the functions to fix the time and call <see cref="Reset"/> afterwards.
+    /// The clock the app reads. Tests may replace the functions to fix the time.
     /// </summary>
     public static class SystemTime
     {
@@ -12,12 +12,5 @@ namespace Renroren.Helpers
         public static Func<DateTime> UtcNow = () => DateTime.UtcNow;
 
         public static Func<DateTime> Today = () => Now().Date;
-
-        public static void Reset()
-        {
-            Now = () => DateTime.Now;
-            UtcNow = () => DateTime.UtcNow;
-            Today = () => Now().Date;
-        }
     }
 }
