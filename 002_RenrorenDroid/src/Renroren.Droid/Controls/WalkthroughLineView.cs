@@ -1,7 +1,5 @@
-using System;
 using Android.Content;
 using Android.Graphics;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 
@@ -23,10 +21,6 @@ namespace Renroren.Droid.Controls
                 StrokeWidth = 2 * Resources.DisplayMetrics.Density
             };
             paint.SetStyle(Paint.Style.Stroke);
-        }
-
-        protected WalkthroughLineView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
     }
 }

@@ -1,6 +1,4 @@
-using System;
 using Android.Content;
-using Android.Runtime;
 using Android.Support.V4.View;
 using Android.Util;
 
@@ -11,15 +9,7 @@ namespace Renroren.Droid.Controls
     /// </summary>
     public class WalkthroughViewPager : ViewPager
     {
-        public WalkthroughViewPager(Context context) : base(context)
-        {
-        }
-
         public WalkthroughViewPager(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected WalkthroughViewPager(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }

@@ -1,7 +1,5 @@
-using System;
 using Android.Content;
 using Android.Graphics;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 
@@ -14,15 +12,7 @@ namespace Renroren.Droid.Views
     /// </summary>
     public class Circle : View
     {
-        public Circle(Context context) : base(context)
-        {
-        }
-
         public Circle(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected Circle(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
