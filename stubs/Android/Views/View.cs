@@ -37,11 +37,6 @@ namespace Android.Views
             ViewAttributes.Apply(this, attrs);
         }
 
-        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context)
-        {
-            ViewAttributes.Apply(this, attrs);
-        }
-
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }

@@ -2,7 +2,6 @@
 // allowed range in milliseconds since 1970.
 using System;
 using Android.Content;
-using Android.Util;
 
 namespace Android.Widget
 {
@@ -12,10 +11,6 @@ namespace Android.Widget
         {
             var today = DateTime.Today;
             UpdateDate(today.Year, today.Month - 1, today.Day);
-        }
-
-        public DatePicker(Context context, IAttributeSet attrs) : this(context)
-        {
         }
 
         public int Year { get; private set; }

@@ -25,15 +25,7 @@ namespace Android.Support.Design.Widget
         private ViewPager _viewPager;
         private PagerListener _pagerListener;
 
-        public TabLayout(Context context) : base(context)
-        {
-        }
-
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected TabLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -253,19 +245,7 @@ namespace Android.Support.Design.Widget
 
     public class TextInputLayout : LinearLayout
     {
-        public TextInputLayout(Context context) : base(context)
-        {
-        }
-
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public TextInputLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected TextInputLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -304,10 +284,6 @@ namespace Android.Support.Design.Widget
 
     public class TextInputEditText : AppCompatEditText
     {
-        public TextInputEditText(Context context) : base(context)
-        {
-        }
-
         public TextInputEditText(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -323,15 +299,7 @@ namespace Android.Support.Design.Widget
 
     public class CollapsingToolbarLayout : FrameLayout
     {
-        public CollapsingToolbarLayout(Context context) : base(context)
-        {
-        }
-
         public CollapsingToolbarLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected CollapsingToolbarLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

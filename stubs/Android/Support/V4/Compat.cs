@@ -244,15 +244,7 @@ namespace Android.Support.V4.Widget
 {
     public class SwipeRefreshLayout : Android.Views.ViewGroup
     {
-        public SwipeRefreshLayout(Context context) : base(context)
-        {
-        }
-
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        protected SwipeRefreshLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 

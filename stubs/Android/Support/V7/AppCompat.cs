@@ -59,19 +59,7 @@ namespace Android.Support.V7.Widget
 {
     public class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context context) : base(context)
-        {
-        }
-
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public Toolbar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
 
@@ -80,10 +68,6 @@ namespace Android.Support.V7.Widget
 
     public class AppCompatEditText : EditText
     {
-        public AppCompatEditText(Context context) : base(context)
-        {
-        }
-
         public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -99,38 +83,14 @@ namespace Android.Support.V7.Widget
 
     public class AppCompatCheckBox : CheckBox
     {
-        public AppCompatCheckBox(Context context) : base(context)
-        {
-        }
-
         public AppCompatCheckBox(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public AppCompatCheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected AppCompatCheckBox(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }
 
     public class SwitchCompat : CompoundButton
     {
-        public SwitchCompat(Context context) : base(context)
-        {
-        }
-
         public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-
-        public SwitchCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
-        {
-        }
-
-        protected SwitchCompat(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
     }
