@@ -43,27 +43,7 @@ namespace Android.Support.V4.App
 
         internal override void DispatchFragments(ActivityState state)
         {
-            if (_fragmentManager == null)
-            {
-                return;
-            }
-
-            switch (state)
-            {
-                case ActivityState.Created:
-                case ActivityState.Stopped:
-                    _fragmentManager.MoveAll(FragmentState.ActivityCreated);
-                    break;
-                case ActivityState.Started:
-                    _fragmentManager.MoveAll(FragmentState.Started);
-                    break;
-                case ActivityState.Resumed:
-                    _fragmentManager.MoveAll(FragmentState.Resumed);
-                    break;
-                case ActivityState.Destroyed:
-                    _fragmentManager.MoveAll(FragmentState.Initializing);
-                    break;
-            }
+            _fragmentManager?.MoveAll(FragmentManager.StateFor(state));
         }
     }
 
@@ -113,27 +93,22 @@ namespace Android.Support.V4.App
 
         internal FragmentActivity HostActivity => _hostActivity ?? _parent?.Activity;
 
-        private FragmentState HostState
-        {
-            get
-            {
-                if (_parent != null)
-                {
-                    return _parent.State;
-                }
+        private FragmentState HostState => _parent != null ? _parent.State : StateFor(_hostActivity.State);
 
-                switch (_hostActivity.State)
-                {
-                    case ActivityState.Created:
-                    case ActivityState.Stopped:
-                        return FragmentState.ActivityCreated;
-                    case ActivityState.Started:
-                        return FragmentState.Started;
-                    case ActivityState.Resumed:
-                        return FragmentState.Resumed;
-                    default:
-                        return FragmentState.Initializing;
-                }
+        // The state an activity's fragments are moved to while it is in the given state.
+        internal static FragmentState StateFor(ActivityState state)
+        {
+            switch (state)
+            {
+                case ActivityState.Created:
+                case ActivityState.Stopped:
+                    return FragmentState.ActivityCreated;
+                case ActivityState.Started:
+                    return FragmentState.Started;
+                case ActivityState.Resumed:
+                    return FragmentState.Resumed;
+                default:
+                    return FragmentState.Initializing;
             }
         }
 
