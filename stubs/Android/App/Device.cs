@@ -498,12 +498,7 @@ namespace Android.App
 
             if (created.IsFinishing)
             {
-                lock (Sync)
-                {
-                    Stack.Remove(created);
-                }
-
-                created.PerformDestroy();
+                Destroy(created);
                 ResumeTop();
                 return;
             }
@@ -522,7 +517,6 @@ namespace Android.App
                     || (previous.Intent != null && previous.Intent.Flags.HasFlag(ActivityFlags.NoHistory));
                 if (noHistory)
                 {
-                    previous.IsFinishing = true;
                     Destroy(previous);
                 }
                 else if (previous.State == ActivityState.Started)
