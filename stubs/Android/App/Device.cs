@@ -401,18 +401,11 @@ namespace Android.App
                 Quietly(() => TakeDown(activity));
             }
 
-            lock (Sync)
-            {
-                Stack.Clear();
-            }
-
             var application = Application;
             if (application != null)
             {
                 Quietly(application.OnTerminate);
             }
-
-            Application = null;
         }
 
         private static void RecordCrash(Exception ex)
