@@ -13,9 +13,8 @@
 // main thread, tears the app down there and stops the thread: work posted to it later (an await of the ended app
 // resuming, a late RunOnUiThread) is dropped, so it cannot reach the next launch.
 // Test hooks: Launch, Back, Reset, PushSensorEvent, RunOnMainThread (runs a test's action on the main thread and
-// waits for it), WaitForIdle (waits until the main thread has nothing queued or running), DeniedPermissions, and the
-// recorded Toasts, Dialogs, ExternalIntents, Notifications, Crashes and MissedViewIds (ids that FindViewById looked up
-// and found no view for).
+// waits for it), DeniedPermissions, and the recorded Toasts, Dialogs, ExternalIntents, Notifications, Crashes and
+// MissedViewIds (ids that FindViewById looked up and found no view for).
 // Reset also restores the other device test hooks (Build.VERSION.SdkInt,
 // FingerprintManagerCompat.HardwareDetected/FingerprintsEnrolled).
 using System;
@@ -217,12 +216,6 @@ namespace Android.App
             {
                 throw new InvalidOperationException("The app stopped before the action ran.");
             }
-        }
-
-        // Test hook: waits until the main thread has nothing queued and runs nothing.
-        public static void WaitForIdle()
-        {
-            Looper?.WaitIdle(MainThreadTimeout);
         }
 
         // Test hook: the device's sensor of this type reports the values to every registered listener.

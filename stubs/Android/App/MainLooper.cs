@@ -20,7 +20,6 @@ namespace Android.App
         private readonly Action<Exception> _onCrash;
         private readonly Thread _thread;
         private bool _stopped;
-        private bool _busy;
 
         public MainLooper(Action<Exception> onCrash)
         {
@@ -104,23 +103,6 @@ namespace Android.App
             return true;
         }
 
-        // Waits until nothing is queued and nothing runs (or the looper has stopped).
-        public void WaitIdle(TimeSpan timeout)
-        {
-            var deadline = DateTime.UtcNow + timeout;
-            lock (_gate)
-            {
-                while ((_queue.Count > 0 || _busy) && !_stopped)
-                {
-                    var left = deadline - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || !Monitor.Wait(_gate, left))
-                    {
-                        throw new TimeoutException($"The main thread was not idle within {timeout.TotalSeconds} s.");
-                    }
-                }
-            }
-        }
-
         // Runs what is queued, then the last work, then stops; what is posted after the last work is dropped. A looper
         // that does not get there in time (stuck in some work) is stopped where it is.
         public void Quit(Action last, TimeSpan timeout)
@@ -169,8 +151,6 @@ namespace Android.App
                     Action work;
                     lock (_gate)
                     {
-                        _busy = false;
-                        Monitor.PulseAll(_gate);
                         while (_queue.Count == 0 && !_stopped)
                         {
                             Monitor.Wait(_gate);
@@ -182,7 +162,6 @@ namespace Android.App
                         }
 
                         work = _queue.Dequeue();
-                        _busy = true;
                     }
 
                     try
