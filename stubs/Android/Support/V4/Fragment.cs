@@ -17,8 +17,6 @@ namespace Android.Support.V4.App
 
     public class Fragment : Java.Lang.Object
     {
-        private FragmentManager _childFragmentManager;
-
         public Fragment()
         {
         }
@@ -62,12 +60,6 @@ namespace Android.Support.V4.App
         public virtual bool UserVisibleHint { get; set; } = true;
 
         public FragmentManager FragmentManager { get; internal set; }
-
-        public Fragment ParentFragment { get; internal set; }
-
-        public FragmentManager ChildFragmentManager => _childFragmentManager ??= new FragmentManager(this);
-
-        internal FragmentManager ChildManagerIfAny => _childFragmentManager;
 
         public LayoutInflater LayoutInflater => Activity?.LayoutInflater;
 

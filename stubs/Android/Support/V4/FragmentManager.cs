@@ -59,7 +59,6 @@ namespace Android.Support.V4.App
         public const int PopBackStackInclusive = 1;
 
         private readonly FragmentActivity _hostActivity;
-        private readonly Fragment _parent;
         private readonly List<Fragment> _active = new List<Fragment>();
         private readonly List<FragmentTransaction> _backStack = new List<FragmentTransaction>();
         private int _nextIndex;
@@ -67,11 +66,6 @@ namespace Android.Support.V4.App
         internal FragmentManager(FragmentActivity host)
         {
             _hostActivity = host;
-        }
-
-        internal FragmentManager(Fragment parent)
-        {
-            _parent = parent;
         }
 
         public event EventHandler BackStackChanged;
@@ -91,9 +85,7 @@ namespace Android.Support.V4.App
 
         public bool IsDestroyed => _hostActivity?.IsDestroyed ?? false;
 
-        internal FragmentActivity HostActivity => _hostActivity ?? _parent?.Activity;
-
-        private FragmentState HostState => _parent != null ? _parent.State : StateFor(_hostActivity.State);
+        private FragmentState HostState => StateFor(_hostActivity.State);
 
         // The state an activity's fragments are moved to while it is in the given state.
         internal static FragmentState StateFor(ActivityState state)
@@ -145,7 +137,7 @@ namespace Android.Support.V4.App
 
         internal void Execute(FragmentTransaction transaction)
         {
-            Device.RunNow(HostActivity, () =>
+            Device.RunNow(_hostActivity, () =>
             {
                 transaction.RunForward();
                 if (transaction.AddedToBackStack)
@@ -269,9 +261,8 @@ namespace Android.Support.V4.App
             if (f.State == FragmentState.Initializing)
             {
                 f.FragmentManager = this;
-                f.Activity = HostActivity;
-                f.ParentFragment = _parent;
-                f.OnAttach((Context)HostActivity);
+                f.Activity = _hostActivity;
+                f.OnAttach((Context)_hostActivity);
                 f.OnCreate(null);
                 f.State = FragmentState.Created;
             }
@@ -280,7 +271,7 @@ namespace Android.Support.V4.App
             {
                 var container = f.Container ?? (f.Id != 0 ? FindContainer(f.Id, f) : null);
                 f.Container = container;
-                var view = f.OnCreateView(LayoutInflater.From(HostActivity), container, null);
+                var view = f.OnCreateView(LayoutInflater.From(_hostActivity), container, null);
                 f.View = view;
                 if (view != null)
                 {
@@ -300,7 +291,6 @@ namespace Android.Support.V4.App
                 f.OnActivityCreated(null);
                 f.State = FragmentState.ActivityCreated;
                 f.AfterActivityCreated();
-                f.ChildManagerIfAny?.MoveAll(FragmentState.ActivityCreated);
             }
 
             if (target >= FragmentState.Started && f.State == FragmentState.ActivityCreated)
@@ -308,14 +298,12 @@ namespace Android.Support.V4.App
                 f.OnStart();
                 f.State = FragmentState.Started;
                 f.AfterStart();
-                f.ChildManagerIfAny?.MoveAll(FragmentState.Started);
             }
 
             if (target >= FragmentState.Resumed && f.State == FragmentState.Started)
             {
                 f.OnResume();
                 f.State = FragmentState.Resumed;
-                f.ChildManagerIfAny?.MoveAll(FragmentState.Resumed);
             }
         }
 
@@ -323,21 +311,18 @@ namespace Android.Support.V4.App
         {
             if (f.State == FragmentState.Resumed && target < FragmentState.Resumed)
             {
-                f.ChildManagerIfAny?.MoveAll(FragmentState.Started);
                 f.OnPause();
                 f.State = FragmentState.Started;
             }
 
             if (f.State == FragmentState.Started && target < FragmentState.Started)
             {
-                f.ChildManagerIfAny?.MoveAll(FragmentState.ActivityCreated);
                 f.OnStop();
                 f.State = FragmentState.ActivityCreated;
             }
 
             if (f.State == FragmentState.ActivityCreated && target < FragmentState.ActivityCreated)
             {
-                f.ChildManagerIfAny?.MoveAll(FragmentState.Created);
                 f.BeforeDestroyView();
                 f.OnDestroyView();
                 if (f.View != null && f.View.Parent is ViewGroup parent)
@@ -351,20 +336,18 @@ namespace Android.Support.V4.App
 
             if (f.State == FragmentState.Created && target < FragmentState.Created)
             {
-                f.ChildManagerIfAny?.MoveAll(FragmentState.Initializing);
                 f.OnDestroy();
                 f.OnDetach();
                 f.State = FragmentState.Initializing;
                 f.FragmentManager = null;
                 f.Activity = null;
-                f.ParentFragment = null;
                 f.Container = null;
             }
         }
 
         private ViewGroup FindContainer(int id, Fragment fragment)
         {
-            var view = _parent != null ? _parent.View?.FindViewById(id) : _hostActivity.FindViewById(id);
+            var view = _hostActivity.FindViewById(id);
             return view as ViewGroup ?? throw new ArgumentException(
                 $"No view found for id 0x{id:x} for fragment {fragment.GetType().Name}");
         }
@@ -372,7 +355,7 @@ namespace Android.Support.V4.App
         private bool PopWhile(Func<FragmentTransaction, bool> condition, int max)
         {
             var popped = false;
-            Device.RunNow(HostActivity, () =>
+            Device.RunNow(_hostActivity, () =>
             {
                 while (max-- > 0 && _backStack.Count > 0 && condition(_backStack[_backStack.Count - 1]))
                 {
