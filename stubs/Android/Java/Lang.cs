@@ -37,21 +37,4 @@ namespace Java.Lang
     {
         public static double Sqrt(double value) => System.Math.Sqrt(value);
     }
-
-    public interface IRunnable
-    {
-        void Run();
-    }
-
-    public class Runnable : Object, IRunnable
-    {
-        private readonly Action _action;
-
-        public Runnable(Action action)
-        {
-            _action = action;
-        }
-
-        public void Run() => _action?.Invoke();
-    }
 }

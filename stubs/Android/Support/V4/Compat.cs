@@ -1,4 +1,4 @@
-// Stand-in for the Android Support Library v4 (ContextCompat, ActivityCompat, NotificationCompat,
+// Stand-in for the Android Support Library v4 (ContextCompat, NotificationCompat,
 // NotificationManagerCompat, FingerprintManagerCompat, CancellationSignal, ObjectsCompat, SwipeRefreshLayout). Permissions answer from the device (Device.DeniedPermissions); notifications are recorded on
 // the device (Device.Notifications); the fingerprint reader is a test hook (FingerprintManagerCompat.Hardware...).
 using System;
@@ -29,16 +29,6 @@ namespace Android.Support.V4.Content
 
 namespace Android.Support.V4.App
 {
-    public static class ActivityCompat
-    {
-        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
-        {
-            activity.RequestPermissions(permissions, requestCode);
-        }
-
-        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
-    }
-
     public class NotificationCompat
     {
         public abstract class Style : Java.Lang.Object

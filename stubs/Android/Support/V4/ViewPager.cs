@@ -1,5 +1,5 @@
 // Stand-in for the Android Support Library v4 (Android.Support.V4.View.ViewPager, PagerAdapter and the fragment
-// pager adapters): the pager keeps its adapter and current page and, like Android, has the adapter instantiate
+// pager adapter): the pager keeps its adapter and current page and, like Android, has the adapter instantiate
 // the current page and OffscreenPageLimit pages on each side; changing CurrentItem tells the page-change
 // listeners. Fragment pages are added to the pager through the adapter's FragmentManager.
 using System;
@@ -293,54 +293,6 @@ namespace Android.Support.V4.App
         {
             _transaction ??= _fragmentManager.BeginTransaction();
             _transaction.Detach((Fragment)@object);
-        }
-
-        public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
-
-        public override void FinishUpdate(ViewGroup container)
-        {
-            var transaction = _transaction;
-            _transaction = null;
-            transaction?.CommitNowAllowingStateLoss();
-        }
-    }
-
-    public abstract class FragmentStatePagerAdapter : PagerAdapter
-    {
-        private readonly FragmentManager _fragmentManager;
-        private readonly Dictionary<int, Fragment> _fragments = new Dictionary<int, Fragment>();
-        private FragmentTransaction _transaction;
-
-        protected FragmentStatePagerAdapter(FragmentManager fm)
-        {
-            _fragmentManager = fm;
-        }
-
-        protected FragmentStatePagerAdapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
-        }
-
-        public abstract Fragment GetItem(int position);
-
-        public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
-        {
-            if (_fragments.TryGetValue(position, out var existing))
-            {
-                return existing;
-            }
-
-            _transaction ??= _fragmentManager.BeginTransaction();
-            var fragment = GetItem(position);
-            _fragments[position] = fragment;
-            _transaction.AddInto(container, fragment, null);
-            return fragment;
-        }
-
-        public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
-        {
-            _transaction ??= _fragmentManager.BeginTransaction();
-            _fragments.Remove(position);
-            _transaction.Remove((Fragment)@object);
         }
 
         public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object) => ((Fragment)@object).View == view;
