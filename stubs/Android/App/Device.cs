@@ -13,9 +13,8 @@
 // main thread, tears the app down there and stops the thread: work posted to it later (an await of the ended app
 // resuming, a late RunOnUiThread) is dropped, so it cannot reach the next launch.
 // Test hooks: Launch, Back, Reset, PushSensorEvent, RunOnMainThread (runs a test's action on the main thread and
-// waits for it), WaitForIdle (waits until the main thread has nothing queued or running), DeniedPermissions, and the
-// recorded Toasts, Dialogs, ExternalIntents, Notifications, Crashes and MissedViewIds (ids that FindViewById looked up
-// and found no view for).
+// waits for it), DeniedPermissions, and the recorded Toasts, Dialogs, ExternalIntents, Notifications, Crashes and
+// MissedViewIds (ids that FindViewById looked up and found no view for).
 // Reset also restores the other device test hooks (Build.VERSION.SdkInt,
 // FingerprintManagerCompat.HardwareDetected/FingerprintsEnrolled).
 using System;
@@ -219,12 +218,6 @@ namespace Android.App
             }
         }
 
-        // Test hook: waits until the main thread has nothing queued and runs nothing.
-        public static void WaitForIdle()
-        {
-            Looper?.WaitIdle(MainThreadTimeout);
-        }
-
         // Test hook: the device's sensor of this type reports the values to every registered listener.
         public static void PushSensorEvent(SensorType type, params float[] values)
         {
@@ -401,18 +394,11 @@ namespace Android.App
                 Quietly(() => TakeDown(activity));
             }
 
-            lock (Sync)
-            {
-                Stack.Clear();
-            }
-
             var application = Application;
             if (application != null)
             {
                 Quietly(application.OnTerminate);
             }
-
-            Application = null;
         }
 
         private static void RecordCrash(Exception ex)
@@ -498,12 +484,7 @@ namespace Android.App
 
             if (created.IsFinishing)
             {
-                lock (Sync)
-                {
-                    Stack.Remove(created);
-                }
-
-                created.PerformDestroy();
+                Destroy(created);
                 ResumeTop();
                 return;
             }
@@ -522,7 +503,6 @@ namespace Android.App
                     || (previous.Intent != null && previous.Intent.Flags.HasFlag(ActivityFlags.NoHistory));
                 if (noHistory)
                 {
-                    previous.IsFinishing = true;
                     Destroy(previous);
                 }
                 else if (previous.State == ActivityState.Started)
