@@ -79,10 +79,6 @@ namespace MvvmCross.Platforms.Android.Views
 
         public static IMvxViewModel LoadViewModel(MvxViewModelRequest request)
         {
-            if (request is MvxViewModelInstanceRequest instanceRequest && instanceRequest.ViewModelInstance != null)
-            {
-                return instanceRequest.ViewModelInstance;
-            }
             var provider = Mvx.IoCProvider ?? throw new MvxException("MvvmCross is not initialized: no IoC provider");
             var loader = provider.TryResolve(out IMvxViewModelLoader registered) ? registered : new MvxViewModelLoader();
             return loader.LoadViewModel(request, null);
