@@ -3,7 +3,8 @@
 // (MvxSingleton<IMvxMainThreadDispatcher>.Instance): at once on the UI thread, posted to it from another thread (the
 // value itself is stored at once); nothing is dispatched while nobody listens, and without a dispatcher it is raised
 // on the calling thread. Exceptions of the listeners are masked (traced) as the dispatcher masks them. The returned
-// task is complete at once. No public properties: subclasses are JSON round-tripped by the project.
+// task is complete at once. InvokeOnMainThread (for subclasses) runs any action the same way. No public properties:
+// subclasses are JSON round-tripped by the project.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
@@ -41,16 +42,21 @@ namespace MvvmCross.ViewModels
             {
                 return Task.CompletedTask;
             }
+            InvokeOnMainThread(() => PropertyChanged?.Invoke(this, changedArgs));
+            return Task.CompletedTask;
+        }
+
+        protected void InvokeOnMainThread(Action action, bool maskExceptions = true)
+        {
             var dispatcher = MvxSingleton<IMvxMainThreadDispatcher>.Instance;
             if (dispatcher != null)
             {
-                dispatcher.RequestMainThreadAction(() => PropertyChanged?.Invoke(this, changedArgs));
+                dispatcher.RequestMainThreadAction(action, maskExceptions);
             }
             else
             {
-                PropertyChanged?.Invoke(this, changedArgs);
+                action();
             }
-            return Task.CompletedTask;
         }
 
         private static string PropertyName(Expression body)

@@ -1,9 +1,8 @@
 // Stand-in for MvvmCross (MvvmCross.ViewModels): view model base. Lifecycle order (run by MvxViewModelLoader):
-// Start, Prepare(), Prepare(parameter), Initialize. InvokeOnMainThread runs through the main-thread dispatcher (at
-// once on the UI thread, posted to it from another thread on Android), or inline when there is none.
-using System;
+// Start, Prepare(), Prepare(parameter), Initialize. InvokeOnMainThread (from MvxNotifyPropertyChanged) runs through
+// the main-thread dispatcher (at once on the UI thread, posted to it from another thread on Android), or inline when
+// there is none.
 using System.Threading.Tasks;
-using MvvmCross.Base;
 
 namespace MvvmCross.ViewModels
 {
@@ -22,18 +21,5 @@ namespace MvvmCross.ViewModels
         }
 
         public virtual Task Initialize() => Task.CompletedTask;
-
-        protected void InvokeOnMainThread(Action action, bool maskExceptions = true)
-        {
-            var dispatcher = MvxSingleton<IMvxMainThreadDispatcher>.Instance;
-            if (dispatcher != null)
-            {
-                dispatcher.RequestMainThreadAction(action, maskExceptions);
-            }
-            else
-            {
-                action();
-            }
-        }
     }
 }
