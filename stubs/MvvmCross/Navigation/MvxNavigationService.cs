@@ -31,7 +31,7 @@ namespace MvvmCross.Navigation
         {
             var request = new MvxViewModelRequest(viewModelType, presentationBundle);
             var viewModel = Loader.LoadViewModel(request, null);
-            return await Show(viewModel, null, presentationBundle).ConfigureAwait(false);
+            return await Show(viewModel, presentationBundle).ConfigureAwait(false);
         }
 
         public async Task<bool> Navigate<TViewModel, TParameter>(TParameter param, IMvxBundle presentationBundle = null,
@@ -40,7 +40,7 @@ namespace MvvmCross.Navigation
         {
             var request = new MvxViewModelRequest(typeof(TViewModel), presentationBundle);
             var viewModel = Loader.LoadViewModel(request, param, null);
-            return await Show(viewModel, param, presentationBundle).ConfigureAwait(false);
+            return await Show(viewModel, presentationBundle).ConfigureAwait(false);
         }
 
         public async Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default)
@@ -60,7 +60,7 @@ namespace MvvmCross.Navigation
             return result;
         }
 
-        private async Task<bool> Show(IMvxViewModel viewModel, object parameter, IMvxBundle presentationBundle)
+        private async Task<bool> Show(IMvxViewModel viewModel, IMvxBundle presentationBundle)
         {
             var request = new MvxViewModelInstanceRequest(viewModel)
             {
@@ -68,7 +68,7 @@ namespace MvvmCross.Navigation
             };
             var dispatcher = ViewDispatcher;
             var result = dispatcher == null || await dispatcher.ShowViewModel(request).ConfigureAwait(false);
-            AfterNavigate?.Invoke(this, new NavigateEventArgs(viewModel, parameter, presentationBundle));
+            AfterNavigate?.Invoke(this, new NavigateEventArgs(viewModel));
             return result;
         }
 
