@@ -5,7 +5,6 @@ namespace MvvmCross.IoC
 {
     public interface IMvxIoCProvider
     {
-        bool CanResolve<T>() where T : class;
         bool CanResolve(Type type);
         T Resolve<T>() where T : class;
         object Resolve(Type type);
@@ -13,14 +12,10 @@ namespace MvvmCross.IoC
         bool TryResolve(Type type, out object resolved);
         T IoCConstruct<T>() where T : class;
         object IoCConstruct(Type type);
-        void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
-        void RegisterType(Type tFrom, Type tTo);
         void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class;
         void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class;
         void RegisterSingleton(Type tInterface, object theObject);
         void RegisterSingleton(Type tInterface, Func<object> theConstructor);
         TInterface ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
-        void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface;
-        void LazyConstructAndRegisterSingleton(Type tInterface, Type tType);
     }
 }

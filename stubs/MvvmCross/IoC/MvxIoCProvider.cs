@@ -1,5 +1,5 @@
-// Stand-in for MvvmCross (MvvmCross.IoC): IoC container with singletons, lazy singletons, types (new instance per
-// resolve) and constructor injection. IoCConstruct builds any concrete type with the longest public constructor whose
+// Stand-in for MvvmCross (MvvmCross.IoC): IoC container with singletons, lazy singletons and constructor injection.
+// IoCConstruct builds any concrete type with the longest public constructor whose
 // parameters all resolve (registered, or optional). Lazy singletons are built once, on first resolve; a failed build is
 // not cached. Thread-safe; a dependency cycle throws MvxIoCResolveException instead of overflowing the stack.
 using System;
@@ -17,8 +17,6 @@ namespace MvvmCross.IoC
 
         [ThreadStatic]
         private static HashSet<Type> _building;
-
-        public bool CanResolve<T>() where T : class => CanResolve(typeof(T));
 
         public bool CanResolve(Type type)
         {
@@ -102,11 +100,6 @@ namespace MvvmCross.IoC
             }
         }
 
-        public void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom
-            => RegisterType(typeof(TFrom), typeof(TTo));
-
-        public void RegisterType(Type tFrom, Type tTo) => SetResolver(tFrom, () => IoCConstruct(tTo));
-
         public void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class
             => RegisterSingleton(typeof(TInterface), theObject);
 
@@ -127,12 +120,6 @@ namespace MvvmCross.IoC
             RegisterSingleton(instance);
             return instance;
         }
-
-        public void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => LazyConstructAndRegisterSingleton(typeof(TInterface), typeof(TType));
-
-        public void LazyConstructAndRegisterSingleton(Type tInterface, Type tType)
-            => RegisterSingleton(tInterface, () => IoCConstruct(tType));
 
         private bool TryGetResolver(Type type, out Func<object> resolver)
         {
