@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross (MvvmCross.ViewModels): starts the app once by navigating to the first view model.
-// StartAsync runs only the first time (IsStarted is then true) until ResetStart.
+// StartAsync runs only the first time (IsStarted is then true).
 using System.Threading;
 using System.Threading.Tasks;
 using MvvmCross.Navigation;
@@ -11,8 +11,6 @@ namespace MvvmCross.ViewModels
         bool IsStarted { get; }
 
         Task StartAsync(object hint = null);
-
-        void ResetStart();
     }
 
     public abstract class MvxAppStart : IMvxAppStart
@@ -43,8 +41,6 @@ namespace MvvmCross.ViewModels
                 await navigation.ConfigureAwait(false);
             }
         }
-
-        public virtual void ResetStart() => Interlocked.Exchange(ref _startHasCommenced, 0);
 
         protected virtual Task NavigateToFirstViewModel(object hint = null) => Task.CompletedTask;
     }

@@ -22,8 +22,5 @@ namespace MvvmCross.ViewModels
         // Registers IMvxAppStart as MvxAppStart<TViewModel> (constructed now, like MvvmCross).
         protected void RegisterAppStart<TViewModel>() where TViewModel : IMvxViewModel
             => Mvx.IoCProvider.ConstructAndRegisterSingleton<IMvxAppStart, MvxAppStart<TViewModel>>();
-
-        protected void RegisterCustomAppStart<TMvxAppStart>() where TMvxAppStart : class, IMvxAppStart
-            => Mvx.IoCProvider.ConstructAndRegisterSingleton<IMvxAppStart, TMvxAppStart>();
     }
 }
