@@ -17,8 +17,6 @@ namespace MvvmCross.Commands
             _allowConcurrentExecutions = allowConcurrentExecutions;
         }
 
-        public bool IsRunning => _running > 0;
-
         protected bool CanStart => _allowConcurrentExecutions || _running == 0;
 
         protected async Task Run(Func<Task> execute)

@@ -1,6 +1,5 @@
 // Stand-in for MvvmCross (MvvmCross.Binding.BindingContext): a view's bindings and their data context (the view
 // model). Setting DataContext re-applies every registered binding to the new value.
-using System;
 using MvvmCross.Binding.Bindings;
 
 namespace MvvmCross.Binding.BindingContext
@@ -8,8 +7,6 @@ namespace MvvmCross.Binding.BindingContext
     public interface IMvxBindingContext
     {
         object DataContext { get; set; }
-
-        event EventHandler DataContextChanged;
 
         void RegisterBinding(object target, IMvxUpdateableBinding binding);
 

@@ -1,6 +1,5 @@
 // Stand-in for MvvmCross (MvvmCross.Binding.BindingContext): keeps a view's bindings. RegisterBinding gives the binding
 // the current data context at once; DataContext = x hands x to every binding; ClearAllBindings disposes them.
-using System;
 using System.Collections.Generic;
 using MvvmCross.Binding.Bindings;
 
@@ -8,20 +7,8 @@ namespace MvvmCross.Binding.BindingContext
 {
     public class MvxBindingContext : IMvxBindingContext
     {
-        private readonly List<KeyValuePair<object, IMvxUpdateableBinding>> _bindings =
-            new List<KeyValuePair<object, IMvxUpdateableBinding>>();
+        private readonly List<IMvxUpdateableBinding> _bindings = new List<IMvxUpdateableBinding>();
         private object _dataContext;
-
-        public MvxBindingContext()
-        {
-        }
-
-        public MvxBindingContext(object dataContext)
-        {
-            _dataContext = dataContext;
-        }
-
-        public event EventHandler DataContextChanged;
 
         public object DataContext
         {
@@ -31,9 +18,8 @@ namespace MvvmCross.Binding.BindingContext
                 _dataContext = value;
                 foreach (var binding in Snapshot())
                 {
-                    binding.Value.DataContext = value;
+                    binding.DataContext = value;
                 }
-                DataContextChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -41,7 +27,7 @@ namespace MvvmCross.Binding.BindingContext
         {
             lock (_bindings)
             {
-                _bindings.Add(new KeyValuePair<object, IMvxUpdateableBinding>(target, binding));
+                _bindings.Add(binding);
             }
             binding.DataContext = _dataContext;
         }
@@ -50,7 +36,7 @@ namespace MvvmCross.Binding.BindingContext
         {
             foreach (var binding in Snapshot())
             {
-                binding.Value.Dispose();
+                binding.Dispose();
             }
             lock (_bindings)
             {
@@ -58,7 +44,7 @@ namespace MvvmCross.Binding.BindingContext
             }
         }
 
-        private KeyValuePair<object, IMvxUpdateableBinding>[] Snapshot()
+        private IMvxUpdateableBinding[] Snapshot()
         {
             lock (_bindings)
             {

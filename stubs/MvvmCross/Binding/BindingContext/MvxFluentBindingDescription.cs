@@ -57,8 +57,6 @@ namespace MvvmCross.Binding.BindingContext
 
         public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
 
-        public MvxFluentBindingDescription<TTarget, TSource> OneTime() => Mode(MvxBindingMode.OneTime);
-
         void IMvxFluentBindingApplicable.Apply(IMvxBindingContext context)
         {
             if (_target == null)

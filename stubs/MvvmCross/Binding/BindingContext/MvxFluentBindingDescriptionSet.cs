@@ -1,5 +1,5 @@
-// Stand-in for MvvmCross (MvvmCross.Binding.BindingContext): fluent binding set. Bind(target) / Bind() (the owner)
-// collect descriptions; Apply() creates the bindings in the owner's BindingContext (they take its DataContext at once).
+// Stand-in for MvvmCross (MvvmCross.Binding.BindingContext): fluent binding set. Bind(target) collects
+// descriptions; Apply() creates the bindings in the owner's BindingContext (they take its DataContext at once).
 using System.Collections.Generic;
 
 namespace MvvmCross.Binding.BindingContext
@@ -14,8 +14,6 @@ namespace MvvmCross.Binding.BindingContext
         {
             _owner = bindingContextOwner;
         }
-
-        public MvxFluentBindingDescription<TOwningTarget, TSource> Bind() => Bind(_owner);
 
         public MvxFluentBindingDescription<TChildTarget, TSource> Bind<TChildTarget>(TChildTarget childTarget)
             where TChildTarget : class

@@ -52,8 +52,6 @@ namespace MvvmCross.Binding.Bindings
             }
         }
 
-        public IMvxTargetBinding TargetBinding => _targetBinding;
-
         public object DataContext
         {
             get => _dataContext;

@@ -14,8 +14,6 @@ namespace MvvmCross.Binding.Bindings.Target
         {
         }
 
-        protected bool IsUpdatingTarget => _isUpdatingTarget;
-
         public override void SetValue(object value)
         {
             var target = Target;
