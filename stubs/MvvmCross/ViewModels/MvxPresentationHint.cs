@@ -3,16 +3,5 @@ namespace MvvmCross.ViewModels
 {
     public class MvxPresentationHint
     {
-        public MvxPresentationHint()
-            : this(new MvxBundle())
-        {
-        }
-
-        public MvxPresentationHint(MvxBundle body)
-        {
-            Body = body ?? new MvxBundle();
-        }
-
-        public MvxBundle Body { get; }
     }
 }
