@@ -7,10 +7,6 @@ namespace MvvmCross.ViewModels
 {
     public class MvxViewModelRequest
     {
-        public MvxViewModelRequest()
-        {
-        }
-
         public MvxViewModelRequest(Type viewModelType, IMvxBundle presentationBundle = null)
         {
             ViewModelType = viewModelType;
@@ -19,7 +15,7 @@ namespace MvvmCross.ViewModels
 
         public Type ViewModelType { get; set; }
 
-        public IDictionary<string, string> PresentationValues { get; set; } = new Dictionary<string, string>();
+        public IDictionary<string, string> PresentationValues { get; set; }
     }
 
     public class MvxViewModelInstanceRequest : MvxViewModelRequest
