@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -116,6 +117,14 @@ namespace RenrorenApi
         public static string Get(this IDictionary<string, string> values, string key)
         {
             return values.TryGetValue(key, out var value) ? value : null;
+        }
+
+        /// <summary>
+        /// The digits of a text, in order (empty for null).
+        /// </summary>
+        public static string Digits(string text)
+        {
+            return new string((text ?? string.Empty).Where(char.IsDigit).ToArray());
         }
 
         public static bool TryParseAmount(string text, out decimal amount)

@@ -162,7 +162,7 @@ namespace RenrorenApi.Endpoints
 
         private static string MaskCell(string cell)
         {
-            var digits = new string((cell ?? string.Empty).Where(char.IsDigit).ToArray());
+            var digits = Http.Digits(cell);
             return digits.Length <= 3 ? digits : new string('*', digits.Length - 3) + digits.Substring(digits.Length - 3);
         }
 
@@ -182,7 +182,7 @@ namespace RenrorenApi.Endpoints
             var user = state.FindUserByLogin(input);
             if (user == null)
             {
-                var digits = new string(input.Where(char.IsDigit).ToArray());
+                var digits = Http.Digits(input);
                 var knownCard = digits.Length > 0 && state.ClubCards.Any(c => c.Number == digits || c.HolderIdNumber == digits);
                 return knownCard
                     ? Http.Json(OtpAnswer("555", "Not registered", "These details are not linked to an online account. Please register first."))

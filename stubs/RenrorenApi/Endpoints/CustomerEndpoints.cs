@@ -50,11 +50,6 @@ namespace RenrorenApi.Endpoints
             return Http.Json(new { result = Result(code, title, message) });
         }
 
-        private static string Digits(string text)
-        {
-            return new string((text ?? string.Empty).Where(char.IsDigit).ToArray());
-        }
-
         /// <summary>
         /// A date the app sent (ISO date-time or yyyy-MM-dd) as yyyy-MM-dd.
         /// </summary>
@@ -79,7 +74,7 @@ namespace RenrorenApi.Endpoints
                 return Refuse("400", "Account exists", "An account with this email address already exists. Please sign in.");
             }
 
-            var idNumber = string.IsNullOrWhiteSpace(body.Str("idNumber")) ? null : Digits(body.Str("idNumber"));
+            var idNumber = string.IsNullOrWhiteSpace(body.Str("idNumber")) ? null : Http.Digits(body.Str("idNumber"));
             var dateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? DateOnly(body.Str("dateOfBirthString"));
             var emailConsent = body.Bool("accEmailConsentInfo");
             var smsConsent = body.Bool("accSMSConsentInfo");
@@ -90,7 +85,7 @@ namespace RenrorenApi.Endpoints
             }
 
             ClubCard card = null;
-            var memberId = Digits(body.Str("memberID"));
+            var memberId = Http.Digits(body.Str("memberID"));
             if (memberId.Length > 0)
             {
                 card = state.FindCard(memberId);
@@ -141,7 +136,7 @@ namespace RenrorenApi.Endpoints
                 SaResident = body.Bool("SAResident"),
                 IdNumber = idNumber,
                 DateOfBirth = dateOfBirth,
-                CellNumber = Digits(body.Str("cellNumber")),
+                CellNumber = Http.Digits(body.Str("cellNumber")),
                 Address = new Address
                 {
                     Line1 = body.Str("addressLine1"),
@@ -199,7 +194,7 @@ namespace RenrorenApi.Endpoints
                 invalid.Add("invalidEmail");
             }
 
-            var cell = body.Str("cellNumber") == null ? user.CellNumber : Digits(body.Str("cellNumber"));
+            var cell = body.Str("cellNumber") == null ? user.CellNumber : Http.Digits(body.Str("cellNumber"));
             if (cell.Length != 10)
             {
                 invalid.Add("cellNumber");
@@ -230,7 +225,7 @@ namespace RenrorenApi.Endpoints
                 user.SaResident = body.Bool("SAResident");
             }
 
-            user.IdNumber = user.SaResident ? Digits(body.Str("idNumber") ?? user.IdNumber) : null;
+            user.IdNumber = user.SaResident ? Http.Digits(body.Str("idNumber") ?? user.IdNumber) : null;
             user.DateOfBirth = DateOnly(body.Str("dateOfBirth")) ?? user.DateOfBirth;
             user.CellNumber = cell;
             user.Address = new Address

@@ -224,7 +224,7 @@ namespace RenrorenApi.State
                 return null;
             }
 
-            var digits = new string(number.Where(char.IsDigit).ToArray());
+            var digits = Http.Digits(number);
 
             return ClubCards.FirstOrDefault(c => c.Number == digits);
         }
