@@ -21,9 +21,9 @@ namespace RenrorenApi
         public const string DefaultUrl = "http://127.0.0.1:5080";
 
         /// <summary>
-        /// Builds the API on url (port 0: a free port), its state read from seedPath or the seed.json that comes with it.
+        /// Builds the API on url (port 0: a free port), its state read from the seed.json that comes with it.
         /// </summary>
-        public static WebApplication Build(string url = DefaultUrl, string seedPath = null, LogLevel logLevel = LogLevel.Warning)
+        public static WebApplication Build(string url = DefaultUrl, LogLevel logLevel = LogLevel.Warning)
         {
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions
             {
@@ -32,7 +32,7 @@ namespace RenrorenApi
             });
             builder.WebHost.UseUrls(url);
             builder.Logging.SetMinimumLevel(logLevel);
-            builder.Services.AddSingleton(ApiState.Load(seedPath));
+            builder.Services.AddSingleton(ApiState.Load());
 
             var app = builder.Build();
 
@@ -57,9 +57,9 @@ namespace RenrorenApi
         /// <summary>
         /// Builds and starts the API; returns once it listens.
         /// </summary>
-        public static WebApplication Start(string url = DefaultUrl, string seedPath = null)
+        public static WebApplication Start(string url = DefaultUrl)
         {
-            var app = Build(url, seedPath);
+            var app = Build(url);
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }

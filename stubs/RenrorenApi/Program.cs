@@ -12,7 +12,7 @@ namespace RenrorenApi
             var index = System.Array.IndexOf(args, "--urls");
             var url = index >= 0 && index + 1 < args.Length ? args[index + 1] : ApiHost.DefaultUrl;
 
-            ApiHost.Build(url, null, LogLevel.Information).Run();
+            ApiHost.Build(url, LogLevel.Information).Run();
         }
     }
 }

@@ -123,29 +123,15 @@ namespace RenrorenApi.State
         private int _sequence = 1000;
 
         /// <summary>
-        /// Reads the seed: the given file, else seed.json beside the assembly, else the copy embedded in it.
+        /// Reads the seed: the copy of seed.json embedded in the assembly.
         /// </summary>
-        public static ApiState Load(string seedPath = null)
+        public static ApiState Load()
         {
             string json;
-
-            var besideAssembly = Path.Combine(AppContext.BaseDirectory, "seed.json");
-
-            if (!string.IsNullOrEmpty(seedPath))
+            using (var stream = typeof(ApiState).Assembly.GetManifestResourceStream("seed.json"))
+            using (var reader = new StreamReader(stream))
             {
-                json = File.ReadAllText(seedPath);
-            }
-            else if (File.Exists(besideAssembly))
-            {
-                json = File.ReadAllText(besideAssembly);
-            }
-            else
-            {
-                using (var stream = typeof(ApiState).Assembly.GetManifestResourceStream("seed.json"))
-                using (var reader = new StreamReader(stream))
-                {
-                    json = reader.ReadToEnd();
-                }
+                json = reader.ReadToEnd();
             }
 
             var state = new ApiState();
