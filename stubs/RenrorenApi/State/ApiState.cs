@@ -1,6 +1,6 @@
 // Stand-in for the retailer's REST API: the whole in-memory state, seeded from seed.json.
 // Endpoints change it under the Sync lock. Tests read it through ApiHost.State(app) and may call the test hooks
-// below (LatestOtp, CompletePayment, ValidatePatient, AddNotification, ExpireAccessTokens) while holding no lock.
+// below (LatestOtp, CompletePayment, ValidatePatient, AddNotification) while holding no lock.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -297,20 +297,6 @@ namespace RenrorenApi.State
             lock (Sync)
             {
                 Notifications.Add(notification);
-            }
-        }
-
-        /// <summary>
-        /// Test hook: every access token expires now (refresh tokens stay valid).
-        /// </summary>
-        public void ExpireAccessTokens()
-        {
-            lock (Sync)
-            {
-                foreach (var token in Tokens.Where(t => t.Kind == "access"))
-                {
-                    token.ExpiresAt = DateTime.UtcNow.AddSeconds(-1);
-                }
             }
         }
     }
