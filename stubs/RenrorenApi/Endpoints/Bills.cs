@@ -443,7 +443,7 @@ namespace RenrorenApi.Endpoints
                     easypayNumber = payment.Number,
                     transID = payment.TransId,
                     utilityResponseMessage = "Successful",
-                    requestDate = payment.Created.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                    requestDate = Http.Date(payment.Created),
                     requestTime = payment.Created.ToString("HH:mm:ss", CultureInfo.InvariantCulture),
                     prepaidElectricityData = meter == null || payment.Prepaid == null ? null : new
                     {
@@ -457,7 +457,7 @@ namespace RenrorenApi.Endpoints
                         saleTariff = payment.Prepaid.Tariff,
                         saleToken = payment.Prepaid.Token,
                         supplierGroupCode = meter.SupplierGroupCode,
-                        summaryMessage = $"{payment.Prepaid.Units} kWh for R{Http.Money(payment.Amount)}",
+                        summaryMessage = $"{payment.Prepaid.Units} kWh for {Http.Rand(payment.Amount)}",
                         token = payment.Prepaid.Token,
                         tokenTechnology = "02",
                         transactionSequenceNumber = payment.Prepaid.Sequence,

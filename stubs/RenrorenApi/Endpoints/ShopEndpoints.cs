@@ -269,7 +269,7 @@ namespace RenrorenApi.Endpoints
                         description = p.Description,
                         imageUrl = p.ImageUrl,
                         name = p.Name,
-                        pricevalue = "R" + Http.Money(p.Price)
+                        pricevalue = Http.Rand(p.Price)
                     })
             };
         }
