@@ -108,8 +108,6 @@ namespace Android.Gms.Analytics
             public EventBuilder SetCategory(string category) => Set("&ec", category);
 
             public EventBuilder SetAction(string action) => Set("&ea", action);
-
-            public EventBuilder SetLabel(string label) => Set("&el", label);
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for ZXing.Net.Mobile (ZXing.Mobile.MobileBarcodeScanner, MobileBarcodeScanningOptions, ZXing.Result):
-// there is no camera; Scan() returns what the test hook MobileBarcodeScanner.NextScanText says the camera reads
+// there is no camera; Scan(options) returns what the test hook MobileBarcodeScanner.NextScanText says the camera reads
 // (null: the user backs out of the scanner, as a null result). Scanning needs the camera permission
 // (Android.App.Device.DeniedPermissions).
 using System;
@@ -11,8 +11,6 @@ namespace ZXing.Mobile
     public class MobileBarcodeScanningOptions
     {
         public bool AutoRotate { get; set; } = true;
-
-        public bool TryHarder { get; set; }
     }
 
     public class MobileBarcodeScanner
@@ -26,8 +24,6 @@ namespace ZXing.Mobile
         {
             IsInitialized = true;
         }
-
-        public Task<Result> Scan() => Scan(new MobileBarcodeScanningOptions());
 
         public Task<Result> Scan(MobileBarcodeScanningOptions options)
         {
