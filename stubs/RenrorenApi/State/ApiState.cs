@@ -1,6 +1,6 @@
 // Stand-in for the retailer's REST API: the whole in-memory state, seeded from seed.json.
 // Endpoints change it under the Sync lock. Tests read it through ApiHost.State(app) and may call the test hooks
-// below (LatestOtp, CompletePayment, ValidatePatient, AddNotification, ExpireAccessTokens) while holding no lock.
+// below (LatestOtp, CompletePayment, ValidatePatient, AddNotification) while holding no lock.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -123,29 +123,15 @@ namespace RenrorenApi.State
         private int _sequence = 1000;
 
         /// <summary>
-        /// Reads the seed: the given file, else seed.json beside the assembly, else the copy embedded in it.
+        /// Reads the seed: the copy of seed.json embedded in the assembly.
         /// </summary>
-        public static ApiState Load(string seedPath = null)
+        public static ApiState Load()
         {
             string json;
-
-            var besideAssembly = Path.Combine(AppContext.BaseDirectory, "seed.json");
-
-            if (!string.IsNullOrEmpty(seedPath))
+            using (var stream = typeof(ApiState).Assembly.GetManifestResourceStream("seed.json"))
+            using (var reader = new StreamReader(stream))
             {
-                json = File.ReadAllText(seedPath);
-            }
-            else if (File.Exists(besideAssembly))
-            {
-                json = File.ReadAllText(besideAssembly);
-            }
-            else
-            {
-                using (var stream = typeof(ApiState).Assembly.GetManifestResourceStream("seed.json"))
-                using (var reader = new StreamReader(stream))
-                {
-                    json = reader.ReadToEnd();
-                }
+                json = reader.ReadToEnd();
             }
 
             var state = new ApiState();
@@ -224,7 +210,7 @@ namespace RenrorenApi.State
                 return null;
             }
 
-            var digits = new string(number.Where(char.IsDigit).ToArray());
+            var digits = Http.Digits(number);
 
             return ClubCards.FirstOrDefault(c => c.Number == digits);
         }
@@ -311,20 +297,6 @@ namespace RenrorenApi.State
             lock (Sync)
             {
                 Notifications.Add(notification);
-            }
-        }
-
-        /// <summary>
-        /// Test hook: every access token expires now (refresh tokens stay valid).
-        /// </summary>
-        public void ExpireAccessTokens()
-        {
-            lock (Sync)
-            {
-                foreach (var token in Tokens.Where(t => t.Kind == "access"))
-                {
-                    token.ExpiresAt = DateTime.UtcNow.AddSeconds(-1);
-                }
             }
         }
     }
