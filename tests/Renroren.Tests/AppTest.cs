@@ -103,6 +103,13 @@ namespace Renroren.Tests
         {
             Launch();
             Tap(Shown<StartViewModel>().LoginCommand);
+            Login(username, password);
+            return Shown<GlobalNavigationViewModel>();
+        }
+
+        /// <summary>On the sign-in screen: types the user name and password and taps sign in; returns the screen.</summary>
+        protected LoginViewModel Login(string username, string password)
+        {
             var login = Shown<LoginViewModel>();
             OnMainThread(() =>
             {
@@ -110,7 +117,7 @@ namespace Renroren.Tests
                 login.Password = password;
             });
             Tap(login.LoginCommand);
-            return Shown<GlobalNavigationViewModel>();
+            return login;
         }
 
         /// <summary>The view model of type T on screen: the top activity's or one of its fragments'.</summary>

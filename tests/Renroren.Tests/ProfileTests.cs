@@ -175,13 +175,7 @@ namespace Renroren.Tests
         private GlobalNavigationViewModel SignInAgain()
         {
             Tap(Shown<StartViewModel>().LoginCommand);
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = SeededEmail;
-                login.Password = SeededPassword;
-            });
-            Tap(login.LoginCommand);
+            Login(SeededEmail, SeededPassword);
             return Shown<GlobalNavigationViewModel>();
         }
     }

@@ -241,13 +241,7 @@ namespace Renroren.Tests
             Tap(home.ShowMoreMenuCommand);
             Tap(Shown<MoreMenuViewModel>().SignOutCommand);
             Tap(Shown<StartViewModel>().LoginCommand);
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = "lerato@example.com";
-                login.Password = "Secret12";
-            });
-            Tap(login.LoginCommand);
+            Login("lerato@example.com", "Secret12");
             Shown<GlobalNavigationViewModel>();
         }
 

@@ -43,18 +43,6 @@ namespace Renroren.Tests
         {
             WaitFor(() => Seeded.AppVersion != null, "the home's version check");
         }
-
-        protected LoginViewModel Login(string username, string password)
-        {
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = username;
-                login.Password = password;
-            });
-            Tap(login.LoginCommand);
-            return login;
-        }
     }
 
     public class SignInTests : SessionTest
