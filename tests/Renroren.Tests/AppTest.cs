@@ -120,6 +120,20 @@ namespace Renroren.Tests
             return login;
         }
 
+        /// <summary>
+        /// Waits until the home has made its start calls; the last is the app version check, which the API records.
+        /// </summary>
+        protected void WaitForHome(string email = SeededEmail)
+        {
+            WaitFor(() =>
+            {
+                lock (State.Sync)
+                {
+                    return State.FindUserByEmail(email).AppVersion != null;
+                }
+            }, "the home's version check");
+        }
+
         /// <summary>The view model of type T on screen: the top activity's or one of its fragments'.</summary>
         protected T Shown<T>() where T : class, IMvxViewModel
         {

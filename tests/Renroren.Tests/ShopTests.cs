@@ -25,13 +25,7 @@ namespace Renroren.Tests
         {
             SignIn(email, password);
             var home = Shown<HomeViewModel>();
-            WaitFor(() =>
-            {
-                lock (State.Sync)
-                {
-                    return State.FindUserByEmail(email).AppVersion != null;
-                }
-            }, "the home tab's version check");
+            WaitForHome(email);
             WaitFor(() => !home.IsBusy, "the home tab to finish loading");
             return home;
         }

@@ -35,14 +35,6 @@ namespace Renroren.Tests
                 }
             }
         }
-
-        /// <summary>
-        /// Waits until the home has made its start calls; the last is the app version check, which the API records.
-        /// </summary>
-        protected void WaitForHome()
-        {
-            WaitFor(() => Seeded.AppVersion != null, "the home's version check");
-        }
     }
 
     public class SignInTests : SessionTest
