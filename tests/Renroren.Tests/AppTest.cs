@@ -145,20 +145,22 @@ namespace Renroren.Tests
         /// <summary>The view models on screen now: the top activity's, then its fragments'.</summary>
         protected static IEnumerable<IMvxViewModel> OnScreen()
         {
-            var activity = Device.CurrentActivity;
-            if (activity is IMvxView view && view.ViewModel != null)
+            return ViewsOf(Device.CurrentActivity).Select(view => view.ViewModel).Where(viewModel => viewModel != null);
+        }
+
+        /// <summary>The views of an activity: the activity, then its fragments.</summary>
+        protected static IEnumerable<IMvxView> ViewsOf(Android.App.Activity activity)
+        {
+            if (activity is IMvxView view)
             {
-                yield return view.ViewModel;
+                yield return view;
             }
 
             if (activity is FragmentActivity host)
             {
                 foreach (var fragment in host.SupportFragmentManager.Fragments.OfType<IMvxView>())
                 {
-                    if (fragment.ViewModel != null)
-                    {
-                        yield return fragment.ViewModel;
-                    }
+                    yield return fragment;
                 }
             }
         }

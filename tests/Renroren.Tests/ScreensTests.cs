@@ -20,7 +20,6 @@ using Renroren.Models.ShoppingLists;
 using Renroren.ViewModels;
 using Xunit;
 using Fragment = Android.Support.V4.App.Fragment;
-using FragmentActivity = Android.Support.V4.App.FragmentActivity;
 
 namespace Renroren.Tests
 {
@@ -170,21 +169,7 @@ namespace Renroren.Tests
         // The views the device holds now: its activities and their fragments.
         private static IEnumerable<IMvxView> Views()
         {
-            foreach (var activity in Device.Activities)
-            {
-                if (activity is IMvxView view)
-                {
-                    yield return view;
-                }
-
-                if (activity is FragmentActivity host)
-                {
-                    foreach (var fragment in host.SupportFragmentManager.Fragments.OfType<IMvxView>())
-                    {
-                        yield return fragment;
-                    }
-                }
-            }
+            return Device.Activities.SelectMany(ViewsOf);
         }
     }
 }
