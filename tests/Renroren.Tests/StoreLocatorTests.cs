@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Renroren.Tests
 {
-    public class StoreLocatorTests : AppTest
+    public class StoreLocatorTests : ShellTest
     {
         private const string EnableLocation = "Enable location access in settings to view stores nearest to you\nor search for one above.";
 
@@ -252,10 +252,7 @@ namespace Renroren.Tests
 
         private StoreLocatorViewModel OpenLocator(GlobalNavigationViewModel from)
         {
-            var before = Navigated.OfType<StoreLocatorViewModel>().Count();
-            Tap(from.StoreLocatorCommand);
-            WaitFor(() => Navigated.OfType<StoreLocatorViewModel>().Count() > before, "the store locator");
-            return Navigated.OfType<StoreLocatorViewModel>().Last();
+            return Opens<StoreLocatorViewModel>(from.StoreLocatorCommand);
         }
 
         private static int[] Ids(StoreResultsBaseViewModel tab)
