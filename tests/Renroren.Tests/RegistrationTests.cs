@@ -299,15 +299,12 @@ namespace Renroren.Tests
         {
             OnMainThread(() =>
             {
-                OnMainThread(() =>
-                {
-                    form.FirstName = firstName;
-                    form.LastName = "Mokoena";
-                    form.EmailAddress = email;
-                    form.CellNumber = "0821110000";
-                    form.Password = "Secret12";
-                    form.ConfirmPassword = "Secret12";
-                });
+                form.FirstName = firstName;
+                form.LastName = "Mokoena";
+                form.EmailAddress = email;
+                form.CellNumber = "0821110000";
+                form.Password = "Secret12";
+                form.ConfirmPassword = "Secret12";
                 if (!form.HasAcceptedTermsAndConditions)
                 {
                     form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
