@@ -52,6 +52,8 @@ namespace Renroren.Tests
         {
             Launch();
             var start = Shown<StartViewModel>();
+            Assert.IsType<StartView>(Device.CurrentActivity);
+            Assert.Same(start, ((StartView)Device.CurrentActivity).ViewModel);
             Assert.False(start.HasVirtualClubCard);
 
             Tap(start.LoginCommand);
