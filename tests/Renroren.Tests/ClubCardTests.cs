@@ -199,7 +199,10 @@ namespace Renroren.Tests
             var home = SignInToHome();
             EditApi(api => api.Tokens.Clear());
             Tap(home.ScrollToRefreshCommand);
-            Shown<ErrorViewModel>();
+            var refreshError = Shown<ErrorViewModel>();
+            Assert.Equal("Connection error", refreshError.Heading);
+            Assert.Equal("Please refresh the screen or try again later.", refreshError.Message);
+            Assert.Equal("Hi Thandi!", home.Greeting);
             Device.Back();
             Shown<GlobalNavigationViewModel>();
 

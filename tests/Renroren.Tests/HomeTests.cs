@@ -132,22 +132,6 @@ namespace Renroren.Tests
         }
 
         [Fact]
-        public void RefreshThatTheServerRefusesShowsAConnectionError()
-        {
-            SignIn();
-            var home = Shown<HomeViewModel>();
-            WaitFor(() => home.MessageCount == 3, "the home dashboard");
-
-            EditApi(api => api.Tokens.Clear());
-            Tap(home.ScrollToRefreshCommand);
-
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal("Connection error", error.Heading);
-            Assert.Equal("Please refresh the screen or try again later.", error.Message);
-            Assert.Equal("Hi Thandi!", home.Greeting);
-        }
-
-        [Fact]
         public void PharmacyMenuCommandsReachTheirScreensForAValidatedPatient()
         {
             SignIn();
