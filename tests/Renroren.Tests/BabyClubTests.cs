@@ -20,7 +20,7 @@ namespace Renroren.Tests
     public class BabyClubTests : AppTest
     {
         [Fact]
-        public void OptingInAsPregnantShowsTheExpectedDateAndOpensTheHub()
+        public void OptingInAsPregnantShowsTheExpectedDateAndEachHubEntryOpensTheStampCards()
         {
             var decision = OpenDecision();
 
@@ -32,11 +32,33 @@ namespace Renroren.Tests
             Assert.Equal("15 Jan 2027", pregnant.ExpectedDateFormatted);
 
             Tap(pregnant.OptInCommand);
-            Shown<BabyClubHomeViewModel>();
+            var hub = Shown<BabyClubHomeViewModel>();
             Assert.IsType<BabyClubHomeView>(Device.CurrentActivity);
             Assert.Equal(
                 new[] { "Your Stamp Cards", "Shop Mother and Baby", "Clinic Booking", "Milestone Monitor", "Baby Hub", "My BabyClub Profile" },
                 MenuRows().Select(row => row.FindViewById<RenrorenTextView>(Resource.Id.tvBabyClubMenuTitle).Text));
+
+            for (var row = 0; row < 6; row++)
+            {
+                var before = Navigated.OfType<YourStampCardViewModel>().Count();
+                MenuRows()[row].PerformClick();
+                WaitFor(() => Navigated.OfType<YourStampCardViewModel>().Count() == before + 1, "the stamp cards from row " + row);
+                Assert.IsType<YourStampCardView>(Device.CurrentActivity);
+                if (row < 5)
+                {
+                    Device.Back();
+                    Assert.Same(hub, Shown<BabyClubHomeViewModel>());
+                }
+            }
+
+            var stampCards = Shown<YourStampCardViewModel>();
+            Tap(stampCards.BrandACommand);
+            Assert.Equal("BabyClub", Shown<BrandAViewModel>().Heading);
+            Assert.IsType<BrandAView>(Device.CurrentActivity);
+            Device.Back();
+            Tap(Shown<YourStampCardViewModel>().BrandBCommand);
+            Shown<BrandBViewModel>();
+            Assert.IsType<BrandBView>(Device.CurrentActivity);
         }
 
         [Fact]
@@ -62,36 +84,6 @@ namespace Renroren.Tests
 
             Tap(parent.OptInCommand);
             Shown<BabyClubHomeViewModel>();
-        }
-
-        [Fact]
-        public void EveryHubEntryOpensTheStampCardsAndTheirBrands()
-        {
-            Tap(OpenDecision().CurrentPragnantCommand);
-            Tap(Shown<OtpInCurrentlyPregnantViewModel>().OptInCommand);
-            var hub = Shown<BabyClubHomeViewModel>();
-
-            for (var row = 0; row < 6; row++)
-            {
-                var before = Navigated.OfType<YourStampCardViewModel>().Count();
-                MenuRows()[row].PerformClick();
-                WaitFor(() => Navigated.OfType<YourStampCardViewModel>().Count() == before + 1, "the stamp cards from row " + row);
-                Assert.IsType<YourStampCardView>(Device.CurrentActivity);
-                if (row < 5)
-                {
-                    Device.Back();
-                    Assert.Same(hub, Shown<BabyClubHomeViewModel>());
-                }
-            }
-
-            var stampCards = Shown<YourStampCardViewModel>();
-            Tap(stampCards.BrandACommand);
-            Assert.Equal("BabyClub", Shown<BrandAViewModel>().Heading);
-            Assert.IsType<BrandAView>(Device.CurrentActivity);
-            Device.Back();
-            Tap(Shown<YourStampCardViewModel>().BrandBCommand);
-            Shown<BrandBViewModel>();
-            Assert.IsType<BrandBView>(Device.CurrentActivity);
         }
 
         private OptInPragnantDecisionViewModel OpenDecision()
