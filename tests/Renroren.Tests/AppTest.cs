@@ -103,6 +103,13 @@ namespace Renroren.Tests
         {
             Launch();
             Tap(Shown<StartViewModel>().LoginCommand);
+            Login(username, password);
+            return Shown<GlobalNavigationViewModel>();
+        }
+
+        /// <summary>On the sign-in screen: types the user name and password and taps sign in; returns the screen.</summary>
+        protected LoginViewModel Login(string username, string password)
+        {
             var login = Shown<LoginViewModel>();
             OnMainThread(() =>
             {
@@ -110,7 +117,21 @@ namespace Renroren.Tests
                 login.Password = password;
             });
             Tap(login.LoginCommand);
-            return Shown<GlobalNavigationViewModel>();
+            return login;
+        }
+
+        /// <summary>
+        /// Waits until the home has made its start calls; the last is the app version check, which the API records.
+        /// </summary>
+        protected void WaitForHome(string email = SeededEmail)
+        {
+            WaitFor(() =>
+            {
+                lock (State.Sync)
+                {
+                    return State.FindUserByEmail(email).AppVersion != null;
+                }
+            }, "the home's version check");
         }
 
         /// <summary>The view model of type T on screen: the top activity's or one of its fragments'.</summary>
@@ -124,20 +145,22 @@ namespace Renroren.Tests
         /// <summary>The view models on screen now: the top activity's, then its fragments'.</summary>
         protected static IEnumerable<IMvxViewModel> OnScreen()
         {
-            var activity = Device.CurrentActivity;
-            if (activity is IMvxView view && view.ViewModel != null)
+            return ViewsOf(Device.CurrentActivity).Select(view => view.ViewModel).Where(viewModel => viewModel != null);
+        }
+
+        /// <summary>The views of an activity: the activity, then its fragments.</summary>
+        protected static IEnumerable<IMvxView> ViewsOf(Android.App.Activity activity)
+        {
+            if (activity is IMvxView view)
             {
-                yield return view.ViewModel;
+                yield return view;
             }
 
             if (activity is FragmentActivity host)
             {
                 foreach (var fragment in host.SupportFragmentManager.Fragments.OfType<IMvxView>())
                 {
-                    if (fragment.ViewModel != null)
-                    {
-                        yield return fragment.ViewModel;
-                    }
+                    yield return fragment;
                 }
             }
         }

@@ -241,13 +241,7 @@ namespace Renroren.Tests
             Tap(home.ShowMoreMenuCommand);
             Tap(Shown<MoreMenuViewModel>().SignOutCommand);
             Tap(Shown<StartViewModel>().LoginCommand);
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = "lerato@example.com";
-                login.Password = "Secret12";
-            });
-            Tap(login.LoginCommand);
+            Login("lerato@example.com", "Secret12");
             Shown<GlobalNavigationViewModel>();
         }
 
@@ -305,15 +299,12 @@ namespace Renroren.Tests
         {
             OnMainThread(() =>
             {
-                OnMainThread(() =>
-                {
-                    form.FirstName = firstName;
-                    form.LastName = "Mokoena";
-                    form.EmailAddress = email;
-                    form.CellNumber = "0821110000";
-                    form.Password = "Secret12";
-                    form.ConfirmPassword = "Secret12";
-                });
+                form.FirstName = firstName;
+                form.LastName = "Mokoena";
+                form.EmailAddress = email;
+                form.CellNumber = "0821110000";
+                form.Password = "Secret12";
+                form.ConfirmPassword = "Secret12";
                 if (!form.HasAcceptedTermsAndConditions)
                 {
                     form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();

@@ -35,26 +35,6 @@ namespace Renroren.Tests
                 }
             }
         }
-
-        /// <summary>
-        /// Waits until the home has made its start calls; the last is the app version check, which the API records.
-        /// </summary>
-        protected void WaitForHome()
-        {
-            WaitFor(() => Seeded.AppVersion != null, "the home's version check");
-        }
-
-        protected LoginViewModel Login(string username, string password)
-        {
-            var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = username;
-                login.Password = password;
-            });
-            Tap(login.LoginCommand);
-            return login;
-        }
     }
 
     public class SignInTests : SessionTest
@@ -72,6 +52,8 @@ namespace Renroren.Tests
         {
             Launch();
             var start = Shown<StartViewModel>();
+            Assert.IsType<StartView>(Device.CurrentActivity);
+            Assert.Same(start, ((StartView)Device.CurrentActivity).ViewModel);
             Assert.False(start.HasVirtualClubCard);
 
             Tap(start.LoginCommand);
