@@ -50,7 +50,8 @@ namespace Renroren.Helpers
 
         /// <summary>
         /// Forgets the signed-in user: tokens, password, customer, ClubCard, pharmacy and medical aid details.
-        /// The app settings (shake, walkthrough, tutorial) and the remembered username stay.
+        /// The app settings (remember me, shake, biometric sign-in, walkthrough, tutorial), the username when remember
+        /// me is set, and the virtual ClubCard the start screen shows (full name, barcode, virtual card type) stay.
         /// </summary>
         void Clear();
 

@@ -7,8 +7,8 @@ namespace Renroren.Droid.Views
 {
     /// <summary>
     /// The ClubCard rewards gauge: a top half circle for cashback progress and a bottom half circle for double
-    /// points progress (angles 0 to 180), with the amounts left, the points earned and the period as text, and a
-    /// GIF played on a half when its reward is reached (relative time 0 plays it, 1 stops it).
+    /// points progress (angles 0 to 180), holding the amounts left, the points earned and the period it is given, and
+    /// drawing a GIF on a half whose reward is not yet reached (relative time 0 plays it, 1 stops it).
     /// </summary>
     public class Circle : View
     {

@@ -66,7 +66,7 @@ namespace MvvmCross.Platforms.Android.Views
             BindingContext?.ClearAllBindings();
         }
 
-        // A view model for a view shown without one; null when the view has no view model type (e.g. the splash).
+        // A view model for a view shown without one; null when the view has no view model type.
         public static IMvxViewModel LoadViewModel(Type viewType)
         {
             var viewModelType = MvxAndroidViewsContainer.GetViewModelType(viewType);
