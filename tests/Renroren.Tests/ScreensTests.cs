@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -46,6 +47,14 @@ namespace Renroren.Tests
             var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
             var failures = new List<string>();
             var seen = new HashSet<Type>();
+            Action<Activity> started = activity =>
+            {
+                if (!activity.IsFinishing)
+                {
+                    _started.Enqueue(activity);
+                }
+            };
+            Device.ActivityCreated += started;
             // A fragment already shown in its host (a pager's page) is not navigated to on its own.
             foreach (var viewType in ViewTypes().Where(t => !(typeof(Fragment).IsAssignableFrom(t) && seen.Contains(t))))
             {
@@ -80,6 +89,7 @@ namespace Renroren.Tests
                 }
             }
 
+            Device.ActivityCreated -= started;
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         }
 
@@ -166,10 +176,15 @@ namespace Renroren.Tests
             return typeof(Resource.Id).GetFields().FirstOrDefault(f => (int)f.GetValue(null) == id)?.Name ?? id.ToString();
         }
 
-        // The views the device holds now: its activities and their fragments.
-        private static IEnumerable<IMvxView> Views()
+        // Every activity started in the test that did not finish in its OnCreate: a no-history screen (e.g.
+        // TransactionStatusView) is finished as soon as another starts, such as an error screen that an earlier
+        // screen's load still opens.
+        private readonly ConcurrentQueue<Activity> _started = new ConcurrentQueue<Activity>();
+
+        // The views the device holds now and those it started: the activities and their fragments.
+        private IEnumerable<IMvxView> Views()
         {
-            return Device.Activities.SelectMany(ViewsOf);
+            return Device.Activities.Union(_started).SelectMany(ViewsOf);
         }
     }
 }
