@@ -5,7 +5,11 @@ using System.Linq;
 using System.Threading;
 using Akavache;
 using Android.App;
+using Android.Support.Design.Widget;
 using Android.Support.V4.App;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -102,7 +106,7 @@ namespace Renroren.Tests
         protected GlobalNavigationViewModel SignIn(string username = SeededEmail, string password = SeededPassword)
         {
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
             Login(username, password);
             return Shown<GlobalNavigationViewModel>();
         }
@@ -111,12 +115,9 @@ namespace Renroren.Tests
         protected LoginViewModel Login(string username, string password)
         {
             var login = Shown<LoginViewModel>();
-            OnMainThread(() =>
-            {
-                login.Username = username;
-                login.Password = password;
-            });
-            Tap(login.LoginCommand);
+            Type("Email or ClubCard no.", username);
+            Type("Password", password);
+            Click("Sign in");
             return login;
         }
 
@@ -163,6 +164,99 @@ namespace Renroren.Tests
                     yield return fragment;
                 }
             }
+        }
+
+        /// <summary>
+        /// The views the user sees now, read on the main thread: the top activity's window, its fragments' views in it,
+        /// lists laid out (as a phone lays out a list on screen).
+        /// </summary>
+        protected static IReadOnlyList<View> Seen()
+        {
+            return OnMainThread(() =>
+            {
+                var seen = new List<View>();
+                if (Device.CurrentActivity != null)
+                {
+                    Collect(Device.CurrentActivity.Window.DecorView, seen);
+                }
+
+                return seen;
+            });
+        }
+
+        private static void Collect(View view, List<View> seen)
+        {
+            if (view.Visibility != ViewStates.Visible)
+            {
+                return;
+            }
+
+            seen.Add(view);
+            if (view is RecyclerView list && list.GetAdapter() != null && list.ChildCount != list.GetAdapter().ItemCount)
+            {
+                list.LayoutItems();
+            }
+
+            for (var i = 0; i < (view as ViewGroup)?.ChildCount; i++)
+            {
+                Collect(((ViewGroup)view).GetChildAt(i), seen);
+            }
+        }
+
+        /// <summary>The texts shown on screen now, the fields' error messages among them.</summary>
+        protected static IReadOnlyList<string> Texts()
+        {
+            return OnMainThread(() => Seen()
+                .Select(view => view is TextInputLayout field ? (field.ErrorEnabled ? field.Error : null) : (view as TextView)?.Text)
+                .Where(text => !string.IsNullOrEmpty(text))
+                .ToList());
+        }
+
+        /// <summary>Waits for the first shown view that matches, read on the main thread; the timeout lists the texts shown.</summary>
+        protected static T Find<T>(Func<T, bool> match, string what) where T : View
+        {
+            var clock = Stopwatch.StartNew();
+            T found;
+            while ((found = OnMainThread(() => Seen().OfType<T>().LastOrDefault(view => view.Enabled && match(view)))) == null)
+            {
+                if (clock.Elapsed > Timeout)
+                {
+                    throw new TimeoutException($"Timed out waiting for {what}. Shown: " + string.Join(" | ", Texts()));
+                }
+
+                Thread.Sleep(20);
+            }
+
+            return found;
+        }
+
+        /// <summary>Waits until a text shown on screen holds the text.</summary>
+        protected static void WaitForText(string text)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Texts().Any(shown => shown.Contains(text)))
+            {
+                if (clock.Elapsed > Timeout)
+                {
+                    throw new TimeoutException($"Timed out waiting for \"{text}\" on screen. Shown: " + string.Join(" | ", Texts()));
+                }
+
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Taps the shown view labelled so: its text or its content description.</summary>
+        protected static void Click(string label)
+        {
+            Find<View>(view => (view as TextView)?.Text == label || view.ContentDescription == label, $"a view labelled \"{label}\"")
+                .PerformClick();
+        }
+
+        /// <summary>Types the text into the shown field with this hint (its own, or its TextInputLayout's).</summary>
+        protected static void Type(string hint, string text)
+        {
+            var field = Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+            OnMainThread(() => field.Text = text);
         }
 
         /// <summary>The latest view model of type T navigated to since the launch (whether or not it is on screen).</summary>

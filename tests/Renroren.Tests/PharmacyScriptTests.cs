@@ -167,7 +167,7 @@ namespace Renroren.Tests
             var row = YourScripts(menu).ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
             OnMainThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
             var form = Shown<RequestRepeatViewModel>();
-            WaitFor(() => form.PreferredPharmacy != null, "the script's pharmacy");
+            WaitFor(() => form.PreferredPharmacy != null && form.Name != null, "the script's pharmacy and patient");
             Assert.Equal(("Thandi Nkosi", "0821234567", "Renroren Sea Point"), (form.Name, form.ContactNumber, form.PreferredPharmacy.Name));
             Assert.False(form.IsPaymentMethodMedicalAid);
             Tap(form.SubmitCommand);

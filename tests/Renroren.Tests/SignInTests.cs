@@ -56,15 +56,17 @@ namespace Renroren.Tests
             Assert.Same(start, ((StartView)Device.CurrentActivity).ViewModel);
             Assert.False(start.HasVirtualClubCard);
 
-            Tap(start.LoginCommand);
+            Click("Sign in");
             Shown<LoginViewModel>();
             Device.Back();
-            Tap(Shown<StartViewModel>().JoinCommand);
+            Shown<StartViewModel>();
+            Click("Join");
             Shown<NewRegistrationViewModel>();
             Device.Back();
+            Shown<StartViewModel>();
 
             // A guest's home asks for the customer and the pharmacy record; each is refused and sends the guest back.
-            Tap(Shown<StartViewModel>().ExploreCommand);
+            Click("Explore");
             NavigatedTo<GlobalNavigationViewModel>();
             WaitFor(() => Navigated.OfType<StartViewModel>().Count() == 2, "the guest sent back to the start screen");
             Assert.IsType<StartView>(Device.Activities.Single());
@@ -96,7 +98,7 @@ namespace Renroren.Tests
             var start = SignOut(shell);
             Assert.True(start.HasVirtualClubCard);
 
-            Tap(start.VirtualClubCardCommand);
+            Click("Virtual ClubCard");
 
             var card = Shown<VirtualClubCardViewModel>();
             Assert.IsType<VirtualClubCardView>(Device.CurrentActivity);
@@ -150,35 +152,35 @@ namespace Renroren.Tests
         public void SignInRulesAndErrorsThenAClubCardNumberSignsIn()
         {
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
 
             var login = Login(null, null);
-            Assert.Equal("Please enter email or ClubCard no.", login.Errors["Username"].Message);
-            Assert.Equal("Please enter password", login.Errors["Password"].Message);
+            WaitForText("Please enter email or ClubCard no.");
+            WaitForText("Please enter password");
 
             foreach (var badUsername in new[] { "thandi@example", "0312345678901", "02123" })
             {
                 Login(badUsername, SeededPassword);
-                Assert.Equal("Please check email or ClubCard no.", login.Errors["Username"].Message);
+                WaitForText("Please check email or ClubCard no.");
+                Assert.DoesNotContain("Please enter password", Texts());
             }
 
             Assert.Empty(Navigated.OfType<ErrorViewModel>());
 
             Login(SeededEmail, "Wrong1");
             var error = Shown<ErrorViewModel>();
-            var view = Assert.IsType<ErrorView>(Device.CurrentActivity);
-            Assert.Same(error, view.ViewModel);
-            Assert.Equal("Sign in failed", view.FindViewById<TextView>(Resource.Id.heading).Text);
-            Assert.Equal("Please ensure that your details are correct.", view.FindViewById<TextView>(Resource.Id.message).Text);
-            view.FindViewById<Button>(Resource.Id.close_view).PerformClick();
+            Assert.IsType<ErrorView>(Device.CurrentActivity);
+            WaitForText("Sign in failed");
+            WaitForText("Please ensure that your details are correct.");
+            Click("Close");
             Assert.Same(login, Shown<LoginViewModel>());
 
             Connectivity.NetworkAccess = NetworkAccess.None;
             Login(SeededEmail, SeededPassword);
-            error = Shown<ErrorViewModel>();
-            Assert.Equal("No internet connectivity", error.Heading);
-            Assert.Equal("Please check if your mobile data is switched on or you are connected to a Wi-Fi network.", error.Message);
-            Tap(error.CloseViewCommand);
+            Shown<ErrorViewModel>();
+            WaitForText("No internet connectivity");
+            WaitForText("Please check if your mobile data is switched on or you are connected to a Wi-Fi network.");
+            Click("Close");
             Connectivity.NetworkAccess = NetworkAccess.Internet;
 
             Login("02 1234 5678 901", SeededPassword);
@@ -192,18 +194,17 @@ namespace Renroren.Tests
         {
             Launch();
             Tap(Shown<StartViewModel>().LoginCommand);
-            var login = Shown<LoginViewModel>();
-            Assert.False(login.RememberMe);
-            Tap(login.ToggleRememberMeCommand);
+            Shown<LoginViewModel>();
+            Click("Remember me");
             Login(SeededEmail, SeededPassword);
             SignOut(Shown<GlobalNavigationViewModel>());
 
             Relaunch();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
 
-            login = Shown<LoginViewModel>();
-            Assert.True(login.RememberMe);
-            Assert.Equal(SeededEmail, login.Username);
+            Shown<LoginViewModel>();
+            Assert.True(Find<CheckBox>(box => box.Text == "Remember me", "remember me").Checked);
+            Assert.Equal(SeededEmail, Find<EditText>(field => field.Id == Resource.Id.txtEmail, "the user name").Text);
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 // Stand-in for the attribute handling of Android's view constructors: applies the layout attributes the stand-in
-// understands (android:id, visibility, enabled, text, hint, checked, src) to a view being inflated.
+// understands (android:id, visibility, enabled, contentDescription, text, hint, checked, src) to a view being inflated.
 using System;
 using Android.Support.Design.Widget;
 using Android.Util;
@@ -34,6 +34,7 @@ namespace Android.Internal
                 view.Enabled = enabled;
             }
 
+            view.ContentDescription = xml.ResolveText(xml.Android("contentDescription"));
             var hint = xml.ResolveText(xml.Android("hint"));
             switch (view)
             {

@@ -25,8 +25,8 @@ namespace Android.Views
             Context = context;
         }
 
-        // Like Android's, the constructors taking attributes apply them (id, visibility, enabled, text, hint,
-        // checked, src) before the subclass constructor bodies run.
+        // Like Android's, the constructors taking attributes apply them (id, visibility, enabled, content
+        // description, text, hint, checked, src) before the subclass constructor bodies run.
         public View(Context context, IAttributeSet attrs) : this(context)
         {
             ViewAttributes.Apply(this, attrs);
@@ -58,6 +58,8 @@ namespace Android.Views
         public const int NoId = -1;
 
         public Java.Lang.Object Tag { get; set; }
+
+        public string ContentDescription { get; set; }
 
         public IViewParent Parent { get; internal set; }
 

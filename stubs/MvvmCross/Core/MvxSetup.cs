@@ -4,11 +4,12 @@
 // code still running in it). Order: new IoC provider; IMvxLogProvider + IMvxLog (write nothing);
 // main-thread dispatcher (CreateMainThreadDispatcher, inline; also registered as IMvxViewDispatcher when it is one);
 // InitializePlatformServices; IMvxMessenger, IMvxViewModelLoader, IMvxNavigationService; binding registries
-// (FillTargetFactories, FillBindingNames); InitializeFirstChance; CreateApp, IMvxApplication, App.Initialize (which
-// registers IMvxAppStart); InitializeLastChance.
+// (FillTargetFactories, FillBindingNames, the value converters of the setup's own assembly); InitializeFirstChance;
+// CreateApp, IMvxApplication, App.Initialize (which registers IMvxAppStart); InitializeLastChance.
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Bindings.Target.Construction;
+using MvvmCross.Converters;
 using MvvmCross.IoC;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
@@ -86,6 +87,9 @@ namespace MvvmCross.Core
             provider.RegisterSingleton<IMvxBindingNameRegistry>(bindingNames);
             provider.RegisterSingleton<IMvxBindingNameLookup>(bindingNames);
             FillBindingNames(bindingNames);
+            var valueConverters = new MvxValueConverterRegistry();
+            provider.RegisterSingleton<IMvxValueConverterLookup>(valueConverters);
+            valueConverters.Fill(new[] { GetType().Assembly });
 
             InitializeFirstChance();
 

@@ -1,9 +1,11 @@
 // Stand-in for MvvmCross (MvvmCross.Binding.Bindings): one live binding between a source path on the data context and
 // a target binding (from IMvxTargetBindingFactory in IoC, else a plain registry; none found = an inert binding,
 // traced, as MvvmCross only warns). Source side: every object on the
-// dotted path that implements INotifyPropertyChanged is watched (weakly); a change re-reads the path and, through the
-// converter, sets the target. Nothing is set while the data context or an object on the path is null, or when the
-// converter returns UnsetValue/DoNothing. TwoWay/OneWayToSource: the target's ValueChanged is converted back and
+// path (properties and indexers, see MvxSourcePath) that implements INotifyPropertyChanged is watched (weakly); a
+// change re-reads the path and, through the converter, sets the target. A path that can't be read to its end (an
+// object on it is null, an indexer has no such key) sets the target's default (null for a reference type), as
+// MvvmCross's fallback does. Nothing is set while the data context is null, or when the converter returns
+// UnsetValue/DoNothing. TwoWay/OneWayToSource: the target's ValueChanged is converted back and
 // written to the source property. OneTime sets the target once per data context. Updates run inline on the calling
 // thread; as in MvvmCross, an exception while updating is traced, not thrown.
 using System;
@@ -22,7 +24,7 @@ namespace MvvmCross.Binding.Bindings
     public class MvxFullBinding : MvxBinding, IMvxUpdateableBinding
     {
         private readonly MvxBindingDescription _description;
-        private readonly string[] _path;
+        private readonly MvxSourcePath _path;
         private readonly IMvxTargetBinding _targetBinding;
         private readonly MvxBindingMode _mode;
         private readonly List<(object Source, string Property, IDisposable Subscription)> _watched =
@@ -34,9 +36,7 @@ namespace MvvmCross.Binding.Bindings
         public MvxFullBinding(object target, MvxBindingDescription description)
         {
             _description = description;
-            _path = string.IsNullOrEmpty(description.SourcePath) || description.SourcePath == "."
-                ? new string[0]
-                : description.SourcePath.Split('.');
+            _path = new MvxSourcePath(description.SourcePath);
             if (!Factory.TryCreateBinding(target, description.TargetName, out _targetBinding))
             {
                 Trace.WriteLine($"MvxFullBinding: no target binding '{description.TargetName}' on {target?.GetType().FullName}; binding ignored");
@@ -86,19 +86,23 @@ namespace MvvmCross.Binding.Bindings
                     return;
                 }
                 var current = _dataContext;
-                for (var i = 0; i < _path.Length && current != null; i++)
+                foreach (var step in _path.Steps)
                 {
+                    if (current == null)
+                    {
+                        return;
+                    }
                     if (current is INotifyPropertyChanged notifying)
                     {
-                        _watched.Add((current, _path[i], notifying.WeakSubscribe(OnSourcePropertyChanged)));
+                        _watched.Add((current, step.ChangeName, notifying.WeakSubscribe(OnSourcePropertyChanged)));
                     }
                     try
                     {
-                        current = MvxPropertyLookup.Find(current.GetType(), _path[i])?.GetValue(current);
+                        step.TryRead(current, out current);
                     }
                     catch (Exception ex)
                     {
-                        Trace.WriteLine($"MvxFullBinding: reading '{_path[i]}' failed: {ex}");
+                        Trace.WriteLine($"MvxFullBinding: reading '{_description.SourcePath}' failed: {ex}");
                         return;
                     }
                 }
@@ -147,8 +151,10 @@ namespace MvvmCross.Binding.Bindings
             }
             try
             {
-                if (!TryReadSource(out var value))
+                if (!_path.TryRead(_dataContext, out var value))
                 {
+                    _updatingTarget = true;
+                    _targetBinding.SetValue(_targetBinding.TargetType.MakeSafeValue(null));
                     return;
                 }
                 if (_description.Converter != null)
@@ -173,47 +179,27 @@ namespace MvvmCross.Binding.Bindings
             }
         }
 
-        private bool TryReadSource(out object value)
-        {
-            value = _dataContext;
-            foreach (var name in _path)
-            {
-                if (value == null)
-                {
-                    return false;
-                }
-                var property = MvxPropertyLookup.Find(value.GetType(), name);
-                if (property == null || !property.CanRead)
-                {
-                    return false;
-                }
-                value = property.GetValue(value);
-            }
-            return true;
-        }
-
         private void OnTargetValueChanged(object sender, MvxTargetChangedEventArgs e)
         {
-            if (_updatingTarget || _dataContext == null || _path.Length == 0)
+            if (_updatingTarget || _dataContext == null || _path.IsEmpty)
             {
                 return;
             }
             var owner = _dataContext;
-            for (var i = 0; i < _path.Length - 1 && owner != null; i++)
+            var last = _path.Steps[_path.Steps.Count - 1];
+            foreach (var step in _path.Steps)
             {
-                owner = MvxPropertyLookup.Find(owner.GetType(), _path[i])?.GetValue(owner);
-            }
-            var property = owner == null ? null : MvxPropertyLookup.Find(owner.GetType(), _path[_path.Length - 1]);
-            if (property == null || !property.CanWrite)
-            {
-                return;
+                if (step != last && !step.TryRead(owner, out owner))
+                {
+                    return;
+                }
             }
             try
             {
                 var value = e.Value;
                 if (_description.Converter != null)
                 {
-                    value = _description.Converter.ConvertBack(value, property.PropertyType,
+                    value = _description.Converter.ConvertBack(value, last.TypeOn(owner),
                         _description.ConverterParameter, CultureInfo.CurrentUICulture);
                 }
                 if (value == MvxBindingConstant.UnsetValue || value == MvxBindingConstant.DoNothing)
@@ -221,7 +207,7 @@ namespace MvvmCross.Binding.Bindings
                     return;
                 }
                 _updatingSource = true;
-                property.SetValue(owner, property.PropertyType.MakeSafeValue(value));
+                last.TryWrite(owner, value);
             }
             catch (Exception ex)
             {

@@ -5,6 +5,7 @@
 using Android.App;
 using Android.OS;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 
@@ -31,6 +32,9 @@ namespace MvvmCross.Platforms.Android.Views
             _helper.OnActivityCreate(this);
             base.OnCreate(bundle);
         }
+
+        // As MvvmCross's: the layout is inflated with its MvxBind bindings made in this activity's binding context.
+        public override void SetContentView(int layoutResID) => SetContentView(this.BindingInflate(layoutResID, null));
 
         protected override void OnDestroy()
         {

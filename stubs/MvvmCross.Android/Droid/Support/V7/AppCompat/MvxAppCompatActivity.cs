@@ -3,6 +3,7 @@
 using Android.OS;
 using Android.Support.V7.App;
 using MvvmCross.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
@@ -30,6 +31,9 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             AttachViewModel();
             base.OnCreate(bundle);
         }
+
+        // As MvvmCross's: the layout is inflated with its MvxBind bindings made in this activity's binding context.
+        public override void SetContentView(int layoutResID) => SetContentView(this.BindingInflate(layoutResID, null));
 
         protected override void OnDestroy()
         {

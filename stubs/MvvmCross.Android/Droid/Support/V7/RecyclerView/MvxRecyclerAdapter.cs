@@ -1,14 +1,16 @@
 // Stand-in for MvvmCross (MvvmCross.Droid.Support.V7.RecyclerView.MvxRecyclerAdapter): adapter over ItemsSource.
 // It follows INotifyCollectionChanged sources (NotifyDataSetChanged). A view holder's item view is inflated from
-// the selector's layout for the item's view type, else ItemTemplateId, else (no template) an empty FrameLayout; its
-// DataContext is the item; a Click on the item view executes ItemClick(item) when it can execute.
+// the selector's layout for the item's view type, else ItemTemplateId, else (no template) an empty FrameLayout, and
+// its local:MvxBind bound in the holder's binding context, whose DataContext is the item; a Click on the item view executes ItemClick(item) when it can execute.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Input;
 using Android.Views;
 using Android.Widget;
+using MvvmCross.Binding.BindingContext;
 using MvvmCross.Droid.Support.V7.RecyclerView.ItemTemplates;
+using MvvmCross.Platforms.Android.Binding.Views;
 using ViewHolder = Android.Support.V7.Widget.RecyclerView.ViewHolder;
 
 namespace MvvmCross.Droid.Support.V7.RecyclerView
@@ -67,10 +69,11 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         public override ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var layoutId = _itemTemplateSelector != null ? _itemTemplateSelector.GetItemLayoutId(viewType) : ItemTemplateId;
+            var bindingContext = new MvxBindingContext();
             var itemView = layoutId != 0
-                ? LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false)
+                ? MvxLayoutInflaterHelper.BindingInflate(LayoutInflater.From(parent.Context), bindingContext, layoutId, parent, false)
                 : new FrameLayout(parent.Context);
-            var holder = new MvxRecyclerViewHolder(itemView);
+            var holder = new MvxRecyclerViewHolder(itemView, bindingContext);
             itemView.Click += (sender, e) => OnItemClick(holder);
             return holder;
         }

@@ -7,13 +7,12 @@ using System.Windows.Input;
 using Android.Content;
 using Android.Util;
 using MvvmCross.Droid.Support.V7.RecyclerView.ItemTemplates;
+using MvvmCross.Platforms.Android.Binding.Views;
 
 namespace MvvmCross.Droid.Support.V7.RecyclerView
 {
     public class MvxRecyclerView : global::Android.Support.V7.Widget.RecyclerView
     {
-        private const string ResAutoNamespace = "http://schemas.android.com/apk/res-auto";
-
         public MvxRecyclerView(Context context, IAttributeSet attrs)
             : this(context, attrs, 0)
         {
@@ -24,7 +23,7 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         {
             Adapter = new MvxRecyclerAdapter
             {
-                ItemTemplateId = attrs?.GetAttributeResourceValue(ResAutoNamespace, "MvxItemTemplate", 0) ?? 0
+                ItemTemplateId = attrs?.GetAttributeResourceValue(MvxLayoutInflaterHelper.ResAutoNamespace, "MvxItemTemplate", 0) ?? 0
             };
             SetAdapter(Adapter);
         }

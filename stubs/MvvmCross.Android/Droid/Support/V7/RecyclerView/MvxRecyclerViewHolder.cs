@@ -7,10 +7,10 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
 {
     public class MvxRecyclerViewHolder : global::Android.Support.V7.Widget.RecyclerView.ViewHolder, IMvxBindingContextOwner
     {
-        public MvxRecyclerViewHolder(View itemView)
+        public MvxRecyclerViewHolder(View itemView, IMvxBindingContext context)
             : base(itemView)
         {
-            BindingContext = new MvxBindingContext();
+            BindingContext = context;
         }
 
         public IMvxBindingContext BindingContext { get; set; }
