@@ -1,7 +1,7 @@
 // Stand-in for MvvmCross (MvvmCross.Platforms.Android.Binding.MvxAndroidBindingBuilder): the Android target
 // bindings and default binding names the setup registers. Target bindings: "Visible" (bool) and "Visibility"
 // (ViewStates or bool) on View, "Text" on TextView (two-way by default on EditText, through TextChanged), "Checked"
-// on CompoundButton (two-way, through CheckedChange); everything else falls back to the core's property/event
+// on CompoundButton (two-way, through CheckedChange), "Bitmap" and "DrawableId" on ImageView; everything else falls back to the core's property/event
 // bindings. Default names (set.Bind(view).To(...) without For): TextView Text, Button Click, CompoundButton Checked,
 // MvxRecyclerView ItemsSource.
 using Android.Views;
@@ -21,6 +21,8 @@ namespace MvvmCross.Platforms.Android.Binding
             registry.RegisterCustomBindingFactory<View>("Visibility", view => new MvxViewVisibilityTargetBinding(view));
             registry.RegisterCustomBindingFactory<TextView>("Text", view => new MvxTextViewTextTargetBinding(view));
             registry.RegisterCustomBindingFactory<CompoundButton>("Checked", view => new MvxCompoundButtonCheckedTargetBinding(view));
+            registry.RegisterCustomBindingFactory<ImageView>("Bitmap", view => new MvxImageViewBitmapTargetBinding(view));
+            registry.RegisterCustomBindingFactory<ImageView>("DrawableId", view => new MvxImageViewDrawableIdTargetBinding(view));
         }
 
         public static void FillBindingNames(IMvxBindingNameRegistry registry)

@@ -3,7 +3,8 @@
 // thread, handing navigation to the presenter there (CreateViewPresenter, built over AndroidViewAssemblies = the setup's own assembly + MvvmCross.Android);
 // InitializePlatformServices registers IMvxAndroidCurrentTopActivity (the device's top activity), IMvxViewPresenter
 // and IMvxChildViewModelCache; FillTargetFactories/FillBindingNames register the Android target bindings ("Visible",
-// "Visibility" on View, two-way "Text" on TextView, "Checked" on CompoundButton) and default binding names.
+// "Visibility" on View, two-way "Text" on TextView, "Checked" on CompoundButton, "Bitmap" and "DrawableId" on ImageView)
+// and default binding names.
 using System.Collections.Generic;
 using System.Reflection;
 using MvvmCross.Base;
