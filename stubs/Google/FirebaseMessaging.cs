@@ -1,6 +1,5 @@
 // Stand-in for Firebase Cloud Messaging (Firebase.Messaging): the service base class the app's push receiver
-// extends, and the message it receives. Nothing connects to Firebase; a test delivers a message by calling the
-// service's OnMessageReceived with new RemoteMessage(data) (test hook).
+// extends, and the message it receives. FirebaseInitProvider hands the app's service its token and messages.
 using System;
 using System.Collections.Generic;
 using Android.App;

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Support.V7.Widget;
-using Firebase.Messaging;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using Renroren.Droid;
-using Renroren.Droid.CloudMessaging;
 using Renroren.Droid.Controls;
 using Renroren.Droid.Views;
 using Renroren.Helpers;
@@ -15,6 +15,8 @@ using Renroren.Models.PushNotifications;
 using Renroren.ViewModels;
 using RenrorenApi.State;
 using Notification = RenrorenApi.State.Notification;
+using Plugin.Settings;
+using RenrorenApi;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -28,49 +30,49 @@ namespace Renroren.Tests
     public class MessageInboxTests : AppTest
     {
         [Fact]
-        public void DeviceTokenSubscribesThePhoneAndAPushShowsANotificationThatOpensTheApp()
+        public void FirebasesTokenSubscribesThePhoneAndASentNotificationReachesTheTrayTheHomeAndTheInbox()
         {
-            var messaging = new FirebaseCloudMessaging();
-            messaging.OnNewToken("fcm-token-1");
             var home = Home();
 
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
             var subscription = Subscriptions().Single();
-            Assert.Equal((SeededEmail, "fcm-token-1", true), (subscription.Email, subscription.PushToken, subscription.Active));
+            Assert.Equal((SeededEmail, CrossSettings.Current.GetValueOrDefault("deviceToken", null), true),
+                (subscription.Email, subscription.PushToken, subscription.Active));
             Assert.Equal((subscription.PnsId, subscription.DeviceId), (Settings.PushSubscriptionIdiOS, Settings.PushDeviceIdiOS));
+            OpenInbox(home);
 
-            Tap(home.MessageInboxCommand);
-            Shown<MessageInboxViewModel>();
-            messaging.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["title"] = "Flu season", ["body"] = "Flu shots at all clinics." }));
+            var sent = new HttpClient().PostAsync(Api.Address() + "/test/notifications", new StringContent(
+                "{\"email\":\"" + SeededEmail + "\",\"title\":\"Flu season\",\"body\":\"Flu shots at all clinics.\",\"category\":\"Pharmacy\"}",
+                Encoding.UTF8, "application/json")).GetAwaiter().GetResult();
+            Assert.True(sent.IsSuccessStatusCode);
 
-            var notification = Device.Notifications.Last();
+            WaitFor(() => Device.Notifications.Count == 1, "the notification");
+            var notification = Device.Notifications.Single();
             Assert.Equal(("Flu season", "Flu shots at all clinics.", "Flu shots at all clinics.", true),
                 (notification.Title, notification.Text, notification.BigText, notification.AutoCancel));
-            Assert.Equal(typeof(GlobalNavigationView), notification.ContentIntent.Intent.ComponentType);
             notification.ContentIntent.Send();
             WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell the notification opens");
-            Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
             Assert.DoesNotContain(Device.Activities, a => a is MessageInboxView);
+            home = Shown<HomeViewModel>();
+            Refresh(home);
+            WaitFor(() => home.MessageCount == 4, "four unread messages");
+            Assert.Equal("Flu season", OpenInbox(home).MessageList.First().Title);
         }
 
         [Fact]
-        public void SubscribingWaitsForATokenAndFailsQuietlyOffline()
+        public void ASubscriptionTheServerRefusesFailsQuietlyAndIsMadeOnTheNextRefresh()
         {
+            State.Settings.PushProjectUuid = "another project";
             var home = Home();
-            Assert.Empty(Subscriptions());
             Assert.Equal(3, home.MessageCount);
-
-            new FirebaseCloudMessaging().OnNewToken("fcm-token-2");
-            Connectivity.NetworkAccess = NetworkAccess.None;
-            Refresh(home);
             Assert.Empty(Subscriptions());
             Assert.Null(Settings.PushSubscriptionIdiOS);
             Assert.Empty(Navigated.OfType<ErrorViewModel>());
 
-            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            State.Settings.PushProjectUuid = "YOUR_PUSH_PROJECT_UUID";
             Refresh(home);
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
-            Assert.Equal("fcm-token-2", Subscriptions().Single().PushToken);
+            Assert.Equal(CrossSettings.Current.GetValueOrDefault("deviceToken", null), Subscriptions().Single().PushToken);
         }
 
         [Fact]

@@ -242,7 +242,6 @@ namespace Renroren.Tests
         [Fact]
         public void SignOutUnsubscribesPushClearsCacheAndSettingsAndReturnsToStart()
         {
-            new FirebaseCloudMessaging().OnNewToken("fcm-token-1");
             var shell = SignIn();
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
             var subscription = State.PushSubscriptions.Single();

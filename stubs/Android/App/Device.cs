@@ -115,7 +115,8 @@ namespace Android.App
 
         internal static PackageManager PackageManager { get; } = new PackageManager();
 
-        // Creates the [Application] class of the app, runs its OnCreate and starts the MainLauncher activity.
+        // Creates the [Application] class of the app, its declared content providers (DeclaredProviders), runs their and its
+        // OnCreate and starts the MainLauncher activity.
         public static Application Launch(Assembly app)
         {
             if (app == null)
@@ -149,6 +150,12 @@ namespace Android.App
                 application = (Application)Activator.CreateInstance(applicationType, nonPublic: true);
                 Application = application;
                 Android.App.Application.Context = application;
+                foreach (var provider in DeclaredProviders(app))
+                {
+                    provider.Context = application;
+                    Run(looper, () => provider.OnCreate());
+                }
+
                 Run(looper, () => application.OnCreate());
 
                 var intent = new Intent(application, launcherType);
@@ -158,6 +165,20 @@ namespace Android.App
                 StartActivity(application, intent, -1);
             }, MainThreadTimeout);
             return application;
+        }
+
+        // The content providers of the app's merged manifest: those marked [ContentProvider] in the app and the Android
+        // libraries it references, created as Android creates them at process start.
+        private static IEnumerable<ContentProvider> DeclaredProviders(Assembly app)
+        {
+            var android = typeof(ContentProvider).Assembly.GetName().Name;
+            return new[] { app }
+                .Concat(app.GetReferencedAssemblies().Select(Assembly.Load)
+                    .Where(library => library.GetReferencedAssemblies().Any(reference => reference.Name == android)))
+                .SelectMany(assembly => assembly.GetTypes())
+                .Where(t => !t.IsAbstract && typeof(ContentProvider).IsAssignableFrom(t) && t.GetCustomAttribute<ContentProviderAttribute>() != null)
+                .Select(t => (ContentProvider)Activator.CreateInstance(t))
+                .ToList();
         }
 
         // Presses the back button: OnBackPressed of the top activity.

@@ -1,6 +1,7 @@
 // Stand-in for the retailer's REST API: test-only endpoints (not part of the real API) for tests and manual checks that run
 // the API out of process: the outbox (SMS/emails sent, e.g. OTPs), the last OTP for an id, settling a payment at PayU,
-// validating a patient, sending a push notification, and the whole state.
+// validating a patient, sending a push notification, the pushes due to a device's push token (which the Firebase
+// Messaging stand-in relays to the app), and the whole state.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -54,6 +55,9 @@ namespace RenrorenApi.Endpoints
                 });
                 return Results.NoContent();
             });
+
+            app.MapGet("/test/push/{token}", (ApiState state, string token) =>
+                Http.Json(state.TakeDuePushes(token).Select(n => new { title = n.Title, body = n.Body })));
 
             app.MapGet("/test/state", (ApiState state) =>
             {

@@ -290,13 +290,36 @@ namespace RenrorenApi.State
         }
 
         /// <summary>
-        /// Test hook: a push notification is sent to a contact now.
+        /// Test hook: a push notification is sent to a contact now: kept in the contact's history, and due to the device
+        /// of each of the contact's active subscriptions.
         /// </summary>
         public void AddNotification(Notification notification)
         {
             lock (Sync)
             {
                 Notifications.Add(notification);
+                foreach (var subscription in PushSubscriptions.Where(s => s.Active && string.Equals(s.Email, notification.Email, StringComparison.OrdinalIgnoreCase)))
+                {
+                    subscription.Due.Add(notification);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The notifications due to the device holding the push token, oldest first; they are no longer due after this.
+        /// </summary>
+        public List<Notification> TakeDuePushes(string token)
+        {
+            lock (Sync)
+            {
+                var due = new List<Notification>();
+                foreach (var subscription in PushSubscriptions.Where(s => s.PushToken == token))
+                {
+                    due.AddRange(subscription.Due);
+                    subscription.Due.Clear();
+                }
+
+                return due;
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for the retailer's REST API: reset-password OTPs, messages "sent" (outbox), push subscriptions and notifications.
 using System;
+using System.Collections.Generic;
 
 namespace RenrorenApi.State
 {
@@ -58,6 +59,9 @@ namespace RenrorenApi.State
         public string Platform { get; set; }
 
         public bool Active { get; set; } = true;
+
+        // Notifications sent to this subscription that its device has not fetched yet.
+        public List<Notification> Due { get; set; } = new List<Notification>();
     }
 
     public class Notification
