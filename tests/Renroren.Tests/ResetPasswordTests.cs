@@ -9,54 +9,53 @@ namespace Renroren.Tests
 {
     public class ResetPasswordTests : SessionTest
     {
+        private const string Details = "Email, ClubCard no. or ID no.";
+
         private ResetPasswordViewModel OpenResetPassword()
         {
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
-            Tap(Shown<LoginViewModel>().ResetPasswordCommand);
+            Click("Sign in");
+            Shown<LoginViewModel>();
+            Click("Forgot password?");
             return Shown<ResetPasswordViewModel>();
         }
 
         private ResetPasswordOtpViewModel SendOtp(string username)
         {
-            var reset = OpenResetPassword();
-            OnMainThread(() => reset.Username = username);
-            Tap(reset.SubmitCommand);
+            OpenResetPassword();
+            Type(Details, username);
+            Click("Send OTP");
             return Shown<ResetPasswordOtpViewModel>();
         }
 
         [Fact]
         public void ResetPasswordByOtpThenOnlyTheNewPasswordSignsIn()
         {
-            var otp = SendOtp(SeededEmail);
+            SendOtp(SeededEmail);
             Assert.IsType<ResetPasswordOtpView>(Device.CurrentActivity);
-            Assert.Equal(SeededEmail, otp.UserEmail);
-            Assert.Equal("*******567", otp.UserPhoneNumber);
+            WaitForText(SeededEmail);
+            WaitForText("*******567");
 
-            OnMainThread(() => otp.OtpEntry = State.LatestOtp(SeededEmail));
-            Tap(otp.SubmitCommand);
+            Type("OTP", State.LatestOtp(SeededEmail));
+            Click("Submit");
 
-            var newPassword = Shown<ResetPasswordNewPasswordViewModel>();
+            Shown<ResetPasswordNewPasswordViewModel>();
             Assert.IsType<ResetPasswordNewPasswordView>(Device.CurrentActivity);
-            OnMainThread(() =>
-            {
-                newPassword.NewPasswordEntry = "Sunshine42";
-                newPassword.ConfirmPasswordEntry = "Sunshine42 "; // compared trimmed
-            });
-            Tap(newPassword.ResetPasswordCommand);
+            Type("New password", "Sunshine42");
+            Type("Confirm password", "Sunshine42 "); // compared trimmed
+            Click("Reset password");
 
             Shown<StartViewModel>();
             Assert.Contains("Your password has been reset. You can now sign in with your new password.", Device.Toasts);
             Assert.Equal("Sunshine42", Seeded.Password);
 
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
             var login = Login(SeededEmail, SeededPassword);
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal("Sign in failed", error.Heading);
-            Tap(error.CloseViewCommand);
+            Shown<ErrorViewModel>();
+            WaitForText("Sign in failed");
+            Click("Close");
             Assert.Same(login, Shown<LoginViewModel>());
-            OnMainThread(() => login.Password = "Sunshine42");
-            Tap(login.LoginCommand);
+            Login(SeededEmail, "Sunshine42");
             Shown<GlobalNavigationViewModel>();
             WaitForHome();
         }
@@ -66,30 +65,34 @@ namespace Renroren.Tests
         {
             var reset = OpenResetPassword();
 
-            Tap(reset.SubmitCommand);
-            Assert.Equal("Please enter email or ClubCard no. or ID No.", reset.Errors["Username"].Message);
-            OnMainThread(() => reset.Username = "12345");
-            Tap(reset.SubmitCommand);
-            Assert.Equal("Please check email or ClubCard no. or ID No.", reset.Errors["Username"].Message);
+            Click("Send OTP");
+            WaitForText("Please enter email or ClubCard no. or ID No.");
+            Type(Details, "12345");
+            Click("Send OTP");
+            WaitForText("Please check email or ClubCard no. or ID No.");
 
             // A ClubCard holder's SA ID with no online account.
-            OnMainThread(() => reset.Username = "7901015001086");
-            Tap(reset.SubmitCommand);
+            Type(Details, "7901015001086");
+            Click("Send OTP");
             WaitFor(() => Device.Toasts.Contains("These details are not linked to an online account. Please register first."), "the inline message");
             Assert.Same(reset, Shown<ResetPasswordViewModel>());
+            Assert.DoesNotContain(Texts(), text => text.StartsWith("Please check"));
 
-            OnMainThread(() => reset.Username = "nobody@example.com");
-            Tap(reset.SubmitCommand);
-            var error = Shown<ResetPasswordErrorViewModel>();
+            Type(Details, "nobody@example.com");
+            Click("Send OTP");
+            Shown<ResetPasswordErrorViewModel>();
             Assert.IsType<ResetPasswordErrorView>(Device.CurrentActivity);
+            WaitForText("Reset Password");
 
-            Tap(error.ResetPasswordAgainCommand);
+            Click("Try again");
             Assert.NotSame(reset, Shown<ResetPasswordViewModel>());
             Device.Back();
-            Tap(error.ContactUsCommand);
+            Shown<ResetPasswordErrorViewModel>();
+            Click("Contact us");
             Shown<ContactDetailsViewModel>();
             Device.Back();
-            Tap(error.NewRegistrationCommand);
+            Shown<ResetPasswordErrorViewModel>();
+            Click("Register");
             Shown<StartViewModel>();
             Assert.Empty(Navigated.OfType<NewRegistrationViewModel>());
         }
@@ -97,19 +100,19 @@ namespace Renroren.Tests
         [Fact]
         public void OtpAndNewPasswordRules()
         {
-            var otp = SendOtp(SeededEmail);
+            SendOtp(SeededEmail);
             var first = State.LatestOtp(SeededEmail);
 
-            Tap(otp.SubmitCommand);
-            Assert.Equal("Please enter OTP", otp.Errors["OtpEntry"].Message);
-            OnMainThread(() => otp.OtpEntry = "12345");
-            Tap(otp.SubmitCommand);
-            Assert.Equal("Invalid OTP", otp.Errors["OtpEntry"].Message);
-            OnMainThread(() => otp.OtpEntry = first == "000000" ? "000001" : "000000");
-            Tap(otp.SubmitCommand);
+            Click("Submit");
+            WaitForText("Please enter OTP");
+            Type("OTP", "12345");
+            Click("Submit");
+            WaitForText("Invalid OTP");
+            Type("OTP", first == "000000" ? "000001" : "000000");
+            Click("Submit");
             WaitFor(() => Device.Toasts.Contains("The OTP you entered is incorrect."), "the wrong OTP message");
 
-            Tap(otp.ResendOtpCommand);
+            Click("Resend OTP");
             WaitFor(() => Device.Toasts.Contains("A new OTP has been generated"), "the resend message");
             var second = State.LatestOtp(SeededEmail);
             lock (State.Sync)
@@ -117,35 +120,38 @@ namespace Renroren.Tests
                 Assert.Equal(2, State.Otps.Single().Sends);
             }
 
-            OnMainThread(() => otp.OtpEntry = second);
-            Tap(otp.SubmitCommand);
-            var newPassword = Shown<ResetPasswordNewPasswordViewModel>();
+            Type("OTP", second);
+            Click("Submit");
+            Shown<ResetPasswordNewPasswordViewModel>();
 
-            Tap(newPassword.ResetPasswordCommand);
-            Assert.Equal("Please enter new password", newPassword.Errors["NewPasswordEntry"].Message);
-            Assert.Equal("Please enter confirm password", newPassword.Errors["ConfirmPasswordEntry"].Message);
+            Click("Reset password");
+            WaitForText("Please enter new password");
+            WaitForText("Please enter confirm password");
 
-            OnMainThread(() => newPassword.NewPasswordEntry = "sunshine");
-            Assert.False(newPassword.IsUpperCaseVisibility);
-            Assert.True(newPassword.IsLowerCaseVisibility);
-            Assert.False(newPassword.IsNumberVisibility);
-            Assert.True(newPassword.IsMoreThan8CharsVisibility);
-            OnMainThread(() => newPassword.ConfirmPasswordEntry = "sunshine");
-            Tap(newPassword.ResetPasswordCommand);
-            Assert.Equal("Invalid password", newPassword.Errors["NewPasswordEntry"].Message);
-
-            OnMainThread(() => newPassword.NewPasswordEntry = "Sunshine42!");
-            Assert.True(newPassword.IsSpecialCharacter);
-            Tap(newPassword.ResetPasswordCommand);
-            Assert.Equal("Invalid password", newPassword.Errors["NewPasswordEntry"].Message);
-
-            OnMainThread(() =>
+            // The password rules tick as the user types.
+            Type("New password", "sunshine");
+            foreach (var rule in new[] { "✗ An upper-case letter", "✓ A lower-case letter", "✗ A number", "✓ At least 8 characters", "✓ No special characters" })
             {
-                newPassword.NewPasswordEntry = "Sunshine42";
-                newPassword.ConfirmPasswordEntry = "Sunshine43";
-            });
-            Tap(newPassword.ResetPasswordCommand);
-            Assert.Equal("Password mismatch", newPassword.Errors["ConfirmPasswordEntry"].Message);
+                WaitForText(rule);
+            }
+
+            Assert.DoesNotContain("✓ An upper-case letter", Texts());
+            Type("Confirm password", "sunshine");
+            Click("Reset password");
+            WaitForText("Invalid password");
+            Assert.DoesNotContain("Please enter confirm password", Texts());
+
+            Type("New password", "Sunshine42!");
+            WaitForText("✗ No special characters");
+            WaitForText("✓ An upper-case letter");
+            Click("Reset password");
+            WaitForText("Invalid password");
+
+            Type("New password", "Sunshine42");
+            Type("Confirm password", "Sunshine43");
+            Click("Reset password");
+            WaitForText("Password mismatch");
+            Assert.DoesNotContain("Invalid password", Texts());
             Assert.Equal(SeededPassword, Seeded.Password);
         }
     }

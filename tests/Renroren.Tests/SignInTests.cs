@@ -1,8 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Akavache;
 using Android.App;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Support.V4.View;
 using Android.Widget;
 using MvvmCross;
 using Renroren.Droid;
@@ -100,12 +104,19 @@ namespace Renroren.Tests
 
             Click("Virtual ClubCard");
 
-            var card = Shown<VirtualClubCardViewModel>();
+            Shown<VirtualClubCardViewModel>();
             Assert.IsType<VirtualClubCardView>(Device.CurrentActivity);
-            Assert.Equal("Thandi Nkosi", card.FullName);
-            Assert.Equal(ClubCardType.Gold, card.ClubCardType);
-            Assert.Equal(Convert.FromBase64String(Settings.ClubCardBarcode), card.BarcodeImage);
-            Assert.NotEmpty(card.BarcodeImage);
+            WaitForText("Thandi Nkosi");
+            var card = Find<ImageView>(image => image.ContentDescription == "ClubCard", "the card");
+            Assert.Equal(Resource.Drawable.clubcard_gold_background, Assert.IsType<ResourceDrawable>(card.Drawable).ResourceId);
+            var barcode = Find<ImageView>(image => image.ContentDescription == "ClubCard barcode", "the barcode");
+            var shown = new MemoryStream();
+            Assert.IsType<BitmapDrawable>(barcode.Drawable).Bitmap.Compress(Bitmap.CompressFormat.Png, 100, shown);
+            Assert.NotEmpty(shown.ToArray());
+            Assert.Equal(Convert.FromBase64String(Settings.ClubCardBarcode), shown.ToArray());
+
+            Click("Close");
+            Assert.Same(start, Shown<StartViewModel>());
         }
 
         [Fact]
@@ -113,16 +124,21 @@ namespace Renroren.Tests
         {
             MarkWalkthroughSeen(false);
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
             Shown<WalkthroughViewModel>();
+            WaitForText("SKIP");
 
-            Device.CurrentActivity.FindViewById<Button>(Resource.Id.btnSkip_Walk).PerformClick();
+            // Swiped to the last page, the skip button says it is done.
+            var pages = Find<ViewPager>(pager => true, "the walkthrough pages");
+            OnMainThread(() => pages.CurrentItem = 2);
+            Click("GOT IT!");
 
             Shown<LoginViewModel>();
             Assert.False(Settings.MustShowWalkthrough);
             Assert.DoesNotContain(Device.Activities, a => a is WalkthroughView);
             Device.Back();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Shown<StartViewModel>();
+            Click("Sign in");
             Shown<LoginViewModel>();
         }
 
@@ -266,15 +282,16 @@ namespace Renroren.Tests
         {
             State.Settings.LatestAppVersion = "2.0";
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
-
+            Click("Sign in");
             Login(SeededEmail, SeededPassword);
 
-            var info = Shown<InfoViewModel>();
+            Shown<InfoViewModel>();
             Assert.IsType<InfoView>(Device.CurrentActivity);
-            Assert.Equal("Info", info.Heading);
-            Assert.Equal("A new version of the app (2.0) is available. Please update to keep using all features.", info.Message);
+            WaitForText("Info");
+            WaitForText("A new version of the app (2.0) is available. Please update to keep using all features.");
             Assert.Equal("1.0", Seeded.AppVersion);
+            Click("Close");
+            Shown<GlobalNavigationViewModel>();
             WaitForHome();
         }
     }
