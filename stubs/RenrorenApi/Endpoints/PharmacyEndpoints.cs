@@ -2,7 +2,8 @@
 // and child dependants, medical aid, scripts with repeat lines, and requests for medicine (new scripts and repeats).
 // Patient details answer code "10" before registration, "0" after; new patients are not validated until a pharmacist
 // validates them (test hook ApiState.ValidatePatient). Register/update answers "Success" or "Failure"; scripts and repeats
-// answer "Success" with a request-for-medicine id, or "Failure" with the error; RPS answers "0".
+// answer "Success" with a request-for-medicine id, or "Failure" with the error; RPS answers "0". A new script carries
+// its medical aid in the patient details (patient.patientDetails.medicalAid), a repeat in the script (script.medicalAid).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -389,7 +390,7 @@ namespace RenrorenApi.Endpoints
                 OrderNo = body.Str("script.orderNo"),
                 StoreId = storeId,
                 ImageCount = images,
-                MedicalAid = ReadMedicalAid(body["script"]?["medicalAid"]),
+                MedicalAid = ReadMedicalAid(body["patient"]?["patientDetails"]?["medicalAid"]),
                 Comments = body.Str("script.additionalComments")
             };
             state.ScriptRequests.Add(request);
