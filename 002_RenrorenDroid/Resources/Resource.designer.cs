@@ -642,6 +642,11 @@ namespace Renroren.Droid
             public const int NewRegistrationNonCCMemberNonSAView = 0x7f0b00ef;
             public const int not_implemented_view = 0x7f0b00f0;
             public const int success_alert_view = 0x7f0b00f1;
+            public const int active_script_item = 0x7f0b0150;
+            public const int historical_script_item = 0x7f0b0151;
+            public const int script_summary_item = 0x7f0b0152;
+            public const int reference_number_item = 0x7f0b0153;
+            public const int error_reference_number_item = 0x7f0b0154;
         }
 
         public partial class Mipmap
