@@ -367,5 +367,71 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = null;
             CrossGeolocator.PositionError = null;
         }
+
+        /// <summary>Taps the list row that shows the text, as a tap on a row's text reaches its row.</summary>
+        protected static void ClickRow(string text)
+        {
+            var label = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a list row showing \"{text}\"");
+            OnMainThread(() => RowOf(label)).PerformClick();
+        }
+
+        /// <summary>The texts shown in the list row that shows the text, in order.</summary>
+        protected static IReadOnlyList<string> RowTexts(string text)
+        {
+            var label = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a list row showing \"{text}\"");
+            return OnMainThread(() =>
+            {
+                var seen = new List<View>();
+                Collect(RowOf(label), seen);
+                return seen.OfType<TextView>().Select(view => view.Text).Where(shown => !string.IsNullOrEmpty(shown)).ToList();
+            });
+        }
+
+        private static View RowOf(View view)
+        {
+            for (; view?.Parent is View parent; view = parent)
+            {
+                if (parent is RecyclerView)
+                {
+                    return view;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>In the dialog shown last, taps the button or the single-choice row labelled so.</summary>
+        protected static void ClickInDialog(string label)
+        {
+            AlertDialog dialog = null;
+            WaitFor(() => (dialog = Device.Dialogs.LastOrDefault(shown => shown.IsShowing)) != null
+                && (DialogButton(dialog, label) != null || dialog.Items.Contains(label)), $"a dialog offering \"{label}\"");
+            OnMainThread(() =>
+            {
+                var button = DialogButton(dialog, label);
+                if (button != null)
+                {
+                    button.PerformClick();
+                }
+                else
+                {
+                    dialog.ClickItem(dialog.Items.ToList().IndexOf(label));
+                }
+            });
+        }
+
+        private static Button DialogButton(AlertDialog dialog, string label)
+        {
+            return new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral }
+                .Select(which => dialog.GetButton((int)which))
+                .FirstOrDefault(button => button?.Text == label);
+        }
+
+        /// <summary>Taps the field with this hint (its own, or its TextInputLayout's), which opens a picker, and picks the row labelled so.</summary>
+        protected static void Pick(string hint, string item)
+        {
+            Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"").PerformClick();
+            ClickInDialog(item);
+        }
     }
 }

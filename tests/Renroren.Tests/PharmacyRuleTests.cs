@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using Android.App;
+using Android.Widget;
 using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -128,25 +130,40 @@ namespace Renroren.Tests
         [Fact]
         public void ScriptSubmissionRulesAndErrors()
         {
-            var step2 = SubmitScriptStep2(PharmacyMenu(), step1 => step1.SelectPhotoFromGalleryCommand);
+            Tap(PharmacyMenu().SubmitAScriptCommand);
+            Shown<SubmitScriptStep1ViewModel>();
+            Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Next").Enabled), "Next without a photo");
+            PharmacyScriptTests.AddScriptPhoto("Gallery");
 
-            Tap(step2.SetScriptForMeNoCommand);
-            Tap(step2.SubmitCommand);
-            Assert.Equal(new[] { "A dependant must be selected", "Terms & conditions need to be accepted in order to continue." },
-                Messages(step2.Errors).OrderBy(m => m));
+            Click("The script is for my child");
+            Click("Submit");
+            WaitForText("A dependant must be selected");
+            WaitForText("Terms & conditions need to be accepted in order to continue.");
 
-            Tap(step2.SetScriptForMeYesCommand);
-            Tap(step2.ToggleHasAcceptedTermsAndConditionsCommand);
+            Click("The script is for me");
+            Click("I accept the terms and conditions");
             Connectivity.NetworkAccess = NetworkAccess.None;
-            Tap(step2.SubmitCommand);
-            var offline = NavigatedTo<ErrorViewModel>();
-            Assert.Equal("No internet connectivity", offline.Heading);
+            Click("Submit");
+            Shown<ErrorViewModel>();
+            WaitForText("No internet connectivity");
+            Click("Close");
 
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             State.FindStore("1001").Pharmacy = false;
-            Tap(step2.SubmitCommand);
+            Click("Submit");
             Assert.Equal("Pharmacy Error", Shown<PharmacyErrorViewModel>().Heading);
             Assert.Empty(State.ScriptRequests);
+            Device.Back();
+
+            // For the user, paid in store: the script goes without medical aid.
+            State.FindStore("1001").Pharmacy = true;
+            Click("Pay in store");
+            Click("Submit");
+            Shown<ScriptSubmittedViewModel>();
+            var request = State.ScriptRequests.Single();
+            WaitForText("RFM-" + request.RequestForMedicineId);
+            Assert.Equal(("Script", "500101", 1), (request.Kind, request.MarconiId, request.ImageCount));
+            Assert.Null(request.MedicalAid);
         }
     }
 }

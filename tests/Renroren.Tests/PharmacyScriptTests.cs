@@ -1,10 +1,12 @@
 using System;
-using System.IO;
 using System.Linq;
 using Android.App;
+using Android.Support.Design.Widget;
+using Android.Widget;
 using MvvmCross;
 using MvvmCross.Navigation;
 using Plugin.Media;
+using Renroren.Droid;
 using Renroren.Droid.Views;
 using RenrorenApi.State;
 using Renroren.ViewModels;
@@ -16,11 +18,33 @@ namespace Renroren.Tests
     {
         private const string Metformin = "Metformin 500mg tablets";
 
+        private const string Salbutamol = "Salbutamol 100mcg inhaler";
+
+        private const string Amlodipine = "Amlodipine 5mg tablets";
+
+        /// <summary>
+        /// On step 1 of submitting a script: adds a photo of the script from the camera or the gallery (the label of the
+        /// picker's button) and goes on to step 2, once it shows the collection pharmacy.
+        /// </summary>
+        internal static void AddScriptPhoto(string from)
+        {
+            CrossMedia.CameraPhotoPath = CrossMedia.GalleryPhotoPath = Photo("script");
+            Click("Add a photo of your script");
+            ClickInDialog(from);
+            Click("Next");
+            WaitForText("Renroren Sea Point");
+        }
+
         /// <summary>Opens Manage scripts from the pharmacy menu and waits for a newly loaded history.</summary>
         private YourScriptsViewModel YourScripts(PharmacyMenuViewModel menu)
         {
             var before = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault();
             Tap(menu.ManageScriptsCommand);
+            return Reloaded(before);
+        }
+
+        private static YourScriptsViewModel Reloaded(YourScriptsViewModel before)
+        {
             YourScriptsViewModel scripts = null;
             WaitFor(() => (scripts = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault()) != null && scripts != before
                 && scripts.ActiveScripts.Scripts != null, "the script history");
@@ -28,135 +52,169 @@ namespace Renroren.Tests
         }
 
         /// <summary>Taps an active script's row and waits for its details.</summary>
-        private ViewScriptViewModel ViewScript(YourScriptsViewModel scripts, string medication)
+        private void ViewScript(string medication)
         {
-            Tap(scripts.ActiveScripts.ViewScriptCommand, scripts.ActiveScripts.Scripts.First(s => s.MedicationName == medication));
-            var view = Shown<ViewScriptViewModel>();
-            WaitFor(() => view.PrescribedBy != null && view.CollectionPharmacy != "loading...", "the script's details");
-            return view;
+            ClickRow(medication);
+            Shown<ViewScriptViewModel>();
+            WaitForText("Dr A. Pillay");
+            WaitForText("Renroren Sea Point");
         }
 
         private ScriptLine Line(long itemId)
         {
-            return State.Scripts.Single(s => s.ScriptNo == 7001001).Lines.Single(l => l.ItemId == itemId);
+            return State.Scripts.SelectMany(s => s.Lines).Single(l => l.ItemId == itemId);
+        }
+
+        private ScriptRequest Request()
+        {
+            lock (State.Sync)
+            {
+                return State.ScriptRequests.Single();
+            }
         }
 
         [Fact]
-        public void SubmittingAScriptForAChildStoresItAndShowsTheReference()
+        public void SubmittingAScriptForAChildWithMedicalAidStoresItAndShowsTheReference()
         {
-            var step2 = SubmitScriptStep2(PharmacyMenu(), step1 => step1.TakePhotoCommand);
-            Assert.Equal(File.ReadAllBytes(CrossMedia.CameraPhotoPath), step2.Image);
-            Tap(step2.SetScriptForMeNoCommand);
-            OnMainThread(() => step2.SelectedDependant = step2.Dependants.Single(d => d.Title == "Lwazi Nkosi"));
-            Tap(step2.SetMedicalAidAsNoCommand);
-            Tap(step2.ToggleHasAcceptedTermsAndConditionsCommand);
-            Tap(step2.SubmitCommand);
+            Tap(PharmacyMenu().SubmitAScriptCommand);
+            AddScriptPhoto("Camera");
+            Click("The script is for my child");
+            Pick("Select a dependant", "Lwazi Nkosi");
+            WaitForText("Discovery Health");
+            Type("Medical aid number", "987654321");
+            Click("I accept the terms and conditions");
+            Click("Submit");
 
-            var submitted = Shown<ScriptSubmittedViewModel>();
+            Shown<ScriptSubmittedViewModel>();
+            var request = Request();
+            WaitForText("Script submitted");
+            WaitForText("RFM-" + request.RequestForMedicineId);
+            WaitForText("0821234567");
+            WaitForText("Renroren Sea Point");
             Assert.DoesNotContain(Device.Activities, a => a is SubmitScriptView);
-            var request = State.ScriptRequests.Single();
             Assert.Equal(("Script", "500102", "1001", 1), (request.Kind, request.MarconiId, request.StoreId, request.ImageCount));
-            Assert.Null(request.MedicalAid);
-            Assert.Equal(("Script submitted", "RFM-" + request.RequestForMedicineId), (submitted.Heading, submitted.ReferenceNumber));
-            Assert.Equal(("0821234567", "Renroren Sea Point"), (submitted.ContactNumber, submitted.CollectionPharmacyName));
+            Assert.Equal(("Discovery Health", "DH", "987654321", 1),
+                (request.MedicalAid.Name, request.MedicalAid.Code, request.MedicalAid.Number, request.MedicalAid.DependantCode));
 
-            Tap(submitted.YesCommand);
-            Assert.Equal("Thank you for registering for the Renroren Script Management service", Shown<SuccessViewModel>().Heading);
+            Click("Yes");
+            Shown<SuccessViewModel>();
+            WaitForText("Thank you for registering for the Renroren Script Management service");
             Assert.True(State.FindPatient("500101").MyMedicinePatient);
         }
 
         [Fact]
         public void ScriptHistoryListsActiveScriptsByDueDateAndOpensOneSelected()
         {
-            var scripts = YourScripts(PharmacyMenu());
-            Assert.Equal(new[] { "Salbutamol 100mcg inhaler", Metformin, "Amlodipine 5mg tablets" },
-                scripts.ActiveScripts.Scripts.Select(s => s.MedicationName));
-            Assert.Equal(("Lwazi Nkosi", 2), (scripts.ActiveScripts.Scripts[0].PatientName, scripts.ActiveScripts.Scripts[0].RepeatsRemaining));
-            Assert.Equal("Amoxicillin 500mg capsules", scripts.HistoricalScripts.Scripts.Single().MedicationName);
+            YourScripts(PharmacyMenu());
+            WaitForText(Amlodipine);
+            Assert.Equal(new[] { Salbutamol, Metformin, Amlodipine },
+                Texts().Where(new[] { Salbutamol, Metformin, Amlodipine }.Contains));
+            Assert.Equal(new[] { Salbutamol, "Lwazi Nkosi", "2", "Repeats left", "Next due date: " + DateTime.Today.AddDays(5).ToString("dd/MM/yyyy") },
+                RowTexts(Salbutamol));
+            Assert.Contains("On the repeat prescription service", RowTexts(Amlodipine));
 
-            Tap(scripts.MoreCommand);
-            Tap(scripts.ActiveScripts.SetSelectionCommand, scripts.ActiveScripts.Scripts[1]);
-            Tap(scripts.ActiveScripts.SetSelectionCommand, scripts.ActiveScripts.Scripts[2]);
-            Assert.Equal(new[] { false, true, false }, scripts.ActiveScripts.Scripts.Select(s => s.IsSelected));
-            Assert.Equal("Order", scripts.MoreText);
-            Tap(scripts.MoreCommand);
+            OnMainThread(() => Device.CurrentActivity.FindViewById<TabLayout>(Resource.Id.tabLayout).GetTabAt(1).Select());
+            Assert.Equal(new[] { "Amoxicillin 500mg capsules", "Thandi Nkosi", "Last collection: " + DateTime.Today.AddDays(-95).ToString("dd/MM/yyyy") },
+                RowTexts("Amoxicillin 500mg capsules"));
+            OnMainThread(() => Device.CurrentActivity.FindViewById<TabLayout>(Resource.Id.tabLayout).GetTabAt(0).Select());
 
-            var view = Shown<ViewScriptViewModel>();
-            WaitFor(() => view.PrescribedBy != null, "the script's details");
-            Assert.Equal((Metformin, "Dr A. Pillay", 3), (view.MedicationName, view.PrescribedBy, view.RepeatsRemaining));
-            Assert.Equal(("In-store", true), (view.PaymentMethod, view.IsRepeatEnabled));
+            // In selection mode a tap selects a row; a script on the repeat prescription service cannot be selected.
+            Click("Select");
+            ClickRow(Metformin);
+            ClickRow(Amlodipine);
+            Click("Order");
+
+            // One script selected: its details, not the several-repeats form.
+            Shown<ViewScriptViewModel>();
+            WaitForText("Dr A. Pillay");
+            WaitForText(Metformin);
+            WaitForText("021 434 1000");
+            WaitForText("In-store");
+            Assert.Contains("3", Texts());
+            Find<Button>(button => button.Text == "Order repeat", "the repeat button, enabled");
         }
 
         [Fact]
         public void RepeatWithoutRpsThenOptingIntoRpsShowsInTheHistory()
         {
             var scripts = YourScripts(PharmacyMenu());
-            var view = ViewScript(scripts, Metformin);
-            Assert.Equal("Renroren Sea Point", view.CollectionPharmacy);
-            Tap(view.RequestRepeatCommand);
+            ViewScript(Metformin);
+            Type("Special instructions", "Half the tablets, please");
+            Click("Order repeat");
 
-            var ordered = Shown<NewScriptSubmissionViewModel>();
-            var request = State.ScriptRequests.Single();
-            Assert.Equal(("Repeat Ordered", "RFM-" + request.RequestForMedicineId, true), (ordered.Heading, ordered.ReferenceNumber, ordered.ShowRepeatPrescriptionView));
+            Shown<NewScriptSubmissionViewModel>();
+            var request = Request();
+            WaitForText("Repeat Ordered");
+            WaitForText("RFM-" + request.RequestForMedicineId);
             Assert.Equal(("Repeat", "1001", 90011L), (request.Kind, request.StoreId, request.ItemIds.Single()));
+            Assert.StartsWith("Half the tablets, please", request.Comments);
             Assert.Equal(3, Line(90011).RepeatNumber);
 
-            Tap(ordered.YesCommand);
+            Click("Yes");
             WaitFor(() => Line(90011).RpsFlag == "Y", "the line on the repeat prescription service");
 
-            YourScriptsViewModel refreshed = null;
-            WaitFor(() => (refreshed = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault()) != null && refreshed != scripts
-                && refreshed.ActiveScripts.Scripts != null, "the script history opened again");
+            Reloaded(scripts);
             Assert.Equal(new[] { "GlobalNavigationView", "YourScriptsView" }, Device.Activities.Select(a => a.GetType().Name));
-            var metformin = refreshed.ActiveScripts.Scripts.Single(s => s.MedicationName == Metformin);
-            Assert.Equal(2, metformin.RepeatsRemaining);
-            Assert.Equal(DateTime.Today.AddDays(30).ToString("dd/MM/yyyy"), metformin.NextDueDate);
+            Assert.Equal(new[] { Metformin, "Thandi Nkosi", "2", "Repeats left", "Next due date: " + DateTime.Today.AddDays(30).ToString("dd/MM/yyyy") },
+                RowTexts(Metformin));
         }
 
         [Fact]
         public void RepeatConfirmedWithRpsIsStoredAndCannotBeOrderedTwice()
         {
             var menu = PharmacyMenu();
-            var scripts = YourScripts(menu);
-            Tap(ViewScript(scripts, Metformin).NextViewCommand);
-            var confirm = Shown<RPSConfirmationViewModel>();
-            WaitFor(() => confirm.CollectionPharmacy != null, "the collection pharmacy");
-            OnMainThread(() => confirm.IsRepeatPrescriptionServiceYes = true);
-            Tap(confirm.RequestRepeatCommand);
+            YourScripts(menu);
+            ViewScript(Metformin);
+            Click("Next");
 
-            var ordered = Shown<NewScriptSubmissionViewModel>();
-            Assert.Equal(("Repeat Ordered", "Renroren Sea Point", false), (ordered.Heading, ordered.CollectionPharmacyName, ordered.ShowRepeatPrescriptionView));
+            Shown<RPSConfirmationViewModel>();
+            WaitForText("Renroren Sea Point");
+            Click("Use the repeat prescription service");
+            Click("Order repeat");
+
+            Shown<NewScriptSubmissionViewModel>();
+            WaitForText("Repeat Ordered");
+            WaitForText("RFM-" + Request().RequestForMedicineId);
+            Assert.DoesNotContain("Yes", Texts());
             Assert.Equal((3, "Y"), (Line(90011).RepeatNumber, Line(90011).RpsFlag));
-            Assert.True(Settings.SubmitScriptsData.Single(s => s.ItemId == 90011).IsSubmitted);
 
-            Assert.False(ViewScript(YourScripts(menu), Metformin).IsRepeatEnabled);
+            Click("Done");
+            YourScripts(menu);
+            ViewScript(Metformin);
+            Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Order repeat").Enabled));
+            Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Next").Enabled));
         }
 
         [Fact]
         public void SeveralRepeatsListTheirReferencesAndFailures()
         {
-            var scripts = YourScripts(PharmacyMenu());
-            Tap(scripts.MoreCommand);
-            Tap(scripts.ActiveScripts.SetSelectionCommand, scripts.ActiveScripts.Scripts[0]);
-            Tap(scripts.ActiveScripts.SetSelectionCommand, scripts.ActiveScripts.Scripts[1]);
-            Tap(scripts.MoreCommand);
+            YourScripts(PharmacyMenu());
+            Click("Select");
+            ClickRow(Salbutamol);
+            ClickRow(Metformin);
+            Click("Order");
 
-            var repeats = Shown<RequestMultipleRepeatsViewModel>();
-            WaitFor(() => repeats.PreferredPharmacy != null, "the collection pharmacy");
-            Assert.Equal(2, repeats.ScriptSummaries.Count);
+            Shown<RequestMultipleRepeatsViewModel>();
+            WaitForText("Renroren Sea Point");
+            Assert.Equal(new[] { Salbutamol, "Lwazi Nkosi" }, RowTexts(Salbutamol));
+            Assert.Equal(new[] { Metformin, "Thandi Nkosi" }, RowTexts(Metformin));
             State.Scripts.Single(s => s.ScriptNo == 7001003).Lines.Single().BlockRepeatScript = true;
-            Tap(repeats.SubmitCommand);
+            Type("Special instructions", "Deliver together");
+            Click("Order repeats");
 
-            var submitted = Shown<ScriptsSubmittedViewModel>();
-            var request = State.ScriptRequests.Single();
-            Assert.Equal(("Repeats Ordered", "RFM-" + request.RequestForMedicineId), (submitted.Heading, submitted.ReferenceNumbers.Single().ReferenceNumber));
-            Assert.Equal("Salbutamol 100mcg inhaler", submitted.ErrorReferenceNumbers.Single().ErrorReferenceNumber);
-            Assert.Equal((false, "Renroren Sea Point"), (submitted.HideErrorReferenceView, submitted.CollectionPharmacyName));
+            Shown<ScriptsSubmittedViewModel>();
+            var request = Request();
+            WaitForText("Repeats Ordered");
+            WaitForText("RFM-" + request.RequestForMedicineId);
+            WaitForText("Could not be ordered:");
+            WaitForText(Salbutamol);
+            WaitForText("Renroren Sea Point");
+            Assert.Equal(("Deliver together", 90011L), (request.Comments, request.ItemIds.Single()));
             Assert.Equal(3, Line(90011).RepeatNumber);
         }
 
         [Fact]
-        public void OlderRepeatFormAndContactAndPendingScreensShowWhatTheyAreGiven()
+        public void OlderRepeatFormAndContactScreenShowWhatTheyAreGiven()
         {
             var menu = PharmacyMenu();
             Tap(menu.ContactPharmacyCommand);
@@ -164,16 +222,20 @@ namespace Renroren.Tests
             Assert.Equal(("Contact details", false), (contact.Heading, contact.ForPharmacy));
             Device.Back();
 
-            var row = YourScripts(menu).ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
+            // Nothing in the app opens the older repeat form any more: it is opened for a script row as its callers did.
+            YourScripts(menu);
+            var row = OnScreen().OfType<YourScriptsViewModel>().Last().ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
             OnMainThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
-            var form = Shown<RequestRepeatViewModel>();
-            WaitFor(() => form.PreferredPharmacy != null && form.Name != null, "the script's pharmacy and patient");
-            Assert.Equal(("Thandi Nkosi", "0821234567", "Renroren Sea Point"), (form.Name, form.ContactNumber, form.PreferredPharmacy.Name));
-            Assert.False(form.IsPaymentMethodMedicalAid);
-            Tap(form.SubmitCommand);
-            var submitted = Shown<ScriptSubmittedViewModel>();
-            Assert.Equal(("Repeat requested", "RFM-" + State.ScriptRequests.Single().RequestForMedicineId), (submitted.Heading, submitted.ReferenceNumber));
-        }
+            Shown<RequestRepeatViewModel>();
+            WaitForText("Thandi Nkosi");
+            WaitForText("0821234567");
+            WaitForText("Renroren Sea Point");
+            Click("Request repeat");
 
+            Shown<ScriptSubmittedViewModel>();
+            WaitForText("Repeat requested");
+            WaitForText("RFM-" + Request().RequestForMedicineId);
+            Assert.Null(Request().MedicalAid);
+        }
     }
 }
