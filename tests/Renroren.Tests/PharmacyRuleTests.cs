@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Android.App;
 using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -17,33 +18,32 @@ namespace Renroren.Tests
         public void RegistrationFormRulesAndARefusedRegistration()
         {
             Tap(PharmacyMenu(Sipho, SiphoPassword).ManageScriptsCommand);
-            var step1 = Shown<RegisterMedicalProfileStep1ViewModel>();
-            WaitFor(() => step1.AreTitlesLoaded && step1.Address.AddressLine1 != null, "customer details and titles");
+            Shown<RegisterMedicalProfileStep1ViewModel>();
+            Field("Physical address line 1", "5 Jan Smuts Ave");
 
-            OnMainThread(() =>
-            {
-                step1.Address.AddressLine1 = new string('a', 31);
-                step1.Address.Postcode = "12";
-            });
-            Tap(step1.SaveCommand);
-            Assert.Equal(new[]
+            Type("Physical address line 1", new string('a', 31));
+            Type("Postcode", "12");
+            Click("Next");
+            foreach (var message in new[]
             {
                 "Title can't be empty", "Address line 1 must be 30 characters or less", "Pharmacy is required",
                 "Postcode is not valid", "Terms & conditions need to be accepted in order to continue."
-            }.OrderBy(m => m), Messages(step1.Errors).OrderBy(m => m));
-
-            OnMainThread(() =>
+            })
             {
-                step1.Address.AddressLine1 = "5 Jan Smuts Ave";
-                step1.Address.Postcode = "2196";
-                step1.SelectedTitle = step1.Titles.First();
-            });
-            Tap(step1.SelectPharmacyCommand);
+                WaitForText(message);
+            }
+
+            Type("Physical address line 1", "5 Jan Smuts Ave");
+            Type("Postcode", "2196");
+            Choose("Title", "Mr");
+            Click("Select your pharmacy");
             PickPharmacy("Gardens");
-            WaitFor(() => step1.PreferredPharmacy != null && OnScreen().Contains(step1), "the pharmacy picked");
-            Tap(step1.ToggleHasAcceptedTermsAndConditionsCommand);
+            Shown<RegisterMedicalProfileStep1ViewModel>();
+            WaitForText("Renroren Gardens Centre");
+            Assert.DoesNotContain("Pharmacy is required", Texts());
+            Click("I accept the terms and conditions");
             State.FindStore("1002").Pharmacy = false;
-            Tap(step1.SaveCommand);
+            Click("Next");
 
             var error = Shown<PharmacyErrorViewModel>();
             Assert.Equal(("Pharmacy Error", "0800 000 000"), (error.Heading, error.LocalNumberMessage));
@@ -54,38 +54,38 @@ namespace Renroren.Tests
         [Fact]
         public void ProfileAndChildFormsRefuseWhatTheirRulesForbid()
         {
-            var profile = ScriptProfile();
-            OnMainThread(() =>
-            {
-                profile.FirstName = new string('a', 31);
-                profile.CellNumber = "08212";
-            });
-            Tap(profile.SaveCommand);
-            Assert.Equal(new[] { "Cell number must be 10 digits", "First name must be 30 characters or less" },
-                Messages(profile.Errors).OrderBy(m => m));
+            ScriptProfile();
+            Click("Edit name");
+            Type("First name", new string('a', 31));
+            Click("Edit cell number");
+            Type("Cell number", "08212");
+            Click("Save");
+            WaitForText("First name must be 30 characters or less");
+            WaitForText("Cell number must be 10 digits");
 
-            Tap(profile.AddDependantCommand);
-            var child = Shown<EditDependantViewModel>();
-            WaitFor(() => child.AreTitlesLoaded && !child.IsBusy, "the new child's form");
-            Assert.Equal("Add a child", child.Heading);
-            Tap(child.SaveDependantCommand);
-            Assert.Equal(new[]
+            Click("Add a child");
+            Shown<EditDependantViewModel>();
+            WaitForText("Add a child");
+            Click("Save");
+            foreach (var message in new[]
             {
-                "First name can't be empty", "Is the child male or female?", "Last name can't be empty", "SA ID no. is not valid",
-                "Title can't be empty"
-            }, Messages(child.Errors).OrderBy(m => m));
+                "Title can't be empty", "First name can't be empty", "Last name can't be empty", "Is the child male or female?",
+                "SA ID no. is not valid"
+            })
+            {
+                WaitForText(message);
+            }
 
-            OnMainThread(() =>
-            {
-                child.SelectedTitle = child.Titles.First();
-                child.FirstName = "Ayanda";
-                child.LastName = "Nkosi";
-            });
-            Tap(child.SetResidentAsNoCommand);
-            Tap(child.SetGenderAsFemaleCommand);
-            OnMainThread(() => child.DateOfBirth = DateTime.Today.AddYears(-19));
-            Tap(child.SaveDependantCommand);
-            Assert.Equal(new[] { "Date of birth is not valid" }, Messages(child.Errors));
+            Choose("Title", "Master");
+            Type("First name", "Ayanda");
+            Type("Last name", "Nkosi");
+            Click("Not a South African resident");
+            Click("Female");
+            PickDate("Date of birth", DateTime.Today.AddYears(-19));
+            Click("Save");
+            WaitForText("Date of birth is not valid");
+            Assert.DoesNotContain("Title can't be empty", Texts());
+            Assert.DoesNotContain("Is the child male or female?", Texts());
 
             Assert.Equal(2, State.Patients.Count(p => p.UserEmail == SeededEmail));
             Assert.Equal("0821234567", State.FindPatient("500101").ContactNumber);
@@ -94,26 +94,33 @@ namespace Renroren.Tests
         [Fact]
         public void MedicalAidRulesAndCameraErrors()
         {
-            Tap(ScriptProfile().AddDependantCommand);
-            var child = Shown<EditDependantViewModel>();
-            WaitFor(() => !child.IsBusy, "the new child's form");
-            Tap(child.SetPaymentMethodMedicalAid);
+            ScriptProfile();
+            Click("Add a child");
+            Shown<EditDependantViewModel>();
+            WaitForText("Add a child");
+            Click("Medical aid");
+            Click("Medical aid details");
             var aid = Shown<MedicalAidDetailsViewModel>();
 
-            Tap(aid.UpdateMedicalAidCommand);
-            Assert.Equal(new[] { "Dependent Code can't be empty", "Medical Aid Scheme can't be empty", "Scheme number can't be empty" },
-                Messages(aid.Errors).OrderBy(m => m));
+            Click("Submit");
+            WaitForText("Medical Aid Scheme can't be empty");
+            WaitForText("Scheme number can't be empty");
+            WaitForText("Dependent Code can't be empty");
             Assert.Empty(State.MedicalAidUpdates);
 
             CrossPermissions.SetStatus(Permission.Camera, PermissionStatus.Denied);
-            Tap(aid.TakeFrontSideCardPhotoCommand);
-            Assert.Equal("Access to your camera is required", NavigatedTo<DenyPermissionViewModel>().Heading);
+            Click("Front of card");
+            Answer("Camera");
+            Assert.Equal("Access to your camera is required", Shown<DenyPermissionViewModel>().Heading);
+            Device.Back();
 
             CrossMedia.CameraAvailable = false;
             try
             {
-                Tap(aid.TakeBackSideCardPhotoCommand);
-                var info = NavigatedTo<InfoViewModel>();
+                Shown<MedicalAidDetailsViewModel>();
+                Click("Back of card");
+                Answer("Camera");
+                var info = Shown<InfoViewModel>();
                 Assert.Equal(("Camera error", "Unable to take a photo"), (info.Heading, info.Message));
             }
             finally

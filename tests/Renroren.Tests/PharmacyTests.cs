@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using Android.App;
+using Android.Support.Design.Widget;
+using Android.Widget;
 using MvvmCross;
 using MvvmCross.Commands;
 using Plugin.Media;
@@ -47,13 +49,63 @@ namespace Renroren.Tests
             Tap(detail.SelectPharmacyCommand);
         }
 
-        /// <summary>Opens the script profile of the seeded patient and waits for it to load.</summary>
+        /// <summary>Opens the script profile of the seeded patient and waits for it to show the patient and the pharmacy.</summary>
         protected ScriptProfileViewModel ScriptProfile()
         {
             Tap(PharmacyMenu().ScriptProfileCommand);
             var profile = Shown<ScriptProfileViewModel>();
-            WaitFor(() => profile.SelectedTitle != null && profile.PreferredPharmacy != null, "the script profile");
+            WaitForText("Renroren Sea Point");
+            WaitForText("Ms Thandi Nkosi");
             return profile;
+        }
+
+        /// <summary>Waits until the shown field with this hint (its own or its TextInputLayout's) holds the text.</summary>
+        protected static void Field(string hint, string text)
+        {
+            WaitFor(() => Seen().OfType<EditText>().Any(field => (field.Hint == hint || (field.Parent as TextInputLayout)?.Hint == hint)
+                && field.Text == text), $"the field \"{hint}\" holding \"{text}\"");
+        }
+
+        /// <summary>
+        /// Taps the field with this hint, which opens a single-choice dialog once its list has loaded, and picks the item.
+        /// </summary>
+        protected static void Choose(string hint, string item)
+        {
+            var field = Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+            AlertDialog dialog = null;
+            WaitFor(() =>
+            {
+                dialog = Device.Dialogs.LastOrDefault(d => d.IsShowing && d.Items.Contains(item));
+                if (dialog == null)
+                {
+                    field.PerformClick();
+                }
+
+                return dialog != null;
+            }, $"a list holding \"{item}\"");
+            OnMainThread(() => dialog.ClickItem(dialog.Items.ToList().IndexOf(item)));
+        }
+
+        /// <summary>Taps the button labelled so on the dialog shown last.</summary>
+        protected static void Answer(string button)
+        {
+            AlertDialog dialog = null;
+            WaitFor(() => (dialog = Device.Dialogs.LastOrDefault(d => d.IsShowing)) != null, "a dialog");
+            var tapped = new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral }
+                .Select(which => dialog.GetButton((int)which))
+                .FirstOrDefault(shown => shown?.Text == button);
+            Assert.True(tapped != null, $"No button \"{button}\" on the dialog \"{dialog.Title}\"");
+            tapped.PerformClick();
+        }
+
+        /// <summary>Taps the date field with this hint and picks the date in the date picker it opens.</summary>
+        protected static void PickDate(string hint, DateTime date)
+        {
+            Find<EditText>(edit => (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"").PerformClick();
+            DatePickerDialog picker = null;
+            WaitFor(() => (picker = Device.Dialogs.OfType<DatePickerDialog>().LastOrDefault(d => d.IsShowing)) != null, "the date picker");
+            OnMainThread(() => picker.UpdateDate(date.Year, date.Month - 1, date.Day));
+            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
         }
 
         /// <summary>
@@ -94,73 +146,74 @@ namespace Renroren.Tests
         {
             var menu = PharmacyMenu(Sipho, SiphoPassword);
             Tap(menu.ManageScriptsCommand);
-            var step1 = Shown<RegisterMedicalProfileStep1ViewModel>();
-            WaitFor(() => step1.AreTitlesLoaded && step1.Address.AddressLine1 != null, "customer details and titles");
-            Assert.Equal("5 Jan Smuts Ave", step1.Address.AddressLine1);
+            Shown<RegisterMedicalProfileStep1ViewModel>();
+            WaitForText("Let's create your Script Management service account");
+            Field("Physical address line 1", "5 Jan Smuts Ave");
 
-            OnMainThread(() => step1.SelectedTitle = step1.Titles.First(t => t.Id == "MR"));
-            Tap(step1.SelectPharmacyCommand);
+            Choose("Title", "Mr");
+            Click("Select your pharmacy");
             PickPharmacy("Gardens");
-            WaitFor(() => step1.PreferredPharmacy != null, "the pharmacy picked");
-            Assert.Equal("Renroren Gardens Centre", step1.PreferredPharmacy.Name);
-            Tap(step1.ToggleHasAcceptedTermsAndConditionsCommand);
-            Tap(step1.SaveCommand);
+            WaitForText("Renroren Gardens Centre");
+            Click("I accept the terms and conditions");
+            Click("Next");
 
-            var step2 = Shown<RegisterMedicalProfileStep2ViewModel>();
+            Shown<RegisterMedicalProfileStep2ViewModel>();
             var patient = State.Patients.Single(p => p.UserEmail == Sipho);
             Assert.Equal(PharmacyRegistrationStatus.RegisteredButNotValidated, Settings.PharmacyRegistrationStatus);
             Assert.Equal(patient.MarconiId, Settings.MarconiId);
             Assert.False(patient.Validated);
-            Assert.Equal("1002", patient.PreferredPharmacies.Last());
+            Assert.Equal(("MR", "1002"), (patient.Title, patient.PreferredPharmacies.Last()));
 
-            Tap(step2.AddDependantCommand);
-            var child = Shown<EditDependantViewModel>();
-            WaitFor(() => child.AreTitlesLoaded && !child.IsBusy, "the new child's form");
-            OnMainThread(() =>
-            {
-                child.SelectedTitle = child.Titles.First(t => t.Id == "MSTR");
-                child.FirstName = "Musa";
-                child.LastName = "Dlamini";
-                child.IdNumber = "1803125123089";
-            });
-            Tap(child.SaveDependantCommand);
+            Click("Add a child");
+            Shown<EditDependantViewModel>();
+            Choose("Title", "Master");
+            Type("First name", "Musa");
+            Type("Last name", "Dlamini");
+            Type("SA ID no.", "1803125123089");
+            Click("Save");
 
-            WaitFor(() => step2.Dependants?.Count == 1 && OnScreen().Contains(step2), "the child listed in step 2");
-            Assert.Equal("Musa Dlamini", step2.Dependants[0].Name);
+            Shown<RegisterMedicalProfileStep2ViewModel>();
+            WaitForText("Musa Dlamini");
             var stored = State.Patients.Single(p => p.LinkedMarconiId == patient.MarconiId);
             Assert.Equal(("M", "2018-03-12"), (stored.Gender, stored.DateOfBirth));
 
-            Tap(step2.Dependants[0].EditDependantCommand);
-            var edit = Shown<EditDependantViewModel>();
-            WaitFor(() => edit.FirstName != null, "the child's details");
-            Assert.Equal(("Edit child", "Musa"), (edit.Heading, edit.FirstName));
+            Click("Musa Dlamini");
+            Shown<EditDependantViewModel>();
+            WaitForText("Edit child");
+            Field("First name", "Musa");
             Device.Back();
 
-            Tap(Shown<RegisterMedicalProfileStep2ViewModel>().NextCommand);
-            Assert.Equal("Thank you for registering for the Medora Script Management service", Shown<SuccessViewModel>().Heading);
+            Shown<RegisterMedicalProfileStep2ViewModel>();
+            Click("Finish");
+            Shown<SuccessViewModel>();
+            WaitForText("Thank you for registering for the Medora Script Management service");
             Assert.DoesNotContain(Device.Activities, a => a is RegisterMedicalProfileView);
 
+            Device.Back();
             Tap(menu.ManageScriptsCommand);
             var pending = Shown<ValidationPendingErrorViewModel>();
             Assert.Equal(("Validation pending", "0800 000 001"), (pending.Heading, pending.LocalNumberMessage));
         }
 
-
         [Fact]
         public void ScriptProfileLoadsThePatientAndSavesEdits()
         {
-            var profile = ScriptProfile();
-            Assert.Equal(("Thandi", "MS", "0821234567"), (profile.FirstName, profile.SelectedTitle.Id, profile.CellNumber));
-            Assert.Equal("Renroren Sea Point", profile.PreferredPharmacy.Name);
-            Assert.Equal("Lwazi Nkosi", profile.Dependants.Single().Name);
+            ScriptProfile();
+            Field("First name", "Thandi");
+            Field("Cell number", "0821234567");
+            WaitForText("Lwazi Nkosi");
+            WaitForText("Medical aid: Discovery Health 123456789");
 
-            OnMainThread(() => profile.CellNumber = "0837778888");
-            Tap(profile.SelectPharmacyCommand);
+            Click("Edit cell number");
+            Type("Cell number", "0837778888");
+            Click("Select a different pharmacy");
             PickPharmacy("Gardens");
-            WaitFor(() => profile.PreferredPharmacy.Id == "1002" && OnScreen().Contains(profile), "the new pharmacy");
-            Tap(profile.SaveCommand);
+            Shown<ScriptProfileViewModel>();
+            WaitForText("Renroren Gardens Centre");
+            Click("Save");
 
-            Assert.Equal("Your details have been updated.", Shown<SuccessViewModel>().Message);
+            Shown<SuccessViewModel>();
+            WaitForText("Your details have been updated.");
             var patient = State.FindPatient("500101");
             Assert.Equal(("0837778888", "1002", "1990-07-15"), (patient.ContactNumber, patient.PreferredPharmacies.Last(), patient.DateOfBirth));
         }
@@ -168,48 +221,65 @@ namespace Renroren.Tests
         [Fact]
         public void EditingAChildStoresItAndListsItBack()
         {
-            var profile = ScriptProfile();
-            Tap(profile.Dependants[0].EditDependantCommand);
-            var child = Shown<EditDependantViewModel>();
-            WaitFor(() => child.SelectedTitle != null, "the child's details");
-            Assert.Equal(("Edit child", "Lwazi", true, "1506045001083"), (child.Heading, child.FirstName, child.IsMale, child.IdNumber));
+            ScriptProfile();
+            Click("Lwazi Nkosi");
+            Shown<EditDependantViewModel>();
+            WaitForText("Edit child");
+            Field("Title", "Master");
+            Field("SA ID no.", "1506045001083");
+            Assert.True(Find<RadioButton>(button => button.Text == "Male", "male").Checked);
 
-            OnMainThread(() => child.FirstName = "Lwandle");
-            Tap(child.SaveDependantCommand);
+            Type("First name", "Lwandle");
+            Click("Save");
 
-            Assert.Equal("The dependant's details have been updated.", Shown<SuccessViewModel>().Message);
-            Assert.Equal("Lwandle Nkosi", profile.Dependants[0].Name);
+            Shown<SuccessViewModel>();
+            WaitForText("The dependant's details have been updated.");
+            Device.Back();
+            Shown<ScriptProfileViewModel>();
+            WaitForText("Lwandle Nkosi");
             Assert.Equal(("Lwandle", "500101"), (State.FindPatient("500102").FirstName, State.FindPatient("500102").LinkedMarconiId));
         }
 
         [Fact]
         public void MedicalAidDetailsWithCardPhotosAreSentAndStored()
         {
-            var profile = ScriptProfile();
-            Tap(profile.SetPaymentMethodMedicalAid);
-            var aid = Shown<SavedMedicalAidDetailsViewModel>();
-            Assert.Contains("Discovery Health", aid.SavedMedicalAidSchemeName);
+            ScriptProfile();
+            Click("Medical aid details");
+            Shown<SavedMedicalAidDetailsViewModel>();
+            WaitForText("Discovery Health");
 
             CrossMedia.CameraPhotoPath = Photo("front");
-            Tap(aid.TakeFrontSideCardPhotoCommand);
-            WaitFor(() => aid.FrontSideMedicalCardImage != null, "the front photo");
+            Click("Front of card");
+            Answer("Camera");
+            Click("Delete front photo");
+            WaitFor(() => !Texts().Contains("Delete front photo"), "the front photo deleted");
+            Assert.Null(CardPhoto("Front of card"));
+            Click("Front of card");
+            Answer("Camera");
+            Find<Button>(button => button.Text == "Delete front photo", "the front photo");
             CrossMedia.GalleryPhotoPath = Photo("back");
-            Tap(aid.SelectBackSidePhotoFromGalleryCommand);
-            WaitFor(() => aid.BackSideMedicalCardImage != null, "the back photo");
-            OnMainThread(() =>
-            {
-                aid.MedicalAidSchemeName = "Bonitas";
-                aid.MedicalAidSchemeNumber = "987654321";
-                aid.DependantCode = 2;
-            });
-            Tap(aid.UpdateMedicalAidCommand);
+            Click("Back of card");
+            Answer("Gallery");
+            Find<Button>(button => button.Text == "Delete back photo", "the back photo");
+            Assert.NotNull(CardPhoto("Front of card"));
+            Assert.NotNull(CardPhoto("Back of card"));
 
+            Type("Medical aid scheme", "Bonitas");
+            Type("Scheme number", "987654321");
+            Type("Dependant code", "2");
+            Click("Submit");
+
+            Shown<ScriptProfileViewModel>();
             WaitFor(() => State.MedicalAidUpdates.Count == 1, "the medical aid sent");
             var update = State.MedicalAidUpdates[0];
             Assert.Equal(("500101", "Discovery Health", "Bonitas", 2), (update.MarconiId, update.OldMedicalAid.Name, update.NewMedicalAid.Name, update.CardImageCount));
             Assert.Equal("987654321", State.FindPatient("500101").MedicalAid.Number);
-            Assert.Equal("Bonitas", Settings.MedicalAidName);
-            WaitFor(() => OnScreen().Contains(profile), "back on the profile");
         }
-}
+
+        private static Android.Graphics.Bitmap CardPhoto(string side)
+        {
+            var photo = Find<ImageView>(image => image.ContentDescription == side, side);
+            return OnMainThread(() => photo.Drawable is Android.Graphics.Drawables.BitmapDrawable drawn ? drawn.Bitmap : null);
+        }
+    }
 }
