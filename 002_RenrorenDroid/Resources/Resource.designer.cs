@@ -647,6 +647,7 @@ namespace Renroren.Droid
             public const int script_summary_item = 0x7f0b0152;
             public const int reference_number_item = 0x7f0b0153;
             public const int error_reference_number_item = 0x7f0b0154;
+            public const int dependant_summary_item = 0x7f0b0140;
         }
 
         public partial class Mipmap
