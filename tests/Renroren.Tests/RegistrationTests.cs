@@ -1,12 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Webkit;
+using Android.Widget;
 using Renroren.Droid;
-using Renroren.Droid.Controls;
 using Renroren.Droid.Views;
-using Renroren.Models;
 using Renroren.ViewModels;
 using Xunit;
 
@@ -24,6 +22,10 @@ namespace Renroren.Tests
 
         private const string CardWithoutConsentsHolderId = "7901015001086";
 
+        private const string AcceptTerms = "I accept the terms and conditions";
+
+        private const string AtLeastOne = "At least one option must be selected.";
+
         /// <summary>Registering opens the home shell twice (on signing in, then on a cleared stack); the second one stays.</summary>
         private GlobalNavigationViewModel HomeShellAfterRegistering()
         {
@@ -34,11 +36,12 @@ namespace Renroren.Tests
         [Fact]
         public void ClubCardMemberRegistersAndLandsOnTheHomeShell()
         {
-            var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
-            Assert.False(form.ShowGenderPrefrenceView);
+            Questions();
+            MemberForm(CardWithConsents, CardWithConsentsHolderId);
+            Assert.DoesNotContain("Female", Texts());
 
-            Fill(form, "lerato@example.com");
-            Tap(form.CreateAccountCommand);
+            Fill("lerato@example.com");
+            Click("Create account");
 
             HomeShellAfterRegistering();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
@@ -54,30 +57,26 @@ namespace Renroren.Tests
         [Fact]
         public void ClubCardWithoutConsentsOnFileAsksForThemBeforeTheAccountIsCreated()
         {
-            var questions = Questions();
-            Tap(questions.SetResidentAsNoCommand);
-            OnMainThread(() => questions.DateOfBirth = new DateTime(1979, 1, 1));
-            var form = MemberForm(questions, CardWithoutConsents, null);
-            Assert.True(form.ShowGenderPrefrenceView);
-            Fill(form, "lerato@example.com");
-            Tap(form.SetGenderAsFemaleCommand);
-            Tap(form.CreateAccountCommand);
+            Questions();
+            Click("Not an SA resident");
+            PickDate(new DateTime(1979, 1, 1));
+            MemberForm(CardWithoutConsents, null);
+            Fill("lerato@example.com");
+            Click("Female");
+            Assert.False(Find<RadioButton>(radio => radio.Text == "Male", "the male option").Checked);
+            Click("Create account");
 
-            var consents = Shown<NewRegistrationPromotionViewModel>();
+            Shown<NewRegistrationPromotionViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example.com"));
-            Tap(consents.CreateAccountCommand);
-            Assert.Equal(new Dictionary<string, string>
-            {
-                ["HasSelectedEmailCashbackCheckbox"] = "At least one option must be selected.",
-                ["HasSelectedEmailPromotionCheckbox"] = "At least one option must be selected."
-            }, Messages(consents.Errors));
+            Click("Create account");
+            WaitFor(() => Texts().Count(text => text == AtLeastOne) == 2, "both consent messages");
 
-            OnMainThread(() => consents.HasSelectedSmsCashbackCheckbox = true);
-            Tap(consents.CreateAccountCommand);
-            Assert.Equal(new[] { "HasSelectedEmailPromotionCheckbox" }, consents.Errors.Keys);
+            Click("Cashback by SMS");
+            Click("Create account");
+            WaitFor(() => Texts().Count(text => text == AtLeastOne) == 1, "the promotions message alone");
 
-            OnMainThread(() => consents.HasSelectedEmailPromotionCheckbox = true);
-            Tap(consents.CreateAccountCommand);
+            Click("Promotions by email");
+            Click("Create account");
             Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Equal((CardWithoutConsents, false, null, "1979-01-01", "2"),
@@ -89,23 +88,23 @@ namespace Renroren.Tests
         [Fact]
         public void ClubCardRegistrationRefusedShowsTheServersHeadingAndMessage()
         {
-            var questions = Questions();
+            Questions();
             var users = State.Users.Count;
 
-            ExpectError(MemberForm(questions, "0200000000000", CardWithoutConsentsHolderId), "lerato@example.com", "Lerato",
+            ExpectError("0200000000000", CardWithoutConsentsHolderId, "Lerato",
                 "ClubCard not found", "We could not find a ClubCard with this number.");
-            ExpectError(MemberForm(questions, "0212345678901", CardWithoutConsentsHolderId), "lerato@example.com", "Lerato",
+            ExpectError("0212345678901", CardWithoutConsentsHolderId, "Lerato",
                 "ClubCard already registered", "This ClubCard is already linked to an online account.");
-            ExpectError(MemberForm(questions, CardWithoutConsents, CardWithConsentsHolderId), "lerato@example.com", "Lerato",
+            ExpectError(CardWithoutConsents, CardWithConsentsHolderId, "Lerato",
                 "Details do not match", "Your details do not match those of the ClubCard holder.");
-            ExpectError(MemberForm(questions, CardWithoutConsents, CardWithoutConsentsHolderId), "lerato@example.com", "   ",
+            ExpectError(CardWithoutConsents, CardWithoutConsentsHolderId, "   ",
                 "Registration failed", "Please check your details and try again.");
             Assert.Equal(users, State.Users.Count);
             Assert.Null(State.FindCard(CardWithoutConsents).LinkedCustomerId);
 
-            var form = MemberForm(questions, CardWithoutConsents, CardWithoutConsentsHolderId);
-            Fill(form, SeededEmail);
-            Tap(form.CreateAccountCommand);
+            MemberForm(CardWithoutConsents, CardWithoutConsentsHolderId);
+            Fill(SeededEmail);
+            Click("Create account");
             var info = Shown<Renroren.ViewModels.AlertViewModel.InfoViewModel>();
             Assert.Equal(("Account exists", "An account with this email address already exists. Please sign in."), (info.Heading, info.Message));
             Assert.IsType<StartView>(Device.Activities[Device.Activities.Count - 2]);
@@ -115,132 +114,128 @@ namespace Renroren.Tests
         [Fact]
         public void ClubCardMemberFormRules()
         {
-            var form = MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
-            Tap(form.CreateAccountCommand);
-            Assert.Equal(new Dictionary<string, string>
-            {
-                ["FirstName"] = "First name can't be empty",
-                ["LastName"] = "Last name can't be empty",
-                ["EmailAddress"] = "Email address can't be empty",
-                ["CellNumber"] = "Cell number can't be empty",
-                ["Password"] = "Password can't be empty",
-                ["ConfirmPassword"] = "Confirm Password can't be empty",
-                ["HasAcceptedTermsAndConditions"] = "Terms & conditions need to be accepted in order to continue."
-            }, Messages(form.Errors));
+            Questions();
+            MemberForm(CardWithConsents, CardWithConsentsHolderId);
+            Click("Create account");
+            ExpectShown("First name can't be empty", "Last name can't be empty", "Email address can't be empty",
+                "Cell number can't be empty", "Password can't be empty", "Confirm Password can't be empty",
+                "Terms & conditions need to be accepted in order to continue.");
 
-            Fill(form, "lerato@example", new string('a', 31));
-            OnMainThread(() =>
-            {
-                form.LastName = new string('b', 31);
-                form.CellNumber = "082111000";
-                form.Password = "Abc12";
-                form.ConfirmPassword = "Abc123";
-            });
-            Tap(form.ToggleHasAcceptedTermsAndConditionsCommand);
-            Tap(form.CreateAccountCommand);
-            Assert.Equal(new Dictionary<string, string>
-            {
-                ["FirstName"] = "First name must be 30 characters or less",
-                ["LastName"] = "Last name must be 30 characters or less",
-                ["EmailAddress"] = "Email address format is not valid",
-                ["CellNumber"] = "Cell number must be 10 digits",
-                ["Password"] = "Password must be at least 6 characters",
-                ["ConfirmPassword"] = "Password and Confirm password do not match",
-                ["HasAcceptedTermsAndConditions"] = "Terms & conditions need to be accepted in order to continue."
-            }, Messages(form.Errors));
-            Assert.Same(form, Shown<NewRegistrationCCMemberViewModel>());
+            Type("First name", new string('a', 31));
+            Type("Last name", new string('b', 31));
+            Type("Email address", "lerato@example");
+            Type("Cell number", "082111000");
+            Type("Password", "Abc12");
+            Type("Confirm password", "Abc123");
+            Click("Create account");
+            ExpectShown("First name must be 30 characters or less", "Last name must be 30 characters or less",
+                "Email address format is not valid", "Cell number must be 10 digits", "Password must be at least 6 characters",
+                "Password and Confirm password do not match", "Terms & conditions need to be accepted in order to continue.");
+            Assert.DoesNotContain("First name can't be empty", Texts());
+
+            Click(AcceptTerms);
+            Click("Create account");
+            WaitFor(() => !Texts().Contains("Terms & conditions need to be accepted in order to continue."), "the terms accepted");
+            Assert.Contains("Cell number must be 10 digits", Texts());
+            Shown<NewRegistrationCCMemberViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example"));
         }
 
         [Fact]
-        public void TermsAndConditionsLinkOpensTheLegalPageInTheInAppWebView()
+        public void TermsAndConditionsLinkOfEachFormOpensTheLegalPageInTheInAppWebView()
         {
-            MemberForm(Questions(), CardWithConsents, CardWithConsentsHolderId);
-            Device.CurrentActivity.FindViewById<RenrorenUnderlinedTextView>(Resource.Id.button_ReviewTermsConditions).PerformClick();
-
-            var page = Shown<ShopOnlineViewModel>();
-            var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
-            Assert.Equal("https://shop.example/legalHelp?utm_medium=app&utm_source=app", page.WebsiteUrl);
-            Assert.Equal(page.WebsiteUrl, webView.Url);
-            Assert.Empty(webView.LastRequestHeaders);
-            Assert.Empty(Device.ExternalIntents);
-
+            Questions();
+            MemberForm(CardWithConsents, CardWithConsentsHolderId);
+            ExpectLegalPage();
             Device.Back();
             Shown<NewRegistrationCCMemberViewModel>();
+
+            Device.Back();
+            Click("I don't have a ClubCard");
+            Click("Next");
+            Shown<NewRegistrationNonCCMemberViewModel>();
+            ExpectLegalPage();
+            Device.Back();
+            Device.Back();
+
+            Click("Not an SA resident");
+            Click("Next");
+            Shown<NewRegistrationNonCCMemberNonSAViewModel>();
+            ExpectLegalPage();
+            Assert.Empty(Device.ExternalIntents);
         }
 
         [Fact]
         public void QuestionsCheckTheAnswersAndLeadToTheMatchingForm()
         {
-            var questions = Questions();
-            Tap(questions.NextCommand);
-            Assert.Equal("Please enter ClubCard no.", questions.Errors["ClubCardNumber"].Message);
-            Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
+            Questions();
+            Click("Next");
+            ExpectShown("Please enter ClubCard no.", "Please enter/check SA ID no.");
 
-            OnMainThread(() =>
-            {
-                questions.ClubCardNumber = "0312345678901";
-                questions.SouthAfricanIdNumber = "8806125123084";
-            });
-            Tap(questions.NextCommand);
-            Assert.Equal("Please check ClubCard no.", questions.Errors["ClubCardNumber"].Message);
-            Assert.Equal("Please enter/check SA ID no.", questions.Errors["SouthAfricanIdNumber"].Message);
-            Assert.Null(questions.DateOfBirth);
+            Type("ClubCard no.", "0312345678901");
+            Type("SA ID no.", "8806125123084");
+            Click("Next");
+            ExpectShown("Please check ClubCard no.", "Please enter/check SA ID no.");
+            Assert.True(string.IsNullOrEmpty(Field("Date of birth").Text));
 
-            OnMainThread(() => questions.SouthAfricanIdNumber = CardWithConsentsHolderId);
-            Assert.Equal(new DateTime(1988, 6, 12), questions.DateOfBirth);
+            Type("SA ID no.", CardWithConsentsHolderId);
+            Assert.Equal(new DateTime(1988, 6, 12), DateTime.Parse(Field("Date of birth").Text));
 
-            Tap(questions.SetHaveClubCardAsNoCommand);
-            Tap(questions.NextCommand);
+            Click("I don't have a ClubCard");
+            Assert.DoesNotContain(Seen().OfType<EditText>(), field => field.Id == Resource.Id.edit_club_card_number);
+            Click("Next");
             Shown<NewRegistrationNonCCMemberViewModel>();
             Device.Back();
 
-            Tap(questions.SetResidentAsNoCommand);
-            OnMainThread(() => questions.DateOfBirth = DateTime.Today.AddYears(-17));
-            Assert.Equal("Please enter/check Date of birth", questions.Errors["DateOfBirth"].Message);
-            Tap(questions.NextCommand);
-            Assert.Same(questions, Shown<NewRegistrationViewModel>());
+            Click("Not an SA resident");
+            Assert.False(Find<RadioButton>(radio => radio.Text == "SA resident", "the resident option").Checked);
+            Assert.DoesNotContain("SA ID no.", Seen().OfType<Android.Support.Design.Widget.TextInputLayout>().Select(layout => layout.Hint));
+            PickDate(DateTime.Today.AddYears(-17));
+            WaitForText("Please enter/check Date of birth");
+            Click("Next");
+            Shown<NewRegistrationViewModel>();
 
-            OnMainThread(() => questions.DateOfBirth = new DateTime(1990, 5, 20));
-            Tap(questions.NextCommand);
+            PickDate(new DateTime(1990, 5, 20));
+            Click("Next");
             Shown<NewRegistrationNonCCMemberNonSAViewModel>();
             Device.Back();
 
-            Tap(questions.SetHaveClubCardAsYesCommand);
-            OnMainThread(() => questions.ClubCardNumber = "02 5555 5555 550");
-            Tap(questions.NextCommand);
-            Assert.True(Shown<NewRegistrationCCMemberViewModel>().ShowGenderPrefrenceView);
+            Click("I have a ClubCard");
+            Type("ClubCard no.", "02 5555 5555 550");
+            Click("Next");
+            Shown<NewRegistrationCCMemberViewModel>();
+            Find<RadioButton>(radio => radio.Text == "Female", "the gender options");
         }
 
         [Fact]
         public void NewCustomerJoinsClubCardAndCanSignInAgainWithThatPassword()
         {
-            var questions = Questions();
-            Tap(questions.SetHaveClubCardAsNoCommand);
-            OnMainThread(() => questions.SouthAfricanIdNumber = "9202204720083");
-            Tap(questions.NextCommand);
-            var form = Shown<NewRegistrationNonCCMemberViewModel>();
-            Fill(form, "lerato@example.com");
-            Tap(form.NextCommand);
+            Questions();
+            Click("I don't have a ClubCard");
+            Type("SA ID no.", "9202204720083");
+            Click("Next");
+            Shown<NewRegistrationNonCCMemberViewModel>();
+            Fill("lerato@example.com");
+            Click("Next");
 
-            var consents = Shown<NewRegistrationPromotionViewModel>();
+            Shown<NewRegistrationPromotionViewModel>();
             Assert.Null(State.FindUserByEmail("lerato@example.com"));
-            OnMainThread(() =>
-            {
-                consents.HasSelectedEmailCashbackCheckbox = true;
-                consents.HasSelectedSmsPromotionCheckbox = true;
-            });
-            Tap(consents.CreateAccountCommand);
+            Click("Cashback by email");
+            Click("Promotions by SMS");
+            Click("Create account");
 
             var home = HomeShellAfterRegistering();
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Matches(@"^02\d{11}$", user.ClubCardNumber);
             Assert.Equal(user.CustomerId, State.FindCard(user.ClubCardNumber).LinkedCustomerId);
             Assert.Equal(("9202204720083", "1992-02-20", "2", true), (user.IdNumber, user.DateOfBirth, user.Gender, user.SaResident));
+            Assert.Equal((true, false, false, true),
+                (user.AccountEmailConsent, user.AccountSmsConsent, user.MarketingEmailConsent, user.MarketingSmsConsent));
 
             Tap(home.ShowMoreMenuCommand);
             Tap(Shown<MoreMenuViewModel>().SignOutCommand);
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Shown<StartViewModel>();
+            Click("Sign in");
             Login("lerato@example.com", "Secret12");
             Shown<GlobalNavigationViewModel>();
         }
@@ -248,23 +243,20 @@ namespace Renroren.Tests
         [Fact]
         public void NonResidentNewCustomerRegistersWithDateOfBirthAndGender()
         {
-            var questions = Questions();
-            Tap(questions.SetHaveClubCardAsNoCommand);
-            Tap(questions.SetResidentAsNoCommand);
-            OnMainThread(() => questions.DateOfBirth = new DateTime(1990, 5, 20));
-            Tap(questions.NextCommand);
-            var form = Shown<NewRegistrationNonCCMemberNonSAViewModel>();
-            Fill(form, "anna@example.com");
-            Tap(form.SetGenderAsFemaleCommand);
-            Tap(form.NextCommand);
+            Questions();
+            Click("I don't have a ClubCard");
+            Click("Not an SA resident");
+            PickDate(new DateTime(1990, 5, 20));
+            Click("Next");
+            Shown<NewRegistrationNonCCMemberNonSAViewModel>();
+            Fill("anna@example.com");
+            Click("Female");
+            Click("Next");
 
-            var consents = Shown<NewRegistrationPromotionViewModel>();
-            OnMainThread(() =>
-            {
-                consents.HasSelectedSmsCashbackCheckbox = true;
-                consents.HasSelectedEmailPromotionCheckbox = true;
-            });
-            Tap(consents.CreateAccountCommand);
+            Shown<NewRegistrationPromotionViewModel>();
+            Click("Cashback by SMS");
+            Click("Promotions by email");
+            Click("Create account");
 
             Shown<GlobalNavigationViewModel>();
             var user = State.FindUserByEmail("anna@example.com");
@@ -272,56 +264,84 @@ namespace Renroren.Tests
             Assert.NotNull(State.FindCard(user.ClubCardNumber));
         }
 
-        private NewRegistrationViewModel Questions()
+        /// <summary>Launches the app and taps Join on the start screen: the registration questions.</summary>
+        private void Questions()
         {
             Launch();
-            Tap(Shown<StartViewModel>().JoinCommand);
-            return Shown<NewRegistrationViewModel>();
+            Shown<StartViewModel>();
+            Click("Join");
+            Shown<NewRegistrationViewModel>();
         }
 
-        /// <summary>Answers the questions as a ClubCard member with this card (and SA ID, for a resident); returns the form.</summary>
-        private NewRegistrationCCMemberViewModel MemberForm(NewRegistrationViewModel questions, string card, string idNumber)
+        /// <summary>On the questions: answers as a ClubCard member with this card (and SA ID, for a resident); opens the form.</summary>
+        private void MemberForm(string card, string idNumber)
         {
             WaitFor(() => Device.CurrentActivity is NewRegistrationView, "the registration questions");
-            Tap(questions.SetHaveClubCardAsYesCommand);
-            OnMainThread(() => questions.ClubCardNumber = card);
+            Click("I have a ClubCard");
+            Type("ClubCard no.", card);
             if (idNumber != null)
             {
-                OnMainThread(() => questions.SouthAfricanIdNumber = idNumber);
+                Type("SA ID no.", idNumber);
             }
 
-            Tap(questions.NextCommand);
-            return Shown<NewRegistrationCCMemberViewModel>();
+            Click("Next");
+            WaitFor(() => Device.CurrentActivity is NewRegistrationCCMemberView, "the ClubCard member form");
         }
 
-        /// <summary>Fills a registration form (the three forms share these members) with valid details.</summary>
-        private static void Fill(dynamic form, string email, string firstName = "Lerato")
+        /// <summary>Fills a registration form (the three forms have these fields) with valid details and accepts the terms.</summary>
+        private static void Fill(string email, string firstName = "Lerato")
         {
-            OnMainThread(() =>
+            Type("First name", firstName);
+            Type("Last name", "Mokoena");
+            Type("Email address", email);
+            Type("Cell number", "0821110000");
+            Type("Password", "Secret12");
+            Type("Confirm password", "Secret12");
+            if (!Find<CheckBox>(box => box.Text == AcceptTerms, "the terms").Checked)
             {
-                form.FirstName = firstName;
-                form.LastName = "Mokoena";
-                form.EmailAddress = email;
-                form.CellNumber = "0821110000";
-                form.Password = "Secret12";
-                form.ConfirmPassword = "Secret12";
-                if (!form.HasAcceptedTermsAndConditions)
-                {
-                    form.ToggleHasAcceptedTermsAndConditionsCommand.Execute();
-                }
-            });
+                Click(AcceptTerms);
+            }
         }
 
-        /// <summary>A form's errors as the user reads them: field and message.</summary>
-        internal static Dictionary<string, string> Messages(IDictionary<string, TValidationError> errors)
+        /// <summary>The shown field with this hint (its TextInputLayout's).</summary>
+        private static EditText Field(string hint)
         {
-            return errors.ToDictionary(e => e.Key, e => e.Value.Message);
+            return Find<EditText>(field => (field.Parent as Android.Support.Design.Widget.TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
         }
 
-        private void ExpectError(NewRegistrationCCMemberViewModel form, string email, string firstName, string heading, string message)
+        /// <summary>Taps the date of birth field and picks the date in the picker it opens.</summary>
+        private static void PickDate(DateTime date)
         {
-            Fill(form, email, firstName);
-            Tap(form.CreateAccountCommand);
+            Field("Date of birth").PerformClick();
+            var picker = Assert.IsType<DatePickerDialog>(Device.Dialogs.Last());
+            OnMainThread(() => picker.UpdateDate(date.Year, date.Month - 1, date.Day));
+            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
+        }
+
+        private static void ExpectShown(params string[] messages)
+        {
+            foreach (var message in messages)
+            {
+                WaitForText(message);
+            }
+        }
+
+        private void ExpectLegalPage()
+        {
+            Click("Terms and conditions");
+            var page = Shown<ShopOnlineViewModel>();
+            var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
+            Assert.Equal("https://shop.example/legalHelp?utm_medium=app&utm_source=app", page.WebsiteUrl);
+            Assert.Equal(page.WebsiteUrl, webView.Url);
+            Assert.Empty(webView.LastRequestHeaders);
+        }
+
+        /// <summary>Registers through the member form; the refusal shows the server's heading and message; back to the questions.</summary>
+        private void ExpectError(string card, string idNumber, string firstName, string heading, string message)
+        {
+            MemberForm(card, idNumber);
+            Fill("lerato@example.com", firstName);
+            Click("Create account");
             var error = Shown<PharmacyErrorViewModel>();
             Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
             Device.Back();
