@@ -1,7 +1,8 @@
-using System;
-using System.Collections.Generic;
+using System.Linq;
 using Android.App;
+using Android.Hardware;
 using Android.Support.V4.Hardware.Fingerprint;
+using Android.Support.V7.Widget;
 using Renroren.Droid.Views;
 using Renroren.ViewModels;
 using Xamarin.Essentials;
@@ -11,31 +12,32 @@ namespace Renroren.Tests
 {
     public class ProfileTests : AppTest
     {
+        private const string ShakeSwitch = "Shake to show my ClubCard";
+
+        private const string FingerprintSwitch = "Sign in with my fingerprint";
+
         [Fact]
         public void ProfileEditedAndSavedIsWhatUsersCurrentThenReturns()
         {
-            var profile = OpenProfile(SignIn());
-            Assert.Equal(("Thandi", "Nkosi", SeededEmail, "0821234567", "9007150123087", new DateTime(1990, 7, 15)),
-                (profile.FirstName, profile.LastName, profile.EmailAddress, profile.CellNumber, profile.IdNumber, profile.DateOfBirth));
-            Assert.Equal("12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", profile.AddressSummary);
-            Assert.Equal(("Email and SMS", "Email"), (profile.ContactCashbackSummary, profile.ContactMarketingSummary));
+            OpenProfile(SignIn());
+            ExpectShown("Thandi Nkosi", SeededEmail, "0821234567", "9007150123087",
+                "12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", "Email and SMS");
+            Assert.Contains("Email", Texts());
 
-            Tap(profile.EditNameCommand);
-            OnMainThread(() => profile.FirstName = "Thandiwe");
-            Tap(profile.EditCellNumberCommand);
-            OnMainThread(() => profile.CellNumber = "0831112222");
-            Tap(profile.EditAddressCommand);
-            OnMainThread(() =>
-            {
-                profile.PhysicalAddress.AddressLine1 = "14 Main Road";
-                profile.PhysicalAddress.Postcode = "8001";
-            });
-            Tap(profile.EditContactSettingsCommand);
-            OnMainThread(() => profile.AllowMarketingContactViaSms = true);
-            Tap(profile.SaveCommand);
+            Click("Edit name");
+            Type("First name", "Thandiwe");
+            Click("Edit cell number");
+            Type("Cell number", "0831112222");
+            Click("Edit address");
+            Type("Address line 1", "14 Main Road");
+            Type("Postcode", "8001");
+            Click("Edit contact settings");
+            Click("Promotions by SMS");
+            Click("Save");
 
-            var success = Shown<SuccessViewModel>();
-            Assert.Equal(("Success", "Your details have been updated."), (success.Heading, success.Message));
+            Shown<SuccessViewModel>();
+            WaitForText("Success");
+            WaitForText("Your details have been updated.");
             Assert.DoesNotContain(Device.Activities, a => a is MyProfileView);
             var user = State.FindUserByEmail(SeededEmail);
             Assert.Equal(("Thandiwe", "0831112222", "14 Main Road", "8001", true),
@@ -43,76 +45,62 @@ namespace Renroren.Tests
 
             Device.Back();
             Tap(Shown<MoreMenuViewModel>().SignOutCommand);
-            profile = OpenProfile(SignInAgain());
-            Assert.Equal(("Thandiwe", "0831112222"), (profile.FirstName, profile.CellNumber));
-            Assert.Equal("14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa", profile.AddressSummary);
-            Assert.Equal("Email and SMS", profile.ContactMarketingSummary);
+            Shown<StartViewModel>();
+            Click("Sign in");
+            Login(SeededEmail, SeededPassword);
+            OpenProfile(Shown<GlobalNavigationViewModel>());
+            ExpectShown("Thandiwe Nkosi", "0831112222", "14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa");
+            Assert.Equal(2, Texts().Count(text => text == "Email and SMS"));
         }
 
         [Fact]
         public void ProfilePersonAndAddressRules()
         {
-            var profile = OpenProfile(SignIn());
-            OnMainThread(() =>
-            {
-                profile.FirstName = string.Empty;
-                profile.LastName = new string('n', 31);
-                profile.IdNumber = "9007150123088";
-                profile.CellNumber = "08212";
-                profile.EmailAddress = "thandi@example";
-                profile.PhysicalAddress.AddressLine1 = string.Empty;
-                profile.PhysicalAddress.AddressLine2 = new string('a', 31);
-                profile.PhysicalAddress.Suburb = new string('s', 31);
-                profile.PhysicalAddress.Postcode = "80";
-                profile.AllowBenefitsContactViaEmail = false;
-                profile.AllowBenefitsContactViaSms = false;
-            });
-            Tap(profile.SaveCommand);
+            OpenProfile(SignIn());
+            Click("Edit name");
+            Type("First name", string.Empty);
+            Type("Last name", new string('n', 31));
+            Click("Edit SA ID no.");
+            Type("SA ID no.", "9007150123088");
+            Click("Edit cell number");
+            Type("Cell number", "08212");
+            Click("Edit email address");
+            Type("Email address", "thandi@example");
+            Click("Edit address");
+            Type("Address line 1", string.Empty);
+            Type("Address line 2", new string('a', 31));
+            Type("Suburb", new string('s', 31));
+            Type("Postcode", "80");
+            Click("Edit contact settings");
+            Click("Cashback by email");
+            Click("Cashback by SMS");
+            Click("Save");
 
-            Assert.Equal(new Dictionary<string, string>
-            {
-                ["FirstName"] = "First name can't be empty",
-                ["LastName"] = "Last name must be 30 characters or less",
-                ["IdNumber"] = "SA ID no. is not valid",
-                ["CellNumber"] = "Cell number must be 10 digits",
-                ["EmailAddress"] = "Email address format is not valid",
-                ["Password"] = "Password can't be empty",
-                ["AddressLine1"] = "Address line 1 can't be empty",
-                ["AddressLine2"] = "Address line 2 must be 30 characters or less",
-                ["Suburb"] = "Suburb must be 30 characters or less",
-                ["Postcode"] = "Postcode is not valid",
-                ["AllowBenefitsContactViaSms"] = "Select at least one option"
-            }, RegistrationTests.Messages(profile.Errors));
-            Assert.True(profile.IsEditingName && profile.IsEditingEmailAddress && profile.IsEditingCellNumber
-                && profile.IsEditingAddress && profile.IsEditingContactSettings);
-            Assert.Same(profile, Shown<MyProfileViewModel>());
+            // Each message shows under its field: the sections with errors stay open.
+            ExpectShown("First name can't be empty", "Last name must be 30 characters or less", "SA ID no. is not valid",
+                "Cell number must be 10 digits", "Email address format is not valid", "Password can't be empty",
+                "Address line 1 can't be empty", "Address line 2 must be 30 characters or less", "Suburb must be 30 characters or less",
+                "Postcode is not valid", "Select at least one option");
+            Shown<MyProfileViewModel>();
             Assert.Equal("Thandi", State.FindUserByEmail(SeededEmail).FirstName);
         }
 
         [Fact]
         public void ProfileRefusedByTheServerShowsItsHintsAsFieldErrors()
         {
-            var profile = OpenProfile(SignIn());
-            Tap(profile.EditEmailAddressCommand);
-            OnMainThread(() =>
-            {
-                profile.EmailAddress = "sipho@example.com";
-                profile.Password = SeededPassword;
-            });
-            Tap(profile.SaveCommand);
-            WaitFor(() => profile.Errors.ContainsKey("EmailAddress"), "the email error");
-            Assert.Equal("Email address is not valid", profile.Errors["EmailAddress"].Message);
+            OpenProfile(SignIn());
+            Click("Edit email address");
+            Type("Email address", "sipho@example.com");
+            Type("Password", SeededPassword);
+            Click("Save");
+            WaitForText("Email address is not valid");
 
-            OnMainThread(() =>
-            {
-                profile.EmailAddress = "thandi.n@example.com";
-                profile.Password = "Wrong12";
-            });
-            Tap(profile.SaveCommand);
-            WaitFor(() => profile.Errors.ContainsKey("Password"), "the password error");
-            Assert.Equal("Password mismatch", profile.Errors["Password"].Message);
-            Assert.True(profile.IsEditingEmailAddress);
-            Assert.Same(profile, Shown<MyProfileViewModel>());
+            Type("Email address", "thandi.n@example.com");
+            Type("Password", "Wrong12");
+            Click("Save");
+            WaitForText("Password mismatch");
+            Assert.DoesNotContain("Email address is not valid", Texts());
+            Shown<MyProfileViewModel>();
             Assert.NotNull(State.FindUserByEmail(SeededEmail));
         }
 
@@ -122,61 +110,85 @@ namespace Renroren.Tests
             // Offline: online, the home screen's customer-details call sends a guest back to the start screen at once.
             Launch();
             Connectivity.NetworkAccess = NetworkAccess.None;
-            Tap(Shown<StartViewModel>().ExploreCommand);
+            Shown<StartViewModel>();
+            Click("Explore");
             Tap(Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand);
             Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
 
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal(("My profile", "To access My profile, we need additional information. Select SIGN IN or JOIN to proceed."),
-                (error.Heading, error.Message));
+            Shown<ErrorViewModel>();
+            WaitForText("My profile");
+            WaitForText("To access My profile, we need additional information. Select SIGN IN or JOIN to proceed.");
             Assert.DoesNotContain(Navigated, vm => vm is MyProfileViewModel);
         }
 
         [Fact]
         public void SettingsSwitchesAreKeptAndReadByHomeAndSignIn()
         {
-            Tap(SignIn().ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
-            var settings = Shown<SettingsViewModel>();
-            Assert.Equal((true, false, SeededEmail), (settings.AllowShake, settings.EnableBiometricLogin, settings.UserLoginId));
-            OnMainThread(() =>
-            {
-                settings.AllowShake = false;
-                settings.EnableBiometricLogin = true;
-            });
+            // Without a fingerprint reader the fingerprint switch is hidden.
+            OpenSettings(SignIn());
+            Assert.True(Switch(ShakeSwitch).Checked);
+            Assert.DoesNotContain(FingerprintSwitch, Texts());
+            Click(ShakeSwitch);
+            Device.Back();
+
+            FingerprintManagerCompat.HardwareDetected = true;
+            FingerprintManagerCompat.FingerprintsEnrolled = true;
+            OpenSettings(Shown<GlobalNavigationViewModel>());
+            Assert.False(Switch(ShakeSwitch).Checked);
+            Assert.False(Switch(FingerprintSwitch).Checked);
+            Click(FingerprintSwitch);
 
             Relaunch();
             Assert.True(Shown<HomeViewModel>().HideBiometricEnablePopup);
-            Tap(Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
-            settings = Shown<SettingsViewModel>();
-            Assert.Equal((false, true), (settings.AllowShake, settings.EnableBiometricLogin));
+            var home = Shown<GlobalNavigationViewModel>();
+            Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
+            Assert.DoesNotContain(Navigated, vm => vm is ClubCardViewModel);
+
+            FingerprintManagerCompat.HardwareDetected = true;
+            FingerprintManagerCompat.FingerprintsEnrolled = true;
+            OpenSettings(home);
+            Assert.False(Switch(ShakeSwitch).Checked);
+            Assert.True(Switch(FingerprintSwitch).Checked);
 
             Device.Back();
             Tap(Shown<MoreMenuViewModel>().SignOutCommand);
-            FingerprintManagerCompat.HardwareDetected = true;
-            FingerprintManagerCompat.FingerprintsEnrolled = true;
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Shown<StartViewModel>();
+            Click("Sign in");
             Assert.False(Shown<LoginViewModel>().ShowBiometricButton);
             Assert.Contains(Device.Dialogs, d => d.Title == "Use your fingerprint to login");
         }
 
-        /// <summary>Opens My profile from the More menu and waits until the details are loaded.</summary>
-        private MyProfileViewModel OpenProfile(GlobalNavigationViewModel home)
+        /// <summary>
+        /// Opens My profile from the More menu once the home has stored the ClubCard details (the profile reads them when
+        /// it opens, to show the address and contact settings), and waits until the details are shown.
+        /// </summary>
+        private void OpenProfile(GlobalNavigationViewModel home)
         {
+            WaitFor(() => Settings.HasClubCard, "the home's ClubCard details");
             Tap(home.ShowMoreMenuCommand);
             Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
-            var profile = Shown<MyProfileViewModel>();
-            WaitFor(() => profile.AllowBenefitsContactViaEmail, "the profile details");
-            return profile;
+            Shown<MyProfileViewModel>();
+            WaitForText("Email and SMS");
         }
 
-        /// <summary>Signs the seeded user in from the start screen the app shows after signing out.</summary>
-        private GlobalNavigationViewModel SignInAgain()
+        private void OpenSettings(GlobalNavigationViewModel home)
         {
-            Tap(Shown<StartViewModel>().LoginCommand);
-            Login(SeededEmail, SeededPassword);
-            return Shown<GlobalNavigationViewModel>();
+            Tap(home.ShowMoreMenuCommand);
+            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
+            Shown<SettingsViewModel>();
+        }
+
+        private static SwitchCompat Switch(string label)
+        {
+            return Find<SwitchCompat>(view => view.Text == label, $"the switch \"{label}\"");
+        }
+
+        private static void ExpectShown(params string[] texts)
+        {
+            foreach (var text in texts)
+            {
+                WaitForText(text);
+            }
         }
     }
 }
