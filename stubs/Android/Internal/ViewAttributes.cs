@@ -1,7 +1,8 @@
 // Stand-in for the attribute handling of Android's view constructors: applies the layout attributes the stand-in
-// understands (android:id, visibility, enabled, contentDescription, text, hint, checked, src) to a view being inflated.
+// understands (android:id, visibility, enabled, contentDescription, text, hint, autoLink, checked, src) to a view being inflated.
 using System;
 using Android.Support.Design.Widget;
+using Android.Text.Util;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -50,6 +51,12 @@ namespace Android.Internal
                         textView.Text = text;
                     }
 
+                    var autoLink = xml.Android("autoLink");
+                    if (autoLink != null)
+                    {
+                        textView.AutoLinkMask = ParseAutoLink(autoLink);
+                    }
+
                     if (view is CompoundButton button && bool.TryParse(xml.Android("checked"), out var isChecked))
                     {
                         button.Checked = isChecked;
@@ -68,6 +75,26 @@ namespace Android.Internal
 
                     break;
             }
+        }
+
+        public static MatchOptions ParseAutoLink(string value)
+        {
+            var options = (MatchOptions)0;
+            foreach (var name in value.Split('|'))
+            {
+                options |= name.Trim() switch
+                {
+                    "none" => 0,
+                    "web" => MatchOptions.WebUrls,
+                    "email" => MatchOptions.EmailAddresses,
+                    "phone" => MatchOptions.PhoneNumbers,
+                    "map" => MatchOptions.MapAddresses,
+                    "all" => MatchOptions.All,
+                    _ => throw new InflateException($"Unknown android:autoLink '{value}'."),
+                };
+            }
+
+            return options;
         }
 
         public static ViewStates ParseVisibility(string value)

@@ -2,13 +2,17 @@
 // drawables and filters are kept. Setting Text goes through the virtual SetText(ICharSequence, BufferType) like on
 // Android (so subclasses see it), applies the input filters, then raises TextChanged and AfterTextChanged.
 // Test hook: OnEditorAction(action) plays the keyboard's action key and raises EditorAction.
+// With autoLink (AutoLinkMask) finding phone numbers and LinksClickable, a tap on a text holding a phone number opens
+// it as Linkify's link does (ACTION_VIEW tel:<digits>).
 using System;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Text;
 using Android.Text.Method;
+using Android.Text.Util;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -95,6 +99,29 @@ namespace Android.Widget
         public int SelectionEnd { get; private set; }
 
         public int Length() => Text.Length;
+
+        public MatchOptions AutoLinkMask { get; set; }
+
+        public bool LinksClickable { get; set; } = true;
+
+        public override bool PerformClick()
+        {
+            if (!OnMainThread)
+            {
+                return Android.App.Device.OnMainThread(Context, PerformClick);
+            }
+
+            var phone = Enabled && LinksClickable && AutoLinkMask.HasFlag(MatchOptions.PhoneNumbers)
+                ? Regex.Match(Text, @"\+?\d[\d ()-]{5,}\d")
+                : Match.Empty;
+            var linked = phone.Success;
+            if (linked)
+            {
+                Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("tel:" + Regex.Replace(phone.Value, @"[^\d+]", string.Empty))));
+            }
+
+            return base.PerformClick() || linked;
+        }
 
         public virtual void SetText(ICharSequence text, BufferType type)
         {
