@@ -367,5 +367,26 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = null;
             CrossGeolocator.PositionError = null;
         }
+
+        /// <summary>
+        /// Taps the shown list row that shows the text (a tap on a row's text lands on its row), or, given a label, the
+        /// view so labelled (text or content description) in that row.
+        /// </summary>
+        protected static void ClickRow(string text, string label = null)
+        {
+            static bool Labelled(View view, string name) => (view as TextView)?.Text == name || view.ContentDescription == name;
+            static IEnumerable<View> Within(View view) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<View>()
+                : Enumerable.Range(0, (view as ViewGroup)?.ChildCount ?? 0).SelectMany(i => Within(((ViewGroup)view).GetChildAt(i))).Prepend(view);
+            var row = Find<View>(view => view.Parent is RecyclerView && Within(view).Any(shown => Labelled(shown, text))
+                && (label == null || Within(view).Any(shown => Labelled(shown, label))), $"a list row showing \"{text}\" and \"{label}\"");
+            (label == null ? row : OnMainThread(() => Within(row).Last(view => Labelled(view, label)))).PerformClick();
+        }
+
+        /// <summary>Presses the keyboard's action key (Done, Search...) in the shown field with this hint.</summary>
+        protected static void PressKeyboardAction(string hint)
+        {
+            var field = Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+            OnMainThread(() => field.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
+        }
     }
 }

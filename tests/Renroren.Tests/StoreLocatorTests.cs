@@ -2,22 +2,32 @@ using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
+using Android.Support.Design.Widget;
+using Android.Support.V4.View;
+using Android.Widget;
+using MvvmCross.Droid.Support.V7.RecyclerView;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using RenrorenApi.State;
+using Renroren.Droid;
 using Renroren.Droid.Views;
 using Renroren.ViewModels;
 using Renroren.ViewModels.AlertViewModel;
 using Xamarin.Essentials;
 using Xunit;
+using Fragment = Android.Support.V4.App.Fragment;
+using View = Android.Views.View;
+using ViewGroup = Android.Views.ViewGroup;
 
 namespace Renroren.Tests
 {
     public class StoreLocatorTests : ShellTest
     {
         private const string EnableLocation = "Enable location access in settings to view stores nearest to you\nor search for one above.";
+
+        private const string SearchField = "Search by town, suburb or store";
 
         /// <summary>Mill Street, Gardens: the seeded Gardens Centre store is nearest, then Sea Point, Claremont ...</summary>
         private static readonly Position Gardens = new Position(-33.93, 18.42);
@@ -26,40 +36,38 @@ namespace Renroren.Tests
         public void StoresNearMeAreListedNearestFirstInTheirTabs()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            var locator = OpenLocator(SignIn());
+            OpenLocator(SignIn());
 
-            WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
-            Assert.Equal(new[] { 1002, 1001, 1003, 1004, 1006, 1005, 1007 }, Ids(locator.StoreResultsAll));
-            Assert.Equal(new[] { "0.6", "3.4", "7.0" }, locator.StoreResultsAll.StoreList.Take(3).Select(s => s.DistanceAway));
-            Assert.Equal("Renroren Gardens Centre", locator.StoreResultsAll.StoreList[0].StoreName);
-            Assert.Equal("Gardens Centre, Mill Street, Gardens, Cape Town, 8001", locator.StoreResultsAll.StoreList[0].AddressSummary);
-            Assert.Equal(new[] { 1002, 1001, 1003, 1005, 1007 }, Ids(locator.StoreResultsPharmacy));
-            Assert.Equal(new[] { 1001, 1003, 1005 }, Ids(locator.StoreResultsClinic));
-            Assert.Equal(7, locator.TotalResults);
+            WaitForText("Renroren Gardens Centre");
+            Assert.Equal(new[] { "Renroren Gardens Centre", "Renroren Sea Point", "Renroren Claremont", "Renroren Tyger Valley",
+                "Renroren Rosebank Mall", "Renroren Sandton City", "Renroren Gateway" }, Rows(0).Select(row => row[0]));
+            Assert.Equal(new[] { "Renroren Gardens Centre", "Gardens Centre, Mill Street, Gardens, Cape Town, 8001", "0.6" }, Rows(0)[0]);
+            Assert.Equal(new[] { "3.4", "7.0" }, Rows(0).Skip(1).Take(2).Select(row => row[2]));
+            Assert.Equal(new[] { "Renroren Gardens Centre", "Renroren Sea Point", "Renroren Claremont", "Renroren Sandton City", "Renroren Gateway" },
+                Rows(1).Select(row => row[0]));
+            Assert.Equal(new[] { "Renroren Sea Point", "Renroren Claremont", "Renroren Sandton City" }, Rows(2).Select(row => row[0]));
         }
 
         [Fact]
-        public void NextPageAddsTheFollowingStores()
+        public void ScrollingToTheEndAddsTheFollowingStores()
         {
-            lock (State.Sync)
+            EditApi(state =>
             {
                 for (var i = 0; i < 5; i++)
                 {
-                    State.Stores.Add(new Store { Id = 2001 + i, DisplayName = "Renroren Polokwane " + i, Town = "Polokwane", Latitude = -23.9 - i, Longitude = 29.45 });
+                    state.Stores.Add(new Store { Id = 2001 + i, DisplayName = "Renroren Polokwane " + i, Town = "Polokwane", Latitude = -23.9 - i, Longitude = 29.45 });
                 }
-            }
+            });
 
             CrossGeolocator.CurrentPosition = Gardens;
-            var locator = OpenLocator(SignIn());
-            WaitFor(() => locator.StoreResultsAll.HasResults, "the first page");
-            Assert.Equal(10, locator.StoreResultsAll.StoreList.Count);
-            Assert.Equal(12, locator.TotalResults);
+            OpenLocator(SignIn());
+            WaitForText("Renroren Gardens Centre");
+            Assert.Equal(10, Rows(0).Length);
 
-            Tap(locator.StoreResultsAll.NextPageCommand);
+            OnMainThread(() => List(0).ScrollBy(0, 500));
 
-            WaitFor(() => locator.StoreResultsAll.StoreList.Count == 12, "the second page");
-            Assert.Equal(new[] { 2002, 2001 }, Ids(locator.StoreResultsAll).Skip(10));
-            Assert.Equal(1, locator.CurrentPageNumber);
+            WaitForText("Renroren Polokwane 1");
+            Assert.Equal(new[] { "Renroren Polokwane 1", "Renroren Polokwane 0" }, Rows(0).Skip(10).Select(row => row[0]));
         }
 
         [Fact]
@@ -71,10 +79,11 @@ namespace Renroren.Tests
             CrossGeolocator.GeolocationEnabled = false;
             try
             {
-                var locator = OpenLocator(home);
+                OpenLocator(home);
                 Assert.Equal(EnableLocation, Shown<InfoViewModel>().Message);
                 Device.Back();
-                Tap(locator.StoreResultsAll.GoToSettingsCommand);
+                Shown<StoreLocatorViewModel>();
+                Click("Location settings");
                 var settings = Device.ExternalIntents.Last();
                 Assert.Equal(Android.Provider.Settings.ActionApplicationDetailsSettings, settings.Action);
                 Assert.Equal("package:" + Device.PackageName, settings.Data.ToString());
@@ -97,14 +106,15 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = Gardens;
             CrossPermissions.SetStatus(Permission.Location, PermissionStatus.Denied);
             var infos = Navigated.OfType<InfoViewModel>().Count();
-            var denied = OpenLocator(Shown<GlobalNavigationViewModel>());
-            Assert.Empty(denied.StoreResultsAll.StoreList);
+            OpenLocator(Shown<GlobalNavigationViewModel>());
+            Shown<StoreLocatorViewModel>();
+            Assert.Empty(Rows(0));
             Assert.Equal(infos, Navigated.OfType<InfoViewModel>().Count());
             CrossPermissions.SetStatus(Permission.Location, PermissionStatus.Granted);
             var view = (StoreLocatorView)Device.CurrentActivity;
             OnMainThread(() => view.OnRequestPermissionsResult(
                 1, new[] { "android.permission.ACCESS_FINE_LOCATION" }, new[] { Android.Content.PM.Permission.Granted }));
-            WaitFor(() => denied.StoreResultsAll.HasResults, "stores near me once granted");
+            WaitForText("Renroren Gardens Centre");
         }
 
         [Fact]
@@ -112,91 +122,94 @@ namespace Renroren.Tests
         {
             CrossGeolocator.CurrentPosition = Gardens;
             var home = SignIn();
-            var online = OpenLocator(home);
-            WaitFor(() => online.StoreResultsAll.HasResults, "stores near me");
-            Tap(online.StoreResultsAll.StoreClickedCommand, online.StoreResultsAll.StoreList[1]);
-            WaitFor(() => Shown<StoreDetailViewModel>().StoreDetails.Any(), "the store's details");
+            OpenLocator(home);
+            WaitForText("Renroren Gardens Centre");
+            var online = Enumerable.Range(0, 3).Select(tab => Rows(tab).Select(row => row[0]).ToArray()).ToArray();
+            ClickRow("Renroren Sea Point");
+            WaitForText("Store & pharmacy");
             Device.Back();
             Device.Back();
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            var offline = OpenLocator(Shown<GlobalNavigationViewModel>());
+            OpenLocator(Shown<GlobalNavigationViewModel>());
 
-            Assert.NotSame(online, offline);
-            WaitFor(() => offline.StoreResultsAll.HasResults, "the last results");
-            Assert.Equal(Ids(online.StoreResultsAll), Ids(offline.StoreResultsAll));
-            Assert.Equal(Ids(online.StoreResultsClinic), Ids(offline.StoreResultsClinic));
-            Tap(offline.StoreResultsAll.StoreClickedCommand, offline.StoreResultsAll.StoreList[1]);
-            var detail = Shown<StoreDetailViewModel>();
-            WaitFor(() => detail.StoreDetails.Any(), "the cached details");
-            Assert.Equal("Renroren Sea Point", detail.StoreName);
+            WaitForText("Renroren Gardens Centre");
+            Assert.Equal(online, Enumerable.Range(0, 3).Select(tab => Rows(tab).Select(row => row[0]).ToArray()));
+            ClickRow("Renroren Sea Point");
+            WaitForText("Store & pharmacy");
+            Assert.Contains("Adelphi Centre, Main Road, Sea Point, Cape Town, 8005", Texts());
         }
 
         [Fact]
         public void StoresFoundByTextAreListed()
         {
-            var locator = OpenLocator(SignIn());
+            OpenLocator(SignIn());
 
-            OnMainThread(() => locator.SearchCriteria = " Johannesburg ");
-            Tap(locator.SearchCommand);
+            Type(SearchField, " Johannesburg ");
+            Click("Search");
 
-            WaitFor(() => locator.StoreResultsAll.HasResults, "the matching stores");
-            Assert.Equal(new[] { "Renroren Rosebank Mall", "Renroren Sandton City" }, locator.StoreResultsAll.StoreList.Select(s => s.StoreName));
-            Assert.Equal(new[] { 1005 }, Ids(locator.StoreResultsPharmacy));
-            Assert.Equal("We found these stores near Johannesburg", locator.StoreResultsAll.FoundStores);
+            WaitForText("Renroren Sandton City");
+            Assert.Contains("We found these stores near Johannesburg", Texts());
+            Assert.Equal(new[] { "Renroren Rosebank Mall", "Renroren Sandton City" }, Rows(0).Select(row => row[0]));
+            Assert.Equal(new[] { "Renroren Sandton City" }, Rows(1).Select(row => row[0]));
         }
 
         [Fact]
         public void TextSearchNeedsThreeCharactersAndTheNetwork()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            var locator = OpenLocator(SignIn());
-            WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
+            OpenLocator(SignIn());
+            WaitForText("Renroren Gardens Centre");
 
-            OnMainThread(() => locator.SearchCriteria = "Ca ");
-            Tap(locator.SearchCommand);
-            Assert.Equal("At least 3 characters are required", locator.Errors["SearchCriteria"].Message);
-            Assert.Equal(7, locator.StoreResultsAll.StoreList.Count);
+            // The keyboard's action key searches too.
+            Type(SearchField, "Ca ");
+            PressKeyboardAction(SearchField);
+            WaitForText("At least 3 characters are required");
+            Assert.Equal(7, Rows(0).Length);
 
-            OnMainThread(() => locator.SearchCriteria = "Nowhere");
-            Tap(locator.SearchCommand);
-            WaitFor(() => locator.StoreResultsAll.NoResultsFound, "no results");
-            Assert.Empty(locator.StoreResultsAll.StoreList);
-            Assert.Empty(locator.Errors);
+            Type(SearchField, "Nowhere");
+            Click("Search");
+            WaitForText("No stores found");
+            Assert.Empty(Rows(0));
+            Assert.DoesNotContain("At least 3 characters are required", Texts());
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            OnMainThread(() => locator.SearchCriteria = "Claremont");
-            Tap(locator.SearchCommand);
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal("No internet connectivity", error.Heading);
+            Type(SearchField, "Claremont");
+            Click("Search");
+            Assert.Equal("No internet connectivity", Shown<ErrorViewModel>().Heading);
         }
 
         [Fact]
-        public void StoreDetailsShowHoursAndPhonesAndOpenTheMap()
+        public void StoreDetailsShowHoursAndPhonesAndOpenTheMapOrCall()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            var locator = OpenLocator(SignIn());
-            WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
+            OpenLocator(SignIn());
 
-            Tap(locator.StoreResultsAll.StoreClickedCommand, locator.StoreResultsAll.StoreList[1]);
+            ClickRow("Renroren Sea Point");
 
-            var detail = Shown<StoreDetailViewModel>();
+            Shown<StoreDetailViewModel>();
             Assert.IsType<StoreDetailView>(Device.CurrentActivity);
-            WaitFor(() => detail.StoreDetails.OfType<StoreDetailHeading>().Count() == 2, "the store's details");
-            Assert.Equal("Renroren Sea Point", detail.StoreName);
-            Assert.Equal("Adelphi Centre, Main Road, Sea Point, Cape Town, 8005", detail.AddressSummary);
-            Assert.False(detail.IsSelectingPharmacy);
-            var lines = detail.StoreDetails.Where(l => !(l is StoreDetailSpace)).Select(l => l.Description + "=" + l.Value).ToList();
-            Assert.Equal("Store & pharmacy=", lines[0]);
+            WaitForText("Clinic");
+            Assert.Contains("Renroren Sea Point", Texts());
+            Assert.Contains("Adelphi Centre, Main Road, Sea Point, Cape Town, 8005", Texts());
+            Assert.DoesNotContain("Select this pharmacy", Texts());
+            var lines = DetailLines();
+            Assert.Equal("Store & pharmacy", lines[0]);
             Assert.Equal("Mon=08:00 - 20:00", lines[1]);
             Assert.Contains("Christmas Day=Closed", lines);
             Assert.Equal(new[] { "Store telelphone=021 439 1234", "Pharmacy tel=021 439 1235", "Pharmacy fax=021 439 1236" },
                 lines.SkipWhile(l => !l.StartsWith("Store tel")).Take(3));
-            Assert.Equal(new[] { "Clinic=", "Mon=08:30 - 16:30" }, lines.SkipWhile(l => l != "Clinic=").Take(2));
-            Assert.Equal("Sun=Closed", lines.SkipWhile(l => l != "Clinic=").ElementAt(7));
-            Assert.True(detail.StoreDetails.OfType<StoreDetailPhoneNumber>().Single(p => p.Description == "Pharmacy tel").CanCall);
+            Assert.Equal(new[] { "Clinic", "Mon=08:30 - 16:30" }, lines.SkipWhile(l => l != "Clinic").Take(2));
+            Assert.Equal("Sun=Closed", lines.SkipWhile(l => l != "Clinic").ElementAt(7));
 
-            Tap(detail.ViewMapCommand);
+            // The phone numbers can be called, the fax cannot.
+            Click("021 439 1235");
+            var call = Device.ExternalIntents.Last();
+            Assert.Equal((Intent.ActionView, "tel:0214391235"), (call.Action, call.Data.ToString()));
+            Click("021 439 1236");
+            Assert.Same(call, Device.ExternalIntents.Last());
+
+            Click("Directions");
 
             var map = Device.ExternalIntents.Last();
             Assert.Equal(Intent.ActionView, map.Action);
@@ -207,14 +220,11 @@ namespace Renroren.Tests
         public void UnknownStoreGivesAnError()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            var locator = OpenLocator(SignIn());
-            WaitFor(() => locator.StoreResultsAll.HasResults, "stores near me");
-            lock (State.Sync)
-            {
-                State.Stores.RemoveAll(s => s.Id == 1002);
-            }
+            OpenLocator(SignIn());
+            WaitForText("Renroren Gardens Centre");
+            EditApi(state => state.Stores.RemoveAll(s => s.Id == 1002));
 
-            Tap(locator.StoreResultsAll.StoreClickedCommand, locator.StoreResultsAll.StoreList[0]);
+            ClickRow("Renroren Gardens Centre");
 
             var error = Shown<ErrorViewModel>();
             Assert.Equal("Unexpected error", error.Heading);
@@ -231,17 +241,18 @@ namespace Renroren.Tests
             WaitFor(() => profile.PreferredPharmacy != null, "the script profile");
 
             Tap(profile.SelectPharmacyCommand);
-            var pharmacies = Shown<StoreResultsPharmacyViewModel>();
-            WaitFor(() => pharmacies.HasResults, "pharmacies near me");
-            var all = Shown<StoreLocatorViewModel>().StoreResultsAll;
-            Tap(all.StoreClickedCommand, all.StoreList.Single(s => s.Id == 1004));
-            Assert.False(Shown<StoreDetailViewModel>().IsSelectingPharmacy);
-            Device.Back();
-            Tap(pharmacies.StoreClickedCommand, pharmacies.StoreList.Single(s => s.Id == 1003));
-            var detail = Shown<StoreDetailViewModel>();
-            WaitFor(() => detail.IsSelectingPharmacy, "a pharmacy to pick");
+            Shown<StoreLocatorViewModel>();
+            WaitForText("Renroren Claremont");
 
-            Tap(detail.SelectPharmacyCommand);
+            // A store without a pharmacy cannot be picked.
+            ClickRow("Renroren Tyger Valley");
+            WaitForText("Willie van Schoor Drive");
+            Assert.DoesNotContain("Select this pharmacy", Texts());
+            Device.Back();
+            ClickRow("Renroren Claremont");
+            WaitForText("Select this pharmacy");
+
+            Click("Select this pharmacy");
 
             Assert.Same(profile, Shown<ScriptProfileViewModel>());
             Assert.Equal("1003", profile.PreferredPharmacy.Id);
@@ -250,14 +261,41 @@ namespace Renroren.Tests
             Assert.DoesNotContain(Device.Activities, a => a is StoreLocatorView || a is StoreDetailView);
         }
 
-        private StoreLocatorViewModel OpenLocator(GlobalNavigationViewModel from)
+        private void OpenLocator(GlobalNavigationViewModel from)
         {
-            return Opens<StoreLocatorViewModel>(from.StoreLocatorCommand);
+            Opens<StoreLocatorViewModel>(from.StoreLocatorCommand);
         }
 
-        private static int[] Ids(StoreResultsBaseViewModel tab)
+        /// <summary>The results list of a tab (0 All, 1 Pharmacy, 2 Clinic), showing that tab as a tap on it does.</summary>
+        private static MvxRecyclerView List(int tab)
         {
-            return tab.StoreList.Select(s => s.Id).ToArray();
+            return OnMainThread(() =>
+            {
+                var activity = Device.CurrentActivity;
+                activity.FindViewById<TabLayout>(Resource.Id.tabLayouty).GetTabAt(tab).Select();
+                var page = (Fragment)activity.FindViewById<ViewPager>(Resource.Id.viewPager).Pages[tab];
+                return page.View.FindViewById<MvxRecyclerView>(Resource.Id.retailerSearchResults_storeSearchResultsRecylerView);
+            });
+        }
+
+        /// <summary>The stores a tab lists: each row's texts (name, address, distance).</summary>
+        private static string[][] Rows(int tab)
+        {
+            var list = List(tab);
+            return OnMainThread(() => list.LayoutItems().Select(holder => TextsIn(holder.ItemView)).ToArray());
+        }
+
+        /// <summary>The store's detail lines shown: each line's texts joined by "=", blank lines left out.</summary>
+        private static string[] DetailLines()
+        {
+            return OnMainThread(() => Device.CurrentActivity.FindViewById<MvxRecyclerView>(Resource.Id.storeDetailsClubCardOffers_recyclerView)
+                .LayoutItems().Select(holder => string.Join("=", TextsIn(holder.ItemView))).Where(line => line.Length > 0).ToArray());
+        }
+
+        private static string[] TextsIn(View view)
+        {
+            return view is TextView text ? new[] { text.Text }
+                : Enumerable.Range(0, (view as ViewGroup)?.ChildCount ?? 0).SelectMany(i => TextsIn(((ViewGroup)view).GetChildAt(i))).ToArray();
         }
     }
 }
