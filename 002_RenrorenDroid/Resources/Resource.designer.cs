@@ -643,6 +643,8 @@ namespace Renroren.Droid
             public const int not_implemented_view = 0x7f0b00f0;
             public const int success_alert_view = 0x7f0b00f1;
             public const int store_result_item = 0x7f0b0160;
+            public const int shopping_list_item = 0x7f0b0161;
+            public const int deal_product_item = 0x7f0b0162;
         }
 
         public partial class Mipmap

@@ -2,7 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Android.App;
+using Android.Support.V7.Widget;
+using Android.Views;
 using Android.Webkit;
+using Android.Widget;
 using MvvmCross;
 using MvvmCross.Plugin.Messenger;
 using Renroren.Droid;
@@ -41,17 +44,19 @@ namespace Renroren.Tests
 
     public class ShopTests : WishListAppTest
     {
+        private const string Colgate = "Buy 2 Colgate, get 1 free";
+
         [Fact]
         public void ShopOnlineCategoryOpensItsPageWithTheToken()
         {
             Tap(SignInToHome().ShopOnlineCommand);
 
-            var categories = Shown<ShopOnilneCategoryViewModel>();
-            WaitFor(() => categories.IsDataLoaded, "the categories");
-            Assert.Equal(new[] { "Health and pharmacy", "Baby", "Beauty", "Home and cleaning" },
-                categories.CategoryDetailsList.Select(c => c.CategoryName));
+            Shown<ShopOnilneCategoryViewModel>();
+            WaitForText("Home and cleaning");
+            var categories = new[] { "Health and pharmacy", "Baby", "Beauty", "Home and cleaning" };
+            Assert.Equal(categories, Texts().Where(categories.Contains));
 
-            Tap(categories.CategoryWebViewPageCommand, categories.CategoryDetailsList[1]);
+            ClickRow("Baby");
 
             Shown<ShopOnlineViewModel>();
             var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
@@ -64,52 +69,52 @@ namespace Renroren.Tests
         }
 
         [Fact]
-        public void ShoppingListProductsGoToTheOnlineBasket()
+        public void PickedShoppingListProductsGoToTheOnlineBasket()
         {
-            var lists = OpenShoppingLists();
-            Assert.Equal(new[] { "Weekly shop", "Baby essentials" }, lists.UserShoppingLists.Select(l => l.ListName));
+            OpenShoppingLists();
+            Assert.Equal(new[] { "Weekly shop", "Baby essentials" }, Texts().Where(t => t == "Weekly shop" || t == "Baby essentials"));
 
-            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[0]);
-            var detail = Shown<ShoppingListDetailViewModel>();
-            Assert.Equal("Weekly shop", detail.WishName);
-            Assert.Equal(new[] { "Purity Apple and Pear 125ml", "Colgate Cavity Protection 100ml", "Dettol Antiseptic Liquid 500ml" },
-                detail.ProductsList.Select(p => p.ProductName));
+            ClickRow("Weekly shop");
+            Shown<ShoppingListDetailViewModel>();
+            WaitForText("Dettol Antiseptic Liquid 500ml");
+            Assert.Equal(new[] { "Weekly shop", "Purity Apple and Pear 125ml", "Colgate Cavity Protection 100ml", "Dettol Antiseptic Liquid 500ml" },
+                Texts().Where(t => t == "Weekly shop" || t.Contains("ml")));
 
-            Tap(detail.SelectAllCommand);
-            Tap(detail.AddItemsToBasketCommand);
+            ClickRow("Purity Apple and Pear 125ml", "Select item");
+            ClickRow("Dettol Antiseptic Liquid 500ml", "Select item");
+            Click("Add to basket");
 
             var shop = Shown<ShopOnlineViewModel>();
             Assert.Equal("https://shop.example?utm_medium=app&utm_source=app", shop.WebsiteUrl);
-            Assert.Equal(new[] { "600001", "600003", "600006" }, Cart());
+            Assert.Equal(new[] { "600001", "600006" }, Cart());
             WaitFor(() => !Device.Activities.OfType<ShoppingListDetailView>().Any(), "the list page to close");
         }
 
         [Fact]
         public void ShoppingListNeedsASelectionAndSharesItsLink()
         {
-            var lists = OpenShoppingLists();
-            lock (State.Sync)
-            {
-                State.FindUserByEmail(SeededEmail).ShoppingLists.RemoveAt(1);
-            }
+            OpenShoppingLists();
+            EditApi(state => state.FindUserByEmail(SeededEmail).ShoppingLists.RemoveAt(1));
 
-            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[1]);
+            ClickRow("Baby essentials");
             var error = Shown<ErrorViewModel>();
             Assert.Equal(("Technical error", "Please try again later."), (error.Heading, error.Message));
             Device.Back();
 
-            Tap(lists.ShoppinglistCommand, lists.UserShoppingLists[0]);
-            var detail = Shown<ShoppingListDetailViewModel>();
-            Tap(detail.SelectAllCommand);
-            Assert.All(detail.ProductsList, p => Assert.True(p.AddedToCart));
-            Tap(detail.DeSelectAllCommand);
-            Tap(detail.AddItemsToBasketCommand);
+            ClickRow("Weekly shop");
+            Shown<ShoppingListDetailViewModel>();
+            Click("Select all");
+            Assert.Equal(new[] { true, true, true }, Boxes().Select(box => box.Checked));
+            Click("Deselect all");
+            Assert.Equal(new[] { false, false, false }, Boxes().Select(box => box.Checked));
+            Click("Add to basket");
 
             var info = Shown<InfoViewModel>();
             Assert.Equal(("Info", "Please select atleast one item"), (info.Heading, info.Message));
             Assert.Empty(Cart());
+            Device.Back();
 
-            Tap(detail.ShareCommand);
+            Click("Share");
             var shared = Share.Requests.Last();
             Assert.Equal(("Club Rewards", "You should check out ", "https://retailer.example/shoppinglist/share/W1001"),
                 (shared.Title, shared.Text, shared.Uri));
@@ -121,9 +126,18 @@ namespace Renroren.Tests
             var home = SignInToHome();
             Tap(home.AppOnlyPromoCommand);
 
-            var popup = Shown<AppOnlyDetailsPopupViewModel>();
-            Assert.StartsWith("Deals are personal to the ClubCard holder", popup.TermAndConditionText);
-            Tap(popup.AcceptTermsAndConditions);
+            Shown<AppOnlyDetailsPopupViewModel>();
+            WaitForText("Deals are personal to the ClubCard holder");
+            Assert.Contains("Deals 4U", Texts());
+            Assert.Contains("App-only deals picked for you: load them to your ClubCard and save in-store or online.", Texts());
+            Click("Legal help");
+            Assert.Equal("https://retailer.example/legalHelp?utm_medium=app&utm_source=app", Shown<ShopOnlineViewModel>().WebsiteUrl);
+            Device.Back();
+            Click("Terms and conditions");
+            Shown<TermsAndConditionsViewModel>();
+            Device.Back();
+
+            Click("Accept");
 
             Shown<AppOnlyDealsViewModel>();
             lock (State.Sync)
@@ -143,65 +157,86 @@ namespace Renroren.Tests
         [Fact]
         public void LoadingADealToTheClubCardShowsItLoaded()
         {
-            var deals = OpenDeals();
-            Assert.Equal("Thandi's Deals!", deals.Heading);
-            Assert.Equal("Valid until 31 Dec 2030", deals.PromotionsValidUntil);
-            Assert.Equal("New deals coming 01 Jan 2031", deals.NewDealsComing);
-            Assert.Equal(new[] { "P1003:True", "P1001:False", "P1002:False" }, Listed(deals));
+            OpenDeals();
+            var listed = new[] { "Valid until 31 Dec 2030", "R20 off Huggies Gold", "20% off Purity baby food", Colgate, "New deals coming 01 Jan 2031" };
+            Assert.Equal(listed, Texts().Where(listed.Contains));
+            Assert.Contains("Loaded to your ClubCard", Row("R20 off Huggies Gold"));
+            Assert.Contains("Load to card", Row(Colgate));
 
-            OnMainThread(() => deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[2]);
-            Tap(deals.LoadDealToClubCardCommand);
+            ClickRow(Colgate, "Load to card");
 
             WaitFor(() => Device.Toasts.Contains("The deal has been loaded to your ClubCard."), "the loaded message");
-            Assert.Equal(new[] { "P1003:True", "P1002:True", "P1001:False" }, Listed(deals));
+            WaitFor(() => Row(Colgate).Contains("Loaded to your ClubCard"), "the deal shown loaded");
+            Assert.DoesNotContain("Load to card", Row(Colgate));
             lock (State.Sync)
             {
                 Assert.Contains("P1002", State.FindCard("0212345678901").LoadedDeals);
             }
 
-            Tap(deals.HowItWorksCommand);
+            Click("How it works");
             Assert.Equal("Thandi's Deals!", Shown<AppOnlyPromoTutorialViewModel>().Heading);
         }
 
         [Fact]
-        public void LoadingADealTheCardAlreadyHoldsShowsTheErrorMessage()
+        public void LoadingADealPastTheCardsLimitShowsTheErrorMessage()
         {
-            var deals = OpenDeals();
-            OnMainThread(() => deals.SelectedDealObject = deals.AppOnlyPromotionItemsList[0]);
-            Tap(deals.LoadDealToClubCardCommand);
+            EditApi(state => state.Settings.MaxDealsLoaded = 1);
+            OpenDeals();
+
+            ClickRow(Colgate, "Load to card");
 
             WaitFor(() => Device.Toasts.Contains("The deal could not be loaded to your ClubCard. Please try again later."),
                 "the error message");
-            Assert.Equal(new[] { "P1003:True", "P1001:False", "P1002:False" }, Listed(deals));
+            Assert.Contains("Load to card", Row(Colgate));
+            lock (State.Sync)
+            {
+                Assert.DoesNotContain("P1002", State.FindCard("0212345678901").LoadedDeals);
+            }
         }
 
         [Fact]
         public void ADealsProductsGoToTheBasketWithTheirStatus()
         {
-            var deals = OpenDeals();
-            Tap(deals.DealsDetailViewCommand, 2);
+            OpenDeals();
+            ClickRow(Colgate);
 
-            var detail = Shown<AppOnlyDealsDetailViewModel>();
-            Assert.Equal("Buy 2 Colgate, get 1 free", detail.PromotionName);
-            Assert.Equal(new[] { "Colgate Cavity Protection 100ml:R24.99", "Colgate Max Fresh 75ml:R29.99" },
-                detail.PromotionItemsList.Select(p => p.ProductName + ":" + p.ProductPrice));
+            Shown<AppOnlyDealsDetailViewModel>();
+            WaitForText("R29.99");
+            Assert.Contains(Colgate, Texts());
+            Assert.Equal(new[] { "Colgate Cavity Protection 100ml", "R24.99", "Colgate Max Fresh 75ml", "R29.99" },
+                Texts().Where(t => t.StartsWith("Colgate") || t.StartsWith("R2")).Take(4));
 
-            Tap(detail.AddItemsToBasketCommand);
+            Click("Add to basket");
             var info = Shown<InfoViewModel>();
             Assert.Equal(("Info", "Please select at least one item"), (info.Heading, info.Message));
+            Device.Back();
 
-            OnMainThread(() =>
-            {
-                foreach (var product in detail.PromotionItemsList)
-                {
-                    product.AddedToCart = true;
-                }
-            });
+            ClickRow("Colgate Cavity Protection 100ml");
+            ClickRow("Colgate Max Fresh 75ml");
+            Click("Add to basket");
 
-            Tap(detail.AddItemsToBasketCommand);
-            WaitFor(() => detail.ProductAddedToBasketStatus != null, "the basket status");
-            Assert.Equal("SUCCESS^ERROR^", detail.ProductAddedToBasketStatus);
+            WaitForText("SUCCESS^ERROR^");
             Assert.Equal(new[] { "600003" }, Cart());
+        }
+
+        [Fact]
+        public void ADealLoadsToTheCardFromItsProductsPage()
+        {
+            OpenDeals();
+            ClickRow(Colgate);
+            Shown<AppOnlyDealsDetailViewModel>();
+            WaitForText("R29.99");
+            Assert.DoesNotContain("Loaded to your ClubCard", Texts());
+
+            Click("Load to card");
+
+            WaitFor(() => Device.Toasts.Contains("The deal has been added to your ClubCard."), "the loaded message");
+            WaitForText("Loaded to your ClubCard");
+            Assert.DoesNotContain("Load to card", Texts());
+            lock (State.Sync)
+            {
+                Assert.Contains("P1002", State.FindCard("0212345678901").LoadedDeals);
+            }
         }
 
         [Fact]
@@ -215,24 +250,19 @@ namespace Renroren.Tests
             Assert.Null(NavigatedTo<AppOnlyDealsViewModel>().AppOnlyPromotionItemsList);
         }
 
-        private ShoppingListsViewModel OpenShoppingLists()
+        private void OpenShoppingLists()
         {
             SignInToHome();
             Tap(Shown<GlobalNavigationViewModel>().ShowShopMenuCommand);
             Tap(Shown<ShopMenuViewModel>().ShowShoppinglistCommand);
 
-            var lists = Shown<ShoppingListsViewModel>();
-            WaitFor(() => lists.IsDataLoaded, "the shopping lists");
-            return lists;
+            Shown<ShoppingListsViewModel>();
+            WaitForText("Weekly shop");
         }
 
-        private AppOnlyDealsViewModel OpenDeals()
+        private void OpenDeals()
         {
-            lock (State.Sync)
-            {
-                State.FindUserByEmail(SeededEmail).DealsTermsAccepted = true;
-            }
-
+            EditApi(state => state.FindUserByEmail(SeededEmail).DealsTermsAccepted = true);
             var home = SignInToHome();
 
             // The page loads the deals when it starts and again when its view resumes; each load ends in a refresh.
@@ -240,15 +270,36 @@ namespace Renroren.Tests
             var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
             var token = messenger.Subscribe<RefreshAppOnlyDealsView>(m => Interlocked.Increment(ref refreshes));
             Tap(home.AppOnlyPromoCommand);
-            var deals = Shown<AppOnlyDealsViewModel>();
+            Shown<AppOnlyDealsViewModel>();
             WaitFor(() => refreshes == 2, "the deals page to finish loading");
             messenger.Unsubscribe<RefreshAppOnlyDealsView>(token);
-            return deals;
+            WaitForText(Colgate);
         }
 
-        private static IEnumerable<string> Listed(AppOnlyDealsViewModel deals)
+        private void EditApi(System.Action<RenrorenApi.State.ApiState> change)
         {
-            return deals.AppOnlyPromotionItemsList.Select(d => d.PromotionID + ":" + d.IsPromotionRegistered).ToList();
+            lock (State.Sync)
+            {
+                change(State);
+            }
+        }
+
+        /// <summary>The shopping list's product check boxes shown, in order.</summary>
+        private static CheckBox[] Boxes()
+        {
+            return OnMainThread(() => Seen().OfType<CheckBox>().Where(box => box.ContentDescription == "Select item").ToArray());
+        }
+
+        /// <summary>The texts shown in the list row that shows the text.</summary>
+        private static string[] Row(string text)
+        {
+            return OnMainThread(() =>
+            {
+                var seen = Seen();
+                bool In(View view, View row) => view == row || (view.Parent is View parent && In(parent, row));
+                var rowView = seen.Last(view => view.Parent is RecyclerView && seen.Any(shown => (shown as TextView)?.Text == text && In(shown, view)));
+                return seen.Where(view => In(view, rowView)).OfType<TextView>().Select(view => view.Text).Where(t => t.Length > 0).ToArray();
+            });
         }
     }
 }
