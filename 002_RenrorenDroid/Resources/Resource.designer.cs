@@ -648,6 +648,9 @@ namespace Renroren.Droid
             public const int reference_number_item = 0x7f0b0153;
             public const int error_reference_number_item = 0x7f0b0154;
             public const int dependant_summary_item = 0x7f0b0140;
+            public const int store_result_item = 0x7f0b0160;
+            public const int shopping_list_item = 0x7f0b0161;
+            public const int deal_product_item = 0x7f0b0162;
         }
 
         public partial class Mipmap

@@ -248,15 +248,22 @@ namespace Renroren.Tests
         /// <summary>Taps the shown view labelled so: its text or its content description.</summary>
         protected static void Click(string label)
         {
-            Find<View>(view => (view as TextView)?.Text == label || view.ContentDescription == label, $"a view labelled \"{label}\"")
-                .PerformClick();
+            Find<View>(view => IsLabelled(view, label), $"a view labelled \"{label}\"").PerformClick();
         }
+
+        private static bool IsLabelled(View view, string label) => (view as TextView)?.Text == label || view.ContentDescription == label;
 
         /// <summary>Types the text into the shown field with this hint (its own, or its TextInputLayout's).</summary>
         protected static void Type(string hint, string text)
         {
-            var field = Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+            var field = Field(hint);
             OnMainThread(() => field.Text = text);
+        }
+
+        /// <summary>The shown field with this hint: its own, or its TextInputLayout's.</summary>
+        protected static EditText Field(string hint)
+        {
+            return Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
         }
 
         /// <summary>The latest view model of type T navigated to since the launch (whether or not it is on screen).</summary>
@@ -368,36 +375,34 @@ namespace Renroren.Tests
             CrossGeolocator.PositionError = null;
         }
 
-        /// <summary>Taps the list row that shows the text, as a tap on a row's text reaches its row.</summary>
-        protected static void ClickRow(string text)
+        /// <summary>
+        /// Taps the shown list row that shows the text (a tap on a row's text lands on its row), or, given a label, the
+        /// view so labelled (text or content description) in that row.
+        /// </summary>
+        protected static void ClickRow(string text, string label = null)
         {
-            var label = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a list row showing \"{text}\"");
-            OnMainThread(() => RowOf(label)).PerformClick();
+            var row = Row(text, label);
+            (label == null ? row : OnMainThread(() => Within(row).Last(view => IsLabelled(view, label)))).PerformClick();
         }
 
         /// <summary>The texts shown in the list row that shows the text, in order.</summary>
         protected static IReadOnlyList<string> RowTexts(string text)
         {
-            var label = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a list row showing \"{text}\"");
-            return OnMainThread(() =>
-            {
-                var seen = new List<View>();
-                Collect(RowOf(label), seen);
-                return seen.OfType<TextView>().Select(view => view.Text).Where(shown => !string.IsNullOrEmpty(shown)).ToList();
-            });
+            var row = Row(text);
+            return OnMainThread(() => Within(row).OfType<TextView>().Select(view => view.Text).Where(shown => !string.IsNullOrEmpty(shown)).ToList());
         }
 
-        private static View RowOf(View view)
+        private static View Row(string text, string label = null)
         {
-            for (; view?.Parent is View parent; view = parent)
-            {
-                if (parent is RecyclerView)
-                {
-                    return view;
-                }
-            }
+            return Find<View>(view => view.Parent is RecyclerView && Within(view).Any(shown => IsLabelled(shown, text))
+                && (label == null || Within(view).Any(shown => IsLabelled(shown, label))), $"a list row showing \"{text}\" and \"{label}\"");
+        }
 
-            return null;
+        private static List<View> Within(View view)
+        {
+            var seen = new List<View>();
+            Collect(view, seen);
+            return seen;
         }
 
         /// <summary>In the dialog shown last, taps the button or the single-choice row labelled so.</summary>
@@ -430,8 +435,15 @@ namespace Renroren.Tests
         /// <summary>Taps the field with this hint (its own, or its TextInputLayout's), which opens a picker, and picks the row labelled so.</summary>
         protected static void Pick(string hint, string item)
         {
-            Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"").PerformClick();
+            Field(hint).PerformClick();
             ClickInDialog(item);
+        }
+
+        /// <summary>Presses the keyboard's action key (Done, Search...) in the shown field with this hint.</summary>
+        protected static void PressKeyboardAction(string hint)
+        {
+            var field = Field(hint);
+            OnMainThread(() => field.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
         }
     }
 }

@@ -303,12 +303,6 @@ namespace Renroren.Tests
             }
         }
 
-        /// <summary>The shown field with this hint (its TextInputLayout's).</summary>
-        private static EditText Field(string hint)
-        {
-            return Find<EditText>(field => (field.Parent as Android.Support.Design.Widget.TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
-        }
-
         /// <summary>Taps the date of birth field and picks the date in the picker it opens.</summary>
         private static void PickDate(DateTime date)
         {
