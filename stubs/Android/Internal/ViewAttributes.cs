@@ -1,5 +1,6 @@
 // Stand-in for the attribute handling of Android's view constructors: applies the layout attributes the stand-in
-// understands (android:id, visibility, enabled, contentDescription, text, hint, checked, src) to a view being inflated.
+// understands (android:id, visibility, enabled, contentDescription, text, hint, autoLink="phone", checked, src) to a
+// view being inflated.
 using System;
 using Android.Support.Design.Widget;
 using Android.Util;
@@ -48,6 +49,11 @@ namespace Android.Internal
                     if (text != null)
                     {
                         textView.Text = text;
+                    }
+
+                    if (xml.Android("autoLink") == "phone")
+                    {
+                        textView.AutoLinkMask = Android.Text.Util.MatchOptions.PhoneNumbers;
                     }
 
                     if (view is CompoundButton button && bool.TryParse(xml.Android("checked"), out var isChecked))

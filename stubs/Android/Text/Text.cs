@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android (Android.Text): char sequences with spans (kept, not rendered), Html.FromHtml
-// (tags stripped to the plain text), input filters and the text-change event arguments.
+// (tags stripped to the plain text), input filters and the text-change event arguments; Linkify's MatchOptions
+// (android:autoLink).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -229,5 +230,18 @@ namespace Android.Text.Style
         {
             ds.TextSize *= SizeChange;
         }
+    }
+}
+
+namespace Android.Text.Util
+{
+    [Flags]
+    public enum MatchOptions
+    {
+        WebUrls = 1,
+        EmailAddresses = 2,
+        PhoneNumbers = 4,
+        MapAddresses = 8,
+        All = 15
     }
 }

@@ -2,13 +2,17 @@
 // drawables and filters are kept. Setting Text goes through the virtual SetText(ICharSequence, BufferType) like on
 // Android (so subclasses see it), applies the input filters, then raises TextChanged and AfterTextChanged.
 // Test hook: OnEditorAction(action) plays the keyboard's action key and raises EditorAction.
+// AutoLinkMask (android:autoLink) with PhoneNumbers: a tap on a text holding a phone number follows the link as
+// Linkify's span does, an ACTION_VIEW intent for tel:<number> (the dialer, outside the app).
 using System;
+using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Text;
 using Android.Text.Method;
+using Android.Text.Util;
 using Android.Util;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -19,6 +23,7 @@ namespace Android.Widget
     public class TextView : View
     {
         private static readonly IInputFilter[] NoFilters = new IInputFilter[0];
+        private static readonly Regex PhoneNumber = new Regex(@"\+?\d[\d ]{5,}\d");
         private ICharSequence _text = new Java.Lang.String(string.Empty);
         private Drawable[] _compoundDrawables = new Drawable[4];
         private IInputFilter[] _filters = NoFilters;
@@ -94,7 +99,21 @@ namespace Android.Widget
 
         public int SelectionEnd { get; private set; }
 
+        public MatchOptions AutoLinkMask { get; set; }
+
         public int Length() => Text.Length;
+
+        public override bool PerformClick()
+        {
+            var number = (AutoLinkMask & MatchOptions.PhoneNumbers) != 0 ? PhoneNumber.Match(Text) : Match.Empty;
+            if (!number.Success || !OnMainThread || !Enabled)
+            {
+                return base.PerformClick();
+            }
+
+            Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("tel:" + number.Value.Replace(" ", string.Empty))));
+            return true;
+        }
 
         public virtual void SetText(ICharSequence text, BufferType type)
         {
