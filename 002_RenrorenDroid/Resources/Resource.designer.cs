@@ -642,6 +642,7 @@ namespace Renroren.Droid
             public const int NewRegistrationNonCCMemberNonSAView = 0x7f0b00ef;
             public const int not_implemented_view = 0x7f0b00f0;
             public const int success_alert_view = 0x7f0b00f1;
+            public const int listitem_title = 0x7f0b0120;
         }
 
         public partial class Mipmap
