@@ -643,6 +643,10 @@ namespace Renroren.Droid
             public const int not_implemented_view = 0x7f0b00f0;
             public const int success_alert_view = 0x7f0b00f1;
             public const int listitem_title = 0x7f0b0120;
+            public const int listitem_clubcard_reward = 0x7f0b0121;
+            public const int listitem_renroren_points = 0x7f0b0122;
+            public const int listitem_cashback_reward = 0x7f0b0123;
+            public const int listitem_points_earned = 0x7f0b0124;
         }
 
         public partial class Mipmap
