@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Graphics.Drawables;
 using Android.Hardware;
+using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
+using Android.Views;
 using Android.Widget;
 using Renroren.Droid;
 using Renroren.Droid.Views;
@@ -32,6 +36,52 @@ namespace Renroren.Tests
             return home;
         }
 
+        /// <summary>Waits until the shown list with this id shows these texts, row by row.</summary>
+        private static void AssertRows(int listId, params string[][] expected)
+        {
+            var clock = Stopwatch.StartNew();
+            string[][] rows;
+            while (!(rows = Rows(listId)).Select(Line).SequenceEqual(expected.Select(Line)) && clock.Elapsed < Timeout)
+            {
+                Thread.Sleep(20);
+            }
+
+            Assert.Equal(expected, rows);
+        }
+
+        private static string Line(string[] row) => string.Join(" | ", row);
+
+        private static string Day(int days) => DateTime.Today.AddDays(days).ToString();
+
+        private static string[][] Rows(int listId)
+        {
+            var list = Find<RecyclerView>(view => view.Id == listId, "the list");
+            return OnMainThread(() =>
+            {
+                if (list.GetAdapter() != null && list.ChildCount != list.GetAdapter().ItemCount)
+                {
+                    list.LayoutItems();
+                }
+
+                return Enumerable.Range(0, list.ChildCount)
+                    .Select(i => Descendants(list.GetChildAt(i)).OfType<TextView>().Where(text => text.Visibility == ViewStates.Visible)
+                        .Select(text => text.Text).ToArray())
+                    .ToArray();
+            });
+        }
+
+        private static IEnumerable<View> Descendants(View view)
+        {
+            yield return view;
+            for (var i = 0; i < (view as ViewGroup)?.ChildCount; i++)
+            {
+                foreach (var child in Descendants(((ViewGroup)view).GetChildAt(i)))
+                {
+                    yield return child;
+                }
+            }
+        }
+
         [Fact]
         public void TappingTheCardShowsSavedDetailsThenFreshOnes()
         {
@@ -43,20 +93,21 @@ namespace Renroren.Tests
             });
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            Tap(home.ScrollToRefreshCommand);
+            Click("Refresh");
             WaitFor(() => !home.ShowScrollToRefresh, "the refresh to end");
-            var card = Opens<ClubCardViewModel>(home.ViewClubCardCommand);
-            Assert.Same(card, Shown<ClubCardViewModel>());
-            Assert.Equal("Thandi Nkosi", card.FullName);
-            Assert.Equal("0212345678901", card.ClubCardNumber);
-            Assert.Equal(Convert.FromBase64String(Settings.ClubCardBarcode), card.BarcodeImage);
-            Assert.Equal(ClubCardAttribute.None, card.ClubCardAttribute);
-            Device.Back();
+            Opens<ClubCardViewModel>("My ClubCard");
+            Assert.IsType<ClubCardView>(Device.CurrentActivity);
+            WaitForText("Thandi Nkosi");
+            WaitForText("0212345678901");
+            Find<ImageView>(image => image.Drawable is BitmapDrawable, "the barcode");
+            Assert.Empty(Seen().OfType<ImageView>().Where(image => image.Drawable is ResourceDrawable));
+            Click("OK");
+            Shown<HomeViewModel>();
 
             Connectivity.NetworkAccess = NetworkAccess.Internet;
-            card = Opens<ClubCardViewModel>(home.ViewClubCardCommand);
-            WaitFor(() => card.FullName == "Thandi Mokoena", "the fresh details");
-            Assert.Equal(ClubCardAttribute.SeniorsClub, card.ClubCardAttribute);
+            var card = Opens<ClubCardViewModel>("My ClubCard");
+            WaitForText("Thandi Mokoena");
+            Find<ImageView>(image => image.Drawable is ResourceDrawable, "the Seniors Club mark");
             Assert.Equal(ClubCardAttribute.SeniorsClub, Settings.ClubCardAttributeType);
             Assert.False(card.WasShaken);
         }
@@ -65,8 +116,8 @@ namespace Renroren.Tests
         public void ShakingThePhoneShowsTheCardWhenAllowedInSettings()
         {
             SignInToHome();
-            var more = SelectTab<MoreMenuViewModel>(4);
-            var settings = Opens<SettingsViewModel>(more.SettingsCommand);
+            SelectTab<MoreMenuViewModel>(4);
+            var settings = Opens<SettingsViewModel>("Settings");
             OnMainThread(() => settings.AllowShake = false);
             Device.Back();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
@@ -74,7 +125,7 @@ namespace Renroren.Tests
             Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
             Assert.Equal(before, Navigated.Count);
 
-            settings = Opens<SettingsViewModel>(more.SettingsCommand);
+            settings = Opens<SettingsViewModel>("Settings");
             OnMainThread(() => settings.AllowShake = true);
             Assert.True(Settings.AllowShakeForClubCard);
             Device.Back();
@@ -88,129 +139,139 @@ namespace Renroren.Tests
             Assert.True(card.WasShaken);
             Assert.Same(card, Shown<ClubCardViewModel>());
             Assert.IsType<ClubCardView>(Device.CurrentActivity);
+            WaitForText("0212345678901");
         }
 
         [Fact]
-        public void RewardsTabShowsCashbackPointsQuarterAndBanner()
+        public void RewardsTabShowsCashbackPointsQuarterAndBannerAndItsRowsLeadOn()
         {
             SignInToHome();
-            var rewards = SelectTab<MyClubCardRewardsViewModel>(1);
-            WaitFor(() => rewards.IsPromotionalBannerImageLoaded, "the ClubCard banner");
-
-            Assert.Equal(152.40m, rewards.Cashback);
-            Assert.Equal("R152", rewards.CashbackValue);
-            Assert.Equal(new[] { "150", "200", "320", "844", "210" }, rewards.ClubCardRewardsList.Select(r => r.Points));
-            Assert.Equal(1524, rewards.PointsActivityTotal);
-            Assert.Equal(3048.50m, rewards.AmountSpentInAQuarter);
-            Assert.Equal(Quarter, rewards.PointsActivityPeriod);
-            Assert.Equal(Api.Address() + "/media/banners/clubcard.png", rewards.PromotionalBannerResponse.BannerImageUrl);
+            SelectTab<MyClubCardRewardsViewModel>(1);
+            WaitForText("R152");
+            var gauge = Device.CurrentActivity.FindViewById<Circle>(Resource.Id.circleView);
+            Assert.Equal("1524", gauge.PointsEarned);
+            Assert.Equal(Quarter, gauge.Date);
+            Assert.Equal("R250", gauge.MainTopText);
+            Assert.Equal("R1000", gauge.MainBottomText);
+            AssertRows(Resource.Id.myClubCardReward_view,
+                new[] { "Renroren points", "Points earned shopping at Renroren", "150" },
+                new[] { "Partner points", "Earn more of our partners", "200" },
+                new[] { "Discovery Vitality", "Points earned on HealthyCare products", "320" },
+                new[] { "Double points", "Earn Double points after you spend R1000", "844" },
+                new[] { "Pharmacy points", "Points earned at Renroren Pharmacies", "210" });
             var banner = Device.CurrentActivity.FindViewById<ImageButton>(Resource.Id.myClubCarRewardsPromotionsImage);
             WaitFor(() => banner.Drawable is BitmapDrawable, "the banner image");
-            Assert.Equal("https://retailer.example/clubcard/double-points", OpensWebPage(rewards.OpenPromotionalBannerCommand));
+            Assert.Equal("https://retailer.example/clubcard/double-points", OpensWebPage("ClubCard promotion"));
 
-            var rows = rewards.ClubCardRewardsList.ToDictionary(r => r.Title);
-            Opens<PointsAndCashBackViewModel>(rewards.ClubCardRewardsCommand, rows["Renroren points"]);
-            Opens<PartnerPointsViewModel>(rewards.ClubCardRewardsCommand, rows["Partner points"]);
+            Visits<PointsAndCashBackViewModel>(() => ClickRow("Renroren points"));
+            Visits<PartnerPointsViewModel>(() => ClickRow("Partner points"));
             Assert.Equal("https://shop.example/mobileAppContent/partnerdiscoverypage?utm_medium=app&utm_source=app",
-                OpensWebPage(rewards.ClubCardRewardsCommand, rows["Discovery Vitality"]));
+                OpensWebPage(() => ClickRow("Discovery Vitality")));
             Assert.Equal("https://shop.example/mobileAppContent/partnerdoublepointpage?utm_medium=app&utm_source=app",
-                OpensWebPage(rewards.ClubCardRewardsCommand, rows["Double points"]));
+                OpensWebPage(() => ClickRow("Double points")));
             var before = Navigated.Count;
-            Tap(rewards.ClubCardRewardsCommand, rows["Pharmacy points"]);
+            ClickRow("Pharmacy points");
             Assert.Equal(before, Navigated.Count);
-            Opens<ClubCardViewModel>(rewards.ViewClubCardCommand);
+            Visits<ClubCardViewModel>("View my ClubCard");
         }
 
         [Fact]
         public void PointsAndCashbackListTheCashbackIssuedAndThePointsEarned()
         {
             SignInToHome();
-            var points = Opens<PointsAndCashBackViewModel>(SelectTab<MyClubCardRewardsViewModel>(1).RenrorenPointsCommand);
-            WaitFor(() => points.IsDataLoaded && points.RenrorenPointsList != null, "the points and cashback");
+            SelectTab<MyClubCardRewardsViewModel>(1);
+            ClickRow("Renroren points");
+            Shown<PointsAndCashBackViewModel>();
+            WaitForText("Renroren Points");
+            WaitForText("R152");
+            WaitForText(Quarter);
+            Assert.Contains("150", Texts());
 
-            Assert.Equal("R152", points.CashbackValue);
-            Assert.Equal(152.40m, points.CashbackRewards.Cashback);
-            Assert.Equal(new[] { 100.00m, 62.40m }, points.CashbackRewards.CashbackRewards.Select(c => c.Amount));
-            Assert.Equal(new DateTime?[] { DateTime.Today.AddDays(-40), DateTime.Today.AddDays(-130) }, points.CashbackRewards.CashbackRewards.Select(c => c.IssueDate));
-            Assert.Equal(new DateTime?[] { DateTime.Today.AddDays(140), DateTime.Today.AddDays(50) }, points.CashbackRewards.CashbackRewards.Select(c => c.ExpiryDate));
-            Assert.Equal("150", points.PointsActivityTotalValue);
-            Assert.Equal(Quarter, points.PointsActivityPeriod);
-            var earned = points.RenrorenPointsActivity.RenrorenPoints;
-            Assert.Equal(new[] { "Renroren Sea Point", "Renroren Gardens Centre", "Renroren online" }, earned.Select(p => p.Location));
-            Assert.Equal(new[] { 64, 25, 110 }, earned.Select(p => p.Points));
-            Assert.Equal(new[] { 320.00m, 125.40m, 550.00m }, earned.Select(p => p.Spent));
-            Assert.Equal(DateTime.Today.AddDays(-3), earned[0].Date);
+            AssertRows(Resource.Id.recyclerView2,
+                new[] { Day(-40), "R100.00", Day(140) },
+                new[] { Day(-130), "R62.40", Day(50) });
+
+            var tabs = Device.CurrentActivity.FindViewById<TabLayout>(Resource.Id.tab_layout);
+            OnMainThread(() => tabs.GetTabAt(0).Select());
+            WaitForText("Click Store");
+            AssertRows(Resource.Id.recyclerView1,
+                new[] { "Renroren Sea Point", Day(-3), "64", "R320.00" },
+                new[] { "Renroren Gardens Centre", Day(-11), "25", "R125.40" },
+                new[] { "Renroren online", Day(-24), "110", "R550.00" });
+            OnMainThread(() => tabs.GetTabAt(1).Select());
+            WaitForText("Date Loaded");
         }
 
         [Fact]
         public void PartnerPointsShowEachPartnerWithLogoPointsAndLinkAndTheBanner()
         {
-            var home = SignInToHome();
-            var partners = Opens<PartnerPointsViewModel>(home.EarnClubCardPointsCommand);
-            WaitFor(() => partners.IsCustomerDataLoaded && partners.IsPromotionalBannerImageLoaded, "the partners and the banner");
-
-            Assert.Equal(new[] { "Discovery Vitality", "FlyAway Miles" }, partners.PartnerPoints.Select(p => p.Name));
-            Assert.Equal(new[] { 120, 80 }, partners.PartnerPoints.Select(p => p.Value));
-            Assert.Equal(Api.Address() + "/media/partners/vitality.png", partners.PartnerPoints[0].PartnerLogoImageUrl);
-            Assert.Equal("200", partners.PointsActivityTotalValue);
+            SignInToHome();
+            Opens<PartnerPointsViewModel>("Earn ClubCard Points");
+            WaitForText("Partner points");
+            WaitForText("200");
+            WaitForText(Quarter);
 
             var list = Device.CurrentActivity.FindViewById<RecyclerView>(Resource.Id.patnerPointsListView);
             WaitFor(() => list.GetAdapter() != null, "the partner list");
             var rows = list.LayoutItems().Cast<PartnerPointsViewHolder>().ToList();
-            Assert.Equal(new[] { "120", "80" }, rows.Select(r => r.Caption.Text));
+            AssertRows(Resource.Id.patnerPointsListView, new[] { "120" }, new[] { "80" });
             WaitFor(() => rows.All(r => r.Image.Drawable is BitmapDrawable), "the partner logos");
 
-            Assert.Equal("https://retailer.example/partners/flyaway", OpensWebPage(new MvvmCross.Commands.MvxCommand(() => rows[1].ItemView.PerformClick())));
-            Assert.Equal("https://retailer.example/clubcard/double-points", OpensWebPage(partners.OpenPromotionalBannerCommand));
+            Assert.Equal("https://retailer.example/partners/flyaway", OpensWebPage(() => rows[1].ItemView.PerformClick()));
+            Assert.Equal("https://retailer.example/clubcard/double-points", OpensWebPage("ClubCard promotion"));
         }
 
         [Fact]
         public void ClubCardActivityBreaksThePointsDownWithTheirTooltips()
         {
-            var home = SignInToHome();
-            var card = Opens<ClubCardViewModel>(home.ViewClubCardCommand);
-            var activity = Opens<ClubCardActivityViewModel>(card.ViewActivityCommand);
+            SignInToHome();
+            Opens<ClubCardViewModel>("My ClubCard");
+            Opens<ClubCardActivityViewModel>("View activity");
+            Shown<ClubCardActivityViewModel>();
             Assert.DoesNotContain(Device.Activities, a => a is ClubCardView);
-            WaitFor(() => activity.PointsActivity.PointsBreakdown != null, "the points breakdown");
 
-            var points = activity.PointsActivity;
-            Assert.Equal(1524, points.PointsEarned);
-            Assert.Equal(1524, points.PointsActivityTotal);
-            Assert.Equal(3048.50m, points.AmountSpent);
-            Assert.Equal(152.4m, points.EquivalentCashback);
-            Assert.Equal("From " + Quarter.Replace(" - ", " to "), points.PointsActivityPeriod);
-            Assert.Equal(152.40m, activity.CashbackRewards.Cashback);
-            Assert.Equal(2, activity.CashbackRewards.CashbackRewards.Count);
+            WaitForText("From " + Quarter.Replace(" - ", " to "));
+            WaitForText("1524");
+            WaitForText("R3048.50");
+            WaitForText("R152.40");
+            AssertRows(Resource.Id.cashbackrewards_recyclerview,
+                new[] { Day(-40), "R100.00", Day(140) },
+                new[] { Day(-130), "R62.40", Day(50) });
+            AssertRows(Resource.Id.recyclerView,
+                new[] { "Renroren Points", "150", "ClubCard Points earned when shopping at Renroren" },
+                new[] { "Partner Points", "200", "ClubCard Points earned when you purchase goods or service from our partners" },
+                new[] { "Healthy Care", "320" },
+                new[] { "Pharmacy Points", "210", "Pharmacy Points are earned on dispensing fees or clinic services" },
+                new[] { "Bonus Points", "844", "Bonus Points are extra points earned, like Double Bonus Points" });
 
-            var rows = points.PointsBreakdown;
-            Assert.Equal(new[] { "Renroren Points", "Partner Points", "Healthy Care", "Pharmacy Points", "Bonus Points" }, rows.Select(r => r.Name));
-            Assert.Equal(new[] { "150", "200", "320", "210", "844" }, rows.Select(r => r.Value));
-            Assert.Equal(new[] { true, true, false, true, true }, rows.Select(r => r.HasTooltip));
-            Assert.Equal("Pharmacy Points are earned on dispensing fees or clinic services", rows[3].Tooltip);
-            Assert.Equal(new[] { true, true, false, false, false }, rows.Select(r => r.ViewBreakdownCommand.CanExecute(null)));
-
-            Opens<RenrorenPointsViewModel>(rows[0].ViewBreakdownCommand);
-            Opens<PartnerPointsViewModel>(rows[1].ViewBreakdownCommand);
+            Opens<RenrorenPointsViewModel>("Renroren Points");
+            Visits<PartnerPointsViewModel>("Partner Points");
+            var before = Navigated.Count;
+            Click("Pharmacy Points");
+            Assert.Equal(before, Navigated.Count);
         }
 
         [Fact]
         public void CardScreensShowTheErrorScreenWhenTheServerRefusesTheCustomer()
         {
-            var home = SignInToHome();
+            SignInToHome();
             EditApi(api => api.Tokens.Clear());
-            Tap(home.ScrollToRefreshCommand);
-            var refreshError = Shown<ErrorViewModel>();
-            Assert.Equal("Connection error", refreshError.Heading);
-            Assert.Equal("Please refresh the screen or try again later.", refreshError.Message);
-            Assert.Equal("Hi Thandi!", home.Greeting);
-            Device.Back();
+            Click("Refresh");
+            Shown<ErrorViewModel>();
+            WaitForText("Connection error");
+            WaitForText("Please refresh the screen or try again later.");
+            Click("Close");
             Shown<GlobalNavigationViewModel>();
+            WaitForText("Hi Thandi!");
 
             var before = Navigated.Count;
             SelectTab<MyClubCardRewardsViewModel>(1);
-            WaitFor(() => Navigated.Skip(before).OfType<PharmacyErrorViewModel>().Any(e => e.Heading == "Error"), "the rewards error");
+            PharmacyErrorViewModel rewardsError = null;
+            WaitFor(() => (rewardsError = Navigated.Skip(before).OfType<PharmacyErrorViewModel>().FirstOrDefault(e => e.Heading == "Error")) != null
+                && OnScreen().Contains(rewardsError), "the rewards error");
+            Device.Back();
 
-            var error = Opens<PharmacyErrorViewModel>(home.ViewClubCardCommand);
+            var error = Opens<PharmacyErrorViewModel>("View my ClubCard");
             Assert.Equal("Error", error.Heading);
             Assert.Equal("0800 000 000", error.LocalNumberMessage);
             Assert.Equal("Thandi Nkosi", NavigatedTo<ClubCardViewModel>().FullName);

@@ -1,7 +1,12 @@
 using System;
 using System.Linq;
 using Android.App;
+using Android.Content;
+using Android.Graphics.Drawables;
 using Android.Support.Design.Widget;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
 using Android.Webkit;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -39,11 +44,7 @@ namespace Renroren.Tests
         /// <summary>Taps the command as its view does; returns the view model it navigated to.</summary>
         protected T Opens<T>(IMvxCommand command, object parameter = null) where T : class, IMvxViewModel
         {
-            var before = Navigated.Count;
-            Tap(command, parameter);
-            T opened = null;
-            WaitFor(() => (opened = Navigated.Skip(before).OfType<T>().FirstOrDefault()) != null, "navigation to " + typeof(T).Name);
-            return opened;
+            return Opens<T>(() => Tap(command, parameter));
         }
 
         /// <summary>Runs a command; returns the URL of the in-app web page it opened.</summary>
@@ -52,6 +53,83 @@ namespace Renroren.Tests
             var page = Opens<ShopOnlineViewModel>(command, parameter);
             Assert.True(page.SendTokenAsHeader);
             return page.WebsiteUrl;
+        }
+
+        /// <summary>Taps the view labelled so as the user does; returns the view model it navigated to.</summary>
+        protected T Opens<T>(string label) where T : class, IMvxViewModel
+        {
+            return Opens<T>(() => Click(label));
+        }
+
+        /// <summary>Runs the tap; returns the view model it navigated to.</summary>
+        protected T Opens<T>(Action tap) where T : class, IMvxViewModel
+        {
+            var before = Navigated.Count;
+            tap();
+            T opened = null;
+            WaitFor(() => (opened = Navigated.Skip(before).OfType<T>().FirstOrDefault()) != null, "navigation to " + typeof(T).Name);
+            return opened;
+        }
+
+        /// <summary>Taps the view labelled so, waits for the screen it opens and goes back; returns its view model.</summary>
+        protected T Visits<T>(string label) where T : class, IMvxViewModel
+        {
+            return Visits<T>(() => Click(label));
+        }
+
+        /// <summary>
+        /// Runs the tap, waits for the screen it opens and goes back from it (as often as the screen takes, e.g. once
+        /// a step); returns its view model.
+        /// </summary>
+        protected T Visits<T>(Action tap) where T : class, IMvxViewModel
+        {
+            var opened = Opens<T>(tap);
+            WaitFor(() => OnScreen().Contains(opened), typeof(T).Name + " on screen");
+            for (var presses = 0; OnMainThread(() => OnScreen().Contains(opened)); presses++)
+            {
+                Assert.True(presses < 3, "Back leaves " + typeof(T).Name);
+                Device.Back();
+            }
+
+            return opened;
+        }
+
+        /// <summary>
+        /// Taps the view labelled so; returns the URL that the in-app web page it opened loads with the customer's
+        /// token, then closes the page.
+        /// </summary>
+        protected string OpensWebPage(string label)
+        {
+            return OpensWebPage(() => Click(label));
+        }
+
+        /// <summary>Runs the tap; returns the URL the in-app web page it opened loads (see above), then closes the page.</summary>
+        protected string OpensWebPage(Action tap)
+        {
+            var page = Opens<ShopOnlineViewModel>(tap);
+            WaitFor(() => OnScreen().Contains(page), "the web page on screen");
+            var web = OnMainThread(() => Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview));
+            Assert.Equal("Bearer " + Settings.AccessTokenSecure, web.LastRequestHeaders["Authorization"]);
+            var url = web.Url;
+            Click("Close");
+            WaitFor(() => !OnScreen().Contains(page), "the web page closed");
+            return url;
+        }
+
+        /// <summary>Taps the list row that shows the text, as a finger on the row's text taps the row.</summary>
+        protected static void ClickRow(string text)
+        {
+            var shown = Find<TextView>(view => view.Text == text, $"a row showing \"{text}\"");
+            OnMainThread(() =>
+            {
+                View row = shown;
+                while (!(row.Parent is RecyclerView))
+                {
+                    row = (View)row.Parent;
+                }
+
+                row.PerformClick();
+            });
         }
 
         protected void EditApi(Action<ApiState> change)
@@ -80,73 +158,83 @@ namespace Renroren.Tests
             Assert.Equal("Only 50 points to go before you can start earning double points", Settings.DoublePointsMessage);
 
             SelectTab<MyClubCardRewardsViewModel>(1);
+            WaitForText("Renroren points");
             SelectTab<PharmacyMenuViewModel>(2);
+            WaitForText("Submit a script");
             SelectTab<ShopMenuViewModel>(3);
+            WaitForText("Shop categories");
             SelectTab<MoreMenuViewModel>(4);
+            WaitForText("My profile");
             SelectTab<HomeViewModel>(0);
+            WaitForText("Earn ClubCard Points");
         }
 
         [Fact]
-        public void HomeShowsSavedDetailsThenFreshOnesOnPullToRefresh()
+        public void HomeShowsSavedDetailsThenFreshOnesOnRefresh()
         {
             SignIn();
-            var home = Shown<HomeViewModel>();
-            WaitFor(() => home.MessageCount == 3 && Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.RegisteredAndValidated,
-                "the unread messages and the pharmacy status");
-            Assert.Equal("Hi Thandi!", home.Greeting);
-            Assert.Equal("Thandi Nkosi", home.FullName);
+            WaitForText("Hi Thandi!");
+            WaitForText("Thandi Nkosi");
+            WaitForUnreadMessages("3");
+            Find<ImageView>(image => image.Drawable is BitmapDrawable, "the ClubCard barcode");
 
             EditApi(api => api.FindUserByEmail(SeededEmail).FirstName = "Thandeka");
             State.AddNotification(new RenrorenApi.State.Notification { Email = SeededEmail, Title = "Points", Body = "Your points are in." });
             SelectTab<PharmacyMenuViewModel>(2);
-            home = SelectTab<HomeViewModel>(0);
-            Assert.Equal("Hi Thandi!", home.Greeting);
+            SelectTab<HomeViewModel>(0);
+            WaitForText("Hi Thandi!");
 
-            Tap(home.ScrollToRefreshCommand);
-            WaitFor(() => home.Greeting == "Hi Thandeka!" && home.MessageCount == 4, "the fresh details");
+            Click("Refresh");
+            WaitForText("Hi Thandeka!");
+            WaitForText("Thandeka Nkosi");
+            WaitForUnreadMessages("4");
             Assert.Equal("Thandeka Nkosi", Settings.FullName);
+        }
+
+        private static void WaitForUnreadMessages(string count)
+        {
+            WaitFor(() => Seen().OfType<TextView>().Any(view => view.ContentDescription == "Unread messages" && view.Text == count),
+                count + " unread messages shown");
         }
 
         [Fact]
         public void HomeShortcutsReachTheirScreens()
         {
             SignIn();
-            var home = Shown<HomeViewModel>();
+            Shown<HomeViewModel>();
             WaitFor(() => Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.RegisteredAndValidated, "the pharmacy status");
 
-            Opens<MyClubCardRewardsViewModel>(home.ClubCardRewardsCommand);
-            Opens<PartnerPointsViewModel>(home.EarnClubCardPointsCommand);
-            Opens<AppOnlyDealsViewModel>(home.AppOnlyDealsCommand);
-            Opens<AppOnlyDetailsPopupViewModel>(home.AppOnlyPromoCommand);
-            Opens<BillPaymentsHomePageViewModel>(home.BillAndPrepaidServiceCommand);
-            Opens<DonateCashbackHomePageViewModel>(home.DonateCashbackServiceCommand);
-            Opens<OptInHomePageViewModel>(home.BabyClubServiceCommand);
-            Opens<MessageInboxViewModel>(home.MessageInboxCommand);
-            Opens<SubmitScriptViewModel>(home.SubmitScriptCommand);
-            Opens<YourScriptsViewModel>(home.OrderRepeatCommand);
-            Opens<ShopOnilneCategoryViewModel>(home.ShopOnlineCommand);
-            Assert.False(Opens<ClubCardViewModel>(home.ViewClubCardCommand).WasShaken);
-            Assert.Equal("https://shop.example/orderTracking?utm_medium=app&utm_source=app", OpensWebPage(home.TrackMyOrderCommand));
+            Visits<PartnerPointsViewModel>("Earn ClubCard Points");
+            Visits<AppOnlyDetailsPopupViewModel>("My ClubCard Deals");
+            Visits<BillPaymentsHomePageViewModel>("Bills & Prepaid Services");
+            Visits<DonateCashbackHomePageViewModel>("Donate Cashback");
+            Visits<OptInHomePageViewModel>("BabyClub");
+            Visits<MessageInboxViewModel>("Messages");
+            Visits<SubmitScriptViewModel>("Submit a New Script");
+            Visits<YourScriptsViewModel>("Order a Repeat Script");
+            Visits<ShopOnilneCategoryViewModel>("Shop Online");
+            Assert.False(Visits<ClubCardViewModel>("My ClubCard").WasShaken);
+            Assert.Equal("https://shop.example/orderTracking?utm_medium=app&utm_source=app", OpensWebPage("Track my online order"));
             Assert.Equal("https://shop.example/giftVoucherCheckoutPage/?giftVoucherApp=true&utm_medium=app&utm_source=app",
-                OpensWebPage(home.DigitalVoucherCommand));
+                OpensWebPage("Digital Gift Vouchers"));
         }
 
         [Fact]
-        public void PharmacyMenuCommandsReachTheirScreensForAValidatedPatient()
+        public void PharmacyMenuEntriesReachTheirScreensForAValidatedPatient()
         {
             SignIn();
             WaitFor(() => Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.RegisteredAndValidated, "the pharmacy status");
-            var menu = SelectTab<PharmacyMenuViewModel>(2);
+            SelectTab<PharmacyMenuViewModel>(2);
 
-            Opens<SubmitScriptViewModel>(menu.SubmitAScriptCommand);
-            Opens<YourScriptsViewModel>(menu.ManageScriptsCommand);
-            Opens<ScriptProfileViewModel>(menu.ScriptProfileCommand);
-            Assert.False(Opens<PharmacyContactDetailsViewModel>(menu.ContactPharmacyCommand).ForPharmacy);
-            Opens<NotImplementedViewModel>(menu.PillReminderCommand);
-            Assert.Equal("https://clinicbookings.shop.example/", OpensWebPage(menu.ClinicBookingCommand));
-            Assert.Equal("https://shop.example/health-and-pharmacy/c/OH10005?clppage=sc&utm_medium=app&utm_source=app", OpensWebPage(menu.ShopCommand));
-            Assert.Equal("https://shop.example/help?utm_medium=app&utm_source=app", OpensWebPage(menu.HelpCommand));
-            Assert.Equal("https://shop.example/virtual-doctor?utm_medium=app&utm_source=app", OpensWebPage(menu.VirtualDoctorCommand));
+            Visits<SubmitScriptViewModel>("Submit a script");
+            Visits<YourScriptsViewModel>("Manage your scripts");
+            Visits<ScriptProfileViewModel>("Script profile");
+            Visits<NotImplementedViewModel>("Pill reminder");
+            Assert.Equal("https://clinicbookings.shop.example/", OpensWebPage("Book a clinic"));
+            Assert.Equal("https://shop.example/health-and-pharmacy/c/OH10005?clppage=sc&utm_medium=app&utm_source=app",
+                OpensWebPage("Shop health and pharmacy"));
+            Assert.Equal("https://shop.example/help?utm_medium=app&utm_source=app", OpensWebPage("Help"));
+            Assert.Equal("https://shop.example/virtual-doctor?utm_medium=app&utm_source=app", OpensWebPage("Virtual doctor"));
         }
 
         [Fact]
@@ -155,13 +243,13 @@ namespace Renroren.Tests
             EditApi(api => api.Patients.ForEach(p => p.Validated = false));
             SignIn();
             WaitFor(() => Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.RegisteredButNotValidated, "the pharmacy status");
-            var menu = SelectTab<PharmacyMenuViewModel>(2);
+            SelectTab<PharmacyMenuViewModel>(2);
 
-            Opens<SubmitScriptViewModel>(menu.SubmitAScriptCommand);
-            var pending = Opens<ValidationPendingErrorViewModel>(menu.ManageScriptsCommand);
+            Visits<SubmitScriptViewModel>("Submit a script");
+            var pending = Visits<ValidationPendingErrorViewModel>("Manage your scripts");
             Assert.Equal("Validation pending", pending.Heading);
             Assert.Equal("0800 000 001", pending.LocalNumberMessage);
-            Opens<ScriptProfileViewModel>(menu.ScriptProfileCommand);
+            Visits<ScriptProfileViewModel>("Script profile");
         }
 
         [Fact]
@@ -169,73 +257,86 @@ namespace Renroren.Tests
         {
             SignIn("sipho@example.com", "Password2");
             WaitFor(() => Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.NotRegistered, "the pharmacy status");
-            var menu = SelectTab<PharmacyMenuViewModel>(2);
+            SelectTab<PharmacyMenuViewModel>(2);
 
-            Assert.Equal("Submit a script", Opens<RegisterMedicalProfileViewModel>(menu.SubmitAScriptCommand).Heading);
-            Assert.Equal("Manage your scripts", Opens<RegisterMedicalProfileViewModel>(menu.ManageScriptsCommand).Heading);
-            Assert.Equal("Script profile", Opens<RegisterMedicalProfileViewModel>(menu.ScriptProfileCommand).Heading);
+            Assert.Equal("Submit a script", Visits<RegisterMedicalProfileViewModel>("Submit a script").Heading);
+            Assert.Equal("Manage your scripts", Visits<RegisterMedicalProfileViewModel>("Manage your scripts").Heading);
+            Assert.Equal("Script profile", Visits<RegisterMedicalProfileViewModel>("Script profile").Heading);
         }
 
         [Fact]
-        public void ShopMenuShowsItsBannerAndEachCommandReachesItsScreen()
+        public void ShopMenuShowsItsBannerAndEachEntryReachesItsScreen()
         {
             SignIn();
-            var menu = SelectTab<ShopMenuViewModel>(3);
-            WaitFor(() => menu.IsPromotionalBannerImageLoaded, "the shop banner");
-            Assert.Equal(Api.Address() + "/media/banners/shop.png", menu.PromotionalBannerResponse.BannerImageUrl);
-            var banner = Device.CurrentActivity.FindViewById<Android.Widget.ImageButton>(Resource.Id.promotionsBannerImage);
-            WaitFor(() => banner.Drawable is Android.Graphics.Drawables.BitmapDrawable, "the banner image");
+            SelectTab<ShopMenuViewModel>(3);
+            var banner = Device.CurrentActivity.FindViewById<ImageButton>(Resource.Id.promotionsBannerImage);
+            WaitFor(() => banner.Drawable is BitmapDrawable, "the banner image");
 
-            Assert.Equal("https://retailer.example/promotions", OpensWebPage(menu.OpenPromotionalBannerCommand));
-            Opens<ShoppingListsViewModel>(menu.ShowShoppinglistCommand);
-            Opens<ShopOnilneCategoryViewModel>(menu.ShowShoppingCategoryCommand);
+            Assert.Equal("https://retailer.example/promotions", OpensWebPage("Shop promotion"));
+            Visits<ShoppingListsViewModel>("My lists");
+            Visits<ShopOnilneCategoryViewModel>("Shop categories");
             Assert.Equal("https://shop.example/health-and-pharmacy/-otc-medication-/c/OH20223?clppage=sc&utm_medium=app&utm_source=app",
-                OpensWebPage(menu.OrderOTCCommand));
-            Assert.Equal("https://shop.example/mobileAppContent/shopPromotions?utm_medium=app&utm_source=app", OpensWebPage(menu.ShowShopPromotionsCommand));
-            Assert.Equal("https://shop.example/orderTracking?utm_medium=app&utm_source=app", OpensWebPage(menu.TrackMyOrderCommand));
+                OpensWebPage("Order OTC medication"));
+            Assert.Equal("https://shop.example/mobileAppContent/shopPromotions?utm_medium=app&utm_source=app", OpensWebPage("Shop promotions"));
+            Assert.Equal("https://shop.example/orderTracking?utm_medium=app&utm_source=app", OpensWebPage("Track my online order"));
         }
 
         [Fact]
-        public void MoreMenuCommandsReachTheirScreens()
+        public void MoreMenuShowsTheVersionAndEachEntryReachesItsScreen()
         {
             SignIn();
-            var menu = SelectTab<MoreMenuViewModel>(4);
+            SelectTab<MoreMenuViewModel>(4);
+            WaitForText(Device.VersionName);
 
-            Opens<MyProfileViewModel>(menu.MyProfileCommand);
-            Opens<SettingsViewModel>(menu.SettingsCommand);
-            Assert.False(Opens<ContactDetailsViewModel>(menu.ContactUsCommand).ForPharmacy);
-            Opens<MessageInboxViewModel>(menu.MessageInboxCommand);
-            Opens<AppOnlyDealsViewModel>(menu.AppOnlyDealsCommand);
-            Opens<ShopOnilneCategoryViewModel>(menu.ShopOnlineCommand);
-            Assert.Equal("https://shop.example/help?utm_medium=app&utm_source=app", OpensWebPage(menu.HelpCommand));
-            Assert.Equal("https://shop.example/competitions/view?utm_medium=app&utm_source=app", OpensWebPage(menu.LinkToCompetitionCommand));
-            Opens<StartViewModel>(menu.SignOutCommand);
+            Visits<MyProfileViewModel>("My profile");
+            Visits<SettingsViewModel>("Settings");
+            Visits<MessageInboxViewModel>("Messages");
+            Visits<AppOnlyDealsViewModel>("App-only deals");
+            Visits<ShopOnilneCategoryViewModel>("Shop online");
+            Assert.Equal("https://shop.example/help?utm_medium=app&utm_source=app", OpensWebPage("Help"));
+            Assert.Equal("https://shop.example/competitions/view?utm_medium=app&utm_source=app", OpensWebPage("Competitions"));
+            Opens<StartViewModel>("Sign out");
+            Shown<StartViewModel>();
         }
 
         [Fact]
-        public void InAppWebPagesLoadTheirUrlWithTheCustomersToken()
+        public void ContactScreensShowTheirNumbersAndATapDialsOne()
         {
             SignIn();
-            var home = Shown<HomeViewModel>();
-            WaitFor(() => home.HasClubCard, "the customer's card");
+            SelectTab<MoreMenuViewModel>(4);
+            Opens<ContactDetailsViewModel>("Contact us");
+            WaitForText("Contact details");
+            Click("0800 000 000");
+            Click("+27 00 000 0000 (outside SA)");
+            Assert.IsType<ContactDetailsView>(Device.CurrentActivity);
+            Device.Back();
 
-            var page = Opens<ShopOnlineViewModel>(home.TrackMyOrderCommand);
-            Assert.Same(page, Shown<ShopOnlineViewModel>());
-            var web = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
-            Assert.Equal(page.WebsiteUrl, web.Url);
-            Assert.Equal("Bearer " + Settings.AccessTokenSecure, web.LastRequestHeaders["Authorization"]);
-            Assert.Equal(Settings.AccessTokenSecure, page.AccessToken);
+            SelectTab<PharmacyMenuViewModel>(2);
+            Opens<PharmacyContactDetailsViewModel>("Contact the pharmacy");
+            WaitForText("+27 00 000 0000 (outside SA)");
+            Click("0800 000 001");
+            Assert.Equal(new[] { "tel:0800000000", "tel:+27000000000", "tel:0800000001" },
+                Device.ExternalIntents.Where(intent => intent.Action == Intent.ActionView).Select(intent => intent.Data.ToString()));
+        }
 
-            var popup = Opens<AppOnlyDetailsPopupViewModel>(home.AppOnlyPromoCommand);
+        [Fact]
+        public void InAppWebPagesCloseBackToWhereTheyWereOpened()
+        {
+            SignIn();
+            WaitFor(() => Settings.HasClubCard, "the customer's card");
+            OpensWebPage("Track my online order");
+            Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
+
+            var popup = Opens<AppOnlyDetailsPopupViewModel>("My ClubCard Deals");
+            WaitFor(() => OnScreen().Contains(popup), "the deals pop-up");
             var terms = Opens<TermsAndConditionsViewModel>(popup.TermsAndConditionsCommand);
-            Assert.Same(terms, Shown<TermsAndConditionsViewModel>());
-            web = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
+            WaitFor(() => OnScreen().Contains(terms), "the terms and conditions");
+            var web = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
             Assert.Equal("https://pharmacy-retailer.example/legalHelp?utm_medium=app&utm_source=app", web.Url);
             Assert.Equal("Bearer " + Settings.AccessTokenSecure, web.LastRequestHeaders["Authorization"]);
 
-            OnMainThread(() => terms.CloseDialogCommand.Execute(null));
-            Shown<AppOnlyDetailsPopupViewModel>();
+            Click("Close");
+            Assert.Same(popup, Shown<AppOnlyDetailsPopupViewModel>());
         }
     }
-
 }

@@ -31,10 +31,8 @@ namespace Renroren.Tests
         {
             SignIn();
             Shown<HomeViewModel>();
-            var list = Device.CurrentActivity.FindViewById<MvxRecyclerView>(Resource.Id.homeRecyclerView);
-            list.LayoutItems();
 
-            list.GetChildAt(1).PerformClick();
+            Click("My ClubCard Rewards");
 
             Shown<MyClubCardRewardsViewModel>();
             Assert.Equal(1, Device.CurrentActivity.FindViewById<TabLayout>(Resource.Id.tabs).SelectedTabPosition);
