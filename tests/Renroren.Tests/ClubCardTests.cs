@@ -118,6 +118,7 @@ namespace Renroren.Tests
             SignInToHome();
             SelectTab<MoreMenuViewModel>(4);
             var settings = Opens<SettingsViewModel>("Settings");
+            WaitFor(() => OnScreen().Contains(settings), "the settings on screen");
             OnMainThread(() => settings.AllowShake = false);
             Device.Back();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
@@ -126,6 +127,7 @@ namespace Renroren.Tests
             Assert.Equal(before, Navigated.Count);
 
             settings = Opens<SettingsViewModel>("Settings");
+            WaitFor(() => OnScreen().Contains(settings), "the settings on screen");
             OnMainThread(() => settings.AllowShake = true);
             Assert.True(Settings.AllowShakeForClubCard);
             Device.Back();
