@@ -651,6 +651,11 @@ namespace Renroren.Droid
             public const int store_result_item = 0x7f0b0160;
             public const int shopping_list_item = 0x7f0b0161;
             public const int deal_product_item = 0x7f0b0162;
+            public const int listitem_title = 0x7f0b0120;
+            public const int listitem_clubcard_reward = 0x7f0b0121;
+            public const int listitem_renroren_points = 0x7f0b0122;
+            public const int listitem_cashback_reward = 0x7f0b0123;
+            public const int listitem_points_earned = 0x7f0b0124;
         }
 
         public partial class Mipmap
