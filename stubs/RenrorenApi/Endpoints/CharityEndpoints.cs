@@ -1,6 +1,6 @@
 // Stand-in for the retailer's REST API: donating ClubCard cashback to charities. Donations reduce the card's cashback
 // (also seen in users/current) and appear in the donation history. Status "SUCCESS", else "INSUFFICIENT_CASHBACK",
-// "INVALID_AMOUNT" or "ERROR"; amounts as "R0.00".
+// "INVALID_AMOUNT" or "ERROR"; amounts as "R0.00", a history row's amount as "0.00" (the app writes the rand sign).
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -125,7 +125,7 @@ namespace RenrorenApi.Endpoints
                 charityHistoryList = donations.Select(d => new
                 {
                     charityName = NameOf(d.ReasonCode),
-                    amount = Http.Rand(d.Amount),
+                    amount = Http.Money(d.Amount),
                     date = Http.Date(d.Date),
                     reasonCode = d.ReasonCode
                 })
