@@ -367,5 +367,38 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = null;
             CrossGeolocator.PositionError = null;
         }
+
+        /// <summary>Taps the list row that shows the text (a tap on a row's text lands on the row, as on a phone).</summary>
+        protected static void ClickRow(string text)
+        {
+            var shown = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a row showing \"{text}\"");
+            OnMainThread(() => RowOf(shown)).PerformClick();
+        }
+
+        private static View RowOf(View view)
+        {
+            for (; view?.Parent is View parent; view = parent)
+            {
+                if (parent is RecyclerView)
+                {
+                    return view;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>Picks the item in the shown spinner that lists it, as the user picks a row of its drop-down.</summary>
+        protected static void Pick(string item)
+        {
+            var spinner = Find<Spinner>(view => SpinnerItems(view).Contains(item), $"a spinner listing \"{item}\"");
+            OnMainThread(() => spinner.SetSelection(SpinnerItems(spinner).IndexOf(item)));
+        }
+
+        /// <summary>The items a spinner lists, read on the main thread.</summary>
+        protected static List<string> SpinnerItems(Spinner spinner)
+        {
+            return OnMainThread(() => Enumerable.Range(0, spinner.Adapter?.Count ?? 0).Select(i => spinner.Adapter.GetItem(i).ToString()).ToList());
+        }
     }
 }

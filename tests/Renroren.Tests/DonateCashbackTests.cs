@@ -1,7 +1,10 @@
 using System.Linq;
 using Android.App;
+using Android.Support.V7.Widget;
+using Android.Widget;
 using RenrorenApi.State;
-using Renroren.ViewModels;
+using Renroren.Droid;
+using Renroren.Droid.Views.DonateCashback;
 using Renroren.ViewModels.DonateCashback;
 using Xamarin.Essentials;
 using Xunit;
@@ -13,45 +16,60 @@ namespace Renroren.Tests
         private const string CardNumber = "0212345678901";
 
         [Fact]
-        public void DonatingCashbackToACharityShowsTheNewTotals()
+        public void DonatingCashbackToACharityShowsTheNewTotalsAndTheDonationInItsHistory()
         {
-            var charities = OpenCharities();
-            Assert.Equal(("R152.40", "R10.00"), (charities.Cashback, charities.CashbackDonated));
-            Assert.Equal(new[] { "Helping Hand Trust", "Ocean Care", "Animal Rescue SA" }, charities.Charities.Select(c => c.CharityName));
+            OpenCharities();
+            Assert.Subset(Texts().ToHashSet(), new[] { "R10.00", "Donate your cashback", "Give your ClubCard cashback to a charity of your choice." }.ToHashSet());
+            foreach (var charity in new[] { "Helping Hand Trust", "Ocean Care", "Animal Rescue SA" })
+            {
+                WaitForText(charity);
+            }
 
-            var charity = OpenCharity(charities, 0);
-            Assert.Equal("Feeds and clothes children in need across South Africa.", charity.CharityDescription);
-            OnMainThread(() => charity.AmountToDonateEntry = "20.50");
-            Tap(charity.DonateCommand);
+            OpenCharity("Helping Hand Trust");
+            WaitForText("Feeds and clothes children in need across South Africa.");
+            Type("Amount to donate", "20.50");
+            Click("Donate");
 
-            WaitFor(() => charity.IsTransactionSucessVisibility, "the donation to go through");
-            Assert.False(charity.IsDonateVisibility);
-            Assert.Equal(("R131.90", "R30.50"), (charity.CashbackAvailableToDonate, charity.CashbackDonated));
+            WaitForText("Thank you for your donation");
+            WaitForText("R131.90");
+            Assert.Contains("R30.50", Texts());
+            Assert.DoesNotContain("Donate", Texts());
             lock (State.Sync)
             {
                 Assert.Equal(131.90m, State.FindCard(CardNumber).CashbackBalance);
                 Assert.Equal(20.50m, State.Donations.Single(d => d.ReasonCode == "R01").Amount);
             }
 
-            Tap(charity.ShareCommand);
+            Click("Share");
             Assert.Equal("Brightway", Share.Requests.Last().Title);
+
+            Click("Donation history");
+            Shown<DonationHistoryViewModel>();
+            WaitForDonations("Helping Hand Trust Amount: R20.50");
+
+            Device.Back();
+            Device.Back();
+            Shown<DonateCashbackHomePageViewModel>();
+            WaitForText("R131.90");
+            Assert.Contains("R30.50", Texts());
         }
 
         [Fact]
         public void DonationNeedsAnAmountWithinTheCashbackAndAConnection()
         {
-            var charity = OpenCharity(OpenCharities(), 1);
+            OpenCharities();
+            OpenCharity("Ocean Care");
 
-            Assert.Equal("Please enter cashback value", DonationError(charity, null));
-            Assert.Equal("Insufficient cashback available", DonationError(charity, "152.41"));
-            Assert.Equal("Please enter valid cashback value", DonationError(charity, "0"));
+            Click("Donate");
+            WaitForText("Please enter cashback value");
+            Donate("152.41");
+            WaitForText("Insufficient cashback available");
+            Donate("0");
+            WaitForText("Please enter valid cashback value");
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            OnMainThread(() => charity.AmountToDonateEntry = "5");
-            Tap(charity.DonateCommand);
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal("No internet connectivity", error.Heading);
-
+            Donate("5");
+            WaitForText("No internet connectivity");
             lock (State.Sync)
             {
                 Assert.Equal(152.40m, State.FindCard(CardNumber).CashbackBalance);
@@ -67,58 +85,59 @@ namespace Renroren.Tests
                 State.Donations.Add(new Donation { ClubCardNumber = CardNumber, ReasonCode = "R01", Amount = 5m, DaysAgo = 2 });
             }
 
-            var charities = OpenCharities();
-            Tap(charities.TotalCashbackCommand);
-            var history = OpenHistory();
-            Assert.Equal(new[] { "All charities", "Helping Hand Trust", "Ocean Care" }, history.CharityDetailsMaps.Select(m => m.Value));
-            Assert.Equal(new[] { "Ocean Care:R10.00", "Helping Hand Trust:R5.00" }, Listed(history));
+            OpenCharities();
+            Click("Donation history");
+            Shown<DonationHistoryViewModel>();
+            WaitForDonations("Ocean Care Amount: R10.00", "Helping Hand Trust Amount: R5.00");
+            Assert.Equal(new[] { "All charities", "Helping Hand Trust", "Ocean Care" }, SpinnerItems(Find<Spinner>(s => true, "the charity filter")));
 
-            OnMainThread(() => history.SelectedCharityAsync(2));
-            Assert.Equal(new[] { "Ocean Care:R10.00" }, Listed(history));
-            OnMainThread(() => history.SelectedCharityAsync(0));
-            Assert.Equal(2, history.CharityHistoryList.Count);
+            Pick("Ocean Care");
+            WaitForDonations("Ocean Care Amount: R10.00");
+            Pick("All charities");
+            WaitForDonations("Ocean Care Amount: R10.00", "Helping Hand Trust Amount: R5.00");
 
+            // A charity's own history opens filtered on it.
             Device.Back();
-            var charity = OpenCharity(charities, 0);
-            Tap(charity.DonationHistoryViewCommand, charity.CharityName);
-
+            OpenCharity("Helping Hand Trust");
+            Click("Donation history");
             WaitFor(() => Navigated.OfType<DonationHistoryViewModel>().Count() == 2, "the charity's history");
-            Assert.Equal(new[] { "Helping Hand Trust:R5.00" }, Listed(OpenHistory()));
+            WaitForDonations("Helping Hand Trust Amount: R5.00");
         }
 
-        private DonateCashbackHomePageViewModel OpenCharities()
+        private void OpenCharities()
         {
             Tap(SignInToHome().DonateCashbackServiceCommand);
-            var charities = Shown<DonateCashbackHomePageViewModel>();
-            WaitFor(() => charities.IsDataLoaded, "the charities");
-            return charities;
+            Shown<DonateCashbackHomePageViewModel>();
+            WaitForText("R152.40");
         }
 
-        private HelpingHandTrustViewModel OpenCharity(DonateCashbackHomePageViewModel charities, int index)
+        /// <summary>Taps the charity's row and waits for its details.</summary>
+        private void OpenCharity(string name)
         {
-            Tap(charities.HelpingHandTrustServiceCommand, index);
-            var charity = Shown<HelpingHandTrustViewModel>();
-            WaitFor(() => charity.CharityName == charities.Charities[index].CharityName, "the charity's details");
-            return charity;
+            ClickRow(name);
+            Shown<HelpingHandTrustViewModel>();
+            WaitForText(name);
         }
 
-        private DonationHistoryViewModel OpenHistory()
+        private static void Donate(string amount)
         {
-            var history = Shown<DonationHistoryViewModel>();
-            WaitFor(() => history.CharityDetailsMaps.Count > 0, "the donation history");
-            return history;
+            Type("Amount to donate", amount);
+            Click("Donate");
         }
 
-        private static string DonationError(HelpingHandTrustViewModel charity, string amount)
+        /// <summary>Waits until the history lists these donations (charity and amount), in order.</summary>
+        private static void WaitForDonations(params string[] donations)
         {
-            OnMainThread(() => charity.AmountToDonateEntry = amount);
-            Tap(charity.DonateCommand);
-            return charity.Errors["AmountToDonateEntry"].Message;
+            WaitFor(() => Donations().SequenceEqual(donations), "the donations " + string.Join(", ", donations));
         }
 
-        private static string[] Listed(DonationHistoryViewModel history)
+        private static string[] Donations()
         {
-            return history.CharityHistoryList.Select(d => d.CharityName + ":" + d.Amount).ToArray();
+            var list = Device.CurrentActivity.FindViewById<RecyclerView>(Resource.Id.donation_recycler);
+            return list == null ? new string[0] : list.LayoutItems()
+                .Cast<DonationHistoryView.DonationRecyclerViewHolder>()
+                .Select(row => row.DonationName.Text + " " + row.DonationAmount.Text)
+                .ToArray();
         }
     }
 }
