@@ -8,7 +8,6 @@ using MvvmCross;
 using MvvmCross.ViewModels;
 using Renroren.Droid;
 using Renroren.Droid.CloudMessaging;
-using Renroren.Droid.Controls;
 using Renroren.Droid.Views;
 using Renroren.Helpers;
 using Renroren.Models.PushNotifications;
@@ -27,6 +26,14 @@ namespace Renroren.Tests
     /// </summary>
     public class MessageInboxTests : AppTest
     {
+        private const string Script = "Your repeat at Renroren Sea Point is ready for collection.";
+
+        private const string Deals = "Three new app-only deals are waiting for you.";
+
+        private const string DoublePoints = "Earn double ClubCard points on health products this weekend.";
+
+        private const string Empty = "There are currently no new messages in your inbox";
+
         [Fact]
         public void DeviceTokenSubscribesThePhoneAndAPushShowsANotificationThatOpensTheApp()
         {
@@ -93,20 +100,22 @@ namespace Renroren.Tests
         public void InboxListsMessagesNewestFirstAndFiltersThemByCategory()
         {
             State.AddNotification(new Notification { Email = SeededEmail, Title = "Cashback", Body = "Your cashback is ready.", HoursAgo = 30, Category = "ClubCard" });
-            var inbox = OpenInbox(Home());
+            OpenInbox(Home());
 
-            Assert.Equal(new[] { "Your script is ready", "New Deals 4U", "Cashback", "Double points weekend" }, inbox.MessageList.Select(m => m.Title));
-            var rows = Rows();
-            Assert.Equal(new[] { "Pharmacy", "General", "ClubCard", "ClubCard" }, rows.Select(r => r.MessageCategoryName.Text));
-            Assert.Equal("Your repeat at Renroren Sea Point is ready for collection.", rows[0].MessageView.Text);
+            Assert.Equal(new[] { Script, Deals, "Your cashback is ready.", DoublePoints }, Bodies());
+            Assert.Equal(new[] { "Pharmacy", "General", "ClubCard", "ClubCard" }, Rows().Select(r => r.MessageCategoryName.Text));
 
-            Tap(Resource.Id.filterNotificationClubcard);
-            Assert.Equal(new[] { "Cashback", "Double points weekend" }, inbox.MessageList.Select(m => m.Title));
-            Assert.Equal("ClubCard", Device.CurrentActivity.FindViewById<RenrorenTextView>(Resource.Id.categoryTextView).Text);
-            Tap(Resource.Id.filterNotificationPromotions);
-            Assert.Empty(inbox.MessageList);
-            Tap(Resource.Id.filterNotificationAll);
-            Assert.Equal(4, inbox.MessageList.Count);
+            Click("Filter");
+            Click("ClubCard");
+            Assert.Equal(new[] { "Your cashback is ready.", DoublePoints }, Bodies());
+            Assert.Equal("ClubCard", Text(Resource.Id.categoryTextView));
+            Click("Filter");
+            Click("Promotions");
+            Assert.Empty(Bodies());
+            Click("Filter");
+            Click("All");
+            Assert.Equal(4, Bodies().Length);
+            Assert.DoesNotContain(Seen(), v => v.Id == Resource.Id.categoryTextView);
         }
 
         [Fact]
@@ -119,73 +128,92 @@ namespace Renroren.Tests
 
             var home = Home();
             Assert.Equal(0, home.MessageCount);
-            var inbox = OpenInbox(home, loaded: false);
+            OpenInbox(home, loaded: false);
 
-            Assert.Null(inbox.MessageList);
-            Assert.Equal("There are currently no new messages in your inbox", Rows().Single().MessageView.Text);
+            Assert.Equal(new[] { Empty }, Bodies());
         }
 
         [Fact]
-        public void OpeningAMessageMarksItReadAndItsLinkOpensTheWebPage()
+        public void OpeningAMessageMarksItReadNextAndPreviousStepThroughTheInboxAndItsLinkOpensItsPage()
         {
             var home = Home();
             Assert.Equal(3, home.MessageCount);
-            var inbox = OpenInbox(home);
+            OpenInbox(home);
 
             Rows()[1].ItemView.PerformClick();
-            var message = OpenedMessage();
-            Assert.Equal(1, message.MessageId);
-            Assert.Equal("Three new app-only deals are waiting for you.", Text(Resource.Id.messageTextView));
-            Assert.Equal("General", Text(Resource.Id.nameMESSAGETextView));
-            Assert.True(message.MessageList[1].MessageReadAt);
-            Assert.Equal(new[] { false, true, false }, Stored().Select(m => m.MessageReadAt));
-
-            Assert.Equal("Click here", Text(Resource.Id.message_title));
-            Device.CurrentActivity.FindViewById<RenrorenUnderlinedTextView>(Resource.Id.message_title).PerformClick();
+            OpenedMessage();
+            Assert.Equal((Deals, "General"), (Text(Resource.Id.messageTextView), Text(Resource.Id.nameMESSAGETextView)));
+            WaitForReadFlags(false, true, false);
+            Click("Click here");
             Assert.Equal("https://retailer.example/promotions", Shown<ShopOnlineViewModel>().WebsiteUrl);
+            Device.Back();
 
-            Device.Back();
-            Device.Back();
-            Assert.Same(inbox, Shown<MessageInboxViewModel>());
-            Device.Back();
-            Assert.Same(home, Shown<HomeViewModel>());
-            WaitFor(() => home.MessageCount == 2, "the unread count to drop");
+            Click("Next");
+            Assert.Equal((DoublePoints, "ClubCard"), (Text(Resource.Id.messageTextView), Text(Resource.Id.nameMESSAGETextView)));
+            Click("Next message");
+            Assert.False(Labelled("Next").Enabled || Labelled("Next message").Enabled);
+            Click("Previous");
+            Click("Previous");
+            Assert.Equal((Script, "Pharmacy"), (Text(Resource.Id.messageTextView), Text(Resource.Id.nameMESSAGETextView)));
+            Click("Previous message");
+            Assert.False(Labelled("Previous").Enabled || Labelled("Previous message").Enabled);
+            WaitForReadFlags(true, true, true);
+
+            // The last message links to the home (code 1): it opens on a new tab shell, with nothing left unread.
+            Click("Next");
+            Click("Next");
+            Assert.Equal(DoublePoints, Text(Resource.Id.messageTextView));
+            Click("Click here");
+            WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell");
+            var newHome = Shown<HomeViewModel>();
+            Assert.NotSame(home, newHome);
+            WaitFor(() => newHome.MessageCount == 0, "no unread messages");
         }
 
         [Fact]
         public void LinkCodesOpenTheirScreensWithTheParameterEachTakes()
         {
-            var inbox = OpenInbox(Home());
-            Tap(Resource.Id.filterNotificationPharmacy);
+            var codes = new[] { 3, 4, 5, 6, 7, 8, 10, 11, 2 };
+            for (var i = 0; i < codes.Length; i++)
+            {
+                State.AddNotification(new Notification
+                {
+                    Email = SeededEmail, Title = "Link", Body = "Link code " + codes[i], HoursAgo = 3 + i, Category = "Promotions",
+                    InternalScreenLink = codes[i].ToString()
+                });
+            }
+
+            OpenInbox(Home());
+            Click("Filter");
+            Click("Promotions");
             Rows()[0].ItemView.PerformClick();
-            var message = OpenedMessage();
-            Assert.Equal(("Pharmacy", 0, "Your script is ready"), (message.CategoryTitle, message.MessageId, message.MessageList[0].Title));
-
-            // The message's own link (code 5), as the view follows it.
-            Device.CurrentActivity.FindViewById<RenrorenUnderlinedTextView>(Resource.Id.message_title).PerformClick();
-            Shown<YourScriptsViewModel>();
-            Device.Back();
-
-            FollowLink<PartnerPointsViewModel>(message, 3);
-            FollowLink<SubmitScriptViewModel>(message, 4);
-            FollowLink<ShopOnilneCategoryViewModel>(message, 6);
-            var locator = FollowLink<StoreLocatorViewModel>(message, 7);
+            OpenedMessage();
+            Assert.Equal("Link code 3", Text(Resource.Id.messageTextView));
+            FollowLink<PartnerPointsViewModel>();
+            Click("Next");
+            FollowLink<SubmitScriptViewModel>();
+            Click("Next");
+            FollowLink<YourScriptsViewModel>();
+            Click("Next");
+            FollowLink<ShopOnilneCategoryViewModel>();
+            Click("Next");
+            var locator = FollowLink<StoreLocatorViewModel>();
             Assert.False(locator.FilterByPharmacy);
             Assert.False(locator.StoreResultsAll.IsSelectingPharmacy);
-            var profile = FollowLink<RegisterMedicalProfileViewModel>(message, 8);
+            Click("Next");
+            var profile = FollowLink<RegisterMedicalProfileViewModel>();
             Assert.Equal(("Script profile", "Script profile"), (profile.Heading, profile.Step1ViewModel.Heading));
-            FollowLink<ShoppingListsViewModel>(message, 10);
-            FollowLink<MyProfileViewModel>(message, 11);
+            Click("Next");
+            FollowLink<ShoppingListsViewModel>();
+            Click("Next");
+            FollowLink<MyProfileViewModel>();
 
-            var navigations = Navigated.Count;
-            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 2 });
-            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 9 });
-            Assert.Equal(navigations, Navigated.Count);
-
-            // Code 1 opens the home, on a new tab shell.
-            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = 1 });
+            // Code 2 opens the home on a new tab shell, on its ClubCard rewards.
+            Click("Next");
+            Assert.Equal("Link code 2", Text(Resource.Id.messageTextView));
+            Click("Click here");
             WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell");
-            Shown<HomeViewModel>();
+            Shown<MyClubCardRewardsViewModel>();
         }
 
         private HomeViewModel Home()
@@ -218,9 +246,11 @@ namespace Renroren.Tests
             return message;
         }
 
-        private T FollowLink<T>(MessageInboxDetailViewModel message, int code) where T : class, IMvxViewModel
+        /// <summary>Taps the open message's link, returns the screen it opens and goes back to the message.</summary>
+        private T FollowLink<T>() where T : class, IMvxViewModel
         {
-            Tap(message.ClickableLinkCommand, new InboxMessageLinkItem { AppInternalLinkCode = code });
+            var message = Shown<MessageInboxDetailViewModel>();
+            Click("Click here");
             var opened = Shown<T>();
             for (var i = 0; i < 2 && !(Device.CurrentActivity is MessageInboxDetailView); i++)
             {
@@ -237,9 +267,27 @@ namespace Renroren.Tests
                 .LayoutItems().Cast<MessageInboxViewHolder>().ToArray();
         }
 
-        private static void Tap(int id) => Device.CurrentActivity.FindViewById<Android.Views.View>(id).PerformClick();
+        private static string[] Bodies() => Rows().Select(r => r.MessageView.Text).ToArray();
 
         private static string Text(int id) => Device.CurrentActivity.FindViewById<Android.Widget.TextView>(id).Text;
+
+        /// <summary>The shown view labelled so (text or content description), enabled or not.</summary>
+        private static Android.Views.View Labelled(string label)
+        {
+            return Seen().Single(v => (v as Android.Widget.TextView)?.Text == label || v.ContentDescription == label);
+        }
+
+        /// <summary>Waits until the local store holds the messages with these read flags (it saves asynchronously).</summary>
+        private static void WaitForReadFlags(params bool[] read)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!Stored().Select(m => m.MessageReadAt).SequenceEqual(read) && clock.Elapsed < Timeout)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+
+            Assert.Equal(read, Stored().Select(m => m.MessageReadAt));
+        }
 
         private List<PushSubscription> Subscriptions()
         {
