@@ -445,5 +445,18 @@ namespace Renroren.Tests
             var field = Field(hint);
             OnMainThread(() => field.OnEditorAction(Android.Views.InputMethods.ImeAction.Done));
         }
+
+        /// <summary>Picks the item in the shown spinner that lists it, as the user picks a row of its drop-down.</summary>
+        protected static void PickFromSpinner(string item)
+        {
+            var spinner = Find<Spinner>(view => SpinnerItems(view).Contains(item), $"a spinner listing \"{item}\"");
+            OnMainThread(() => spinner.SetSelection(SpinnerItems(spinner).IndexOf(item)));
+        }
+
+        /// <summary>The items a spinner lists, read on the main thread.</summary>
+        protected static List<string> SpinnerItems(Spinner spinner)
+        {
+            return OnMainThread(() => Enumerable.Range(0, spinner.Adapter?.Count ?? 0).Select(i => spinner.Adapter.GetItem(i).ToString()).ToList());
+        }
     }
 }
