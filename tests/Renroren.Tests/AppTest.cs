@@ -230,18 +230,21 @@ namespace Renroren.Tests
             return found;
         }
 
-        /// <summary>Waits until a text shown on screen holds the text.</summary>
-        protected static void WaitForText(string text)
+        /// <summary>Waits until, for each text, a text shown on screen holds it.</summary>
+        protected static void WaitForText(params string[] texts)
         {
-            var clock = Stopwatch.StartNew();
-            while (!Texts().Any(shown => shown.Contains(text)))
+            foreach (var text in texts)
             {
-                if (clock.Elapsed > Timeout)
+                var clock = Stopwatch.StartNew();
+                while (!Texts().Any(shown => shown.Contains(text)))
                 {
-                    throw new TimeoutException($"Timed out waiting for \"{text}\" on screen. Shown: " + string.Join(" | ", Texts()));
-                }
+                    if (clock.Elapsed > Timeout)
+                    {
+                        throw new TimeoutException($"Timed out waiting for \"{text}\" on screen. Shown: " + string.Join(" | ", Texts()));
+                    }
 
-                Thread.Sleep(20);
+                    Thread.Sleep(20);
+                }
             }
         }
 
@@ -251,7 +254,7 @@ namespace Renroren.Tests
             Find<View>(view => IsLabelled(view, label), $"a view labelled \"{label}\"").PerformClick();
         }
 
-        private static bool IsLabelled(View view, string label) => (view as TextView)?.Text == label || view.ContentDescription == label;
+        protected static bool IsLabelled(View view, string label) => (view as TextView)?.Text == label || view.ContentDescription == label;
 
         /// <summary>Types the text into the shown field with this hint (its own, or its TextInputLayout's).</summary>
         protected static void Type(string hint, string text)
@@ -432,11 +435,37 @@ namespace Renroren.Tests
                 .FirstOrDefault(button => button?.Text == label);
         }
 
-        /// <summary>Taps the field with this hint (its own, or its TextInputLayout's), which opens a picker, and picks the row labelled so.</summary>
+        /// <summary>
+        /// Taps the field with this hint (its own, or its TextInputLayout's), which opens a single-choice dialog once its
+        /// list has loaded (tapped again until then), and picks the item.
+        /// </summary>
         protected static void Pick(string hint, string item)
         {
+            var field = Field(hint);
+            AlertDialog dialog = null;
+            WaitFor(() =>
+            {
+                dialog = Device.Dialogs.LastOrDefault(shown => shown.IsShowing && shown.Items.Contains(item));
+                if (dialog == null)
+                {
+                    field.PerformClick();
+                }
+
+                return dialog != null;
+            }, $"a list holding \"{item}\"");
+            OnMainThread(() => dialog.ClickItem(dialog.Items.ToList().IndexOf(item)));
+        }
+
+        /// <summary>Taps the date field with this hint and picks the date in the date picker it opens; returns the date it opened on.</summary>
+        protected static DateTime PickDate(string hint, DateTime date)
+        {
             Field(hint).PerformClick();
-            ClickInDialog(item);
+            DatePickerDialog picker = null;
+            WaitFor(() => (picker = Device.Dialogs.OfType<DatePickerDialog>().LastOrDefault(shown => shown.IsShowing)) != null, "the date picker");
+            var opened = new DateTime(picker.DatePicker.Year, picker.DatePicker.Month + 1, picker.DatePicker.DayOfMonth);
+            OnMainThread(() => picker.UpdateDate(date.Year, date.Month - 1, date.Day));
+            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
+            return opened;
         }
 
         /// <summary>Presses the keyboard's action key (Done, Search...) in the shown field with this hint.</summary>

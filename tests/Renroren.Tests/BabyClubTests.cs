@@ -29,7 +29,7 @@ namespace Renroren.Tests
             Click("I'm currently pregnant");
             Shown<OtpInCurrentlyPregnantViewModel>();
             Assert.IsType<OtpInCurrentlyPregnantView>(Device.CurrentActivity);
-            PickDate("Expected date", 2027, 0, 15);
+            Assert.Equal(DateTime.Today, PickDate("Expected date", new DateTime(2027, 1, 15)));
             WaitForText("15 Jan 2027");
 
             Click("Opt in");
@@ -70,7 +70,7 @@ namespace Renroren.Tests
             Click("Add another child");
             Assert.Equal(2, children.LayoutItems().Count);
             Assert.Equal(new[] { "Not sure yet", "Boy", "Girl" }, SpinnerItems(Device.CurrentActivity.FindViewById<Spinner>(Resource.Id.spinner)));
-            PickDate("Date of birth", 2025, 2, 9);
+            Assert.Equal(DateTime.Today, PickDate("Date of birth", new DateTime(2025, 3, 9)));
             Type("Child's name", "Lwazi");
             Type("Child's surname", "Nkosi");
             WaitForText("09 Mar 2025");
@@ -91,14 +91,5 @@ namespace Renroren.Tests
             Assert.IsType<OptInPragnantDecisionView>(Device.CurrentActivity);
         }
 
-        /// <summary>Taps the date field and picks the date (month from 0) in the picker it opens on today.</summary>
-        private static void PickDate(string hint, int year, int month, int day)
-        {
-            Find<EditText>(field => field.Hint == hint, $"the field \"{hint}\"").PerformClick();
-            var picker = Assert.IsType<DatePickerDialog>(Device.Dialogs.Last());
-            Assert.Equal(DateTime.Today, new DateTime(picker.DatePicker.Year, picker.DatePicker.Month + 1, picker.DatePicker.DayOfMonth));
-            OnMainThread(() => picker.UpdateDate(year, month, day));
-            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
-        }
     }
 }

@@ -116,22 +116,6 @@ namespace Renroren.Tests
             return url;
         }
 
-        /// <summary>Taps the list row that shows the text, as a finger on the row's text taps the row.</summary>
-        protected static void ClickRow(string text)
-        {
-            var shown = Find<TextView>(view => view.Text == text, $"a row showing \"{text}\"");
-            OnMainThread(() =>
-            {
-                View row = shown;
-                while (!(row.Parent is RecyclerView))
-                {
-                    row = (View)row.Parent;
-                }
-
-                row.PerformClick();
-            });
-        }
-
         protected void EditApi(Action<ApiState> change)
         {
             lock (State.Sync)

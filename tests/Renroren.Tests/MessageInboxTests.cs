@@ -277,7 +277,7 @@ namespace Renroren.Tests
         /// <summary>The shown view labelled so (text or content description), enabled or not.</summary>
         private static Android.Views.View Labelled(string label)
         {
-            return Seen().Single(v => (v as Android.Widget.TextView)?.Text == label || v.ContentDescription == label);
+            return Seen().Single(v => IsLabelled(v, label));
         }
 
         /// <summary>Waits until the local store holds the messages with these read flags (it saves asynchronously).</summary>

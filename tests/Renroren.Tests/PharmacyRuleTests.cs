@@ -20,7 +20,7 @@ namespace Renroren.Tests
         {
             Tap(PharmacyMenu(Sipho, SiphoPassword).ManageScriptsCommand);
             Shown<RegisterMedicalProfileStep1ViewModel>();
-            Field("Physical address line 1", "5 Jan Smuts Ave");
+            FieldHolds("Physical address line 1", "5 Jan Smuts Ave");
 
             Type("Physical address line 1", new string('a', 31));
             Type("Postcode", "12");
@@ -36,7 +36,7 @@ namespace Renroren.Tests
 
             Type("Physical address line 1", "5 Jan Smuts Ave");
             Type("Postcode", "2196");
-            Choose("Title", "Mr");
+            Pick("Title", "Mr");
             Click("Select your pharmacy");
             PickPharmacy("Gardens");
             Shown<RegisterMedicalProfileStep1ViewModel>();
@@ -77,7 +77,7 @@ namespace Renroren.Tests
                 WaitForText(message);
             }
 
-            Choose("Title", "Master");
+            Pick("Title", "Master");
             Type("First name", "Ayanda");
             Type("Last name", "Nkosi");
             Click("Not a South African resident");
@@ -111,7 +111,7 @@ namespace Renroren.Tests
 
             CrossPermissions.SetStatus(Permission.Camera, PermissionStatus.Denied);
             Click("Front of card");
-            Answer("Camera");
+            ClickInDialog("Camera");
             Assert.Equal("Access to your camera is required", Shown<DenyPermissionViewModel>().Heading);
             Device.Back();
 
@@ -120,7 +120,7 @@ namespace Renroren.Tests
             {
                 Shown<MedicalAidDetailsViewModel>();
                 Click("Back of card");
-                Answer("Camera");
+                ClickInDialog("Camera");
                 var info = Shown<InfoViewModel>();
                 Assert.Equal(("Camera error", "Unable to take a photo"), (info.Heading, info.Message));
             }

@@ -60,52 +60,10 @@ namespace Renroren.Tests
         }
 
         /// <summary>Waits until the shown field with this hint (its own or its TextInputLayout's) holds the text.</summary>
-        protected static void Field(string hint, string text)
+        protected static void FieldHolds(string hint, string text)
         {
             WaitFor(() => Seen().OfType<EditText>().Any(field => (field.Hint == hint || (field.Parent as TextInputLayout)?.Hint == hint)
                 && field.Text == text), $"the field \"{hint}\" holding \"{text}\"");
-        }
-
-        /// <summary>
-        /// Taps the field with this hint, which opens a single-choice dialog once its list has loaded, and picks the item.
-        /// </summary>
-        protected static void Choose(string hint, string item)
-        {
-            var field = Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
-            AlertDialog dialog = null;
-            WaitFor(() =>
-            {
-                dialog = Device.Dialogs.LastOrDefault(d => d.IsShowing && d.Items.Contains(item));
-                if (dialog == null)
-                {
-                    field.PerformClick();
-                }
-
-                return dialog != null;
-            }, $"a list holding \"{item}\"");
-            OnMainThread(() => dialog.ClickItem(dialog.Items.ToList().IndexOf(item)));
-        }
-
-        /// <summary>Taps the button labelled so on the dialog shown last.</summary>
-        protected static void Answer(string button)
-        {
-            AlertDialog dialog = null;
-            WaitFor(() => (dialog = Device.Dialogs.LastOrDefault(d => d.IsShowing)) != null, "a dialog");
-            var tapped = new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral }
-                .Select(which => dialog.GetButton((int)which))
-                .FirstOrDefault(shown => shown?.Text == button);
-            Assert.True(tapped != null, $"No button \"{button}\" on the dialog \"{dialog.Title}\"");
-            tapped.PerformClick();
-        }
-
-        /// <summary>Taps the date field with this hint and picks the date in the date picker it opens.</summary>
-        protected static void PickDate(string hint, DateTime date)
-        {
-            Find<EditText>(edit => (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"").PerformClick();
-            DatePickerDialog picker = null;
-            WaitFor(() => (picker = Device.Dialogs.OfType<DatePickerDialog>().LastOrDefault(d => d.IsShowing)) != null, "the date picker");
-            OnMainThread(() => picker.UpdateDate(date.Year, date.Month - 1, date.Day));
-            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
         }
 
         /// <summary>
@@ -148,9 +106,9 @@ namespace Renroren.Tests
             Tap(menu.ManageScriptsCommand);
             Shown<RegisterMedicalProfileStep1ViewModel>();
             WaitForText("Let's create your Script Management service account");
-            Field("Physical address line 1", "5 Jan Smuts Ave");
+            FieldHolds("Physical address line 1", "5 Jan Smuts Ave");
 
-            Choose("Title", "Mr");
+            Pick("Title", "Mr");
             Click("Select your pharmacy");
             PickPharmacy("Gardens");
             WaitForText("Renroren Gardens Centre");
@@ -166,7 +124,7 @@ namespace Renroren.Tests
 
             Click("Add a child");
             Shown<EditDependantViewModel>();
-            Choose("Title", "Master");
+            Pick("Title", "Master");
             Type("First name", "Musa");
             Type("Last name", "Dlamini");
             Type("SA ID no.", "1803125123089");
@@ -180,7 +138,7 @@ namespace Renroren.Tests
             Click("Musa Dlamini");
             Shown<EditDependantViewModel>();
             WaitForText("Edit child");
-            Field("First name", "Musa");
+            FieldHolds("First name", "Musa");
             Device.Back();
 
             Shown<RegisterMedicalProfileStep2ViewModel>();
@@ -199,8 +157,8 @@ namespace Renroren.Tests
         public void ScriptProfileLoadsThePatientAndSavesEdits()
         {
             ScriptProfile();
-            Field("First name", "Thandi");
-            Field("Cell number", "0821234567");
+            FieldHolds("First name", "Thandi");
+            FieldHolds("Cell number", "0821234567");
             WaitForText("Lwazi Nkosi");
             WaitForText("Medical aid: Discovery Health 123456789");
 
@@ -225,8 +183,8 @@ namespace Renroren.Tests
             Click("Lwazi Nkosi");
             Shown<EditDependantViewModel>();
             WaitForText("Edit child");
-            Field("Title", "Master");
-            Field("SA ID no.", "1506045001083");
+            FieldHolds("Title", "Master");
+            FieldHolds("SA ID no.", "1506045001083");
             Assert.True(Find<RadioButton>(button => button.Text == "Male", "male").Checked);
 
             Type("First name", "Lwandle");
@@ -250,16 +208,16 @@ namespace Renroren.Tests
 
             CrossMedia.CameraPhotoPath = Photo("front");
             Click("Front of card");
-            Answer("Camera");
+            ClickInDialog("Camera");
             Click("Delete front photo");
             WaitFor(() => !Texts().Contains("Delete front photo"), "the front photo deleted");
             Assert.Null(CardPhoto("Front of card"));
             Click("Front of card");
-            Answer("Camera");
+            ClickInDialog("Camera");
             Find<Button>(button => button.Text == "Delete front photo", "the front photo");
             CrossMedia.GalleryPhotoPath = Photo("back");
             Click("Back of card");
-            Answer("Gallery");
+            ClickInDialog("Gallery");
             Find<Button>(button => button.Text == "Delete back photo", "the back photo");
             Assert.NotNull(CardPhoto("Front of card"));
             Assert.NotNull(CardPhoto("Back of card"));

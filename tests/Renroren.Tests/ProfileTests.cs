@@ -20,7 +20,7 @@ namespace Renroren.Tests
         public void ProfileEditedAndSavedIsWhatUsersCurrentThenReturns()
         {
             OpenProfile(SignIn());
-            ExpectShown("Thandi Nkosi", SeededEmail, "0821234567", "9007150123087",
+            WaitForText("Thandi Nkosi", SeededEmail, "0821234567", "9007150123087",
                 "12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", "Email and SMS");
             Assert.Contains("Email", Texts());
 
@@ -49,7 +49,7 @@ namespace Renroren.Tests
             Click("Sign in");
             Login(SeededEmail, SeededPassword);
             OpenProfile(Shown<GlobalNavigationViewModel>());
-            ExpectShown("Thandiwe Nkosi", "0831112222", "14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa");
+            WaitForText("Thandiwe Nkosi", "0831112222", "14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa");
             Assert.Equal(2, Texts().Count(text => text == "Email and SMS"));
         }
 
@@ -77,7 +77,7 @@ namespace Renroren.Tests
             Click("Save");
 
             // Each message shows under its field: the sections with errors stay open.
-            ExpectShown("First name can't be empty", "Last name must be 30 characters or less", "SA ID no. is not valid",
+            WaitForText("First name can't be empty", "Last name must be 30 characters or less", "SA ID no. is not valid",
                 "Cell number must be 10 digits", "Email address format is not valid", "Password can't be empty",
                 "Address line 1 can't be empty", "Address line 2 must be 30 characters or less", "Suburb must be 30 characters or less",
                 "Postcode is not valid", "Select at least one option");
@@ -181,14 +181,6 @@ namespace Renroren.Tests
         private static SwitchCompat Switch(string label)
         {
             return Find<SwitchCompat>(view => view.Text == label, $"the switch \"{label}\"");
-        }
-
-        private static void ExpectShown(params string[] texts)
-        {
-            foreach (var text in texts)
-            {
-                WaitForText(text);
-            }
         }
     }
 }

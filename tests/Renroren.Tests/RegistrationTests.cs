@@ -59,7 +59,7 @@ namespace Renroren.Tests
         {
             Questions();
             Click("Not an SA resident");
-            PickDate(new DateTime(1979, 1, 1));
+            PickDate("Date of birth", new DateTime(1979, 1, 1));
             MemberForm(CardWithoutConsents, null);
             Fill("lerato@example.com");
             Click("Female");
@@ -117,7 +117,7 @@ namespace Renroren.Tests
             Questions();
             MemberForm(CardWithConsents, CardWithConsentsHolderId);
             Click("Create account");
-            ExpectShown("First name can't be empty", "Last name can't be empty", "Email address can't be empty",
+            WaitForText("First name can't be empty", "Last name can't be empty", "Email address can't be empty",
                 "Cell number can't be empty", "Password can't be empty", "Confirm Password can't be empty",
                 "Terms & conditions need to be accepted in order to continue.");
 
@@ -128,7 +128,7 @@ namespace Renroren.Tests
             Type("Password", "Abc12");
             Type("Confirm password", "Abc123");
             Click("Create account");
-            ExpectShown("First name must be 30 characters or less", "Last name must be 30 characters or less",
+            WaitForText("First name must be 30 characters or less", "Last name must be 30 characters or less",
                 "Email address format is not valid", "Cell number must be 10 digits", "Password must be at least 6 characters",
                 "Password and Confirm password do not match", "Terms & conditions need to be accepted in order to continue.");
             Assert.DoesNotContain("First name can't be empty", Texts());
@@ -170,12 +170,12 @@ namespace Renroren.Tests
         {
             Questions();
             Click("Next");
-            ExpectShown("Please enter ClubCard no.", "Please enter/check SA ID no.");
+            WaitForText("Please enter ClubCard no.", "Please enter/check SA ID no.");
 
             Type("ClubCard no.", "0312345678901");
             Type("SA ID no.", "8806125123084");
             Click("Next");
-            ExpectShown("Please check ClubCard no.", "Please enter/check SA ID no.");
+            WaitForText("Please check ClubCard no.", "Please enter/check SA ID no.");
             Assert.True(string.IsNullOrEmpty(Field("Date of birth").Text));
 
             Type("SA ID no.", CardWithConsentsHolderId);
@@ -190,12 +190,12 @@ namespace Renroren.Tests
             Click("Not an SA resident");
             Assert.False(Find<RadioButton>(radio => radio.Text == "SA resident", "the resident option").Checked);
             Assert.DoesNotContain("SA ID no.", Seen().OfType<Android.Support.Design.Widget.TextInputLayout>().Select(layout => layout.Hint));
-            PickDate(DateTime.Today.AddYears(-17));
+            PickDate("Date of birth", DateTime.Today.AddYears(-17));
             WaitForText("Please enter/check Date of birth");
             Click("Next");
             Shown<NewRegistrationViewModel>();
 
-            PickDate(new DateTime(1990, 5, 20));
+            PickDate("Date of birth", new DateTime(1990, 5, 20));
             Click("Next");
             Shown<NewRegistrationNonCCMemberNonSAViewModel>();
             Device.Back();
@@ -246,7 +246,7 @@ namespace Renroren.Tests
             Questions();
             Click("I don't have a ClubCard");
             Click("Not an SA resident");
-            PickDate(new DateTime(1990, 5, 20));
+            PickDate("Date of birth", new DateTime(1990, 5, 20));
             Click("Next");
             Shown<NewRegistrationNonCCMemberNonSAViewModel>();
             Fill("anna@example.com");
@@ -300,23 +300,6 @@ namespace Renroren.Tests
             if (!Find<CheckBox>(box => box.Text == AcceptTerms, "the terms").Checked)
             {
                 Click(AcceptTerms);
-            }
-        }
-
-        /// <summary>Taps the date of birth field and picks the date in the picker it opens.</summary>
-        private static void PickDate(DateTime date)
-        {
-            Field("Date of birth").PerformClick();
-            var picker = Assert.IsType<DatePickerDialog>(Device.Dialogs.Last());
-            OnMainThread(() => picker.UpdateDate(date.Year, date.Month - 1, date.Day));
-            picker.GetButton((int)DialogButtonType.Positive).PerformClick();
-        }
-
-        private static void ExpectShown(params string[] messages)
-        {
-            foreach (var message in messages)
-            {
-                WaitForText(message);
             }
         }
 
