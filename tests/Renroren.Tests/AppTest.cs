@@ -367,5 +367,25 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = null;
             CrossGeolocator.PositionError = null;
         }
+
+        /// <summary>Taps the list row (a RecyclerView item) that shows the text, as a tap on the text lands on its row.</summary>
+        protected static void ClickRow(string text)
+        {
+            var shown = Find<TextView>(view => view.Text == text && RowOf(view) != null, $"a list row showing \"{text}\"");
+            OnMainThread(() => RowOf(shown)).PerformClick();
+        }
+
+        private static View RowOf(View view)
+        {
+            for (; view?.Parent is View parent; view = parent)
+            {
+                if (parent is RecyclerView)
+                {
+                    return view;
+                }
+            }
+
+            return null;
+        }
     }
 }

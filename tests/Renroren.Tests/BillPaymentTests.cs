@@ -1,18 +1,14 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using Android.App;
+using Android.Support.Design.Widget;
+using Android.Support.V7.Widget;
+using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using MvvmCross.Commands;
-using MvvmCross.ViewModels;
-using MvvmValidation;
 using Renroren.Droid;
 using Renroren.Droid.Views;
 using Renroren.Droid.Views.BillPayments;
-using Renroren.Models.BillPayment;
 using Renroren.ViewModels;
 using Renroren.ViewModels.BillPayments;
 using RenrorenApi.State;
@@ -23,208 +19,210 @@ namespace Renroren.Tests
 {
     public class BillPaymentTests : AppTest
     {
-        private const int EasyPay = 0;
-        private const int Electricity = 1;
-        private const int TrafficFines = 2;
-        private const int Dstv = 3;
+        private const string DstvNumber = "ID, smart card or customer number";
+        private const string FineNumber = "Notice or EasyPay number";
 
         [Fact]
         public void BillsHomeListsTheServicesAndOpensEachOne()
         {
-            var home = BillsHome();
+            BillsHome();
 
             Assert.IsType<BillPaymentsHomePageView>(Device.CurrentActivity);
-            Assert.Equal(new[] { "Pay bills", "Prepaid electricity", "Traffic fines", "DSTV and BoxOffice" }, home.BillPaymentList.Select(s => s.Title));
-            Assert.Equal("Payment history", home.PaymentHistoryText);
-            Assert.Equal("1", home.PaymentHistoryCount);
-            Assert.StartsWith("Last payment ", home.LastUpdated);
+            Assert.Equal(new[] { "Pay bills", "Prepaid electricity", "Traffic fines", "DSTV and BoxOffice" }, Rows().Select(row => row[0]));
+            var shown = Texts();
+            Assert.Contains("1", shown);
+            Assert.Contains(shown, text => text.StartsWith("Last payment "));
 
-            Opens<PayBillsViewModel>(() => Tap(home.BillTypeCommand, EasyPay), vm => vm.DescriptionTxt, "Enter the EasyPay number printed on your bill.");
-            Opens<PrepaidViewModel>(() => Tap(home.BillTypeCommand, Electricity), vm => vm.DescriptionTxt, "Add your meter number to buy a token.");
-            Opens<PayTrafficFineViewModel>(() => Tap(home.BillTypeCommand, TrafficFines), vm => vm.DescriptionTxt, "Enter the notice number on your fine.");
-            Opens<PayDstvViewModel>(() => Tap(home.BillTypeCommand, Dstv), vm => vm.DescriptionTxt, "Enter your ID, smart card or customer number.");
-            Opens<PaymentHistoryViewModel>(() => Tap(home.HistoryCommand), vm => vm.BillPaymentHistoryList.Count.ToString(), "1");
+            Opens("Pay bills", "Enter the EasyPay number printed on your bill.");
+            Opens("Prepaid electricity", "Add your meter number to buy a token.");
+            Opens("Traffic fines", "Enter the notice number on your fine.");
+            Opens("DSTV and BoxOffice", "Enter your ID, smart card or customer number.");
+            Opens("Payment history", "Amount: 450.00");
 
-            Tap(home.FinishCommand);
+            Click("Close");
             WaitFor(() => Navigated.Last() is GlobalNavigationViewModel, "the home shell");
         }
 
         [Fact]
-        public void PayAnEasyPayBill()
+        public void PayAnEasyPayBillAndSaveTheBiller()
         {
-            var bills = Open<PayBillsViewModel>(EasyPay);
-            WaitFor(() => bills.BillList.Count == 1, "the saved billers");
-            Assert.Equal("Cape Town rates", bills.BillList[0].BillerCustomName);
-            Assert.Equal("Enter the EasyPay number printed on your bill.", bills.DescriptionTxt);
+            Open("Pay bills");
+            WaitForRow("Cape Town rates");
+            Type("EasyPay number", "91234567890555");
+            Click("Verify");
 
-            OnMainThread(() => bills.EasyPayEntry = "91234567890555");
-            Tap(bills.VerifyBillCommand);
+            var bill = Details("Min Amount");
+            Assert.Equal(("City of Johannesburg", "91234567890555", "50.00"), (bill["Vendor Name"], bill["Easypay Number"], bill["Min Amount"]));
+            Type("Amount", "75");
+            Click("Pay");
+            PayBy("Credit card");
 
-            var verify = Shown<VerifyBillViewModel>();
-            Assert.Equal(new[] { "Vendor Name |City of Johannesburg", "Easypay Number  |91234567890555", "Min Amount |50.00" }, verify.BillDetailsList);
-            OnMainThread(() => verify.AddAmountEntry = "75");
-            Tap(verify.SubmitAmountCommand);
-            Shown<SelectPaymentViewModel>();
+            var receipt = Details("Amount paid");
+            var payment = Payments().Last();
+            Assert.Equal(("Paid", "BILLPAYMENT", "91234567890555", 75m), (payment.Status, payment.Type, payment.Number, payment.Amount));
+            WaitForText("Transaction Successfull");
+            Assert.Equal((payment.TransId, "91234567890555", "75.00"), (receipt["Transaction ID"], receipt["EasyPay Number"], receipt["Amount paid"]));
+
+            Click("Save biller");
+            Assert.Equal("Please enter bill name", ErrorOf("Bill name"));
+            Type("Bill name", "Joburg rates");
+            Click("Save biller");
+            Shown<BillPaymentsHomePageViewModel>();
+            Assert.Contains(SavedBillers(), b => b.Type == "BILLPAYMENT" && b.Number == "91234567890555" && b.Name == "Joburg rates");
         }
 
         [Fact]
         public void PayDstv()
         {
-            var dstv = Open<PayDstvViewModel>(Dstv);
-            WaitFor(() => dstv.DescriptionTxt != null, "the DSTV screen loaded");
-            Assert.Empty(dstv.DstvList);
+            Open("DSTV and BoxOffice");
+            Type(DstvNumber, "12345678");
+            Click("Add account");
 
-            OnMainThread(() => dstv.IDNumber = "12345678");
-            Tap(dstv.AddAccountCommand);
-            WaitFor(() => dstv.DstvList.Count == 1, "the account listed");
-            Assert.Equal("DSTV-77123", dstv.DstvList[0].BillerCustomName);
+            ClickRow("DSTV-77123");
             Assert.Contains(SavedBillers(), b => b.Type == "DSTV" && b.Number == "12345678" && b.Name == "DSTV-77123");
+            var account = Details("Minimum Amount");
+            Assert.Equal(("Nkosi", "R100.00"), (account["Surname"], account["Minimum Amount"]));
+            Type("Amount", "100");
+            Click("Proceed");
+            PayBy("Credit card");
 
-            Tap(dstv.DstvDetailsCommand, 0);
-            var detail = Shown<PayDstvAndBoxofficeDetailViewModel>();
-            Assert.Contains("Surname |Nkosi", detail.DSTVDetailsList);
-            Assert.Contains("Minimum Amount |R100.00", detail.DSTVDetailsList);
-            OnMainThread(() => detail.AddAmountEntry = "100");
-            Tap(detail.ProceedCommand);
-            Shown<SelectPaymentViewModel>();
+            var receipt = Details("Amount paid");
+            var payment = Payments().Last();
+            Assert.Equal(("Paid", "DSTV", "12345678"), (payment.Status, payment.Type, payment.Number));
+            Assert.Equal(("DSTV-77123", payment.TransId, "12345678", "100.00"),
+                (receipt["Vendor"], receipt["Transaction ID"], receipt["EasyPay Number"], receipt["Amount paid"]));
+            Assert.DoesNotContain("Save biller", Texts());
         }
 
         [Fact]
-        public void PayATrafficFine()
+        public void PayATrafficFineOnlyOnce()
         {
-            var fine = Open<PayTrafficFineViewModel>(TrafficFines);
-            WaitFor(() => fine.NoteTxt != null, "the traffic fines screen loaded");
-            Assert.Equal("Fines with a summons cannot be paid here.", fine.NoteTxt);
+            Open("Traffic fines");
+            WaitForText("Fines with a summons cannot be paid here.");
+            VerifyFine("0212345678", "Speeding in town");
 
-            OnMainThread(() =>
-            {
-                fine.TrafficFineNumber = "0212345678";
-                fine.TrafficFineName = "Speeding in town";
-            });
-            Tap(fine.VerifyFineCommand);
+            var fine = Details("Amount Due");
+            Assert.Equal(("Speeding 80 in 60 zone", "CA 123-456", "R500"), (fine["Offence Type"], fine["Vehicle Registration Number"], fine["Amount Due"]));
+            Click("Proceed");
+            PayBy("Credit card");
 
-            var detail = Shown<PayTrafficFinesDetailViewModel>();
-            Assert.Contains("Offence Type |Speeding 80 in 60 zone", detail.TrafficFineDetailsList);
-            Assert.Contains("Vehicle Registration Number |CA 123-456", detail.TrafficFineDetailsList);
-            Assert.Equal("Amount Due |R500", detail.TrafficFineDetailsList.Last());
-            Tap(detail.ProceedCommand);
-            Shown<SelectPaymentViewModel>();
+            var receipt = Details("Amount paid");
+            Assert.Equal(("Speeding in town", "0212345678", "500.00"), (receipt["Fine Name"], receipt["Notice Number / EasyPay Number"], receipt["Amount paid"]));
+            Assert.Equal(("Paid", 500m), (Payments().Last().Status, Payments().Last().Amount));
+
+            Click("Pay another bill");
+            Shown<BillPaymentsHomePageViewModel>();
+            ClickRow("Traffic fines");
+            VerifyFine("0212345678", "Speeding");
+            SeesError("Technical error", "This fine has already been paid");
         }
 
         [Fact]
         public void BuyPrepaidElectricity()
         {
-            var prepaid = Open<PrepaidViewModel>(Electricity);
-            WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
+            Open("Prepaid electricity");
+            WaitForRow("Flat");
+            Type("Meter name", "Cottage");
+            Type("Meter number", "04444444444");
+            Click("Add meter");
 
-            OnMainThread(() =>
-            {
-                prepaid.MeterName = "Cottage";
-                prepaid.MeterNumber = "04444444444";
-            });
-            Tap(prepaid.AddMeterCommand);
-            WaitFor(() => prepaid.MeterList.Count == 2, "the new meter listed");
-            Assert.Equal(new[] { "Flat", "Cottage" }, prepaid.MeterList.Select(m => m.BillerCustomName));
+            WaitForRow("Cottage");
+            Assert.Equal(new[] { "Flat", "Cottage" }, Rows().Select(row => row[0]));
             Assert.Contains(SavedBillers(), b => b.Type == "PREPAIDELECTRICITY" && b.Number == "04444444444" && b.Name == "Cottage");
 
-            Tap(prepaid.PayBillCommand, 0);
-            var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            Assert.Equal("Flat", amount.MeterName);
-            Assert.Equal("01234567890", amount.MeterNumber);
-            Tap(amount.Add500Command);
-            Assert.Equal("500", amount.AddAmountEntry);
-            OnMainThread(() => amount.AddAmountEntry = "250");
-            Tap(amount.SubmitAmountCommand);
-            Shown<SelectPaymentViewModel>();
+            ClickRow("Flat");
+            Shown<PrepaidServiceAmountPayViewModel>();
+            Assert.Contains("01234567890", Texts());
+            Click("R500");
+            Assert.Equal("500", FieldText("Amount"));
+            Click("R200");
+            Click("Pay");
+            PayBy("Credit card");
+
+            var receipt = Details("Receiver Message");
+            var payment = Payments().Last();
+            WaitForText("Transaction Successfull");
+            Assert.Equal(("200.00", "01234567890", payment.Prepaid.Token, "26.09", payment.Prepaid.Sequence),
+                (receipt["Amount paid"], receipt["Meter Number"], receipt["Token"], receipt["Vat Amount"], receipt["TNS"]));
+            Assert.StartsWith(payment.Prepaid.Token, receipt["Sales Token"]);
+            Assert.DoesNotContain("Save biller", Texts());
         }
 
         [Fact]
         public void ChooseAPaymentMethodAndPay()
         {
-            var select = ToPayment("120,50");
+            ToPayment("120,50");
 
-            TapAndWait(() => select.PayNowCommand.ExecuteAsync());
+            Click("Pay now");
             SeesError("Error", "Select payment method");
             Assert.Empty(Pending());
 
-            OnMainThread(() => select.IsEftChecked = true);
-            Tap(select.EftCommand);
-            Tap(select.PayNowCommand);
+            Click("Credit card");
+            Click("Instant EFT");
+            Assert.Equal(new[] { false, true, false }, OnMainThread(() => Seen().OfType<RadioButton>().Select(radio => radio.Checked).ToList()));
+            Click("Pay now");
 
-            var online = Shown<OnlineBillPaymentViewModel>();
+            Shown<OnlineBillPaymentViewModel>();
             var payment = Assert.Single(Pending());
             Assert.Equal(("EFT_PRO", 120.50m, "BILLPAYMENT", "91234567890555", "City of Johannesburg"),
                 (payment.PayType, payment.Amount, payment.Type, payment.Number, payment.BillerName));
-            Assert.Equal("https://secure.payu.example/rpp.do?PayUReference=" + payment.PayuReference, online.WebsiteUrl);
-            Assert.Equal(online.WebsiteUrl, Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview).Url);
+            Assert.Equal("https://secure.payu.example/rpp.do?PayUReference=" + payment.PayuReference,
+                OnMainThread(() => Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview).Url));
         }
 
         [Fact]
-        public void SeeTheResultAndSaveTheBiller()
+        public void APaymentTheServerRefusesShowsATechnicalError()
         {
-            var status = BuyElectricityForTheFlat(amount => amount.Add200Command);
-
-            var receipt = Receipt(status, "Receiver Message");
-            var payment = Payments().Last();
-            Assert.Equal("Transaction Successfull", status.TransactionStatus);
-            Assert.Equal("200.00", receipt["Amount paid"]);
-            Assert.Equal("01234567890", receipt["Meter Number"]);
-            Assert.Equal(payment.Prepaid.Token, receipt["Token"]);
-            Assert.StartsWith(payment.Prepaid.Token, receipt["Sales Token"]);
-            Assert.Equal("26.09", receipt["Vat Amount"]);
-            Assert.Equal(payment.Prepaid.Sequence, receipt["TNS"]);
-
-            TapAndWait(() => status.SaveBillCommand.ExecuteAsync());
-            Assert.Equal("Please enter bill name", status.Errors["BillNameEntry"].Message);
-
-            OnMainThread(() => status.BillNameEntry = "Beach flat");
-            Tap(status.SaveBillCommand);
-            Shown<BillPaymentsHomePageViewModel>();
-            Assert.Contains(SavedBillers(), b => b.Number == "01234567890" && b.Name == "Beach flat");
+            ToPayment("20");
+            Click("Visa Checkout");
+            Click("Pay now");
+            SeesError("Technical error", "Please try again later.");
+            Assert.Empty(Pending());
         }
 
         [Fact]
         public void PaymentHistoryOpensAReceipt()
         {
-            Tap(BillsHome().HistoryCommand);
-            var history = Shown<PaymentHistoryViewModel>();
-            WaitFor(() => history.BillPaymentHistoryList.Count == 1, "the seeded order");
-            Assert.Equal(("City of Cape Town", "450.00"), (history.BillPaymentHistoryList[0].BillName, history.BillPaymentHistoryList[0].TotalAmount));
+            BillsHome();
+            Click("Payment history");
+            Shown<PaymentHistoryViewModel>();
+            ClickRow("City of Cape Town");
 
-            Tap(history.HistoryDetailsCommand, 0);
-            var status = Shown<TransactionStatusViewModel>();
-            var receipt = Receipt(status, "Amount paid");
-            Assert.Equal("historyPage", status.page);
-            Assert.False(status.IsSaveBillVisible);
-            Assert.Equal("91234567890123", receipt["EasyPay Number"]);
-            Assert.Equal("450.00", receipt["Amount paid"]);
-            Assert.Equal(Payments().Single().TransId, receipt["Transaction ID"]);
+            var receipt = Details("Amount paid");
+            Assert.IsType<TransactionStatusView>(Device.CurrentActivity);
+            Assert.Equal(("91234567890123", "450.00", Payments().Single().TransId),
+                (receipt["EasyPay Number"], receipt["Amount paid"], receipt["Transaction ID"]));
+            Assert.DoesNotContain("Save biller", Texts());
+
+            Click("Close");
+            WaitFor(() => Device.CurrentActivity is PaymentHistoryView, "the payment history again");
+            Click("Pay a bill");
+            Shown<PayBillsViewModel>();
         }
 
         [Fact]
         public void EasyPayNumbersAndAmountsAreChecked()
         {
-            var bills = Open<PayBillsViewModel>(EasyPay);
-            RulesSet(bills);
+            Open("Pay bills");
+            Click("Verify");
+            Assert.Equal("Please enter EasyPay name", ErrorOf("EasyPay number"));
 
-            TapAndWait(() => bills.VerifyBillCommand.ExecuteAsync());
-            Assert.Equal("Please enter EasyPay name", bills.Errors["EasyPayEntry"].Message);
+            Type("EasyPay number", "91234567890999");
+            Click("Verify");
+            SeesError("Technical error", "EasyPay Number is not payable");
 
-            OnMainThread(() => bills.EasyPayEntry = "91234567890999");
-            Refused(() => bills.VerifyBillCommand.ExecuteAsync(), "EasyPay Number is not payable");
-
-            OnMainThread(() => bills.EasyPayEntry = "91234567890000");
-            Refused(() => bills.VerifyBillCommand.ExecuteAsync(), "Invalid EasyPay number");
+            Type("EasyPay number", "91234567890000");
+            Click("Verify");
+            SeesError("Technical error", "Invalid EasyPay number");
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            TapAndWait(() => bills.BillDetailsCommand.ExecuteAsync(0));
+            ClickRow("Cape Town rates");
             SeesError("No internet connectivity", "Please check if your mobile data is switched on or you are connected to a Wi-Fi network.");
             Connectivity.NetworkAccess = NetworkAccess.Internet;
 
-            Tap(bills.BillDetailsCommand, 0);
-            var verify = Shown<VerifyBillViewModel>();
-            Assert.Contains("Vendor Name |City of Cape Town", verify.BillDetailsList);
-            AmountsRefused(verify, entry => verify.AddAmountEntry = entry, verify.SubmitAmountCommand,
+            ClickRow("Cape Town rates");
+            Assert.Equal("City of Cape Town", Details("Min Amount")["Vendor Name"]);
+            AmountsRefused("Pay",
                 (null, "Please enter amount"),
                 ("0", "Please enter valid amount"),
                 ("R20", "Please enter valid amount"));
@@ -233,240 +231,230 @@ namespace Renroren.Tests
         [Fact]
         public void DstvAccountsAndAmountsAreChecked()
         {
-            var dstv = Open<PayDstvViewModel>(Dstv);
-            RulesSet(dstv);
+            Open("DSTV and BoxOffice");
+            Click("Add account");
+            Assert.Equal("ID, Smart Card or Customer Number", ErrorOf(DstvNumber));
 
-            TapAndWait(() => dstv.AddAccountCommand.ExecuteAsync());
-            Assert.Equal("ID, Smart Card or Customer Number", dstv.Errors["IDNumber"].Message);
+            Type(DstvNumber, "87654321");
+            Click("Add account");
+            SeesError("Technical error", "Customer Number is not payable");
 
-            OnMainThread(() => dstv.IDNumber = "87654321");
-            Refused(() => dstv.AddAccountCommand.ExecuteAsync(), "Customer Number is not payable");
-
-            OnMainThread(() => dstv.IDNumber = "11111111");
-            Refused(() => dstv.AddAccountCommand.ExecuteAsync(), "Invalid customer number");
+            Type(DstvNumber, "11111111");
+            Click("Add account");
+            SeesError("Technical error", "Invalid customer number");
             Assert.DoesNotContain(SavedBillers(), b => b.Type == "DSTV");
 
-            OnMainThread(() => dstv.IDNumber = "12345678");
-            Tap(dstv.AddAccountCommand);
-            WaitFor(() => dstv.DstvList.Count == 1, "the account listed");
-            Tap(dstv.DstvDetailsCommand, 0);
-            var detail = Shown<PayDstvAndBoxofficeDetailViewModel>();
-            AmountsRefused(detail, entry => detail.AddAmountEntry = entry, detail.ProceedCommand,
+            Type(DstvNumber, "12345678");
+            Click("Add account");
+            ClickRow("DSTV-77123");
+            Details("Minimum Amount");
+            AmountsRefused("Proceed",
                 (null, "Please enter amount"),
                 ("0", "Please enter valid amount"),
                 ("99.99", "Please enter the amount greater than Minimum Amount"));
         }
 
         [Fact]
-        public void TrafficFinesAreCheckedAndPaidOnce()
+        public void TrafficFineNumbersAreChecked()
         {
-            var fine = Open<PayTrafficFineViewModel>(TrafficFines);
-            RulesSet(fine);
+            Open("Traffic fines");
+            Type(FineNumber, "0212345678");
+            Click("Verify");
+            Assert.Equal("Please enter EasyPay or Traffic name", ErrorOf("Fine name"));
+            Assert.Null(ErrorOf(FineNumber));
 
-            OnMainThread(() => fine.TrafficFineNumber = "0212345678");
-            TapAndWait(() => fine.VerifyFineCommand.ExecuteAsync());
-            Assert.Equal("Please enter EasyPay or Traffic name", fine.Errors["TrafficFineName"].Message);
-            Assert.False(fine.Errors.ContainsKey("TrafficFineNumber"));
+            VerifyFine("0299999999", "Red light");
+            SeesError("Technical error", "Notice Number / EasyPay Number is not payable");
 
-            OnMainThread(() =>
-            {
-                fine.TrafficFineName = "Red light";
-                fine.TrafficFineNumber = "0299999999";
-            });
-            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "Notice Number / EasyPay Number is not payable");
-
-            OnMainThread(() => fine.TrafficFineNumber = "0200000000");
-            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "Notice number not found");
-
-            OnMainThread(() => fine.TrafficFineNumber = "0212345678");
-            Tap(fine.VerifyFineCommand);
-            Tap(Shown<PayTrafficFinesDetailViewModel>().ProceedCommand);
-            var status = PayByCard();
-            var receipt = Receipt(status, "Amount paid");
-            Assert.Equal("Red light", receipt["Fine Name"]);
-            Assert.Equal("500.00", receipt["Amount paid"]);
-
-            Tap(status.PayAnotherBillCommand);
-            var home = Shown<BillPaymentsHomePageViewModel>();
-            WaitFor(() => home.BillPaymentList.Count == 4, "the bill-pay services");
-            Tap(home.BillTypeCommand, TrafficFines);
-            fine = Shown<PayTrafficFineViewModel>();
-            OnMainThread(() =>
-            {
-                fine.TrafficFineNumber = "0212345678";
-                fine.TrafficFineName = "Speeding";
-            });
-            Refused(() => fine.VerifyFineCommand.ExecuteAsync(), "This fine has already been paid");
+            VerifyFine("0200000000", "Red light");
+            SeesError("Technical error", "Notice number not found");
         }
 
         [Fact]
         public void MetersAndPrepaidAmountsAreChecked()
         {
-            var prepaid = Open<PrepaidViewModel>(Electricity);
-            RulesSet(prepaid);
+            Open("Prepaid electricity");
+            Type("Meter name", "Cottage");
+            Click("Add meter");
+            Assert.Equal("Please enter meter number", ErrorOf("Meter number"));
 
-            OnMainThread(() => prepaid.MeterName = "Cottage");
-            TapAndWait(() => prepaid.AddMeterCommand.ExecuteAsync());
-            Assert.Equal("Please enter meter number", prepaid.Errors["MeterNumber"].Message);
+            Type("Meter number", "09999999999");
+            Click("Add meter");
+            SeesError("Technical error", "Invalid meter number");
+            Assert.Equal(new[] { "Flat" }, Rows().Select(row => row[0]));
 
-            OnMainThread(() => prepaid.MeterNumber = "09999999999");
-            Refused(() => prepaid.AddMeterCommand.ExecuteAsync(), "Invalid meter number");
-            Assert.Single(prepaid.MeterList);
-
-            Tap(prepaid.PayBillCommand, 0);
-            var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            AmountsRefused(amount, entry => amount.AddAmountEntry = entry, amount.SubmitAmountCommand,
+            ClickRow("Flat");
+            AmountsRefused("Pay",
                 (null, "Please enter amount"),
                 ("-5", "Please enter valid amount"),
                 ("ten", "Please enter valid amount"));
         }
 
         [Fact]
-        public void AFailedElectricityVendShowsTheRefundAndFinishGoesHome()
+        public void AFailedElectricityVendShowsTheRefundAndCloseGoesHome()
         {
             lock (State.Sync)
             {
                 State.Meters.Single(m => m.Number == "01234567890").VendFails = true;
             }
 
-            var status = BuyElectricityForTheFlat(amount => amount.Add100Command);
+            Open("Prepaid electricity");
+            ClickRow("Flat");
+            Click("R100");
+            Click("Pay");
+            PayBy("Credit card");
 
-            var receipt = Receipt(status, "Response Code");
+            var receipt = Details("Response Code");
             var payment = Payments().Last();
+            WaitForText("Transaction failed!");
             Assert.Equal("Refunded", payment.Status);
-            Assert.Equal("Transaction failed!", status.TransactionStatus);
-            Assert.Equal(payment.PayuReference, receipt["Payu Reference"]);
-            Assert.Equal("Successful", receipt["Refund Status"]);
-            Assert.Equal("The electricity token could not be issued. Your payment has been refunded.", receipt["Message"]);
+            Assert.Equal((payment.PayuReference, "Successful", "The electricity token could not be issued. Your payment has been refunded."),
+                (receipt["Payu Reference"], receipt["Refund Status"], receipt["Message"]));
 
-            Tap(status.PaymentFinishCommand);
+            Click("Close");
             Shown<GlobalNavigationViewModel>();
         }
 
-        [Fact]
-        public void APaymentTheServerRefusesShowsATechnicalError()
-        {
-            var select = ToPayment("20");
-            OnMainThread(() => select.IsVisaChecked = true);
-            Tap(select.VisaCommand);
-            Refused(() => select.PayNowCommand.ExecuteAsync(), "Please try again later.");
-            Assert.Empty(Pending());
-        }
-
-        private BillPaymentsHomePageViewModel BillsHome()
+        /// <summary>Signs in and opens the bills home; its list of services is shown.</summary>
+        private void BillsHome()
         {
             SignIn();
             Tap(Shown<HomeViewModel>().BillAndPrepaidServiceCommand);
-            var home = Shown<BillPaymentsHomePageViewModel>();
-            WaitFor(() => home.BillPaymentList.Count == 4, "the bill-pay services");
-            return home;
+            Shown<BillPaymentsHomePageViewModel>();
+            WaitForRow("DSTV and BoxOffice");
         }
 
-        /// <summary>Signs in and opens a bill-pay service from the bills home.</summary>
-        private TViewModel Open<TViewModel>(int service) where TViewModel : class, IMvxViewModel
+        /// <summary>Signs in and taps a service in the bills home.</summary>
+        private void Open(string service)
         {
-            Tap(BillsHome().BillTypeCommand, service);
-            return Shown<TViewModel>();
+            BillsHome();
+            ClickRow(service);
         }
 
-        private void Opens<TViewModel>(Action open, Func<TViewModel, string> seen, string expected)
-            where TViewModel : class, IMvxViewModel
+        private void Opens(string label, string shown)
         {
             var home = Device.CurrentActivity;
-            open();
-            var screen = Shown<TViewModel>();
-            WaitFor(() => seen(screen) == expected, typeof(TViewModel).Name + " showing " + expected);
+            if (label == "Payment history")
+            {
+                Click(label);
+            }
+            else
+            {
+                ClickRow(label);
+            }
+
+            WaitForText(shown);
             Device.Back();
             WaitFor(() => Device.CurrentActivity == home, "the bills home again");
         }
 
+        private static void VerifyFine(string number, string name)
+        {
+            Type(FineNumber, number);
+            Type("Fine name", name);
+            Click("Verify");
+        }
+
         /// <summary>Pays the Johannesburg EasyPay bill up to the payment method screen.</summary>
-        private SelectPaymentViewModel ToPayment(string amount)
+        private void ToPayment(string amount)
         {
-            var bills = Open<PayBillsViewModel>(EasyPay);
-            OnMainThread(() => bills.EasyPayEntry = "91234567890555");
-            Tap(bills.VerifyBillCommand);
-            var verify = Shown<VerifyBillViewModel>();
-            OnMainThread(() => verify.AddAmountEntry = amount);
-            Tap(verify.SubmitAmountCommand);
-            return Shown<SelectPaymentViewModel>();
+            Open("Pay bills");
+            Type("EasyPay number", "91234567890555");
+            Click("Verify");
+            Type("Amount", amount);
+            Click("Pay");
+            Shown<SelectPaymentViewModel>();
         }
 
-        /// <summary>Buys electricity for the saved meter "Flat" with a quick amount, paid by card.</summary>
-        private TransactionStatusViewModel BuyElectricityForTheFlat(Func<PrepaidServiceAmountPayViewModel, IMvxCommand> quickAmount)
+        /// <summary>Picks the payment method, pays at PayU and taps Done, which shows the transaction status.</summary>
+        private void PayBy(string method)
         {
-            var prepaid = Open<PrepaidViewModel>(Electricity);
-            WaitFor(() => prepaid.MeterList.Count == 1, "the saved meter");
-            Tap(prepaid.PayBillCommand, 0);
-            var amount = Shown<PrepaidServiceAmountPayViewModel>();
-            Tap(quickAmount(amount));
-            Tap(amount.SubmitAmountCommand);
-            return PayByCard();
+            Shown<SelectPaymentViewModel>();
+            Click(method);
+            Click("Pay now");
+            Shown<OnlineBillPaymentViewModel>();
+            Click("Done");
+            Shown<TransactionStatusViewModel>();
         }
 
-        /// <summary>Pays by credit card at PayU and comes back to the transaction status.</summary>
-        private TransactionStatusViewModel PayByCard()
+        private static void WaitForRow(string text)
         {
-            var select = Shown<SelectPaymentViewModel>();
-            OnMainThread(() => select.IsCreditCardChecked = true);
-            Tap(select.CreditCardCommand);
-            Tap(select.PayNowCommand);
-            Tap(Shown<OnlineBillPaymentViewModel>().TransactionStatusCommand);
-            return Shown<TransactionStatusViewModel>();
+            WaitFor(() => Rows().Any(row => row[0] == text), "a list row " + text);
         }
 
-        /// <summary>The receipt lines, heading to value, once its last line is in.</summary>
-        private static Dictionary<string, string> Receipt(TransactionStatusViewModel status, string lastHeading)
+        /// <summary>The texts of each list row shown.</summary>
+        private static List<List<string>> Rows()
         {
-            WaitFor(() => status.TransactionStatusList.ToList().Any(line => line.StartsWith(lastHeading + "|")), "the receipt");
-            return OnMainThread(() => status.TransactionStatusList.Select(line => line.Split('|')).ToDictionary(p => p[0], p => p[1]));
+            return OnMainThread(() => Seen()
+                .Where(view => view.Parent is RecyclerView)
+                .OfType<ViewGroup>()
+                .Select(row => Enumerable.Range(0, row.ChildCount).Select(row.GetChildAt).OfType<TextView>().Select(text => text.Text).ToList())
+                .ToList());
         }
 
-        /// <summary>
-        /// Waits for the screen's rules: its Start sets them up only once its data is loaded and shown.
-        /// </summary>
-        private static void RulesSet<T>(BaseValidationViewModel<T> screen)
+        /// <summary>The detail rows shown (bill details, receipt), heading to value, once a row with the heading is in.</summary>
+        private static Dictionary<string, string> Details(string heading)
         {
-            var validator = (ValidationHelper)typeof(BaseValidationViewModel<T>)
-                .GetProperty("Validator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
-            WaitFor(() => !validator.ValidateAll().IsValid, screen.GetType().Name + " rules");
+            var details = new Dictionary<string, string>();
+            WaitFor(() =>
+            {
+                details.Clear();
+                foreach (var row in Rows().Where(row => row.Count == 2))
+                {
+                    details[row[0].Trim()] = row[1];
+                }
+
+                return details.ContainsKey(heading);
+            }, "a detail row " + heading);
+            return details;
         }
 
-        /// <summary>Each amount is refused with its message, and the payment screen does not open.</summary>
-        private void AmountsRefused(BaseValidationViewModel<VerifyResponseData> screen, Action<string> enter, IMvxAsyncCommand submit,
-            params (string Amount, string Message)[] amounts)
+        /// <summary>The error shown under the field with this hint, or null.</summary>
+        private static string ErrorOf(string hint)
+        {
+            return OnMainThread(() =>
+            {
+                var field = Seen().OfType<TextInputLayout>().Single(layout => layout.Hint == hint);
+                return field.ErrorEnabled ? field.Error : null;
+            });
+        }
+
+        private static string FieldText(string hint)
+        {
+            var field = Find<EditText>(edit => (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+            return OnMainThread(() => field.Text);
+        }
+
+        /// <summary>Each amount typed is refused with its message under the field, and the payment screen does not open.</summary>
+        private void AmountsRefused(string submit, params (string Amount, string Message)[] amounts)
         {
             foreach (var (amount, message) in amounts)
             {
-                OnMainThread(() => enter(amount));
-                TapAndWait(() => submit.ExecuteAsync());
-                Assert.Equal(message, screen.Errors["AddAmountEntry"].Message);
+                if (amount != null)
+                {
+                    Type("Amount", amount);
+                }
+
+                Click(submit);
+                Assert.Equal(message, ErrorOf("Amount"));
             }
 
             Assert.DoesNotContain(Navigated, vm => vm is SelectPaymentViewModel);
         }
 
-        /// <summary>Taps a button and waits for what it does, so the next tap is not ignored.</summary>
-        private static void TapAndWait(Func<Task> press)
-        {
-            var pressed = OnMainThread(press);
-            Assert.True(pressed.Wait(Timeout), "the command did not finish");
-        }
-
-        /// <summary>Taps a button whose request the server or the app refuses with a technical error.</summary>
-        private void Refused(Func<Task> press, string message)
-        {
-            TapAndWait(press);
-            SeesError("Technical error", message);
-        }
-
+        /// <summary>
+        /// The error screen shows the heading and message; Close takes the user back to the screen, once its busy
+        /// indicator (shown while the refused request ran) is gone, as a user waits for it before tapping again.
+        /// </summary>
         private void SeesError(string heading, string message)
         {
             Shown<ErrorViewModel>();
             var view = Assert.IsType<ErrorView>(Device.CurrentActivity);
-            Assert.Equal((heading, message), (view.FindViewById<TextView>(Resource.Id.heading).Text, view.FindViewById<TextView>(Resource.Id.message).Text));
-            view.FindViewById<Button>(Resource.Id.close_view).PerformClick();
-            WaitFor(() => !(Device.CurrentActivity is ErrorView), "the error closed");
+            Assert.Equal((heading, message), OnMainThread(() =>
+                (view.FindViewById<TextView>(Resource.Id.heading).Text, view.FindViewById<TextView>(Resource.Id.message).Text)));
+            Click("Close");
+            WaitFor(() => !(Device.CurrentActivity is ErrorView) && !OnScreen().Any(screen => screen.GetType().GetProperty("IsBusy")?.GetValue(screen) is true),
+                "the error closed and the screen idle");
         }
 
         private List<SavedBiller> SavedBillers()
