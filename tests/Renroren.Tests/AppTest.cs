@@ -20,6 +20,8 @@ using Plugin.Geolocator;
 using Plugin.Media;
 using Plugin.Permissions;
 using Plugin.Settings;
+using Renroren.Droid;
+using Renroren.Droid.Views;
 using RenrorenApi;
 using RenrorenApi.State;
 using Renroren.Helpers;
@@ -267,6 +269,18 @@ namespace Renroren.Tests
         protected static EditText Field(string hint)
         {
             return Find<EditText>(edit => edit.Hint == hint || (edit.Parent as TextInputLayout)?.Hint == hint, $"a field \"{hint}\"");
+        }
+
+        /// <summary>Taps a tab of the home shell (0 Home, 1 ClubCard, 2 Pharmacy, 3 Shop, 4 More) and returns the view model it shows.</summary>
+        protected T SelectTab<T>(int position) where T : class, IMvxViewModel
+        {
+            var shell = Device.Activities.OfType<GlobalNavigationView>().Last();
+            var before = Navigated.Count;
+            OnMainThread(() => shell.FindViewById<TabLayout>(Resource.Id.tabs).GetTabAt(position).Select());
+            T shown = null;
+            WaitFor(() => (shown = shell.SupportFragmentManager.Fragments.OfType<IMvxView>().Select(f => f.ViewModel).OfType<T>()
+                .FirstOrDefault(Navigated.Skip(before).Contains)) != null, "the tab showing " + typeof(T).Name);
+            return shown;
         }
 
         /// <summary>The latest view model of type T navigated to since the launch (whether or not it is on screen).</summary>

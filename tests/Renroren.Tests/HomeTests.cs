@@ -29,18 +29,6 @@ namespace Renroren.Tests
     /// <summary>The signed-in customer's shell: its tabs, commands that open screens and in-app web pages.</summary>
     public abstract class ShellTest : AppTest
     {
-        /// <summary>Selects a tab of the home shell as the user does and returns the view model it shows.</summary>
-        protected T SelectTab<T>(int position) where T : class, IMvxViewModel
-        {
-            var shell = Device.Activities.OfType<GlobalNavigationView>().Last();
-            var before = Navigated.Count;
-            OnMainThread(() => shell.FindViewById<TabLayout>(Resource.Id.tabs).GetTabAt(position).Select());
-            T shown = null;
-            WaitFor(() => (shown = shell.SupportFragmentManager.Fragments.OfType<IMvxView>().Select(f => f.ViewModel).OfType<T>()
-                .FirstOrDefault(Navigated.Skip(before).Contains)) != null, "the tab showing " + typeof(T).Name);
-            return shown;
-        }
-
         /// <summary>Taps the command as its view does; returns the view model it navigated to.</summary>
         protected T Opens<T>(IMvxCommand command, object parameter = null) where T : class, IMvxViewModel
         {
