@@ -1,6 +1,7 @@
 // Stand-in for the Android Support Library v4 (ContextCompat, NotificationCompat,
 // NotificationManagerCompat, FingerprintManagerCompat, CancellationSignal, ObjectsCompat, SwipeRefreshLayout). Permissions answer from the device (Device.DeniedPermissions); notifications are recorded on
-// the device (Device.Notifications); the fingerprint reader is a test hook (FingerprintManagerCompat.Hardware...).
+// the device (Device.Notifications); the fingerprint reader is a test hook (FingerprintManagerCompat.Hardware...), and
+// so is a pull on a SwipeRefreshLayout (Pull).
 using System;
 using Android.App;
 using Android.Content;
@@ -238,6 +239,25 @@ namespace Android.Support.V4.Widget
         {
         }
 
+        public event EventHandler Refresh;
+
         public bool Refreshing { get; set; }
+
+        // Test hook: the user pulls the content down: the spinner shows and Refresh is raised, on the main thread.
+        public void Pull()
+        {
+            if (!OnMainThread)
+            {
+                Device.OnMainThread(Context, () =>
+                {
+                    Pull();
+                    return true;
+                });
+                return;
+            }
+
+            Refreshing = true;
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
     }
 }
