@@ -19,7 +19,8 @@ namespace Renroren.Tests
         [Fact]
         public void ProfileEditedAndSavedIsWhatUsersCurrentThenReturns()
         {
-            OpenProfile(SignIn());
+            SignIn();
+            OpenProfile();
             WaitForText("Thandi Nkosi", SeededEmail, "0821234567", "9007150123087",
                 "12 Beach Road\nUnit 4\nSea Point\n8005\nSouth Africa", "Email and SMS");
             Assert.Contains("Email", Texts());
@@ -44,11 +45,12 @@ namespace Renroren.Tests
                 (user.FirstName, user.CellNumber, user.Address.Line1, user.Address.PostalCode, user.MarketingSmsConsent));
 
             Device.Back();
-            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
+            Click("Sign out");
             Shown<StartViewModel>();
             Click("Sign in");
             Login(SeededEmail, SeededPassword);
-            OpenProfile(Shown<GlobalNavigationViewModel>());
+            Shown<GlobalNavigationViewModel>();
+            OpenProfile();
             WaitForText("Thandiwe Nkosi", "0831112222", "14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa");
             Assert.Equal(2, Texts().Count(text => text == "Email and SMS"));
         }
@@ -56,7 +58,8 @@ namespace Renroren.Tests
         [Fact]
         public void ProfilePersonAndAddressRules()
         {
-            OpenProfile(SignIn());
+            SignIn();
+            OpenProfile();
             Click("Edit name");
             Type("First name", string.Empty);
             Type("Last name", new string('n', 31));
@@ -88,7 +91,8 @@ namespace Renroren.Tests
         [Fact]
         public void ProfileRefusedByTheServerShowsItsHintsAsFieldErrors()
         {
-            OpenProfile(SignIn());
+            SignIn();
+            OpenProfile();
             Click("Edit email address");
             Type("Email address", "sipho@example.com");
             Type("Password", SeededPassword);
@@ -112,8 +116,9 @@ namespace Renroren.Tests
             Connectivity.NetworkAccess = NetworkAccess.None;
             Shown<StartViewModel>();
             Click("Explore");
-            Tap(Shown<GlobalNavigationViewModel>().ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
+            Shown<GlobalNavigationViewModel>();
+            SelectTab<MoreMenuViewModel>(4);
+            Click("My profile");
 
             Shown<ErrorViewModel>();
             WaitForText("My profile");
@@ -125,7 +130,9 @@ namespace Renroren.Tests
         public void SettingsSwitchesAreKeptAndReadByHomeAndSignIn()
         {
             // Without a fingerprint reader the fingerprint switch is hidden.
-            OpenSettings(SignIn());
+            SignIn();
+            SelectTab<MoreMenuViewModel>(4);
+            OpenSettings();
             Assert.True(Switch(ShakeSwitch).Checked);
             Assert.DoesNotContain(FingerprintSwitch, Texts());
             Click(ShakeSwitch);
@@ -133,48 +140,52 @@ namespace Renroren.Tests
 
             FingerprintManagerCompat.HardwareDetected = true;
             FingerprintManagerCompat.FingerprintsEnrolled = true;
-            OpenSettings(Shown<GlobalNavigationViewModel>());
+            OpenSettings();
             Assert.False(Switch(ShakeSwitch).Checked);
             Assert.False(Switch(FingerprintSwitch).Checked);
             Click(FingerprintSwitch);
 
             Relaunch();
-            Assert.True(Shown<HomeViewModel>().HideBiometricEnablePopup);
-            var home = Shown<GlobalNavigationViewModel>();
+            Shown<HomeViewModel>();
             Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
             Assert.DoesNotContain(Navigated, vm => vm is ClubCardViewModel);
 
             FingerprintManagerCompat.HardwareDetected = true;
             FingerprintManagerCompat.FingerprintsEnrolled = true;
-            OpenSettings(home);
+            SelectTab<MoreMenuViewModel>(4);
+            OpenSettings();
             Assert.False(Switch(ShakeSwitch).Checked);
             Assert.True(Switch(FingerprintSwitch).Checked);
 
+            // Fingerprint sign-in is offered on the sign-in screen; the home no longer asks to enable it.
             Device.Back();
-            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
-            Shown<StartViewModel>();
+            Click("Sign out");
             Click("Sign in");
-            Assert.False(Shown<LoginViewModel>().ShowBiometricButton);
-            Assert.Contains(Device.Dialogs, d => d.Title == "Use your fingerprint to login");
+            Shown<LoginViewModel>();
+            Assert.Contains(Device.Dialogs, d => d.IsShowing && d.Title == "Use your fingerprint to login");
+            ClickInDialog("Cancel");
+            Login(SeededEmail, SeededPassword);
+            WaitForText("Hi Thandi!");
+            Assert.DoesNotContain(Device.Dialogs, d => d.Title == "Enable Fingerprint Login?");
         }
 
         /// <summary>
         /// Opens My profile from the More menu once the home has stored the ClubCard details (the profile reads them when
         /// it opens, to show the address and contact settings), and waits until the details are shown.
         /// </summary>
-        private void OpenProfile(GlobalNavigationViewModel home)
+        private void OpenProfile()
         {
             WaitFor(() => Settings.HasClubCard, "the home's ClubCard details");
-            Tap(home.ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().MyProfileCommand);
+            SelectTab<MoreMenuViewModel>(4);
+            Click("My profile");
             Shown<MyProfileViewModel>();
             WaitForText("Email and SMS");
         }
 
-        private void OpenSettings(GlobalNavigationViewModel home)
+        /// <summary>On the More tab: opens Settings.</summary>
+        private void OpenSettings()
         {
-            Tap(home.ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().SettingsCommand);
+            Click("Settings");
             Shown<SettingsViewModel>();
         }
 

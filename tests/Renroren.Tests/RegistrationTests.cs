@@ -27,10 +27,10 @@ namespace Renroren.Tests
         private const string AtLeastOne = "At least one option must be selected.";
 
         /// <summary>Registering opens the home shell twice (on signing in, then on a cleared stack); the second one stays.</summary>
-        private GlobalNavigationViewModel HomeShellAfterRegistering()
+        private void HomeShellAfterRegistering()
         {
             WaitFor(() => Navigated.OfType<GlobalNavigationViewModel>().Count() == 2, "the home shell opened the second time");
-            return Shown<GlobalNavigationViewModel>();
+            Shown<GlobalNavigationViewModel>();
         }
 
         [Fact]
@@ -45,8 +45,7 @@ namespace Renroren.Tests
 
             HomeShellAfterRegistering();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
-            var home = Shown<HomeViewModel>();
-            WaitFor(() => home.FirstName == "Lerato", "the new member's name on the home screen");
+            WaitForText("Hi Lerato!");
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Equal(CardWithConsents, user.ClubCardNumber);
             Assert.Equal(user.CustomerId, State.FindCard(CardWithConsents).LinkedCustomerId);
@@ -105,8 +104,8 @@ namespace Renroren.Tests
             MemberForm(CardWithoutConsents, CardWithoutConsentsHolderId);
             Fill(SeededEmail);
             Click("Create account");
-            var info = Shown<Renroren.ViewModels.AlertViewModel.InfoViewModel>();
-            Assert.Equal(("Account exists", "An account with this email address already exists. Please sign in."), (info.Heading, info.Message));
+            Shown<Renroren.ViewModels.AlertViewModel.InfoViewModel>();
+            WaitForText("Account exists", "An account with this email address already exists. Please sign in.");
             Assert.IsType<StartView>(Device.Activities[Device.Activities.Count - 2]);
             Assert.Equal(users, State.Users.Count);
         }
@@ -224,7 +223,7 @@ namespace Renroren.Tests
             Click("Promotions by SMS");
             Click("Create account");
 
-            var home = HomeShellAfterRegistering();
+            HomeShellAfterRegistering();
             var user = State.FindUserByEmail("lerato@example.com");
             Assert.Matches(@"^02\d{11}$", user.ClubCardNumber);
             Assert.Equal(user.CustomerId, State.FindCard(user.ClubCardNumber).LinkedCustomerId);
@@ -232,8 +231,8 @@ namespace Renroren.Tests
             Assert.Equal((true, false, false, true),
                 (user.AccountEmailConsent, user.AccountSmsConsent, user.MarketingEmailConsent, user.MarketingSmsConsent));
 
-            Tap(home.ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
+            SelectTab<MoreMenuViewModel>(4);
+            Click("Sign out");
             Shown<StartViewModel>();
             Click("Sign in");
             Login("lerato@example.com", "Secret12");
@@ -306,10 +305,9 @@ namespace Renroren.Tests
         private void ExpectLegalPage()
         {
             Click("Terms and conditions");
-            var page = Shown<ShopOnlineViewModel>();
+            Shown<ShopOnlineViewModel>();
             var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
-            Assert.Equal("https://shop.example/legalHelp?utm_medium=app&utm_source=app", page.WebsiteUrl);
-            Assert.Equal(page.WebsiteUrl, webView.Url);
+            Assert.Equal("https://shop.example/legalHelp?utm_medium=app&utm_source=app", webView.Url);
             Assert.Empty(webView.LastRequestHeaders);
         }
 
@@ -319,8 +317,9 @@ namespace Renroren.Tests
             MemberForm(card, idNumber);
             Fill("lerato@example.com", firstName);
             Click("Create account");
-            var error = Shown<PharmacyErrorViewModel>();
-            Assert.Equal((heading, message + "\n"), (error.Heading, error.TryAgainLaterMessage));
+            Shown<PharmacyErrorViewModel>();
+            WaitForText(heading);
+            Assert.Contains(message + "\n", Texts());
             Device.Back();
             Device.Back();
         }

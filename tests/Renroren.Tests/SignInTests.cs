@@ -43,11 +43,12 @@ namespace Renroren.Tests
 
     public class SignInTests : SessionTest
     {
-        private StartViewModel SignOut(GlobalNavigationViewModel shell)
+        /// <summary>Once the home has made its start calls, signs out from the More tab; returns the start screen.</summary>
+        private StartViewModel SignOut()
         {
             WaitForHome();
-            Tap(shell.ShowMoreMenuCommand);
-            Tap(Shown<MoreMenuViewModel>().SignOutCommand);
+            SelectTab<MoreMenuViewModel>(4);
+            Click("Sign out");
             return Shown<StartViewModel>();
         }
 
@@ -58,7 +59,7 @@ namespace Renroren.Tests
             var start = Shown<StartViewModel>();
             Assert.IsType<StartView>(Device.CurrentActivity);
             Assert.Same(start, ((StartView)Device.CurrentActivity).ViewModel);
-            Assert.False(start.HasVirtualClubCard);
+            Assert.DoesNotContain("Virtual ClubCard", Texts());
 
             Click("Sign in");
             Shown<LoginViewModel>();
@@ -97,10 +98,9 @@ namespace Renroren.Tests
         [Fact]
         public void VirtualClubCardShowsTheSavedCardWhileSignedOut()
         {
-            var shell = SignIn();
+            SignIn();
             WaitFor(() => Settings.VirtualClubCardType == ClubCardType.Gold, "the ClubCard saved by the home shell");
-            var start = SignOut(shell);
-            Assert.True(start.HasVirtualClubCard);
+            var start = SignOut();
 
             Click("Virtual ClubCard");
 
@@ -184,7 +184,7 @@ namespace Renroren.Tests
             Assert.Empty(Navigated.OfType<ErrorViewModel>());
 
             Login(SeededEmail, "Wrong1");
-            var error = Shown<ErrorViewModel>();
+            Shown<ErrorViewModel>();
             Assert.IsType<ErrorView>(Device.CurrentActivity);
             WaitForText("Sign in failed");
             WaitForText("Please ensure that your details are correct.");
@@ -209,11 +209,11 @@ namespace Renroren.Tests
         public void RememberMePrefillsTheUserNameNextTime()
         {
             Launch();
-            Tap(Shown<StartViewModel>().LoginCommand);
+            Click("Sign in");
             Shown<LoginViewModel>();
             Click("Remember me");
             Login(SeededEmail, SeededPassword);
-            SignOut(Shown<GlobalNavigationViewModel>());
+            SignOut();
 
             Relaunch();
             Click("Sign in");
@@ -248,7 +248,7 @@ namespace Renroren.Tests
                 refresh.ExpiresAt = DateTime.UtcNow.AddSeconds(-1);
             }
 
-            Tap(Shown<HomeViewModel>().ScrollToRefreshCommand);
+            Click("Refresh");
 
             Shown<StartViewModel>();
             Assert.Null(Settings.RefreshTokenSecure);
@@ -258,12 +258,12 @@ namespace Renroren.Tests
         [Fact]
         public void SignOutUnsubscribesPushClearsCacheAndSettingsAndReturnsToStart()
         {
-            var shell = SignIn();
+            SignIn();
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
             var subscription = State.PushSubscriptions.Single();
             Assert.True(subscription.Active);
 
-            SignOut(shell);
+            SignOut();
 
             Assert.False(subscription.Active);
             Assert.Null(Settings.PushSubscriptionIdiOS);
