@@ -2,6 +2,7 @@ using System.Linq;
 using Android.App;
 using Android.Hardware;
 using Android.Support.V4.Hardware.Fingerprint;
+using Android.Support.V4.Widget;
 using Android.Support.V7.Widget;
 using Renroren.Droid.Views;
 using Renroren.ViewModels;
@@ -53,6 +54,11 @@ namespace Renroren.Tests
             OpenProfile();
             WaitForText("Thandiwe Nkosi", "0831112222", "14 Main Road\nUnit 4\nSea Point\n8001\nSouth Africa");
             Assert.Equal(2, Texts().Count(text => text == "Email and SMS"));
+
+            var refresh = Find<SwipeRefreshLayout>(view => true, "the profile's pull to refresh");
+            refresh.Pull();
+            WaitFor(() => !refresh.Refreshing, "the profile to reload");
+            WaitForText("Thandiwe Nkosi");
         }
 
         [Fact]
