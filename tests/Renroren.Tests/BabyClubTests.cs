@@ -83,7 +83,7 @@ namespace Renroren.Tests
         private void OpenDecision()
         {
             SignIn();
-            Tap(Shown<HomeViewModel>().BabyClubServiceCommand);
+            Click("BabyClub");
             Shown<OptInHomePageViewModel>();
             Assert.IsType<OptInHomePageView>(Device.CurrentActivity);
             Click("Opt in");

@@ -319,7 +319,7 @@ namespace Renroren.Tests
         private void BillsHome()
         {
             SignIn();
-            Tap(Shown<HomeViewModel>().BillAndPrepaidServiceCommand);
+            Click("Bills & Prepaid Services");
             Shown<BillPaymentsHomePageViewModel>();
             WaitForRow("DSTV and BoxOffice");
         }

@@ -32,7 +32,8 @@ namespace Renroren.Tests
         {
             SignIn();
             var home = Shown<HomeViewModel>();
-            WaitFor(() => home.HasClubCard && home.MessageCount == 3, "the home dashboard");
+            Find<ImageView>(image => image.Drawable is BitmapDrawable, "the ClubCard barcode");
+            WaitForUnreadMessages("3");
             return home;
         }
 
@@ -117,19 +118,16 @@ namespace Renroren.Tests
         {
             SignInToHome();
             SelectTab<MoreMenuViewModel>(4);
-            var settings = Opens<SettingsViewModel>("Settings");
-            WaitFor(() => OnScreen().Contains(settings), "the settings on screen");
-            OnMainThread(() => settings.AllowShake = false);
+            Click("Settings");
+            ToggleShake(from: true);
             Device.Back();
             Assert.IsType<GlobalNavigationView>(Device.CurrentActivity);
             var before = Navigated.Count;
             Device.PushSensorEvent(SensorType.Accelerometer, 30f, 5f, SensorManager.GravityEarth);
             Assert.Equal(before, Navigated.Count);
 
-            settings = Opens<SettingsViewModel>("Settings");
-            WaitFor(() => OnScreen().Contains(settings), "the settings on screen");
-            OnMainThread(() => settings.AllowShake = true);
-            Assert.True(Settings.AllowShakeForClubCard);
+            Click("Settings");
+            ToggleShake(from: false);
             Device.Back();
             before = Navigated.Count;
             Device.PushSensorEvent(SensorType.Accelerometer, 0f, 0f, SensorManager.GravityEarth);
@@ -142,6 +140,23 @@ namespace Renroren.Tests
             Assert.Same(card, Shown<ClubCardViewModel>());
             Assert.IsType<ClubCardView>(Device.CurrentActivity);
             WaitForText("0212345678901");
+        }
+
+        /// <summary>Taps the Settings screen's shake switch, once it shows the saved setting; waits for the new one saved.</summary>
+        private static void ToggleShake(bool from)
+        {
+            Find<SwitchCompat>(view => view.Text == "Shake to show my ClubCard" && view.Checked == from, "the shake switch " + (from ? "on" : "off"))
+                .PerformClick();
+            WaitFor(() => Settings.AllowShakeForClubCard == !from, "the shake setting saved");
+        }
+
+        /// <summary>The card error screen shows its heading and the number to call; Close closes it.</summary>
+        private void SeesCardError()
+        {
+            Shown<PharmacyErrorViewModel>();
+            Find<TextView>(text => text.Text == "Error", "the error heading");
+            WaitForText("0800 000 000");
+            Click("Close");
         }
 
         [Fact]
@@ -266,17 +281,13 @@ namespace Renroren.Tests
             Shown<GlobalNavigationViewModel>();
             WaitForText("Hi Thandi!");
 
-            var before = Navigated.Count;
             SelectTab<MyClubCardRewardsViewModel>(1);
-            PharmacyErrorViewModel rewardsError = null;
-            WaitFor(() => (rewardsError = Navigated.Skip(before).OfType<PharmacyErrorViewModel>().FirstOrDefault(e => e.Heading == "Error")) != null
-                && OnScreen().Contains(rewardsError), "the rewards error");
-            Device.Back();
+            SeesCardError();
 
-            var error = Opens<PharmacyErrorViewModel>("View my ClubCard");
-            Assert.Equal("Error", error.Heading);
-            Assert.Equal("0800 000 000", error.LocalNumberMessage);
-            Assert.Equal("Thandi Nkosi", NavigatedTo<ClubCardViewModel>().FullName);
+            Opens<PharmacyErrorViewModel>("View my ClubCard");
+            SeesCardError();
+            Shown<ClubCardViewModel>();
+            WaitForText("Thandi Nkosi");
         }
     }
 }

@@ -106,7 +106,8 @@ namespace Renroren.Tests
 
         private void OpenCharities()
         {
-            Tap(SignInToHome().DonateCashbackServiceCommand);
+            SignInToHome();
+            Click("Donate Cashback");
             Shown<DonateCashbackHomePageViewModel>();
             WaitForText("R152.40");
         }

@@ -35,14 +35,6 @@ namespace Renroren.Tests
             return Opens<T>(() => Tap(command, parameter));
         }
 
-        /// <summary>Runs a command; returns the URL of the in-app web page it opened.</summary>
-        protected string OpensWebPage(IMvxCommand command, object parameter = null)
-        {
-            var page = Opens<ShopOnlineViewModel>(command, parameter);
-            Assert.True(page.SendTokenAsHeader);
-            return page.WebsiteUrl;
-        }
-
         /// <summary>Taps the view labelled so as the user does; returns the view model it navigated to.</summary>
         protected T Opens<T>(string label) where T : class, IMvxViewModel
         {
@@ -104,6 +96,13 @@ namespace Renroren.Tests
             return url;
         }
 
+        /// <summary>Waits until the home shows this count of unread messages.</summary>
+        protected static void WaitForUnreadMessages(string count)
+        {
+            WaitFor(() => Seen().OfType<TextView>().Any(view => view.ContentDescription == "Unread messages" && view.Text == count),
+                count + " unread messages shown");
+        }
+
         protected void EditApi(Action<ApiState> change)
         {
             lock (State.Sync)
@@ -163,12 +162,6 @@ namespace Renroren.Tests
             Assert.Equal("Thandeka Nkosi", Settings.FullName);
         }
 
-        private static void WaitForUnreadMessages(string count)
-        {
-            WaitFor(() => Seen().OfType<TextView>().Any(view => view.ContentDescription == "Unread messages" && view.Text == count),
-                count + " unread messages shown");
-        }
-
         [Fact]
         public void HomeShortcutsReachTheirScreens()
         {
@@ -218,9 +211,9 @@ namespace Renroren.Tests
             SelectTab<PharmacyMenuViewModel>(2);
 
             Visits<SubmitScriptViewModel>("Submit a script");
-            var pending = Visits<ValidationPendingErrorViewModel>("Manage your scripts");
-            Assert.Equal("Validation pending", pending.Heading);
-            Assert.Equal("0800 000 001", pending.LocalNumberMessage);
+            Opens<ValidationPendingErrorViewModel>("Manage your scripts");
+            WaitForText("Validation pending", "0800 000 001");
+            Click("Close");
             Visits<ScriptProfileViewModel>("Script profile");
         }
 
@@ -301,7 +294,7 @@ namespace Renroren.Tests
 
             var popup = Opens<AppOnlyDetailsPopupViewModel>("My ClubCard Deals");
             WaitFor(() => OnScreen().Contains(popup), "the deals pop-up");
-            var terms = Opens<TermsAndConditionsViewModel>(popup.TermsAndConditionsCommand);
+            var terms = Opens<TermsAndConditionsViewModel>("Terms and conditions");
             WaitFor(() => OnScreen().Contains(terms), "the terms and conditions");
             var web = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
             Assert.Equal("https://pharmacy-retailer.example/legalHelp?utm_medium=app&utm_source=app", web.Url);

@@ -27,7 +27,7 @@ namespace Renroren.Tests
     /// thandi@example.com: "Your script is ready" (Pharmacy, 2 h ago, link code 5), "New Deals 4U" (Deals, 26 h ago,
     /// web link) and "Double points weekend" (ClubCard, 50 h ago, link code 1).
     /// </summary>
-    public class MessageInboxTests : AppTest
+    public class MessageInboxTests : ShellTest
     {
         private const string Script = "Your repeat at Renroren Sea Point is ready for collection.";
 
@@ -40,14 +40,14 @@ namespace Renroren.Tests
         [Fact]
         public void FirebasesTokenSubscribesThePhoneAndASentNotificationReachesTheTrayTheHomeAndTheInbox()
         {
-            var home = Home();
+            Home();
 
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
             var subscription = Subscriptions().Single();
             Assert.Equal((SeededEmail, CrossSettings.Current.GetValueOrDefault("deviceToken", null), true),
                 (subscription.Email, subscription.PushToken, subscription.Active));
             Assert.Equal((subscription.PnsId, subscription.DeviceId), (Settings.PushSubscriptionIdiOS, Settings.PushDeviceIdiOS));
-            OpenInbox(home);
+            OpenInbox();
 
             var sent = new HttpClient().PostAsync(Api.Address() + "/test/notifications", new StringContent(
                 "{\"email\":\"" + SeededEmail + "\",\"title\":\"Flu season\",\"body\":\"Flu shots at all clinics.\",\"category\":\"Pharmacy\"}",
@@ -61,24 +61,25 @@ namespace Renroren.Tests
             notification.ContentIntent.Send();
             WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell the notification opens");
             Assert.DoesNotContain(Device.Activities, a => a is MessageInboxView);
-            home = Shown<HomeViewModel>();
-            Refresh(home);
-            WaitFor(() => home.MessageCount == 4, "four unread messages");
-            Assert.Equal("Flu season", OpenInbox(home).MessageList.First().Title);
+            Shown<HomeViewModel>();
+            Click("Refresh");
+            WaitForUnreadMessages("4");
+            OpenInbox();
+            Assert.Equal("Flu shots at all clinics.", Bodies().First());
         }
 
         [Fact]
         public void ASubscriptionTheServerRefusesFailsQuietlyAndIsMadeOnTheNextRefresh()
         {
             State.Settings.PushProjectUuid = "another project";
-            var home = Home();
-            Assert.Equal(3, home.MessageCount);
+            Home();
+            WaitForUnreadMessages("3");
             Assert.Empty(Subscriptions());
             Assert.Null(Settings.PushSubscriptionIdiOS);
             Assert.Empty(Navigated.OfType<ErrorViewModel>());
 
             State.Settings.PushProjectUuid = "YOUR_PUSH_PROJECT_UUID";
-            Refresh(home);
+            Click("Refresh");
             WaitFor(() => Settings.PushSubscriptionIdiOS != null, "the push subscription");
             Assert.Equal(CrossSettings.Current.GetValueOrDefault("deviceToken", null), Subscriptions().Single().PushToken);
         }
@@ -88,13 +89,14 @@ namespace Renroren.Tests
         {
             State.AddNotification(new Notification { Email = SeededEmail, Title = "Old news", Body = "Too old.", HoursAgo = 16 * 24, Category = "General" });
             State.AddNotification(new Notification { Email = "sipho@example.com", Title = "For Sipho", Body = "Not yours.", HoursAgo = 1 });
-            var home = Home();
+            Home();
             Assert.Equal(new[] { "Pharmacy", "Deals", "ClubCard" }, Stored().Select(m => m.CategoryTitle));
 
             State.AddNotification(new Notification { Email = SeededEmail, Title = "Flu season", Body = "Flu shots at all clinics.", HoursAgo = 1, Category = "Pharmacy" });
-            Refresh(home);
+            Click("Refresh");
 
-            WaitFor(() => home.MessageCount == 4, "four unread messages");
+            WaitForUnreadMessages("4");
+            WaitFor(() => Stored().Count == 4, "the new message stored");
             Assert.Equal(new[] { "Your script is ready", "New Deals 4U", "Double points weekend", "Flu season" }, Stored().Select(m => m.Title));
             Assert.All(Stored(), m => Assert.False(m.MessageReadAt));
         }
@@ -103,7 +105,8 @@ namespace Renroren.Tests
         public void InboxListsMessagesNewestFirstAndFiltersThemByCategory()
         {
             State.AddNotification(new Notification { Email = SeededEmail, Title = "Cashback", Body = "Your cashback is ready.", HoursAgo = 30, Category = "ClubCard" });
-            OpenInbox(Home());
+            Home();
+            OpenInbox();
 
             Assert.Equal(new[] { Script, Deals, "Your cashback is ready.", DoublePoints }, Bodies());
             Assert.Equal(new[] { "Pharmacy", "General", "ClubCard", "ClubCard" }, Rows().Select(r => r.MessageCategoryName.Text));
@@ -129,9 +132,9 @@ namespace Renroren.Tests
                 State.Notifications.Clear();
             }
 
-            var home = Home();
-            Assert.Equal(0, home.MessageCount);
-            OpenInbox(home, loaded: false);
+            Home();
+            WaitForUnreadMessages("0");
+            OpenInbox(loaded: false);
 
             Assert.Equal(new[] { Empty }, Bodies());
         }
@@ -140,16 +143,14 @@ namespace Renroren.Tests
         public void OpeningAMessageMarksItReadNextAndPreviousStepThroughTheInboxAndItsLinkOpensItsPage()
         {
             var home = Home();
-            Assert.Equal(3, home.MessageCount);
-            OpenInbox(home);
+            WaitForUnreadMessages("3");
+            OpenInbox();
 
-            Rows()[1].ItemView.PerformClick();
+            ClickRow(Deals);
             OpenedMessage();
             Assert.Equal((Deals, "General"), (Text(Resource.Id.messageTextView), Text(Resource.Id.nameMESSAGETextView)));
             WaitForReadFlags(false, true, false);
-            Click("Click here");
-            Assert.Equal("https://retailer.example/promotions", Shown<ShopOnlineViewModel>().WebsiteUrl);
-            Device.Back();
+            Assert.Equal("https://retailer.example/promotions", OpensWebPage(() => Click("Click here")));
 
             Click("Next");
             Assert.Equal((DoublePoints, "ClubCard"), (Text(Resource.Id.messageTextView), Text(Resource.Id.nameMESSAGETextView)));
@@ -168,9 +169,8 @@ namespace Renroren.Tests
             Assert.Equal(DoublePoints, Text(Resource.Id.messageTextView));
             Click("Click here");
             WaitFor(() => Device.CurrentActivity is GlobalNavigationView, "the tab shell");
-            var newHome = Shown<HomeViewModel>();
-            Assert.NotSame(home, newHome);
-            WaitFor(() => newHome.MessageCount == 0, "no unread messages");
+            Assert.NotSame(home, Shown<HomeViewModel>());
+            WaitForUnreadMessages("0");
         }
 
         [Fact]
@@ -186,10 +186,11 @@ namespace Renroren.Tests
                 });
             }
 
-            OpenInbox(Home());
+            Home();
+            OpenInbox();
             Click("Filter");
             Click("Promotions");
-            Rows()[0].ItemView.PerformClick();
+            ClickRow("Link code 3");
             OpenedMessage();
             Assert.Equal("Link code 3", Text(Resource.Id.messageTextView));
             FollowLink<PartnerPointsViewModel>();
@@ -227,19 +228,16 @@ namespace Renroren.Tests
             return home;
         }
 
-        private static void Refresh(HomeViewModel home)
+        /// <summary>
+        /// Taps Messages on the home and waits until the inbox has loaded: its busy indicator (a progress dialog, which
+        /// the device does not list) is bound to the inbox's IsBusy, so the wait reads that.
+        /// </summary>
+        private void OpenInbox(bool loaded = true)
         {
-            Tap(home.ScrollToRefreshCommand);
-            WaitFor(() => !home.ShowScrollToRefresh, "the home to refresh");
-        }
-
-        private MessageInboxViewModel OpenInbox(HomeViewModel home, bool loaded = true)
-        {
-            Tap(home.MessageInboxCommand);
+            Click("Messages");
             var inbox = Shown<MessageInboxViewModel>();
             WaitFor(() => !loaded || inbox.MessageList != null, "the inbox");
             WaitFor(() => !inbox.IsBusy, "the inbox to load");
-            return inbox;
         }
 
         private MessageInboxDetailViewModel OpenedMessage()

@@ -49,7 +49,8 @@ namespace Renroren.Tests
         [Fact]
         public void ShopOnlineCategoryOpensItsPageWithTheToken()
         {
-            Tap(SignInToHome().ShopOnlineCommand);
+            SignInToHome();
+            ClickRow("Shop Online");
 
             Shown<ShopOnilneCategoryViewModel>();
             WaitForText("Home and cleaning");
@@ -58,13 +59,12 @@ namespace Renroren.Tests
 
             ClickRow("Baby");
 
-            Shown<ShopOnlineViewModel>();
-            var webView = Device.CurrentActivity.FindViewById<WebView>(Resource.Id.webview);
-            Assert.Equal("https://retailer.example/baby/c/OH10010", webView.Url);
+            var page = WebPage();
+            var (url, authorization) = OnMainThread(() => (page.Url, page.LastRequestHeaders["Authorization"]));
+            Assert.Equal("https://retailer.example/baby/c/OH10010", url);
             lock (State.Sync)
             {
-                var token = State.Tokens.Last(t => t.Kind == "access").Value;
-                Assert.Equal("Bearer " + token, webView.LastRequestHeaders["Authorization"]);
+                Assert.Equal("Bearer " + State.Tokens.Last(t => t.Kind == "access").Value, authorization);
             }
         }
 
@@ -84,8 +84,7 @@ namespace Renroren.Tests
             ClickRow("Dettol Antiseptic Liquid 500ml", "Select item");
             Click("Add to basket");
 
-            var shop = Shown<ShopOnlineViewModel>();
-            Assert.Equal("https://shop.example?utm_medium=app&utm_source=app", shop.WebsiteUrl);
+            Assert.Equal("https://shop.example?utm_medium=app&utm_source=app", WebPageUrl());
             Assert.Equal(new[] { "600001", "600006" }, Cart());
             WaitFor(() => !Device.Activities.OfType<ShoppingListDetailView>().Any(), "the list page to close");
         }
@@ -97,9 +96,9 @@ namespace Renroren.Tests
             EditApi(state => state.FindUserByEmail(SeededEmail).ShoppingLists.RemoveAt(1));
 
             ClickRow("Baby essentials");
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal(("Technical error", "Please try again later."), (error.Heading, error.Message));
-            Device.Back();
+            Shown<ErrorViewModel>();
+            WaitForText("Technical error", "Please try again later.");
+            Click("Close");
 
             ClickRow("Weekly shop");
             Shown<ShoppingListDetailViewModel>();
@@ -109,10 +108,10 @@ namespace Renroren.Tests
             Assert.Equal(new[] { false, false, false }, Boxes().Select(box => box.Checked));
             Click("Add to basket");
 
-            var info = Shown<InfoViewModel>();
-            Assert.Equal(("Info", "Please select atleast one item"), (info.Heading, info.Message));
+            Shown<InfoViewModel>();
+            WaitForText("Info", "Please select atleast one item");
             Assert.Empty(Cart());
-            Device.Back();
+            Click("Close");
 
             Click("Share");
             var shared = Share.Requests.Last();
@@ -123,16 +122,16 @@ namespace Renroren.Tests
         [Fact]
         public void DealTermsAreAcceptedOnceThenTheDealsOpenStraightAway()
         {
-            var home = SignInToHome();
-            Tap(home.AppOnlyPromoCommand);
+            SignInToHome();
+            ClickRow("My ClubCard Deals");
 
             Shown<AppOnlyDetailsPopupViewModel>();
             WaitForText("Deals are personal to the ClubCard holder");
             Assert.Contains("Deals 4U", Texts());
             Assert.Contains("App-only deals picked for you: load them to your ClubCard and save in-store or online.", Texts());
             Click("Legal help");
-            Assert.Equal("https://retailer.example/legalHelp?utm_medium=app&utm_source=app", Shown<ShopOnlineViewModel>().WebsiteUrl);
-            Device.Back();
+            Assert.Equal("https://retailer.example/legalHelp?utm_medium=app&utm_source=app", WebPageUrl());
+            Click("Close");
             Click("Terms and conditions");
             Shown<TermsAndConditionsViewModel>();
             Device.Back();
@@ -147,7 +146,7 @@ namespace Renroren.Tests
 
             Device.Back();
             Shown<HomeViewModel>();
-            Tap(home.AppOnlyPromoCommand);
+            ClickRow("My ClubCard Deals");
 
             WaitFor(() => Navigated.OfType<AppOnlyDealsViewModel>().Count() == 2, "the deals a second time");
             Shown<AppOnlyDealsViewModel>();
@@ -207,9 +206,9 @@ namespace Renroren.Tests
                 Texts().Where(t => t.StartsWith("Colgate") || t.StartsWith("R2")).Take(4));
 
             Click("Add to basket");
-            var info = Shown<InfoViewModel>();
-            Assert.Equal(("Info", "Please select at least one item"), (info.Heading, info.Message));
-            Device.Back();
+            Shown<InfoViewModel>();
+            WaitForText("Info", "Please select at least one item");
+            Click("Close");
 
             ClickRow("Colgate Cavity Protection 100ml");
             ClickRow("Colgate Max Fresh 75ml");
@@ -242,19 +241,24 @@ namespace Renroren.Tests
         [Fact]
         public void NoDealsForTheCardGivesItsMessage()
         {
-            Tap(SignInToHome("sipho@example.com", "Password2").AppOnlyDealsCommand);
+            SignInToHome("sipho@example.com", "Password2");
+            SelectTab<MoreMenuViewModel>(4);
+            Click("App-only deals");
 
-            var info = Shown<InfoViewModel>();
-            Assert.Equal(("Info", "We are busy building deals that are just for you! Please check back later."),
-                (info.Heading, info.Message));
-            Assert.Null(NavigatedTo<AppOnlyDealsViewModel>().AppOnlyPromotionItemsList);
+            Shown<InfoViewModel>();
+            WaitForText("Info", "We are busy building deals that are just for you! Please check back later.");
+
+            // The deals page under the message lists no deal (its load runs again on each resume, reopening the message).
+            var deals = Device.Activities.OfType<AppOnlyDealsView>().Single();
+            Assert.All(new[] { Resource.Id.unregistredDealsListView, Resource.Id.registredDealsListView },
+                list => Assert.Equal(0, OnMainThread(() => deals.FindViewById<RecyclerView>(list).GetAdapter()?.ItemCount ?? 0)));
         }
 
         private void OpenShoppingLists()
         {
             SignInToHome();
-            Tap(Shown<GlobalNavigationViewModel>().ShowShopMenuCommand);
-            Tap(Shown<ShopMenuViewModel>().ShowShoppinglistCommand);
+            SelectTab<ShopMenuViewModel>(3);
+            ClickRow("My lists");
 
             Shown<ShoppingListsViewModel>();
             WaitForText("Weekly shop");
@@ -263,17 +267,30 @@ namespace Renroren.Tests
         private void OpenDeals()
         {
             EditApi(state => state.FindUserByEmail(SeededEmail).DealsTermsAccepted = true);
-            var home = SignInToHome();
+            SignInToHome();
 
             // The page loads the deals when it starts and again when its view resumes; each load ends in a refresh.
             var refreshes = 0;
             var messenger = Mvx.IoCProvider.Resolve<IMvxMessenger>();
             var token = messenger.Subscribe<RefreshAppOnlyDealsView>(m => Interlocked.Increment(ref refreshes));
-            Tap(home.AppOnlyPromoCommand);
+            ClickRow("My ClubCard Deals");
             Shown<AppOnlyDealsViewModel>();
             WaitFor(() => refreshes == 2, "the deals page to finish loading");
             messenger.Unsubscribe<RefreshAppOnlyDealsView>(token);
             WaitForText(Colgate);
+        }
+
+        /// <summary>The in-app web page on screen.</summary>
+        private static WebView WebPage()
+        {
+            return Find<WebView>(view => view.Id == Resource.Id.webview && view.Url != null, "the web page");
+        }
+
+        /// <summary>The URL the in-app web page on screen loads.</summary>
+        private static string WebPageUrl()
+        {
+            var page = WebPage();
+            return OnMainThread(() => page.Url);
         }
 
         private void EditApi(System.Action<RenrorenApi.State.ApiState> change)
