@@ -49,12 +49,14 @@ namespace Renroren.Tests
 
             ClickRow("Your Stamp Cards");
             Click("Brand A");
-            Assert.Equal("BabyClub", Shown<BrandAViewModel>().Heading);
+            Shown<BrandAViewModel>();
             Assert.IsType<BrandAView>(Device.CurrentActivity);
+            WaitForText("BabyClub");
             Device.Back();
             Click("Brand B");
             Shown<BrandBViewModel>();
             Assert.IsType<BrandBView>(Device.CurrentActivity);
+            WaitForText("BabyClub");
         }
 
         [Fact]

@@ -173,7 +173,8 @@ namespace Renroren.Tests
             }
 
             Click("How it works");
-            Assert.Equal("Thandi's Deals!", Shown<AppOnlyPromoTutorialViewModel>().Heading);
+            Shown<AppOnlyPromoTutorialViewModel>();
+            WaitForText("Thandi's Deals!");
         }
 
         [Fact]
