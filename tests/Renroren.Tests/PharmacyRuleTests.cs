@@ -18,7 +18,8 @@ namespace Renroren.Tests
         [Fact]
         public void RegistrationFormRulesAndARefusedRegistration()
         {
-            Tap(PharmacyMenu(Sipho, SiphoPassword).ManageScriptsCommand);
+            PharmacyMenu(Sipho, SiphoPassword);
+            Click("Manage your scripts");
             Shown<RegisterMedicalProfileStep1ViewModel>();
             FieldHolds("Physical address line 1", "5 Jan Smuts Ave");
 
@@ -38,7 +39,7 @@ namespace Renroren.Tests
             Type("Postcode", "2196");
             Pick("Title", "Mr");
             Click("Select your pharmacy");
-            PickPharmacy("Gardens");
+            PickPharmacy("Gardens", "Renroren Gardens Centre");
             Shown<RegisterMedicalProfileStep1ViewModel>();
             WaitForText("Renroren Gardens Centre");
             Assert.DoesNotContain("Pharmacy is required", Texts());
@@ -46,8 +47,8 @@ namespace Renroren.Tests
             State.FindStore("1002").Pharmacy = false;
             Click("Next");
 
-            var error = Shown<PharmacyErrorViewModel>();
-            Assert.Equal(("Pharmacy Error", "0800 000 000"), (error.Heading, error.LocalNumberMessage));
+            Shown<PharmacyErrorViewModel>();
+            WaitForText("Pharmacy Error", "0800 000 000");
             Assert.Equal(PharmacyRegistrationStatus.NotRegistered, Settings.PharmacyRegistrationStatus);
             Assert.DoesNotContain(State.Patients, p => p.UserEmail == Sipho);
         }
@@ -101,7 +102,7 @@ namespace Renroren.Tests
             WaitForText("Add a child");
             Click("Medical aid");
             Click("Medical aid details");
-            var aid = Shown<MedicalAidDetailsViewModel>();
+            Shown<MedicalAidDetailsViewModel>();
 
             Click("Submit");
             WaitForText("Medical Aid Scheme can't be empty");
@@ -112,7 +113,8 @@ namespace Renroren.Tests
             CrossPermissions.SetStatus(Permission.Camera, PermissionStatus.Denied);
             Click("Front of card");
             ClickInDialog("Camera");
-            Assert.Equal("Access to your camera is required", Shown<DenyPermissionViewModel>().Heading);
+            Shown<DenyPermissionViewModel>();
+            WaitForText("Access to your camera is required");
             Device.Back();
 
             CrossMedia.CameraAvailable = false;
@@ -121,22 +123,25 @@ namespace Renroren.Tests
                 Shown<MedicalAidDetailsViewModel>();
                 Click("Back of card");
                 ClickInDialog("Camera");
-                var info = Shown<InfoViewModel>();
-                Assert.Equal(("Camera error", "Unable to take a photo"), (info.Heading, info.Message));
+                Shown<InfoViewModel>();
+                WaitForText("Camera error", "Unable to take a photo");
             }
             finally
             {
                 CrossMedia.CameraAvailable = true;
             }
 
-            Assert.Null(aid.FrontSideMedicalCardImage);
-            Assert.Null(aid.BackSideMedicalCardImage);
+            Click("Close");
+            Shown<MedicalAidDetailsViewModel>();
+            Assert.Null(CardPhoto("Front of card"));
+            Assert.Null(CardPhoto("Back of card"));
         }
 
         [Fact]
         public void ScriptSubmissionRulesAndErrors()
         {
-            Tap(PharmacyMenu().SubmitAScriptCommand);
+            PharmacyMenu();
+            Click("Submit a script");
             Shown<SubmitScriptStep1ViewModel>();
             Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Next").Enabled), "Next without a photo");
             PharmacyScriptTests.AddScriptPhoto("Gallery");
@@ -152,16 +157,20 @@ namespace Renroren.Tests
             Click("Submit");
             Shown<ErrorViewModel>();
             WaitForText("No internet connectivity");
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
             Click("Close");
 
-            Connectivity.NetworkAccess = NetworkAccess.Internet;
             State.FindStore("1001").Pharmacy = false;
             Click("Submit");
-            Assert.Equal("Pharmacy Error", Shown<PharmacyErrorViewModel>().Heading);
+            Shown<PharmacyErrorViewModel>();
+            WaitForText("Pharmacy Error");
             Assert.Empty(State.ScriptRequests);
             Device.Back();
 
-            // For the user, paid in store: the script goes without medical aid.
+            // For the user, paid in store: the script goes without medical aid. Shown again, the form reloads the patient
+            // (and its medical aid) behind a busy indicator, a progress dialog bound to IsBusy, which the user waits out.
+            var step2 = Shown<SubmitScriptStep2ViewModel>();
+            WaitFor(() => !step2.IsBusy, "the form reloaded");
             State.FindStore("1001").Pharmacy = true;
             Click("Pay in store");
             Click("Submit");

@@ -35,20 +35,12 @@ namespace Renroren.Tests
             WaitForText("Renroren Sea Point");
         }
 
-        /// <summary>Opens Manage scripts from the pharmacy menu and waits for a newly loaded history.</summary>
-        private YourScriptsViewModel YourScripts(PharmacyMenuViewModel menu)
+        /// <summary>Taps Manage scripts on the pharmacy menu and waits for the history to list the active scripts.</summary>
+        private void YourScripts()
         {
-            var before = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault();
-            Tap(menu.ManageScriptsCommand);
-            return Reloaded(before);
-        }
-
-        private static YourScriptsViewModel Reloaded(YourScriptsViewModel before)
-        {
-            YourScriptsViewModel scripts = null;
-            WaitFor(() => (scripts = OnScreen().OfType<YourScriptsViewModel>().LastOrDefault()) != null && scripts != before
-                && scripts.ActiveScripts.Scripts != null, "the script history");
-            return scripts;
+            Click("Manage your scripts");
+            Shown<YourScriptsViewModel>();
+            WaitForText(Metformin);
         }
 
         /// <summary>Taps an active script's row and waits for its details.</summary>
@@ -76,7 +68,8 @@ namespace Renroren.Tests
         [Fact]
         public void SubmittingAScriptForAChildWithMedicalAidStoresItAndShowsTheReference()
         {
-            Tap(PharmacyMenu().SubmitAScriptCommand);
+            PharmacyMenu();
+            Click("Submit a script");
             AddScriptPhoto("Camera");
             Click("The script is for my child");
             Pick("Select a dependant", "Lwazi Nkosi");
@@ -105,7 +98,8 @@ namespace Renroren.Tests
         [Fact]
         public void ScriptHistoryListsActiveScriptsByDueDateAndOpensOneSelected()
         {
-            YourScripts(PharmacyMenu());
+            PharmacyMenu();
+            YourScripts();
             WaitForText(Amlodipine);
             Assert.Equal(new[] { Salbutamol, Metformin, Amlodipine },
                 Texts().Where(new[] { Salbutamol, Metformin, Amlodipine }.Contains));
@@ -137,7 +131,8 @@ namespace Renroren.Tests
         [Fact]
         public void RepeatWithoutRpsThenOptingIntoRpsShowsInTheHistory()
         {
-            var scripts = YourScripts(PharmacyMenu());
+            PharmacyMenu();
+            YourScripts();
             ViewScript(Metformin);
             Type("Special instructions", "Half the tablets, please");
             Click("Order repeat");
@@ -150,10 +145,10 @@ namespace Renroren.Tests
             Assert.StartsWith("Half the tablets, please", request.Comments);
             Assert.Equal(3, Line(90011).RepeatNumber);
 
+            // Yes puts the line on the repeat prescription service and goes back to the history, loaded afresh.
             Click("Yes");
-            WaitFor(() => Line(90011).RpsFlag == "Y", "the line on the repeat prescription service");
-
-            Reloaded(scripts);
+            WaitForText("Next due date: " + DateTime.Today.AddDays(30).ToString("dd/MM/yyyy"));
+            Assert.Equal("Y", Line(90011).RpsFlag);
             Assert.Equal(new[] { "GlobalNavigationView", "YourScriptsView" }, Device.Activities.Select(a => a.GetType().Name));
             Assert.Equal(new[] { Metformin, "Thandi Nkosi", "2", "Repeats left", "Next due date: " + DateTime.Today.AddDays(30).ToString("dd/MM/yyyy") },
                 RowTexts(Metformin));
@@ -162,8 +157,8 @@ namespace Renroren.Tests
         [Fact]
         public void RepeatConfirmedWithRpsIsStoredAndCannotBeOrderedTwice()
         {
-            var menu = PharmacyMenu();
-            YourScripts(menu);
+            PharmacyMenu();
+            YourScripts();
             ViewScript(Metformin);
             Click("Next");
 
@@ -178,8 +173,11 @@ namespace Renroren.Tests
             Assert.DoesNotContain("Yes", Texts());
             Assert.Equal((3, "Y"), (Line(90011).RepeatNumber, Line(90011).RpsFlag));
 
+            // Done opens the home on a new tab shell.
             Click("Done");
-            YourScripts(menu);
+            Shown<HomeViewModel>();
+            SelectTab<PharmacyMenuViewModel>(2);
+            YourScripts();
             ViewScript(Metformin);
             Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Order repeat").Enabled));
             Assert.False(OnMainThread(() => Seen().OfType<Button>().Single(button => button.Text == "Next").Enabled));
@@ -188,7 +186,8 @@ namespace Renroren.Tests
         [Fact]
         public void SeveralRepeatsListTheirReferencesAndFailures()
         {
-            YourScripts(PharmacyMenu());
+            PharmacyMenu();
+            YourScripts();
             Click("Select");
             ClickRow(Salbutamol);
             ClickRow(Metformin);
@@ -216,14 +215,15 @@ namespace Renroren.Tests
         [Fact]
         public void OlderRepeatFormAndContactScreenShowWhatTheyAreGiven()
         {
-            var menu = PharmacyMenu();
-            Tap(menu.ContactPharmacyCommand);
+            PharmacyMenu();
+            Click("Contact the pharmacy");
             var contact = Shown<PharmacyContactDetailsViewModel>();
-            Assert.Equal(("Contact details", false), (contact.Heading, contact.ForPharmacy));
+            WaitForText("Contact details");
+            Assert.False(contact.ForPharmacy);
             Device.Back();
 
             // Nothing in the app opens the older repeat form any more: it is opened for a script row as its callers did.
-            YourScripts(menu);
+            YourScripts();
             var row = OnScreen().OfType<YourScriptsViewModel>().Last().ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
             OnMainThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
             Shown<RequestRepeatViewModel>();

@@ -4,13 +4,9 @@ using System.Linq;
 using Android.App;
 using Android.Support.Design.Widget;
 using Android.Widget;
-using MvvmCross;
-using MvvmCross.Commands;
 using Plugin.Media;
 using Renroren.Enumerations;
 using Renroren.Droid.Views;
-using Renroren.Helpers;
-using Renroren.Models;
 using Renroren.ViewModels;
 using Xunit;
 
@@ -18,7 +14,7 @@ namespace Renroren.Tests
 {
     /// <summary>
     /// Helpers for the pharmacy tests: the pharmacy tab, a pharmacy picked through the store locator, the script profile,
-    /// the way to step 2 of submitting a script, a photo file.
+    /// a medical aid card's photo, a photo file.
     /// </summary>
     public abstract class PharmacyTest : AppTest
     {
@@ -27,36 +23,34 @@ namespace Renroren.Tests
 
         protected const string SiphoPassword = "Password2";
 
-        /// <summary>Signs in, waits for the home screen to learn the pharmacy status, then opens the Pharmacy tab.</summary>
-        protected PharmacyMenuViewModel PharmacyMenu(string email = SeededEmail, string password = SeededPassword)
+        /// <summary>Signs in, waits for the home screen to learn the pharmacy status, then taps the Pharmacy tab.</summary>
+        protected void PharmacyMenu(string email = SeededEmail, string password = SeededPassword)
         {
-            var shell = SignIn(email, password);
+            SignIn(email, password);
             WaitFor(() => Settings.PharmacyRegistrationStatus != PharmacyRegistrationStatus.Unknown, "the pharmacy status");
-            Tap(shell.ShowPharmacyMenuCommand);
-            return Shown<PharmacyMenuViewModel>();
+            SelectTab<PharmacyMenuViewModel>(2);
         }
 
-        /// <summary>On the store locator just opened: searches, opens the first pharmacy found and selects it.</summary>
-        protected void PickPharmacy(string query)
+        /// <summary>
+        /// On the store locator just opened to pick a pharmacy: searches for the text, taps the pharmacy's row, selects it
+        /// and waits for the locator to close.
+        /// </summary>
+        protected void PickPharmacy(string search, string pharmacy)
         {
-            var locator = Shown<StoreLocatorViewModel>();
-            OnMainThread(() => locator.SearchCriteria = query);
-            Tap(locator.SearchCommand);
-            WaitFor(() => locator.StoreResultsPharmacy.StoreList.Count > 0, "pharmacies found");
-            Tap(locator.StoreResultsPharmacy.StoreClickedCommand, locator.StoreResultsPharmacy.StoreList[0]);
-            var detail = Shown<StoreDetailViewModel>();
-            WaitFor(() => detail.StoreName != null, "the store's details");
-            Tap(detail.SelectPharmacyCommand);
+            Type("Search by town, suburb or store", search);
+            Click("Search");
+            ClickRow(pharmacy);
+            Click("Select this pharmacy");
+            WaitFor(() => !OnScreen().Any(shown => shown is StoreLocatorViewModel || shown is StoreDetailViewModel), "the store locator closed");
         }
 
         /// <summary>Opens the script profile of the seeded patient and waits for it to show the patient and the pharmacy.</summary>
-        protected ScriptProfileViewModel ScriptProfile()
+        protected void ScriptProfile()
         {
-            Tap(PharmacyMenu().ScriptProfileCommand);
-            var profile = Shown<ScriptProfileViewModel>();
-            WaitForText("Renroren Sea Point");
-            WaitForText("Ms Thandi Nkosi");
-            return profile;
+            PharmacyMenu();
+            Click("Script profile");
+            Shown<ScriptProfileViewModel>();
+            WaitForText("Renroren Sea Point", "Ms Thandi Nkosi");
         }
 
         /// <summary>Waits until the shown field with this hint (its own or its TextInputLayout's) holds the text.</summary>
@@ -66,21 +60,11 @@ namespace Renroren.Tests
                 && field.Text == text), $"the field \"{hint}\" holding \"{text}\"");
         }
 
-        /// <summary>
-        /// Submit a script from the menu: adds the photo (camera or gallery) with the step-1 command given, goes on and
-        /// waits for step 2 to load the patient and the collection pharmacy.
-        /// </summary>
-        protected SubmitScriptStep2ViewModel SubmitScriptStep2(PharmacyMenuViewModel menu, Func<SubmitScriptStep1ViewModel, IMvxCommand> addPhoto)
+        /// <summary>The photo the medical aid card image labelled so shows, if any.</summary>
+        protected static Android.Graphics.Bitmap CardPhoto(string side)
         {
-            Tap(menu.SubmitAScriptCommand);
-            var step1 = Shown<SubmitScriptStep1ViewModel>();
-            CrossMedia.CameraPhotoPath = CrossMedia.GalleryPhotoPath = Photo("script");
-            Tap(addPhoto(step1));
-            WaitFor(() => step1.IsImageChosen, "the script photo");
-            Tap(step1.NextCommand);
-            var step2 = Shown<SubmitScriptStep2ViewModel>();
-            WaitFor(() => step2.AreDependantsLoaded && step2.CollectionPharmacy != null, "the patient and the pharmacy");
-            return step2;
+            var photo = Find<ImageView>(image => image.ContentDescription == side, side);
+            return OnMainThread(() => photo.Drawable is Android.Graphics.Drawables.BitmapDrawable drawn ? drawn.Bitmap : null);
         }
 
         /// <summary>A photo file on the device, as the camera or the gallery leaves it.</summary>
@@ -90,11 +74,6 @@ namespace Renroren.Tests
             File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3, 4 });
             return path;
         }
-
-        protected static string[] Messages(ObservableDictionary<string, TValidationError> errors)
-        {
-            return errors.Values.Select(e => e.Message).ToArray();
-        }
     }
 
     public class PharmacyTests : PharmacyTest
@@ -102,15 +81,15 @@ namespace Renroren.Tests
         [Fact]
         public void RegisteringForScriptManagementStoresThePatientAndItsChild()
         {
-            var menu = PharmacyMenu(Sipho, SiphoPassword);
-            Tap(menu.ManageScriptsCommand);
+            PharmacyMenu(Sipho, SiphoPassword);
+            Click("Manage your scripts");
             Shown<RegisterMedicalProfileStep1ViewModel>();
             WaitForText("Let's create your Script Management service account");
             FieldHolds("Physical address line 1", "5 Jan Smuts Ave");
 
             Pick("Title", "Mr");
             Click("Select your pharmacy");
-            PickPharmacy("Gardens");
+            PickPharmacy("Gardens", "Renroren Gardens Centre");
             WaitForText("Renroren Gardens Centre");
             Click("I accept the terms and conditions");
             Click("Next");
@@ -148,9 +127,9 @@ namespace Renroren.Tests
             Assert.DoesNotContain(Device.Activities, a => a is RegisterMedicalProfileView);
 
             Device.Back();
-            Tap(menu.ManageScriptsCommand);
-            var pending = Shown<ValidationPendingErrorViewModel>();
-            Assert.Equal(("Validation pending", "0800 000 001"), (pending.Heading, pending.LocalNumberMessage));
+            Click("Manage your scripts");
+            Shown<ValidationPendingErrorViewModel>();
+            WaitForText("Validation pending", "0800 000 001");
         }
 
         [Fact]
@@ -165,7 +144,7 @@ namespace Renroren.Tests
             Click("Edit cell number");
             Type("Cell number", "0837778888");
             Click("Select a different pharmacy");
-            PickPharmacy("Gardens");
+            PickPharmacy("Gardens", "Renroren Gardens Centre");
             Shown<ScriptProfileViewModel>();
             WaitForText("Renroren Gardens Centre");
             Click("Save");
@@ -232,12 +211,6 @@ namespace Renroren.Tests
             var update = State.MedicalAidUpdates[0];
             Assert.Equal(("500101", "Discovery Health", "Bonitas", 2), (update.MarconiId, update.OldMedicalAid.Name, update.NewMedicalAid.Name, update.CardImageCount));
             Assert.Equal("987654321", State.FindPatient("500101").MedicalAid.Number);
-        }
-
-        private static Android.Graphics.Bitmap CardPhoto(string side)
-        {
-            var photo = Find<ImageView>(image => image.ContentDescription == side, side);
-            return OnMainThread(() => photo.Drawable is Android.Graphics.Drawables.BitmapDrawable drawn ? drawn.Bitmap : null);
         }
     }
 }

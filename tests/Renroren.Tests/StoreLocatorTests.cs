@@ -13,11 +13,13 @@ using Plugin.Permissions.Abstractions;
 using RenrorenApi.State;
 using Renroren.Droid;
 using Renroren.Droid.Views;
+using Renroren.Enumerations;
 using Renroren.ViewModels;
 using Renroren.ViewModels.AlertViewModel;
 using Xamarin.Essentials;
 using Xunit;
 using Fragment = Android.Support.V4.App.Fragment;
+using Notification = RenrorenApi.State.Notification;
 using View = Android.Views.View;
 using ViewGroup = Android.Views.ViewGroup;
 
@@ -29,6 +31,8 @@ namespace Renroren.Tests
 
         private const string SearchField = "Search by town, suburb or store";
 
+        private const string LocatorMessage = "Find the Renroren store nearest to you.";
+
         /// <summary>Mill Street, Gardens: the seeded Gardens Centre store is nearest, then Sea Point, Claremont ...</summary>
         private static readonly Position Gardens = new Position(-33.93, 18.42);
 
@@ -36,7 +40,7 @@ namespace Renroren.Tests
         public void StoresNearMeAreListedNearestFirstInTheirTabs()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            OpenLocator(SignIn());
+            SignInToTheLocator();
 
             WaitForText("Renroren Gardens Centre");
             Assert.Equal(new[] { "Renroren Gardens Centre", "Renroren Sea Point", "Renroren Claremont", "Renroren Tyger Valley",
@@ -60,7 +64,7 @@ namespace Renroren.Tests
             });
 
             CrossGeolocator.CurrentPosition = Gardens;
-            OpenLocator(SignIn());
+            SignInToTheLocator();
             WaitForText("Renroren Gardens Centre");
             Assert.Equal(10, Rows(0).Length);
 
@@ -73,14 +77,15 @@ namespace Renroren.Tests
         [Fact]
         public void LocationOffTimeoutAndNoPermissionAreHandled()
         {
-            var home = SignIn();
+            SignInToALocatorMessage();
 
             // Location off: the info message, and the results tabs take the user to the app's settings.
             CrossGeolocator.GeolocationEnabled = false;
             try
             {
-                OpenLocator(home);
-                Assert.Equal(EnableLocation, Shown<InfoViewModel>().Message);
+                OpenLocator();
+                Shown<InfoViewModel>();
+                WaitForText(EnableLocation);
                 Device.Back();
                 Shown<StoreLocatorViewModel>();
                 Click("Location settings");
@@ -96,8 +101,9 @@ namespace Renroren.Tests
 
             // No fix in time.
             CrossGeolocator.PositionError = new TaskCanceledException();
-            OpenLocator(Shown<GlobalNavigationViewModel>());
-            Assert.Equal("Unable to detect your current location. Try searching instead.", Shown<InfoViewModel>().Message);
+            OpenLocator();
+            Shown<InfoViewModel>();
+            WaitForText("Unable to detect your current location. Try searching instead.");
             Device.Back();
             Device.Back();
 
@@ -106,7 +112,7 @@ namespace Renroren.Tests
             CrossGeolocator.CurrentPosition = Gardens;
             CrossPermissions.SetStatus(Permission.Location, PermissionStatus.Denied);
             var infos = Navigated.OfType<InfoViewModel>().Count();
-            OpenLocator(Shown<GlobalNavigationViewModel>());
+            OpenLocator();
             Shown<StoreLocatorViewModel>();
             Assert.Empty(Rows(0));
             Assert.Equal(infos, Navigated.OfType<InfoViewModel>().Count());
@@ -121,8 +127,7 @@ namespace Renroren.Tests
         public void OfflineShowsTheLastResultsAndCachedDetails()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            var home = SignIn();
-            OpenLocator(home);
+            SignInToTheLocator();
             WaitForText("Renroren Gardens Centre");
             var online = Enumerable.Range(0, 3).Select(tab => Rows(tab).Select(row => row[0]).ToArray()).ToArray();
             ClickRow("Renroren Sea Point");
@@ -131,7 +136,7 @@ namespace Renroren.Tests
             Device.Back();
 
             Connectivity.NetworkAccess = NetworkAccess.None;
-            OpenLocator(Shown<GlobalNavigationViewModel>());
+            OpenLocator();
 
             WaitForText("Renroren Gardens Centre");
             Assert.Equal(online, Enumerable.Range(0, 3).Select(tab => Rows(tab).Select(row => row[0]).ToArray()));
@@ -143,7 +148,7 @@ namespace Renroren.Tests
         [Fact]
         public void StoresFoundByTextAreListed()
         {
-            OpenLocator(SignIn());
+            SignInToTheLocator();
 
             Type(SearchField, " Johannesburg ");
             Click("Search");
@@ -158,7 +163,7 @@ namespace Renroren.Tests
         public void TextSearchNeedsThreeCharactersAndTheNetwork()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            OpenLocator(SignIn());
+            SignInToTheLocator();
             WaitForText("Renroren Gardens Centre");
 
             // The keyboard's action key searches too.
@@ -176,14 +181,15 @@ namespace Renroren.Tests
             Connectivity.NetworkAccess = NetworkAccess.None;
             Type(SearchField, "Claremont");
             Click("Search");
-            Assert.Equal("No internet connectivity", Shown<ErrorViewModel>().Heading);
+            Shown<ErrorViewModel>();
+            WaitForText("No internet connectivity");
         }
 
         [Fact]
         public void StoreDetailsShowHoursAndPhonesAndOpenTheMapOrCall()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            OpenLocator(SignIn());
+            SignInToTheLocator();
 
             ClickRow("Renroren Sea Point");
 
@@ -220,27 +226,28 @@ namespace Renroren.Tests
         public void UnknownStoreGivesAnError()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            OpenLocator(SignIn());
+            SignInToTheLocator();
             WaitForText("Renroren Gardens Centre");
             EditApi(state => state.Stores.RemoveAll(s => s.Id == 1002));
 
             ClickRow("Renroren Gardens Centre");
 
-            var error = Shown<ErrorViewModel>();
-            Assert.Equal("Unexpected error", error.Heading);
-            Assert.Equal("Unable to retrieve store details.", error.Message);
+            Shown<ErrorViewModel>();
+            WaitForText("Unexpected error", "Unable to retrieve store details.");
         }
 
         [Fact]
         public void PickedPharmacyReachesTheScriptProfile()
         {
             CrossGeolocator.CurrentPosition = Gardens;
-            Tap(SignIn().ShowPharmacyMenuCommand);
-            Tap(Shown<PharmacyMenuViewModel>().ScriptProfileCommand);
+            SignIn();
+            WaitFor(() => Settings.PharmacyRegistrationStatus == PharmacyRegistrationStatus.RegisteredAndValidated, "the pharmacy status");
+            SelectTab<PharmacyMenuViewModel>(2);
+            Click("Script profile");
             var profile = Shown<ScriptProfileViewModel>();
-            WaitFor(() => profile.PreferredPharmacy != null, "the script profile");
+            WaitForText("Renroren Sea Point");
 
-            Tap(profile.SelectPharmacyCommand);
+            Click("Select a different pharmacy");
             Shown<StoreLocatorViewModel>();
             WaitForText("Renroren Claremont");
 
@@ -255,15 +262,41 @@ namespace Renroren.Tests
             Click("Select this pharmacy");
 
             Assert.Same(profile, Shown<ScriptProfileViewModel>());
-            Assert.Equal("1003", profile.PreferredPharmacy.Id);
-            Assert.Equal("Renroren Claremont", profile.PreferredPharmacy.Name);
-            Assert.Equal("Cavendish Square, Dreyer Street, Claremont, Cape Town, 7708", profile.PreferredPharmacy.Address);
+            WaitForText("Renroren Claremont", "Cavendish Square, Dreyer Street, Claremont, Cape Town, 7708");
             Assert.DoesNotContain(Device.Activities, a => a is StoreLocatorView || a is StoreDetailView);
+            Click("Save");
+            WaitForText("Your details have been updated.");
+            Assert.Equal("1003", State.FindPatient("500101").PreferredPharmacies.Last());
         }
 
-        private void OpenLocator(GlobalNavigationViewModel from)
+        /// <summary>
+        /// Signs in with a message in the inbox that links to the store locator (link code 7), the app's way to the
+        /// locator outside picking a pharmacy, and opens the message from the home's Messages once the home counts it.
+        /// </summary>
+        private void SignInToALocatorMessage()
         {
-            Opens<StoreLocatorViewModel>(from.StoreLocatorCommand);
+            State.AddNotification(new Notification
+            {
+                Email = SeededEmail, Title = "Stores", Body = LocatorMessage, HoursAgo = 1, Category = "General", InternalScreenLink = "7"
+            });
+            SignIn();
+            Find<TextView>(view => view.ContentDescription == "Unread messages" && view.Text == "4", "the messages counted on the home");
+            Click("Messages");
+            ClickRow(LocatorMessage);
+            Shown<MessageInboxDetailViewModel>();
+        }
+
+        /// <summary>Signs in, opens the message linking to the store locator and follows its link.</summary>
+        private void SignInToTheLocator()
+        {
+            SignInToALocatorMessage();
+            OpenLocator();
+        }
+
+        /// <summary>On the message linking to the store locator: taps its link (the locator opens, and may show a message on top).</summary>
+        private void OpenLocator()
+        {
+            Opens<StoreLocatorViewModel>("Click here");
         }
 
         /// <summary>The results list of a tab (0 All, 1 Pharmacy, 2 Clinic), showing that tab as a tap on it does.</summary>
