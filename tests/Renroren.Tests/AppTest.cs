@@ -12,7 +12,6 @@ using Android.Views;
 using Android.Widget;
 using Microsoft.AspNetCore.Builder;
 using MvvmCross;
-using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
@@ -38,8 +37,8 @@ namespace Renroren.Tests
     /// the app start follow) against the API stand-in started in-process on a free loopback port, with a freshly
     /// installed app: settings, caches and device hooks cleared.
     /// As on Android, the app's views, bindings and view models belong to the device's main thread: a test taps
-    /// (<see cref="Tap"/>) and types (<see cref="OnMainThread(Action)"/>) there, and reads what is on screen there
-    /// (<see cref="WaitFor"/>, <see cref="Shown{T}"/>). Dispose stops the app and its main thread, so work the app
+    /// (<see cref="Click"/>) and types (<see cref="Type"/>) on the views shown there, and reads what is on screen there
+    /// (<see cref="WaitForText"/>, <see cref="Shown{T}"/>). Dispose stops the app and its main thread, so work the app
     /// left running cannot reach the next test's app.
     /// </summary>
     public abstract class AppTest : IDisposable
@@ -305,15 +304,6 @@ namespace Renroren.Tests
 
                 Thread.Sleep(20);
             }
-        }
-
-        /// <summary>
-        /// Taps the button bound to the command: runs command.Execute(parameter) on the app's main thread and returns
-        /// once it has been dispatched (what the command goes on doing asynchronously is not waited for).
-        /// </summary>
-        protected static void Tap(IMvxCommand command, object parameter = null)
-        {
-            OnMainThread(() => command.Execute(parameter));
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using Android.Views;
 using Android.Widget;
 using Android.Webkit;
 using MvvmCross;
-using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 using Renroren.Droid;
@@ -26,15 +25,9 @@ using Xunit;
 
 namespace Renroren.Tests
 {
-    /// <summary>The signed-in customer's shell: its tabs, commands that open screens and in-app web pages.</summary>
+    /// <summary>The signed-in customer's shell: the views that open screens and in-app web pages.</summary>
     public abstract class ShellTest : AppTest
     {
-        /// <summary>Taps the command as its view does; returns the view model it navigated to.</summary>
-        protected T Opens<T>(IMvxCommand command, object parameter = null) where T : class, IMvxViewModel
-        {
-            return Opens<T>(() => Tap(command, parameter));
-        }
-
         /// <summary>Taps the view labelled so as the user does; returns the view model it navigated to.</summary>
         protected T Opens<T>(string label) where T : class, IMvxViewModel
         {

@@ -9,7 +9,6 @@ using Android.Support.Design.Widget;
 using Android.Support.V4.View;
 using Android.Widget;
 using MvvmCross;
-using MvvmCross.Droid.Support.V7.RecyclerView;
 using MvvmCross.Navigation;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;
