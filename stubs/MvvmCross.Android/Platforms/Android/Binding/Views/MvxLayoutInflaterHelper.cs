@@ -66,15 +66,17 @@ namespace MvvmCross.Platforms.Android.Binding.Views
             public List<(View Target, string Text)> Bound { get; } = new List<(View, string)>();
 
             public View OnCreateView(View parent, string name, Context context, IAttributeSet attrs)
-                => Note(_inflater.Factory2?.OnCreateView(parent, name, context, attrs) ?? OnCreateView(name, context, attrs), attrs);
+                => Note(_inflater.Factory2?.OnCreateView(parent, name, context, attrs) ?? Create(name, context, attrs), attrs);
 
-            public View OnCreateView(string name, Context context, IAttributeSet attrs)
-                => Note(_inflater.Factory?.OnCreateView(name, context, attrs) ?? _inflater.CreateView(name, null, attrs), attrs);
+            public View OnCreateView(string name, Context context, IAttributeSet attrs) => Note(Create(name, context, attrs), attrs);
+
+            private View Create(string name, Context context, IAttributeSet attrs)
+                => _inflater.Factory?.OnCreateView(name, context, attrs) ?? _inflater.CreateView(name, null, attrs);
 
             private View Note(View view, IAttributeSet attrs)
             {
                 var text = attrs?.GetAttributeValue(ResAutoNamespace, "MvxBind");
-                if (view != null && !string.IsNullOrWhiteSpace(text) && !Bound.Exists(bound => bound.Target == view))
+                if (view != null && !string.IsNullOrWhiteSpace(text))
                 {
                     Bound.Add((view, text));
                 }
