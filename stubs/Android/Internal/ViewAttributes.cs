@@ -1,5 +1,6 @@
 // Stand-in for the attribute handling of Android's view constructors: applies the layout attributes the stand-in
-// understands (android:id, visibility, enabled, contentDescription, text, hint, autoLink, checked, src) to a view being inflated.
+// understands (android:id, visibility, enabled, contentDescription, text, hint, autoLink, checked, src) to a view
+// being inflated.
 using System;
 using Android.Support.Design.Widget;
 using Android.Text.Util;
@@ -77,7 +78,7 @@ namespace Android.Internal
             }
         }
 
-        public static MatchOptions ParseAutoLink(string value)
+        private static MatchOptions ParseAutoLink(string value)
         {
             var options = (MatchOptions)0;
             foreach (var name in value.Split('|'))

@@ -84,31 +84,18 @@ namespace MvvmCross.Binding.Bindings
             public bool TryRead(object owner, out object value)
             {
                 value = null;
-                if (owner == null)
-                {
-                    return false;
-                }
-                if (Property != null)
-                {
-                    var property = MvxPropertyLookup.Find(owner.GetType(), Property);
-                    if (property == null || !property.CanRead)
-                    {
-                        return false;
-                    }
-                    value = property.GetValue(owner);
-                    return true;
-                }
-                var indexer = Indexer(owner.GetType());
-                if (indexer == null)
+                var member = MemberOn(owner);
+                if (member == null || !member.CanRead)
                 {
                     return false;
                 }
                 try
                 {
-                    value = indexer.GetValue(owner, new[] { KeyFor(indexer) });
+                    value = member.GetValue(owner, IndexOf(member));
                     return true;
                 }
-                catch (TargetInvocationException e) when (e.InnerException is ArgumentException || e.InnerException is KeyNotFoundException)
+                catch (TargetInvocationException e) when (Property == null
+                    && (e.InnerException is ArgumentException || e.InnerException is KeyNotFoundException))
                 {
                     return false;
                 }
@@ -117,35 +104,29 @@ namespace MvvmCross.Binding.Bindings
             // Writes the value at this step of the owner; false when the step can't be written.
             public bool TryWrite(object owner, object value)
             {
-                if (owner == null)
+                var member = MemberOn(owner);
+                if (member == null || !member.CanWrite)
                 {
                     return false;
                 }
-                var property = Property != null ? MvxPropertyLookup.Find(owner.GetType(), Property) : Indexer(owner.GetType());
-                if (property == null || !property.CanWrite)
-                {
-                    return false;
-                }
-                var safe = property.PropertyType.MakeSafeValue(value);
-                if (Property != null)
-                {
-                    property.SetValue(owner, safe);
-                }
-                else
-                {
-                    property.SetValue(owner, safe, new[] { KeyFor(property) });
-                }
+                member.SetValue(owner, member.PropertyType.MakeSafeValue(value), IndexOf(member));
                 return true;
             }
 
-            public Type TypeOn(object owner)
+            public Type TypeOn(object owner) => MemberOn(owner)?.PropertyType;
+
+            // The property, or the indexer, that this step reads on the owner; null when it has none.
+            private PropertyInfo MemberOn(object owner)
             {
                 if (owner == null)
                 {
                     return null;
                 }
-                return (Property != null ? MvxPropertyLookup.Find(owner.GetType(), Property) : Indexer(owner.GetType()))?.PropertyType;
+                return Property != null ? MvxPropertyLookup.Find(owner.GetType(), Property) : Indexer(owner.GetType());
             }
+
+            // The index arguments for the member: none for a property, the converted key for an indexer.
+            private object[] IndexOf(PropertyInfo member) => Property != null ? null : new[] { KeyFor(member) };
 
             private object KeyFor(PropertyInfo indexer)
             {
