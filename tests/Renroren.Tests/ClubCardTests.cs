@@ -199,9 +199,7 @@ namespace Renroren.Tests
             SelectTab<MyClubCardRewardsViewModel>(1);
             ClickRow("Renroren points");
             Shown<PointsAndCashBackViewModel>();
-            WaitForText("Renroren Points");
-            WaitForText("R152");
-            WaitForText(Quarter);
+            WaitForText("Renroren Points", "R152", Quarter);
             Assert.Contains("150", Texts());
 
             AssertRows(Resource.Id.recyclerView2,
@@ -224,9 +222,7 @@ namespace Renroren.Tests
         {
             SignInToHome();
             Opens<PartnerPointsViewModel>("Earn ClubCard Points");
-            WaitForText("Partner points");
-            WaitForText("200");
-            WaitForText(Quarter);
+            WaitForText("Partner points", "200", Quarter);
 
             var list = Device.CurrentActivity.FindViewById<RecyclerView>(Resource.Id.patnerPointsListView);
             WaitFor(() => list.GetAdapter() != null, "the partner list");
@@ -247,10 +243,7 @@ namespace Renroren.Tests
             Shown<ClubCardActivityViewModel>();
             Assert.DoesNotContain(Device.Activities, a => a is ClubCardView);
 
-            WaitForText("From " + Quarter.Replace(" - ", " to "));
-            WaitForText("1524");
-            WaitForText("R3048.50");
-            WaitForText("R152.40");
+            WaitForText("From " + Quarter.Replace(" - ", " to "), "1524", "R3048.50", "R152.40");
             AssertRows(Resource.Id.cashbackrewards_recyclerview,
                 new[] { Day(-40), "R100.00", Day(140) },
                 new[] { Day(-130), "R62.40", Day(50) });

@@ -105,9 +105,8 @@ namespace Renroren.Tests
             Shown<MedicalAidDetailsViewModel>();
 
             Click("Submit");
-            WaitForText("Medical Aid Scheme can't be empty");
-            WaitForText("Scheme number can't be empty");
-            WaitForText("Dependent Code can't be empty");
+            WaitForText("Medical Aid Scheme can't be empty", "Scheme number can't be empty",
+                "Dependent Code can't be empty");
             Assert.Empty(State.MedicalAidUpdates);
 
             CrossPermissions.SetStatus(Permission.Camera, PermissionStatus.Denied);

@@ -80,10 +80,7 @@ namespace Renroren.Tests
 
             Shown<ScriptSubmittedViewModel>();
             var request = Request();
-            WaitForText("Script submitted");
-            WaitForText("RFM-" + request.RequestForMedicineId);
-            WaitForText("0821234567");
-            WaitForText("Renroren Sea Point");
+            WaitForText("Script submitted", "RFM-" + request.RequestForMedicineId, "0821234567", "Renroren Sea Point");
             Assert.DoesNotContain(Device.Activities, a => a is SubmitScriptView);
             Assert.Equal(("Script", "500102", "1001", 1), (request.Kind, request.MarconiId, request.StoreId, request.ImageCount));
             Assert.Equal(("Discovery Health", "DH", "987654321", 1),
@@ -120,10 +117,7 @@ namespace Renroren.Tests
 
             // One script selected: its details, not the several-repeats form.
             Shown<ViewScriptViewModel>();
-            WaitForText("Dr A. Pillay");
-            WaitForText(Metformin);
-            WaitForText("021 434 1000");
-            WaitForText("In-store");
+            WaitForText("Dr A. Pillay", Metformin, "021 434 1000", "In-store");
             Assert.Contains("3", Texts());
             Find<Button>(button => button.Text == "Order repeat", "the repeat button, enabled");
         }
@@ -203,11 +197,8 @@ namespace Renroren.Tests
 
             Shown<ScriptsSubmittedViewModel>();
             var request = Request();
-            WaitForText("Repeats Ordered");
-            WaitForText("RFM-" + request.RequestForMedicineId);
-            WaitForText("Could not be ordered:");
-            WaitForText(Salbutamol);
-            WaitForText("Renroren Sea Point");
+            WaitForText("Repeats Ordered", "RFM-" + request.RequestForMedicineId, "Could not be ordered:", Salbutamol,
+                "Renroren Sea Point");
             Assert.Equal(("Deliver together", 90011L), (request.Comments, request.ItemIds.Single()));
             Assert.Equal(3, Line(90011).RepeatNumber);
         }
@@ -227,9 +218,7 @@ namespace Renroren.Tests
             var row = OnScreen().OfType<YourScriptsViewModel>().Last().ActiveScripts.Scripts.First(s => s.MedicationName == Metformin);
             OnMainThread(() => Mvx.IoCProvider.Resolve<IMvxNavigationService>().Navigate<RequestRepeatViewModel, object>(row));
             Shown<RequestRepeatViewModel>();
-            WaitForText("Thandi Nkosi");
-            WaitForText("0821234567");
-            WaitForText("Renroren Sea Point");
+            WaitForText("Thandi Nkosi", "0821234567", "Renroren Sea Point");
             Click("Request repeat");
 
             Shown<ScriptSubmittedViewModel>();
