@@ -19,7 +19,6 @@ using Renroren.ViewModels.AlertViewModel;
 using Xamarin.Essentials;
 using Xunit;
 using Fragment = Android.Support.V4.App.Fragment;
-using Notification = RenrorenApi.State.Notification;
 using View = Android.Views.View;
 using ViewGroup = Android.Views.ViewGroup;
 
@@ -30,8 +29,6 @@ namespace Renroren.Tests
         private const string EnableLocation = "Enable location access in settings to view stores nearest to you\nor search for one above.";
 
         private const string SearchField = "Search by town, suburb or store";
-
-        private const string LocatorMessage = "Find the Renroren store nearest to you.";
 
         /// <summary>Mill Street, Gardens: the seeded Gardens Centre store is nearest, then Sea Point, Claremont ...</summary>
         private static readonly Position Gardens = new Position(-33.93, 18.42);
@@ -77,7 +74,7 @@ namespace Renroren.Tests
         [Fact]
         public void LocationOffTimeoutAndNoPermissionAreHandled()
         {
-            SignInToALocatorMessage();
+            SignInToTheMoreMenu();
 
             // Location off: the info message, and the results tabs take the user to the app's settings.
             CrossGeolocator.GeolocationEnabled = false;
@@ -269,34 +266,24 @@ namespace Renroren.Tests
             Assert.Equal("1003", State.FindPatient("500101").PreferredPharmacies.Last());
         }
 
-        /// <summary>
-        /// Signs in with a message in the inbox that links to the store locator (link code 7), the app's way to the
-        /// locator outside picking a pharmacy, and opens the message from the home's Messages once the home counts it.
-        /// </summary>
-        private void SignInToALocatorMessage()
+        /// <summary>Signs in and shows the More menu, which holds the way to the store locator.</summary>
+        private void SignInToTheMoreMenu()
         {
-            State.AddNotification(new Notification
-            {
-                Email = SeededEmail, Title = "Stores", Body = LocatorMessage, HoursAgo = 1, Category = "General", InternalScreenLink = "7"
-            });
             SignIn();
-            Find<TextView>(view => view.ContentDescription == "Unread messages" && view.Text == "4", "the messages counted on the home");
-            Click("Messages");
-            ClickRow(LocatorMessage);
-            Shown<MessageInboxDetailViewModel>();
+            SelectTab<MoreMenuViewModel>(4);
         }
 
-        /// <summary>Signs in, opens the message linking to the store locator and follows its link.</summary>
+        /// <summary>Signs in and opens the store locator from the More menu.</summary>
         private void SignInToTheLocator()
         {
-            SignInToALocatorMessage();
+            SignInToTheMoreMenu();
             OpenLocator();
         }
 
-        /// <summary>On the message linking to the store locator: taps its link (the locator opens, and may show a message on top).</summary>
+        /// <summary>On the More menu: taps Store locator (the locator opens, and may show a message on top).</summary>
         private void OpenLocator()
         {
-            Opens<StoreLocatorViewModel>("Click here");
+            Opens<StoreLocatorViewModel>("Store locator");
         }
 
         /// <summary>The results list of a tab (0 All, 1 Pharmacy, 2 Clinic), showing that tab as a tap on it does.</summary>
