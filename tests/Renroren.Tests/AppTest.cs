@@ -66,6 +66,15 @@ namespace Renroren.Tests
 
         protected ApiState State => Api.State();
 
+        /// <summary>Changes the API stand-in's data under its lock.</summary>
+        protected void EditApi(Action<ApiState> change)
+        {
+            lock (State.Sync)
+            {
+                change(State);
+            }
+        }
+
         /// <summary>The app's saved settings (UserSettings) of the running launch.</summary>
         protected static IUserSettings Settings => Mvx.IoCProvider.Resolve<IUserSettings>();
 

@@ -293,10 +293,7 @@ namespace Renroren.Tests
         [Fact]
         public void AFailedElectricityVendShowsTheRefundAndCloseGoesHome()
         {
-            lock (State.Sync)
-            {
-                State.Meters.Single(m => m.Number == "01234567890").VendFails = true;
-            }
+            EditApi(state => state.Meters.Single(m => m.Number == "01234567890").VendFails = true);
 
             Open("Prepaid electricity");
             ClickRow("Flat");

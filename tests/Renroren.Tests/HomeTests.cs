@@ -95,14 +95,6 @@ namespace Renroren.Tests
             WaitFor(() => Seen().OfType<TextView>().Any(view => view.ContentDescription == "Unread messages" && view.Text == count),
                 count + " unread messages shown");
         }
-
-        protected void EditApi(Action<ApiState> change)
-        {
-            lock (State.Sync)
-            {
-                change(State);
-            }
-        }
     }
 
     public class HomeTests : ShellTest

@@ -294,14 +294,6 @@ namespace Renroren.Tests
             return OnMainThread(() => page.Url);
         }
 
-        private void EditApi(System.Action<RenrorenApi.State.ApiState> change)
-        {
-            lock (State.Sync)
-            {
-                change(State);
-            }
-        }
-
         /// <summary>The shopping list's product check boxes shown, in order.</summary>
         private static CheckBox[] Boxes()
         {
