@@ -16,7 +16,8 @@ namespace Renroren.Validators
 
         public static bool IsValid(string cellNumber)
         {
-            return StripPunctuation(cellNumber).Length == 10;
+            var digits = StripPunctuation(cellNumber);
+            return digits != null && digits.Length == 10;
         }
     }
 }
