@@ -8,7 +8,7 @@ namespace Renroren.Validators
 
         public static bool FormatIsValid(string email)
         {
-            return EmailRegex.IsMatch(email) && email.Length <= 128;
+            return email != null && EmailRegex.IsMatch(email) && email.Length <= 128;
         }
     }
 }
