@@ -230,6 +230,11 @@ namespace Renroren.ViewModels
             try
             {
                 var scriptResponse = await GetScriptHistoryAsync().ConfigureAwait(false);
+                if (scriptResponse == null)
+                {
+                    IsBusy = false;
+                    return;
+                }
                 var patientModel = _dependentIndexOfPatient >= 0 ? scriptResponse.Dependants[_dependentIndexOfPatient] : scriptResponse.Patient;
 
                 var scriptDetail = patientModel.ScriptCurrent.FirstOrDefault(s => s.Prescription.ScriptNo == _scriptNumber);
@@ -287,7 +292,7 @@ namespace Renroren.ViewModels
                 };
                 if (_paymentMethodMedicalAid)
                 {
-                    var newMedDetailsObj = UpdateMedicalAidDetails(isForSelf, patientDetailsObject.MedicalAid);
+                    var newMedDetailsObj = UpdateMedicalAidDetails(!isForSelf, patientDetailsObject.MedicalAid);
                     scriptRequestObject.Script.MedicalAid = new MedicalAidDetails();
                     scriptRequestObject.Script.MedicalAid = newMedDetailsObj;
                 }
