@@ -156,6 +156,25 @@ namespace Renroren.Tests
         }
 
         [Fact]
+        public void AChildAddedOnMedicalAidGetsTheMembersMedicalAid()
+        {
+            ScriptProfile();
+            WaitForText("Medical aid: Discovery Health 123456789");
+            Click("Add a child");
+            Shown<EditDependantViewModel>();
+            Pick("Title", "Master");
+            Type("First name", "Musa");
+            Type("Last name", "Nkosi");
+            Type("SA ID no.", "1803125123089");
+            Click("Medical aid");
+            Click("Save");
+
+            WaitFor(() => State.Patients.Any(p => p.FirstName == "Musa"), "the child stored");
+            var aid = State.Patients.Single(p => p.FirstName == "Musa").MedicalAid;
+            Assert.Equal(("Discovery Health", "123456789"), (aid?.Name, aid?.Number));
+        }
+
+        [Fact]
         public void EditingAChildStoresItAndListsItBack()
         {
             ScriptProfile();

@@ -658,7 +658,9 @@ namespace Renroren.ViewModels
                 MedicalAidDetails medicalAid = null;
                 if (IsPaymentMethodMedicalAid)
                 {
-                    medicalAid = UpdateMedicalAidDetails(true);
+                    medicalAid = HasSameMedicalAid && _mainMemberHasMedicalAid
+                        ? _mainMemberDetails.Patient.PatientDetails.MedicalAid
+                        : UpdateMedicalAidDetails(true);
                 }
 
                 var dependantDetails = new RegisterDependantRequest()
