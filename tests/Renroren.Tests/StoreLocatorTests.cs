@@ -157,6 +157,27 @@ namespace Renroren.Tests
         }
 
         [Fact]
+        public void ScrollingAfterATextSearchAddsTheFollowingStores()
+        {
+            EditApi(state =>
+            {
+                for (var i = 0; i < 12; i++)
+                {
+                    state.Stores.Add(new Store { Id = 2001 + i, DisplayName = "Renroren Polokwane " + i, Town = "Polokwane", Latitude = -23.9, Longitude = 29.45 });
+                }
+            });
+
+            SignInToTheLocator();
+            Type(SearchField, "Polokwane");
+            Click("Search");
+            WaitFor(() => Rows(0).Length == 10, "the first page of stores");
+
+            OnMainThread(() => List(0).ScrollBy(0, 500));
+
+            WaitFor(() => Rows(0).Length == 12, "the second page of stores");
+        }
+
+        [Fact]
         public void TextSearchNeedsThreeCharactersAndTheNetwork()
         {
             CrossGeolocator.CurrentPosition = Gardens;

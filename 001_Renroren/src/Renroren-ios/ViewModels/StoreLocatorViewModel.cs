@@ -308,6 +308,10 @@ namespace Renroren.ViewModels
                     {
                         showGenericError();
                     }
+                    finally
+                    {
+                        IsBusy = false;
+                    }
                 }
             }
             
@@ -325,10 +329,10 @@ namespace Renroren.ViewModels
         {
             if (IncrementPageNumberEnabled)
             {
-                CurrentPageNumber += 1;
                 if (!_isSearching)
                 {
                     _isSearching = true;
+                    CurrentPageNumber += 1;
 
                     if (string.IsNullOrWhiteSpace(SearchCriteria))
                     {
