@@ -225,6 +225,10 @@ namespace Renroren.ViewModels.BillPayments
                         await GetUilityOrderConfirmationAsync();
                         return;
                     }
+                    else
+                    {
+                        ShowError("Technical error", "Please try again later.");
+                    }
                 }
                 else
                 {
@@ -699,18 +703,33 @@ namespace Renroren.ViewModels.BillPayments
                         EasypayNumber = NumberValue
                     }
                 };
-                var response = await _billPaymentsManager?.SaveBillDetailsAsync(request);
+                try
+                {
+                    var response = await _billPaymentsManager?.SaveBillDetailsAsync(request);
                 
-                IsBusy = false;
+                    IsBusy = false;
 
-                if (response.Code == "Success")
-                {
-                    await PayAnotherBillAsync();
+                    if (response?.Code == "Success")
+                    {
+                        await PayAnotherBillAsync();
+                    }
+                    else
+                    {
+                        ShowError("Technical error", "Please try again later.");
+                        return;
+                    }
                 }
-                else
+                catch (NotConnectedException)
                 {
-                    ShowError("Technical error", "Please try again later.");
-                    return;
+                    ShowNotConnectedWarning();
+                }
+                catch (Exception)
+                {
+                    ShowError("Connection error", "Please try again later.");
+                }
+                finally
+                {
+                    IsBusy = false;
                 }
             }
         }
