@@ -272,9 +272,11 @@ namespace Renroren.ViewModels.DonateCashback
         }
         bool AmountToDonateIsNotValid()
         {
-            decimal cashbackAvailableToDonate = decimal.Parse(CashbackAvailableToDonate.Split('R')[1], CultureInfo.InvariantCulture);
+            string[] availableParts = CashbackAvailableToDonate?.Split('R');
+            if (availableParts == null || availableParts.Length < 2 || !decimal.TryParse(availableParts[1], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal cashbackAvailableToDonate))
+                return false;
             AmountToDonateEntry = AmountToDonateEntry.Replace(",", ".");
-            if (decimal.Parse(AmountToDonateEntry, CultureInfo.InvariantCulture) <= cashbackAvailableToDonate)
+            if (decimal.TryParse(AmountToDonateEntry, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amountToDonate) && amountToDonate <= cashbackAvailableToDonate)
             {
                 return true;
             }
@@ -285,7 +287,7 @@ namespace Renroren.ViewModels.DonateCashback
         }
         bool AmountToDonateIsNotZeroValid()
         {
-            if (decimal.Parse(AmountToDonateEntry, CultureInfo.InvariantCulture) <= 0)
+            if (!decimal.TryParse(AmountToDonateEntry, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal amountToDonate) || amountToDonate <= 0)
             {
                 return false;
             }
