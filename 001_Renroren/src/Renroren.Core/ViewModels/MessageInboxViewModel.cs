@@ -179,7 +179,7 @@ namespace Renroren.ViewModels
                 if (!string.IsNullOrEmpty(notificationId))
                 {
 
-                    var _filteredList = AllMessages.Where(items => items.CategoryTitle.Contains(notificationId)).OrderByDescending(x => x.ReceivedDate).ToList();
+                    var _filteredList = AllMessages.Where(items => items.CategoryTitle != null && items.CategoryTitle.Contains(notificationId)).OrderByDescending(x => x.ReceivedDate).ToList();
                     MessageList = _filteredList;
                 }
                 else
