@@ -186,7 +186,7 @@ namespace Renroren.Managers
 
             if (result == null)
             {
-                await BlobCache.LocalMachine.InvalidateObject<AppOnlyDealsResponse>(CacheKey.AppOnlyDeals.ToString());
+                await BlobCache.LocalMachine.InvalidateObject<PromotionDetailsForSelectedPromoResponse>(promotionDetailsRequest.SelectedPromotionId);
             }
 
             return result;
