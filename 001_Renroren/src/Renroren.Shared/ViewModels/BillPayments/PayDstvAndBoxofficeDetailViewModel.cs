@@ -82,7 +82,7 @@ namespace Renroren.ViewModels.BillPayments
         }
         private bool AmountToPayIsNotZeroValid()
         {
-            if (decimal.Parse(AddAmountEntry, CultureInfo.InvariantCulture) <= decimal.Zero)
+            if (!decimal.TryParse(AddAmountEntry?.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var entered) || entered <= decimal.Zero)
             {
                 return false;
             }
@@ -90,7 +90,10 @@ namespace Renroren.ViewModels.BillPayments
         }
         private bool AmountToPayIsLessMiniAmount()
         {
-            var amount = decimal.Parse(AddAmountEntry, CultureInfo.InvariantCulture);
+            if (string.IsNullOrWhiteSpace(finalAmount) || !decimal.TryParse(AddAmountEntry?.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var amount))
+            {
+                return true;
+            }
             var min = decimal.Parse(finalAmount, CultureInfo.InvariantCulture);
             if (amount < min)
             {
