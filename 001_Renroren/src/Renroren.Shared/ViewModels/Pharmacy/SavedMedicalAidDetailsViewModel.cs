@@ -497,7 +497,7 @@ namespace Renroren.ViewModels
             var newmedicalAid = new MedicalAidDetails
             {
                 Name = MedicalAidSchemeName,
-                Code = MedicalAidSchemeName == SavedMedicalAidSchemeName ? _oldMedicalAidCode : null,
+                Code = MedicalAidSchemeName == _oldMedicalAidSchemeName ? _oldMedicalAidCode : null,
                 Number = MedicalAidSchemeNumber,
                 DependantCode = DependantCode ?? default(int),
             };
