@@ -671,7 +671,7 @@ namespace Renroren.ViewModels
                 medicalAid = UpdateMedicalAidDetails(false);
             }
 
-            var dob = DateTime.Parse(_customerDetails.DOB, System.Globalization.CultureInfo.InvariantCulture);
+            var dob = string.IsNullOrEmpty(_customerDetails.DOB) ? (DateTime?)null : DateTime.Parse(_customerDetails.DOB, System.Globalization.CultureInfo.InvariantCulture);
 
             var response = new PatientDetailsResponse
             {
@@ -688,7 +688,7 @@ namespace Renroren.ViewModels
                         ContactNumber = phoneNumber?.Number,
                         FirstName = _customerDetails.FirstName,
                         LastName = _customerDetails.LastName,
-                        DOB = dob.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
+                        DOB = dob?.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture) ?? string.Empty,
                         Gender = IsMale == true ? "M" : "F",
                         IdNumber = _customerDetails.IdNumber,
                         IsMyMedicinePatient = false,
