@@ -145,7 +145,7 @@ namespace Renroren.ViewModels
 					}
 
 					PointsActivity.AmountSpent = customerPointsStatement.AfricaAccount.TotalSpent.ParseDecimal();
-					PointsActivity.PointsBreakdown.Insert(1, new PointsEarnedViewModel(_logProvider, _navigationService)
+					PointsActivity.PointsBreakdown.Insert(Math.Min(1, PointsActivity.PointsBreakdown.Count), new PointsEarnedViewModel(_logProvider, _navigationService)
 					{
 						Name = "Partner Points",
 						Value = customerPointsStatement.AfricaAccount.PartnerPoints.Balance,
