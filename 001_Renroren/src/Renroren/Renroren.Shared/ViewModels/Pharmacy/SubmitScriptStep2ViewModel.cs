@@ -709,7 +709,14 @@ namespace Renroren.ViewModels
                         return null;
                     }
 
-                    PopulatePatientDetails(_patientResponse.Patient);
+                    if (IsScriptForMe)
+                    {
+                        PopulatePatientDetails(_patientResponse.Patient);
+                    }
+                    else
+                    {
+                        PopulateDependantDetails();
+                    }
 
                     _linkedMarconiId = _patientResponse.Patient.PatientIdentifier?.MarconiId;
 
