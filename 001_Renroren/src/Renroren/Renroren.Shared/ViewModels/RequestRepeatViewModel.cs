@@ -434,8 +434,8 @@ namespace Renroren.ViewModels
                     Address = PharmacyHelper.FormatAddressSummary(personalDetails.PhysicalAddress);
                 }
 
-                Allergies = _scriptHistory.Patient.Patient.PatientDetails.Allergies;
-                WillAcceptGenericSubstitutions = _scriptHistory.Patient.Patient.PatientDetails.AcceptGeneric;
+                Allergies = patient.Patient.PatientDetails.Allergies;
+                WillAcceptGenericSubstitutions = patient.Patient.PatientDetails.AcceptGeneric;
             }
         }
 
@@ -554,6 +554,8 @@ namespace Renroren.ViewModels
                         }
                     };
 
+                    var originalRepeatNumber = item.RepeatNumber;
+
                     // update the request for repeat data
                     foreach (var scriptLine in requestData.Script.ScriptLines)
                     {
@@ -568,7 +570,15 @@ namespace Renroren.ViewModels
                         }
                     }
 
-                    var response = await _pharmacyManager.RequestRepeatAsync(requestData);
+                    SubmitScriptResponse response;
+                    try
+                    {
+                        response = await _pharmacyManager.RequestRepeatAsync(requestData);
+                    }
+                    finally
+                    {
+                        item.RepeatNumber = originalRepeatNumber;
+                    }
                     IsBusy = false;
                     if (response.Code == "Success")
                     {
