@@ -83,7 +83,7 @@ namespace Renroren.ViewModels
             (_deletePhotoCommand = new MvxCommand(() => { Image = null; }));
 
         public IMvxCommand NextCommand => _nextCommand ??
-            (_nextCommand = new MvxCommand(NavigateToNextPage));
+            (_nextCommand = new MvxCommand(NavigateToNextPage, () => Image != null));
 
         private void NavigateToNextPage()
         {
