@@ -26,11 +26,13 @@ namespace Renroren.Tests
 
         private const string AtLeastOne = "At least one option must be selected.";
 
-        /// <summary>Registering opens the home shell twice (on signing in, then on a cleared stack); the second one stays.</summary>
+        /// <summary>Registering signs in, and signing in opens the home shell once.</summary>
         private void HomeShellAfterRegistering()
         {
-            WaitFor(() => Navigated.OfType<GlobalNavigationViewModel>().Count() == 2, "the home shell opened the second time");
             Shown<GlobalNavigationViewModel>();
+            WaitFor(() => Settings.IdNumber == null, "the registration's details cleared");
+            WaitForText("Hi ");
+            Assert.Single(Navigated.OfType<GlobalNavigationViewModel>());
         }
 
         [Fact]

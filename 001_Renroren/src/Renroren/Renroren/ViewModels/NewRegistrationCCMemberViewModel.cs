@@ -482,8 +482,6 @@ namespace Renroren.ViewModels
                         _userSettings.ClubCardNumber = null;
                         _userSettings.IdNumber = null;
 
-                        var bundle = new MvxBundle(new Dictionary<string, string> { ["__CLEAR_STACK__"] = string.Empty });
-                        await _navigationService.Navigate<GlobalNavigationViewModel>(bundle);
                         return;
                     }
 
