@@ -148,7 +148,7 @@ namespace Renroren.ViewModels
                         //get patient details
                         var rpsRequest = new RPSRequest()
                         {
-                            IsPrimary = _dependantIndex == 0,
+                            IsPrimary = _dependantIndex < 0,
                             PatientDetails = new PatientDetailsDTO()
                             {
                                 Title = patientRoot.Patient.PatientDetails.Title,
@@ -204,6 +204,16 @@ namespace Renroren.ViewModels
                 await _authenticationManager.Logout().ConfigureAwait(false);
                 var navigationParams = new MvxBundle(new Dictionary<string, string>() { { "__CLEAR_STACK__", string.Empty } });
                 await _navigationService.Navigate<StartViewModel>(navigationParams);
+            }
+            catch (NotConnectedException)
+            {
+                IsBusy = false;
+                ShowNotConnectedWarning();
+            }
+            catch (Exception)
+            {
+                IsBusy = false;
+                showGenericError();
             }
         }
 
