@@ -194,6 +194,9 @@ namespace Renroren.ViewModels
         {
             get
             {
+                if (PhysicalAddress == null)
+                    return string.Empty;
+
                 var address = new List<string> { PhysicalAddress.AddressLine1 };
 
                 if (!string.IsNullOrEmpty(PhysicalAddress.AddressLine2))
@@ -689,6 +692,7 @@ namespace Renroren.ViewModels
                             UpdateFieldEditing();
                             return;
                         }
+                        showGenericError();
 
                     }
                     else if (code == "200" || code == "0")
