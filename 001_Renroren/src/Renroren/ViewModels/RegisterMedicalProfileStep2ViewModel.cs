@@ -46,7 +46,7 @@ namespace Renroren.ViewModels
             set => SetProperty(ref _dependants, value);
         }
         
-        public int NumberOfDependants => Dependants.Count;
+        public int NumberOfDependants => Dependants?.Count ?? 0;
 
         public string DependantsTooltip => "Once registered for Online Script Management, please keep in mind that you can only view script information for children under 16 years of age.";
 
