@@ -150,6 +150,7 @@ namespace Renroren.ViewModels
                 {
                     IsBusy = false;
                     ex.ToString();
+                    ShowInfoMessage("Info", "Unable to add items to basket. Please try again.");
                 }
             }
             else
