@@ -229,10 +229,6 @@ namespace Renroren.ViewModels
                         _userSettings.DateOfBirth = null;
                         _userSettings.ClubCardNumber = null;
                         _userSettings.IdNumber = null;
-
-                        var clearStackBundle = new MvxBundle(new Dictionary<string, string> { { "__CLEAR_STACK__", string.Empty } });
-
-                        await _navigationService.Navigate<GlobalNavigationViewModel>(clearStackBundle);
                     }
                 }
                 catch (NotLoggedInException)
