@@ -683,8 +683,8 @@ namespace Renroren.ViewModels
 					await GetPharmacyDetailsAsync(_pharmacyId).ConfigureAwait(false);
 				}
 
-				Allergies = _scriptHistory.Patient.Patient.PatientDetails.Allergies;
-				AcceptsGenericSubstitutions = _scriptHistory.Patient.Patient.PatientDetails.AcceptGeneric;
+				Allergies = responseData.Patient.PatientDetails.Allergies;
+				AcceptsGenericSubstitutions = responseData.Patient.PatientDetails.AcceptGeneric;
 			}
 			_startupComplete = true;
         }
@@ -888,7 +888,7 @@ namespace Renroren.ViewModels
 
             if (IsPaymentMethodMedicalAid)
             {
-                var medObj = UpdateMedicalAidDetails(isForSelf, patientDetails.MedicalAid);
+                var medObj = UpdateMedicalAidDetails(!isForSelf, patientDetails.MedicalAid);
 
                 obj.Script.MedicalAid = new MedicalAidDetails();
                 obj.Script.MedicalAid = medObj;
@@ -918,7 +918,7 @@ namespace Renroren.ViewModels
 
             if (IsPaymentMethodMedicalAid )
             {
-                UpdateMedicalAidDetails(isForSelf, _patientDetails.Patient.PatientDetails.MedicalAid);
+                UpdateMedicalAidDetails(!isForSelf, _patientDetails.Patient.PatientDetails.MedicalAid);
             }
             
 
