@@ -1085,7 +1085,7 @@ namespace Renroren.ViewModels
                 try
                 {
 					//save address and pharmacy details
-					var dateOfBirth = Convert.ToDateTime(DateOfBirthFormatted);
+					var dateOfBirth = Convert.ToDateTime(DateOfBirthFormatted, CultureInfo.InvariantCulture);
 					var dateOfBirthFormatted = dateOfBirth.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 					var patientdata = new RegisterPatientRequest
 					{
