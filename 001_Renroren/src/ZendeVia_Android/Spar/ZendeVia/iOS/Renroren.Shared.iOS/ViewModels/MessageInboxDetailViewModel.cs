@@ -304,7 +304,7 @@ namespace Renroren.ViewModels
             else
             {
                 var filteredCategoryList = AllMessages
-                                             .Where(items => items.CategoryTitle.Contains(categoryName))
+                                             .Where(items => items.CategoryTitle != null && items.CategoryTitle.Contains(categoryName))
                                              .OrderByDescending(x => x.ReceivedDate)
                                              .ToList();
                 MessageList = filteredCategoryList;
