@@ -261,7 +261,7 @@ namespace Renroren.ViewModels
                                 ScriptNo = script.Prescription.ScriptNo.ToString(CultureInfo.InvariantCulture),
                                 ScriptType = script.Prescription.ScriptType
                             },
-                            ScriptLines = new[] { scriptLine },
+                            ScriptLines = new[] { CopyOf(scriptLine) },
                             Pharmacy = new SubmitScriptRequest.PharmacyIdentifier { StoreId = PreferredPharmacy.Id },
                             OrderNo = Guid.NewGuid().ToString()
                         }
@@ -290,7 +290,15 @@ namespace Renroren.ViewModels
                     tasksList.Add(scriptTask);
                 }
 
-                var results = await Task.WhenAll(tasksList);
+                try
+                {
+                    await Task.WhenAll(tasksList);
+                }
+                catch (Exception) when (tasksList.Any(t => t.Status == TaskStatus.RanToCompletion))
+                {
+                }
+
+                var results = tasksList.Where(t => t.Status == TaskStatus.RanToCompletion).Select(t => t.Result);
                 foreach (var result in results)
                 {
                     if (result.Code == SubmitScriptResponse.ErrorCode.Success)
@@ -368,6 +376,11 @@ namespace Renroren.ViewModels
             }
 
             return null;
+        }
+
+        private static T CopyOf<T>(T source)
+        {
+            return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
         }
 
         private void showGenericError()
