@@ -164,7 +164,7 @@ namespace Renroren.Droid.Views
             }
             catch (Exception e)
             {
-                e.ToString();
+                Log.Error("MyClubCardRewardsFragment", e.ToString());
             }
 
 
