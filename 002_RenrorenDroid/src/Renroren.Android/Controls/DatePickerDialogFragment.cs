@@ -17,6 +17,10 @@ namespace Renroren.Droid.Controls
         private DateTime _date;
         private static DateTime _unixEpoc = new DateTime(1970, 1, 1);
 
+        public DatePickerDialogFragment()
+        {
+        }
+
         public DatePickerDialogFragment(Context context, DateTime date, DatePickerDialog.IOnDateSetListener listener)
         {
             this._date = date;
@@ -36,7 +40,7 @@ namespace Renroren.Droid.Controls
             }
 
 
-            var dspd = new DatePickerDialog(this._context, this._listener, this._date.Year,
+            var dspd = new DatePickerDialog(this._context ?? this.Activity, this._listener, this._date.Year,
             											this._date.Month - 1, this._date.Day);
 
             dspd.DatePicker.MinDate = ConvertToUnixTime(minimumDate);
