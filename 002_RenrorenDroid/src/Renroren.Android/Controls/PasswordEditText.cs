@@ -153,7 +153,7 @@ namespace Renroren.Droid.Controls
 
             Rect bounds = showPasswordDrawable.Bounds;
             int x = (int)e.GetX();
-            int hitboxEnd = isRightToLeft ? Left + bounds.Width() + ExtraTappableArea : Right - bounds.Width() - ExtraTappableArea;
+            int hitboxEnd = isRightToLeft ? bounds.Width() + ExtraTappableArea : Width - bounds.Width() - ExtraTappableArea;
 
             switch (e.Action)
             {
