@@ -37,11 +37,11 @@ namespace Renroren.Droid.Controls
         {
             if ((int)Build.VERSION.SdkInt >= 24)
             {
-                base.SetText(Html.FromHtml(text.ToString()), type);
+                base.SetText(Html.FromHtml(text?.ToString() ?? string.Empty), type);
             }
             else
             {
-                base.SetText(Html.FromHtml(text.ToString()), type);
+                base.SetText(Html.FromHtml(text?.ToString() ?? string.Empty), type);
             }
         }
     }
