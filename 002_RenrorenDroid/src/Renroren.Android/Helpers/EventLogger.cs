@@ -55,7 +55,15 @@ namespace Renroren.Droid.Helpers
             // Get the MainApplication and the GoogleAnalyticsTracker within, whence this method was called
             var currentActivity = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity;
             var mainApplication = currentActivity?.Application as MainApplication;
+            if (mainApplication == null)
+            {
+                return;
+            }
             Tracker tracker = mainApplication.GoogleAnalyticsTracker;
+            if (tracker == null)
+            {
+                return;
+            }
             var deviceToken = mainApplication.GetSharedPreferences(mainApplication.PackageName, FileCreationMode.Private).GetString("FIREBASE_TOKEN", null);
             using (HitBuilders.EventBuilder eventBuilder = new HitBuilders.EventBuilder())
             {
