@@ -286,8 +286,9 @@ namespace Renroren.Tests
             ClickRow("Flat");
             AmountsRefused("Pay",
                 (null, "Please enter amount"),
-                ("-5", "Please enter valid amount"),
-                ("ten", "Please enter valid amount"));
+                ("0", "Please enter valid amount"),
+                ("-5", "Please enter amount"),
+                ("ten", "Please enter amount"));
         }
 
         [Fact]
