@@ -225,7 +225,7 @@ namespace Renroren.Tests
             AmountsRefused("Pay",
                 (null, "Please enter amount"),
                 ("0", "Please enter valid amount"),
-                ("R20", "Please enter valid amount"));
+                ("R20", "Please enter amount"));
         }
 
         [Fact]
