@@ -135,7 +135,13 @@ namespace Renroren.Droid.Views.DonateCashback
             public override async void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
                 var viewHolder = holder as DonateCashbackRecyclerViewHolder;
-                var charityImageBarcode = await ImageDownloadHelper.GetObjectFromDatabase(charityList[position].CharityLogo);
+                var boundLogo = charityList[position].CharityLogo;
+                viewHolder.BoundLogo = boundLogo;
+                var charityImageBarcode = await ImageDownloadHelper.GetObjectFromDatabase(boundLogo);
+                if (viewHolder.BoundLogo != boundLogo)
+                {
+                    return;
+                }
                 if (charityImageBarcode != null)
                 {
                     var charityImage = BitmapFactory.DecodeByteArray(charityImageBarcode, 0, charityImageBarcode.Length);
@@ -180,7 +186,10 @@ namespace Renroren.Droid.Views.DonateCashback
                             var cachedData = JsonConvert.DeserializeObject<byte[]>(item.CharityImageBarcode);
                             var cachedImage = BitmapFactory.DecodeByteArray(cachedData, 0, cachedData.Length);
 
-                            item_holder.charityImage.SetImageBitmap(cachedImage);
+                            if (item_holder.BoundLogo == item.CharityLogo)
+                            {
+                                item_holder.charityImage.SetImageBitmap(cachedImage);
+                            }
                         }
                     });
                 }
@@ -228,6 +237,7 @@ namespace Renroren.Droid.Views.DonateCashback
         public class DonateCashbackRecyclerViewHolder : RecyclerView.ViewHolder
         {
             public ImageView charityImage { get; set; }
+            public string BoundLogo { get; set; }
             public RenrorenTextView charityTitle { get; set; }
             public RenrorenTextView charityDescription { get; set; }
 
