@@ -85,7 +85,7 @@ namespace Renroren.Droid.CloudMessaging
 
             intent.AddFlags(ActivityFlags.ClearTop);
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this, NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, count, intent, PendingIntentFlags.OneShot);
 
             var bigTextStyle = new NotificationCompat.BigTextStyle();
             bigTextStyle.BigText(messageBody);
