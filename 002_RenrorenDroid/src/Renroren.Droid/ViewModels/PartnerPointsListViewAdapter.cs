@@ -48,7 +48,8 @@ namespace Renroren.Droid.Views
             if (data != null)
             {
                 Bitmap myImg = BitmapFactory.DecodeByteArray(data, 0, data.Length);
-                vh.Image.SetImageBitmap(myImg);
+                if (vh.AdapterPosition == position)
+                    vh.Image.SetImageBitmap(myImg);
             }
             else
             {
@@ -88,7 +89,8 @@ namespace Renroren.Droid.Views
                             var byteAry = productListItem.PartnerLogoImageBarcode;
                             var bytes = JsonConvert.DeserializeObject<byte[]>(byteAry);
                             Bitmap myImg = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
-                            currentPartnerPointsViewHolder.Image.SetImageBitmap(myImg);
+                            if (currentPartnerPointsViewHolder.AdapterPosition == position)
+                                currentPartnerPointsViewHolder.Image.SetImageBitmap(myImg);
                         }
                     }
                 });
