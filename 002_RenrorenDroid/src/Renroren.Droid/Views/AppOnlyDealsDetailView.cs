@@ -163,6 +163,8 @@ namespace Renroren.Droid.Views
 
                     var gridView = FindViewById<Android.Support.V7.Widget.RecyclerView>(Resource.Id.productItemsRecycleView);
 
+                    if (_itemDecoration != null)
+                        gridView.RemoveItemDecoration(_itemDecoration);
                     _itemDecoration = new SimpleDividerItemDecoration(this);
                     gridView.AddItemDecoration(_itemDecoration, 0);
                     appOnlyDealsDetailsListAdapter = new AppOnlyDealsDetailsListViewAdapter(this, ViewModel, listViewItemCounter);
@@ -172,9 +174,8 @@ namespace Renroren.Droid.Views
                     PromotionNameTitle.Text = PromotionNameTitle.Text;
                     PromotionNameDetail.Text = PromotionNameDetail.Text;
 
-                    loadDealToClubCard.Click += delegate {
-                        ViewModel.LoadDealToClubCardCommand.Execute();
-                            };
+                    loadDealToClubCard.Click -= OnLoadDealToClubCardClick;
+                    loadDealToClubCard.Click += OnLoadDealToClubCardClick;
                 }
                 else
                 {
@@ -182,6 +183,10 @@ namespace Renroren.Droid.Views
                     return;
                 }
             }
+        }
+        private void OnLoadDealToClubCardClick(object sender, EventArgs e)
+        {
+            ViewModel.LoadDealToClubCardCommand.Execute();
         }
         private Boolean CheckNetworkConnectivity()
         {
@@ -304,6 +309,8 @@ namespace Renroren.Droid.Views
                     if (!String.IsNullOrEmpty(_viewModel.PromotionItemsList[newPosition].ProductImageUrl))
                     {
                         byte[] imgValue = await Renroren.Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition].ProductImageUrl);
+                        if (itemView.AdapterPosition != position)
+                            return;
                         if (imgValue != null)
                         {
                             var arrBitMap = BitmapFactory.DecodeByteArray(imgValue, 0, imgValue.Length);
@@ -333,6 +340,8 @@ namespace Renroren.Droid.Views
                         if (!String.IsNullOrEmpty(_viewModel.PromotionItemsList[newPosition + 1].ProductImageUrl))
                         {
                             byte[] imgValue = await Renroren.Helpers.ImageDownloadHelper.GetObjectFromDatabase(_viewModel.PromotionItemsList[newPosition + 1].ProductImageUrl);
+                            if (itemView.AdapterPosition != position)
+                                return;
                             if (imgValue != null)
                             {
                                 var arrBitMap = BitmapFactory.DecodeByteArray(imgValue, 0, imgValue.Length);
