@@ -322,6 +322,11 @@ namespace Renroren.Droid.Views
                     {
                         var PromotionImageByteArray = await ImageDownloadHelper.GetObjectFromDatabase(_viewModel.UnregisteredDealsList[newPosition].PromotionImageUrl);
 
+                        if (holder.AdapterPosition != position)
+                        {
+                            return;
+                        }
+
                         if (PromotionImageByteArray != null)
                         {
                             Bitmap bitmap = BitmapFactory.DecodeByteArray(PromotionImageByteArray, 0, PromotionImageByteArray.Length);
@@ -346,6 +351,11 @@ namespace Renroren.Droid.Views
                 {
                     var PromotionStickerImageByteArray = await ImageDownloadHelper.GetObjectFromDatabase(_viewModel.UnregisteredDealsList[newPosition].PromotionStickerURL);
 
+                    if (holder.AdapterPosition != position)
+                    {
+                        return;
+                    }
+
                     if (PromotionStickerImageByteArray != null)
                     {
                         Bitmap bitmap = BitmapFactory.DecodeByteArray(PromotionStickerImageByteArray, 0, PromotionStickerImageByteArray.Length);
@@ -364,11 +374,16 @@ namespace Renroren.Droid.Views
                     contentView.PromotionOfferImage.SetImageResource(Resource.Drawable.placeholder_product_img);
                 }
 
-                contentView.LoadDealsToClubCardButton.Click += (sender, args) =>
+                if (contentView.LoadDealClickHandler != null)
+                {
+                    contentView.LoadDealsToClubCardButton.Click -= contentView.LoadDealClickHandler;
+                }
+                contentView.LoadDealClickHandler = (sender, args) =>
                 {
                     _viewModel.SelectedDealObject = _viewModel.UnregisteredDealsList[newPosition];
                     _viewModel.LoadDealToClubCardCommand.Execute();
                 };
+                contentView.LoadDealsToClubCardButton.Click += contentView.LoadDealClickHandler;
             }
         }
 
@@ -511,6 +526,7 @@ namespace Renroren.Droid.Views
         public Button LoadDealsToClubCardButton { get; set; }
         public RelativeLayout LoadedDealsLayout { get; set; }
         public RenrorenTextView PromotionDate { get; set; }
+        public EventHandler LoadDealClickHandler { get; set; }
         public AppOnlyDealsViewHolder(View itemview,System.Action<int> listener)
         : base(itemview)
         {
