@@ -43,6 +43,8 @@ namespace Renroren.Droid.Views.BabyClub
 
             AddChildBtnInit();
             SetupView();
+            SpinnerInit();
+            DobOrExcpectedDateInit();
         }
 
         private void SpinnerInit()
@@ -78,6 +80,8 @@ namespace Renroren.Droid.Views.BabyClub
 
         private void DobOrExcpectedDateInit()
         {
+            if (_dateSelect != null && _dateSelectClickHandler != null)
+                _dateSelect.Click -= _dateSelectClickHandler;
             _dateSelect = FindViewById<EditText>(Resource.Id.dateSelect);
             _dateSelectClickHandler = (object sender, EventArgs args) =>
             {
@@ -175,10 +179,15 @@ namespace Renroren.Droid.Views.BabyClub
                 }
 
 
-                viewHolder.BtnRemoveChild.Click += (object o, EventArgs e) =>
+                if (viewHolder.RemoveChildClickHandler != null)
+                    viewHolder.BtnRemoveChild.Click -= viewHolder.RemoveChildClickHandler;
+                viewHolder.RemoveChildClickHandler = (object o, EventArgs e) =>
                 {
+                    int currentPosition = viewHolder.AdapterPosition;
+                    if (currentPosition == RecyclerView.NoPosition)
+                        return;
 
-                    addChildData.Remove(addChildData[position]);
+                    addChildData.Remove(addChildData[currentPosition]);
                     int childnumberEntity = 0;
                     foreach (AddChildModel entity in addChildData)
                     {
@@ -186,8 +195,9 @@ namespace Renroren.Droid.Views.BabyClub
                     }
                     viewHolder.ChildNumberText.Text = childnumberEntity.ToString() == null ? "" : childnumberEntity.ToString();
 
-                    NotifyItemRemoved(position);
+                    NotifyItemRemoved(currentPosition);
                 };
+                viewHolder.BtnRemoveChild.Click += viewHolder.RemoveChildClickHandler;
 
             }
 
@@ -203,6 +213,7 @@ namespace Renroren.Droid.Views.BabyClub
         {
             public Controls.RenrorenTextView BtnRemoveChild { get; set; }
             public Controls.RenrorenTextView ChildNumberText { get; set; }
+            public EventHandler RemoveChildClickHandler { get; set; }
            
 
             public AddChildRecyclerViewHolder(View itemview)
