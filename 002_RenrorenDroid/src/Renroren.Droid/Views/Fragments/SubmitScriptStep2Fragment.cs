@@ -98,6 +98,8 @@ namespace Renroren.Droid.Views
         {
             if (_dependantSelect != null)
                 _dependantSelect.Click -= _dependantEditTextClickHandler;
+            _dependantSelect = null;
+            _areDependantsLoaded = false;
             base.OnDestroyView();
         }
 
@@ -151,7 +153,7 @@ namespace Renroren.Droid.Views
             //Only configure once
             if (_dependantSelect == null)
             {
-                _dependantSelect = view.FindViewById<EditText>(Resource.Id.editText3);
+                _dependantSelect = _dependantInputEditText;
                 _dependantSelect.Click += _dependantEditTextClickHandler;
             }
         }
