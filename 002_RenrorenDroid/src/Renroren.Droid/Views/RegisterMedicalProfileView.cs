@@ -37,7 +37,7 @@ namespace Renroren.Droid.Views
         public void OnBackPressed()
         {
             var current = this.SupportFragmentManager.Fragments[0];
-            if(current.Equals(typeof(RegisterMedicalProfileStep1Fragment)))
+            if(current is RegisterMedicalProfileStep1Fragment)
             {
                 var step = ((RegisterMedicalProfileStep1Fragment)current);
                 if(step.ViewModel.AreAnyTooltipsVisible)
@@ -49,7 +49,7 @@ namespace Renroren.Droid.Views
                     ViewModel.CloseViewCommand.Execute();
                 }
             }
-            else if (current.Equals(typeof(RegisterMedicalProfileStep2Fragment)))
+            else if (current is RegisterMedicalProfileStep2Fragment)
             {
                 var step = ((RegisterMedicalProfileStep2Fragment)current);
                 if (step.ViewModel.IsDependantsTooltipVisible)
@@ -58,12 +58,12 @@ namespace Renroren.Droid.Views
                 }
                 else
                 {
-                    OnBackPressed();
+                    base.OnBackPressed();
                 }
             }
             else
             {
-                OnBackPressed();
+                base.OnBackPressed();
             }
         }
     }
