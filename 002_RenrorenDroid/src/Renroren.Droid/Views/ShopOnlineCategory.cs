@@ -115,7 +115,12 @@ namespace Renroren.Droid.Views
         {
             ShoppingCategoryViewHolder vh = holder as ShoppingCategoryViewHolder;
             vh.CategoryName.Text = shoppingCategoryListItem[position].CategoryName;
+            vh.CategoryImage.SetImageDrawable(null);
             var bytes = await ImageDownloadHelper.GetObjectFromDatabase(shoppingCategoryListItem[position].CategoryName);//Get Image From DB (If Possible)
+            if (vh.AdapterPosition != position)
+            {
+                return;
+            }
             if (bytes != null)
             {
                 Bitmap bitmap = BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length);
@@ -162,7 +167,10 @@ namespace Renroren.Droid.Views
                     {
                         var dataFromSerializedString = JsonConvert.DeserializeObject<byte[]>(shoppingCategoryItem.CategoryLogoImageBarcode);
                         Bitmap bmp = BitmapFactory.DecodeByteArray(dataFromSerializedString, 0, dataFromSerializedString.Length);
-                        vh.CategoryImage.SetImageBitmap(bmp);
+                        if (vh.AdapterPosition == position)
+                        {
+                            vh.CategoryImage.SetImageBitmap(bmp);
+                        }
                     }
                 });
 
