@@ -155,6 +155,7 @@ namespace Renroren.Droid.Views
                     using (var ms = new System.IO.MemoryStream())
                     {
                         var bitmap = Android.Graphics.BitmapFactory.DecodeFile(GetActualPathFromFile(selectedImage));
+                        if (bitmap == null) return;
                         bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 50, ms);
 
                         var bmpBytes = ms.ToArray();
@@ -188,8 +189,10 @@ namespace Renroren.Droid.Views
                 else if (isDownloadsDocument(uri))
                 {
                     var id = DocumentsContract.GetDocumentId(uri);
+                    long downloadId;
+                    if (!long.TryParse(id, out downloadId)) return null;
                     var contentUri = ContentUris.WithAppendedId(
-                        Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                        Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
                     return getDataColumn(Context, contentUri, null, null);
                 }
 
@@ -310,7 +313,7 @@ namespace Renroren.Droid.Views
             {
                 if (cursor == null) return path;
                 var columnIndex = cursor.GetColumnIndexOrThrow(MediaStore.Images.Media.InterfaceConsts.Data);
-                cursor.MoveToFirst();
+                if (!cursor.MoveToFirst()) return path;
                 path = cursor.GetString(columnIndex);
             }
 
