@@ -110,6 +110,8 @@ namespace Renroren.Droid.Views
         {
             if (webview.CanGoBack())
                 webview.GoBack();
+            else
+                base.OnBackPressed();
         }
         protected override void OnResume()
         {
