@@ -194,15 +194,24 @@ namespace Renroren.Droid.Views
                 itemView.RecommendedByRenrorenText.Visibility = ViewStates.Gone;
             }
 
-            itemView.ProductCheckBox.Click += delegate {
+            if (itemView.CheckBoxClickHandler != null)
+                itemView.ProductCheckBox.Click -= itemView.CheckBoxClickHandler;
+
+            itemView.CheckBoxClickHandler = delegate {
 
                 if (itemView.ProductCheckBox.Checked)
                     productItemObject[newPosition].AddedToCart = true;
                 else
                     productItemObject[newPosition].AddedToCart = false;
             };
+            itemView.ProductCheckBox.Click += itemView.CheckBoxClickHandler;
 
-            byte[] imageData = await ImageDownloadHelper.GetObjectFromDatabase(productItemObject[newPosition].ProductName);
+            ProductListItem boundItem = productItemObject[newPosition];
+            itemView.BoundItem = boundItem;
+            byte[] imageData = await ImageDownloadHelper.GetObjectFromDatabase(boundItem.ProductName);
+
+            if (itemView.BoundItem != boundItem)
+                return;
 
 
             if (imageData != null)
@@ -256,7 +265,8 @@ namespace Renroren.Droid.Views
 
                         Bitmap bmp = BitmapFactory.DecodeByteArray(list, 0, list.Length);
                         // Set the image within the view holder
-                        currentHolder.ProductImage.SetImageBitmap(bmp);
+                        if (currentHolder.BoundItem == productListItem)
+                            currentHolder.ProductImage.SetImageBitmap(bmp);
                     }
                 });
             }
@@ -324,6 +334,9 @@ namespace Renroren.Droid.Views
 
         public ImageView RecommendedByRenrorenImage { get; set; }
         public RenrorenTextView RecommendedByRenrorenText { get; set; }
+
+        public EventHandler CheckBoxClickHandler { get; set; }
+        public ProductListItem BoundItem { get; set; }
 
         public ProductsListItemViewHolder(View itemview, Action<int> listener) : base(itemview)
         {
