@@ -45,6 +45,8 @@ namespace Renroren.Droid.Views
 
             _token = _messenger.SubscribeOnMainThread<RefreshShoppingListDetailView>(OnRefreshView);
 
+            BindableHud = new BindableHud(this);
+
             var set = this.CreateBindingSet<ShoppingListDetailView, ShoppingListDetailViewModel>();
             set.Bind(BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Apply();
