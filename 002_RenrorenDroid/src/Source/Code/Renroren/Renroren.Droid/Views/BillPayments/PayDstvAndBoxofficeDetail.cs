@@ -83,12 +83,14 @@ namespace Renroren.Droid.Views.BillPayments
         String regex = "[-+]?[0-9]+((\\.[0-9]{0," + 1 + "})?)||(\\.)?";
         public DecimalFilter(int digitsAfterZero)
         {
-            regex = "[-+]?^[0-9]+(.[0-9]{0,"+ (digitsAfterZero - 1) + "})?$";
+            regex = "^[-+]?[0-9]+([.,][0-9]{0,"+ digitsAfterZero + "})?$";
 
         }
         public  Java.Lang.ICharSequence FilterFormatted(Java.Lang.ICharSequence source, int start, int end, ISpanned dest, int dstart, int dend)
         {
-            if (Regex.IsMatch(dest.ToString(), regex) || dest.ToString().Equals(""))
+            string destText = dest.ToString();
+            string result = destText.Substring(0, dstart) + source.ToString().Substring(start, end - start) + destText.Substring(dend);
+            if (Regex.IsMatch(result, regex) || result.Equals(""))
                 return new Java.Lang.String(source.ToString());
 
             return new Java.Lang.String("");
