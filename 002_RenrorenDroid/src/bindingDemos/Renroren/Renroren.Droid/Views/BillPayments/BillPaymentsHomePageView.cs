@@ -129,8 +129,14 @@ namespace Renroren.Droid.Views.BillPayments
             {
 
                 var viewHolder = holder as BillPaymentRecyclerViewHolder;
+                var bindTag = position.ToString();
+                viewHolder.BillPaymentImage.Tag = bindTag;
 
                 var image = await ImageDownloadHelper.GetObjectFromDatabase(_billPaymentList[position].ImageUrl);
+                if (viewHolder.BillPaymentImage.Tag?.ToString() != bindTag)
+                {
+                    return;
+                }
                 if(image != null)
                 {
                     var bitmapImage = BitmapFactory.DecodeByteArray(image, 0, image.Length);
@@ -184,7 +190,10 @@ namespace Renroren.Droid.Views.BillPayments
                             {
                                 byte[] bitmapData = JsonConvert.DeserializeObject<byte[]>(item.BillPaymentImageBarcode);
                                 var bitmapImage = BitmapFactory.DecodeByteArray(bitmapData, 0, bitmapData.Length);
-                                viewHolder.BillPaymentImage.SetImageBitmap(bitmapImage);
+                                if (viewHolder.BillPaymentImage.Tag?.ToString() == position.ToString())
+                                {
+                                    viewHolder.BillPaymentImage.SetImageBitmap(bitmapImage);
+                                }
                             }
                         }
                     });
