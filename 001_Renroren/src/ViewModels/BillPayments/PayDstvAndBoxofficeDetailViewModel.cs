@@ -78,7 +78,7 @@ namespace Renroren.ViewModels.BillPayments
         {
             Validator.AddRequiredRule(() => AddAmountEntry, "Please enter amount");
             Validator.AddRule(() => AddAmountEntry, () => RuleResult.Assert(AmountToPayIsNotZeroValid(), "Please enter valid amount"));
-            Validator.AddRule(() => AddAmountEntry, () => RuleResult.Assert(AmountToPayIsLessMiniAmount(), "Please enter the amount greater than Minimum Amount"));
+            Validator.AddRule(() => AddAmountEntry, () => RuleResult.Assert(AmountToPayIsAtLeastMinAmount(), "Please enter the amount greater than Minimum Amount"));
         }
         private bool AmountToPayIsNotZeroValid()
         {
@@ -88,7 +88,7 @@ namespace Renroren.ViewModels.BillPayments
             }
             return true;
         }
-        private bool AmountToPayIsLessMiniAmount()
+        private bool AmountToPayIsAtLeastMinAmount()
         {
             if (string.IsNullOrWhiteSpace(finalAmount) || !decimal.TryParse(AddAmountEntry?.Replace(",", "."), NumberStyles.Number, CultureInfo.InvariantCulture, out var amount))
             {

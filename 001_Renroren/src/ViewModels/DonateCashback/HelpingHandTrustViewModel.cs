@@ -270,7 +270,7 @@ namespace Renroren.ViewModels.DonateCashback
                 }
             }
         }
-        bool AmountToDonateIsNotValid()
+        bool AmountToDonateIsCoveredByCashback()
         {
             string[] availableParts = CashbackAvailableToDonate?.Split('R');
             if (availableParts == null || availableParts.Length < 2 || !decimal.TryParse(availableParts[1], NumberStyles.Number, CultureInfo.InvariantCulture, out decimal cashbackAvailableToDonate))
@@ -334,7 +334,7 @@ namespace Renroren.ViewModels.DonateCashback
                 Validator.AddRequiredRule(() => AmountToDonateEntry, "Please enter cashback value");
                 Validator.AddRule(() => AmountToDonateEntry,
                  () =>
-                 RuleResult.Assert((AmountToDonateEntry.Length > 0) && AmountToDonateIsNotValid(), "Insufficient cashback available"));
+                 RuleResult.Assert((AmountToDonateEntry.Length > 0) && AmountToDonateIsCoveredByCashback(), "Insufficient cashback available"));
                 Validator.AddRule(() => AmountToDonateEntry,
                  () =>
                  RuleResult.Assert(AmountToDonateIsNotZeroValid(), "Please enter valid cashback value"));                
