@@ -220,6 +220,8 @@ namespace Renroren.Tests
             SeesError("No internet connectivity", "Please check if your mobile data is switched on or you are connected to a Wi-Fi network.");
             Connectivity.NetworkAccess = NetworkAccess.Internet;
 
+            var bills = Shown<PayBillsViewModel>();
+            WaitFor(() => bills.BillDetailsCommand.CanExecute(0), "the offline lookup finished");
             ClickRow("Cape Town rates");
             Assert.Equal("City of Cape Town", Details("Min Amount")["Vendor Name"]);
             AmountsRefused("Pay",
