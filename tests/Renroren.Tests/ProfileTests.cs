@@ -137,6 +137,8 @@ namespace Renroren.Tests
         {
             // Without a fingerprint reader the fingerprint switch is hidden.
             SignIn();
+            var signIns = Application.Context.GetSharedPreferences("UserInfo", Android.Content.FileCreationMode.Private);
+            WaitFor(() => !string.IsNullOrEmpty(signIns.GetString(SeededEmail, null)), "the sign-in screen keeping the password");
             SelectTab<MoreMenuViewModel>(4);
             OpenSettings();
             Assert.True(Switch(ShakeSwitch).Checked);
