@@ -18,8 +18,6 @@ namespace Java.Lang
 
         public IntPtr Handle { get; private set; }
 
-        public static implicit operator Object(string value) => value == null ? null : new String(value);
-
         public bool IsDisposed { get; private set; }
 
         public void Dispose()

@@ -129,11 +129,9 @@ namespace Renroren.Droid.Views.BillPayments
             {
 
                 var viewHolder = holder as BillPaymentRecyclerViewHolder;
-                var bindTag = position.ToString();
-                viewHolder.BillPaymentImage.Tag = bindTag;
 
                 var image = await ImageDownloadHelper.GetObjectFromDatabase(_billPaymentList[position].ImageUrl);
-                if (viewHolder.BillPaymentImage.Tag?.ToString() != bindTag)
+                if (viewHolder.AdapterPosition != position)
                 {
                     return;
                 }
@@ -190,7 +188,7 @@ namespace Renroren.Droid.Views.BillPayments
                             {
                                 byte[] bitmapData = JsonConvert.DeserializeObject<byte[]>(item.BillPaymentImageBarcode);
                                 var bitmapImage = BitmapFactory.DecodeByteArray(bitmapData, 0, bitmapData.Length);
-                                if (viewHolder.BillPaymentImage.Tag?.ToString() == position.ToString())
+                                if (viewHolder.AdapterPosition == position)
                                 {
                                     viewHolder.BillPaymentImage.SetImageBitmap(bitmapImage);
                                 }

@@ -135,10 +135,8 @@ namespace Renroren.Droid.Views.DonateCashback
             public override async void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
             {
                 var viewHolder = holder as DonateCashbackRecyclerViewHolder;
-                var boundLogo = charityList[position].CharityLogo;
-                viewHolder.BoundLogo = boundLogo;
-                var charityImageBarcode = await ImageDownloadHelper.GetObjectFromDatabase(boundLogo);
-                if (viewHolder.BoundLogo != boundLogo)
+                var charityImageBarcode = await ImageDownloadHelper.GetObjectFromDatabase(charityList[position].CharityLogo);
+                if (viewHolder.AdapterPosition != position)
                 {
                     return;
                 }
@@ -186,7 +184,7 @@ namespace Renroren.Droid.Views.DonateCashback
                             var cachedData = JsonConvert.DeserializeObject<byte[]>(item.CharityImageBarcode);
                             var cachedImage = BitmapFactory.DecodeByteArray(cachedData, 0, cachedData.Length);
 
-                            if (item_holder.BoundLogo == item.CharityLogo)
+                            if (item_holder.AdapterPosition == position)
                             {
                                 item_holder.charityImage.SetImageBitmap(cachedImage);
                             }
@@ -237,7 +235,6 @@ namespace Renroren.Droid.Views.DonateCashback
         public class DonateCashbackRecyclerViewHolder : RecyclerView.ViewHolder
         {
             public ImageView charityImage { get; set; }
-            public string BoundLogo { get; set; }
             public RenrorenTextView charityTitle { get; set; }
             public RenrorenTextView charityDescription { get; set; }
 
