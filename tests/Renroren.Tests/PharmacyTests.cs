@@ -8,6 +8,7 @@ using Plugin.Media;
 using Renroren.Enumerations;
 using Renroren.Droid.Views;
 using Renroren.ViewModels;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace Renroren.Tests
@@ -223,6 +224,16 @@ namespace Renroren.Tests
             Type("Medical aid scheme", "Bonitas");
             Type("Scheme number", "987654321");
             Type("Dependant code", "2");
+
+            // A failed submission keeps the form, its fields and photos, under the error.
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            Click("Submit");
+            Shown<PharmacyErrorViewModel>();
+            Device.Back();
+            Shown<SavedMedicalAidDetailsViewModel>();
+            WaitForText("Bonitas", "987654321");
+            Assert.NotNull(CardPhoto("Back of card"));
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
             Click("Submit");
 
             Shown<ScriptProfileViewModel>();

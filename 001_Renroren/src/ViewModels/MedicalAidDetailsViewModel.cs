@@ -424,10 +424,10 @@ namespace Renroren.ViewModels
             {
                 try
                 {
-                    await _navigationService.Close(this);
-                    
                     var data = CreateRequest();
                     await _pharmacyManager.SubmitMedicalAidAsync(data);
+
+                    await _navigationService.Close(this);
                 }
                 catch (Exception)
                 {

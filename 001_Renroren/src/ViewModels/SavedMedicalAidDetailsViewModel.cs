@@ -442,10 +442,10 @@ namespace Renroren.ViewModels
             {
                 try
                 {
-                    await _navigationService.Close(this);
-
                     var request = CreateRequest();
                     await _pharmacyManager.SubmitMedicalAidAsync(request);
+
+                    await _navigationService.Close(this);
                 }
                 catch(Exception)
                 {
