@@ -84,6 +84,7 @@ namespace Renroren.Droid.Views
             _titleInputEditText = FindViewById<TextInputEditText>(Resource.Id.title_select);
             _titleInputEditText.SetHint(Resource.String.title_select_label);
 
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<EditDependantView, EditDependantViewModel>();
             set.Bind(this.BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Bind(this).For(b => b.AreTitlesLoaded).To(vm => vm.AreTitlesLoaded).Mode(MvvmCross.Binding.MvxBindingMode.OneWay);
@@ -214,6 +215,7 @@ namespace Renroren.Droid.Views
 
         void Bind()
         {
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<RequestMultipleRepeatsView, RequestMultipleRepeatsViewModel>();
             set.Bind(this.BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Apply();

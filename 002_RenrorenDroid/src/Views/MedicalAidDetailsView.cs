@@ -37,6 +37,7 @@ namespace Renroren.Droid.Views
             RequestWindowFeature(WindowFeatures.NoTitle);
             SetContentView(Resource.Layout.MedicalAidDetailsView);
 
+            BindableHud = new BindableHud(this);
             var bindingSet = this.CreateBindingSet<MedicalAidDetailsView, MedicalAidDetailsViewModel>();
             bindingSet.Bind(BindableHud)
                       .For(x => x.Visible)

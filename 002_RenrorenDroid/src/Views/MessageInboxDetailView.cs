@@ -65,6 +65,7 @@ namespace Renroren.Droid.Views
 
 
             _scrollView.Visibility = ViewStates.Invisible;
+            BindableHud = new BindableHud(this);
             var bindingSet = this.CreateBindingSet<MessageInboxDetailView, MessageInboxDetailViewModel>();
 			bindingSet.Bind(this.BindableHud)
 						   .For(b => b.Visible)

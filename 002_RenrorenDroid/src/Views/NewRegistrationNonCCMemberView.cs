@@ -31,6 +31,7 @@ namespace Renroren.Droid.Views
             this.RequestWindowFeature(WindowFeatures.NoTitle);
             this.SetContentView(Resource.Layout.NewRegistrationNonCCMemberView);
 
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<NewRegistrationNonCCMemberView, NewRegistrationNonCCMemberViewModel>();
 
             set.Bind(BindableHud)

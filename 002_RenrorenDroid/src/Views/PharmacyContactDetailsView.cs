@@ -20,6 +20,7 @@ namespace Renroren.Droid.Views
             base.OnCreate(bundle);
             RequestWindowFeature(WindowFeatures.NoTitle);
             SetContentView(Resource.Layout.pharmacy_contact_details_view);
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<PharmacyContactDetailsView, PharmacyContactDetailsViewModel>();
             set.Bind(BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Apply();

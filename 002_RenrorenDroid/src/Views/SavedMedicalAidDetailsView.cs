@@ -39,6 +39,7 @@ namespace Renroren.Droid.Views
             RequestWindowFeature(WindowFeatures.NoTitle);
             SetContentView(Resource.Layout.view_saved_medical_aid_detail);
 
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<SavedMedicalAidDetailsView, SavedMedicalAidDetailsViewModel>();
             set.Bind(BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Apply();

@@ -51,6 +51,7 @@ namespace Renroren.Droid.Views
 
 			FindViewById<RenrorenUnderlinedTextView>(Resource.Id.storeDetailsView_address).Click += (sender, args) => DisplayMap();
 
+			BindableHud = new BindableHud(this);
 			var bindingSet = this.CreateBindingSet<StoreDetailView, StoreDetailViewModel>();
 
             bindingSet.Bind(BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);

@@ -58,6 +58,7 @@ namespace Renroren.Droid.Views
 
 			((TextView)FindViewById<EditText>(Resource.Id.StoreLocatorView_SearchEditText)).SetTypeface(editTextFont, TypefaceStyle.Normal);
 
+			BindableHud = new BindableHud(this);
 			var bindingSet = this.CreateBindingSet<StoreLocatorView, StoreLocatorViewModel>();			
 
 	        bindingSet.Bind(BindableHud).For(b => b.Message).To(vm => vm.BusyMessage);

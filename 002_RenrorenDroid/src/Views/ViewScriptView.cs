@@ -26,6 +26,7 @@ namespace Renroren.Droid.Views
             SetContentView(Resource.Layout.ViewScriptView);
 
             // Configure Hud
+            BindableHud = new BindableHud(this);
             var set = this.CreateBindingSet<ViewScriptView, ViewScriptViewModel>();
             set.Bind(BindableHud).For(b => b.Visible).To(vm => vm.IsBusy);
             set.Apply();
