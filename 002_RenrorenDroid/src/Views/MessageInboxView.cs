@@ -164,11 +164,10 @@ namespace Renroren.Droid.Views
 
             RunOnUiThread(() =>
             {
+                ViewModel.FilterMessageList(categoryTextView.Text);
                 messageInboxListAdapter.NotifyDataSetChanged();
                 HidePopupView();
             });
-
-            ViewModel.FilterMessageList(categoryTextView.Text);
         }
 
         protected override void OnDestroy()
