@@ -69,7 +69,7 @@ namespace Renroren.Droid.Helpers
             {
                 eventBuilder.SetCustomDimension(2, hybrisId);
                 eventBuilder.SetCustomDimension(3, deviceToken);
-                HitBuilders.EventBuilder eventAction = eventBuilder.SetCategory("Events").SetAction("Event");
+                HitBuilders.EventBuilder eventAction = eventBuilder.SetCategory("Events").SetAction(eventName);
 
                 tracker.Send(eventAction.Build());
             }
