@@ -18,8 +18,6 @@ namespace Renroren.Droid.Views
                 Resource.Animation.fragment_slide_left_exit,
                 Resource.Animation.fragment_slide_right_enter,
                 Resource.Animation.fragment_slide_right_exit);
-
-            OnBeforeFragmentChanging(fragmentInfo, transaction);
         }
 
         protected override void OnCreate(Bundle bundle)
